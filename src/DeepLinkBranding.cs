@@ -1,0 +1,11 @@
+using MiniJSON;
+using Peldevio.Debug;
+using Peldevio.Remoting;
+using UnityEngine;
+
+public class DeepLinkBranding : StateBehaviour
+{
+    public override void Enter()
+    {
+    }
+}

@@ -1,0 +1,26 @@
+/*
+ * Marks a banner that asks the song list to scale only while the banner is active, and it
+ * re-notifies on every enable and disable.
+ */
+using UnityEngine;
+using UnityEngine.UI;
+
+using Peldevio;
+
+public class DummyCtaBanner : SongListContainerScalerDelegate
+{
+	private void OnEnable()
+	{
+		onScalingRequirementChanged();
+	}
+
+	private void OnDisable()
+	{
+		onScalingRequirementChanged();
+	} 
+
+	public override bool ShouldScaleSongListContainer(SongListContainerScaler scaler)
+	{
+		return gameObject.activeInHierarchy;
+	}
+}

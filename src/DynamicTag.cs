@@ -1,0 +1,15 @@
+using UnityEngine;
+
+public class DynamicTag : MonoBehaviour {
+
+    [SerializeField]
+    private string _tagName; 
+
+    public void SetDynamicTag(string name) {
+        _tagName = name;
+    }
+
+    public string Tag() {
+        return _tagName;
+    }
+}

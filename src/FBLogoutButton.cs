@@ -1,0 +1,8 @@
+using UnityEngine;
+
+
+public class FBLogoutButton: MonoBehaviour
+{
+	void OnClick(){
+	}
+}

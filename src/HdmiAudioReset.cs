@@ -1,0 +1,8 @@
+/*
+ * Declares a component with no fields or behavior.
+ */
+using UnityEngine;
+
+public class HdmiAudioReset : MonoBehaviour
+{
+}

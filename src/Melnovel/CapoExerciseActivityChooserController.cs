@@ -1,0 +1,15 @@
+using System.Collections.Generic;
+
+using Peldevio.Activity;
+
+namespace Melnovel
+{
+    public class CapoExerciseActivityChooserController : ActivityChooserController
+    {
+        // INTERFACE METHODS
+
+        protected override void ResetActivities(IList<IActivity> activities) { }
+
+        protected override void RenderActivities(IList<IActivity> activities) { }
+    }
+}

@@ -1,0 +1,26 @@
+using Peldevio.Activity;
+using System.Collections.Generic;
+
+namespace Melnovel
+{
+	public class ChordBeatExerciseActivityPool : ChordChangeExerciseActivityPool<Peldevio.Activity.IChordBeatExerciseActivity>
+	{
+		protected override IChordChangeExerciseActivity ActivityForChords(IEnumerable<string> chords)
+		{
+			string key = Melnovel.Implementation.ChordChangeExerciseActivity.ChordsToKey(chords);
+			if (!CacheContainsActivityForKey(key))
+			{
+				Melnovel.Implementation.ChordBeatExerciseActivity activity = new Melnovel.Implementation.ChordBeatExerciseActivity()
+				{
+					Key = (Melnovel.Implementation.ChordChangeExerciseActivity.ChordsToKey(chords)),
+					Chords = new List<string>(chords),
+					Title = "Chord Beat Exercise with " + ChordsToTitle(chords),
+					HistoryManager = HistoryManager
+				};
+				CacheActivity(activity);
+			}
+
+            return CachedActivityForKey(key) as IChordChangeExerciseActivity;
+		}
+	}
+}

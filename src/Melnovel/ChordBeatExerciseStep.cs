@@ -1,0 +1,12 @@
+using Peldevio.Activity;
+
+namespace Melnovel
+{
+    public class ChordBeatExerciseStep : ChordChangeExerciseStep, IChordBeatExerciseStep
+    {
+        public override bool IsCompletingActivityResult(IActivity activity, IActivityResult result)
+        {
+            return activity is Implementation.ChordBeatExerciseActivity && base.IsCompletingActivityResult(activity, result);
+        }
+    }
+}

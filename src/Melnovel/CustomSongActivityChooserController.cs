@@ -1,0 +1,14 @@
+using System.Collections.Generic;
+using Peldevio.Activity;
+
+namespace Melnovel
+{
+    public class CustomSongActivityChooserController : ActivityChooserController
+    {
+        // INTERFACE METHODS
+
+        protected override void ResetActivities(IList<IActivity> activities) {}
+
+        protected override void RenderActivities(IList<IActivity> activities) { }
+    }
+}

@@ -1,0 +1,8 @@
+using Peldevio.Activity;
+
+namespace Melnovel.Implementation
+{
+    public class ChordBeatExerciseActivity : ChordChangeExerciseActivity, IChordBeatExerciseActivity
+    {
+    }
+}

@@ -1,0 +1,22 @@
+using System.Collections.Generic;
+using Peldevio.Activity;
+
+namespace Melnovel
+{
+    public class FingerPickingExerciseActivityChooserController : ActivityChooserController
+    {
+        public FingerPickingExerciseActivityChooserController()
+        {
+        }
+
+        protected override void ResetActivities(IList<IActivity> activities)
+        {
+            return;
+        }
+
+        protected override void RenderActivities(IList<IActivity> activities)
+        {
+            return;
+        }
+    }
+}

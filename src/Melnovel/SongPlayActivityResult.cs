@@ -1,0 +1,9 @@
+namespace Melnovel {
+    public class SongPlayActivityResult : ConfigurationActivityResult {
+        public int Assessment { get; set; }
+
+        public override string ToString() {
+            return string.Format("[SongPlayActivityResult: Assessment={0}, Configuration={1}, Timestamp={2}, Duration={3}]", Assessment, Configuration, Timestamp, Duration);
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace MusicXml.Domain
+{
+    public class Forward
+    {
+        public int Duration { get; set; }
+    }
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+public class OnboardingVideoCompleted : MonoBehaviour {
+
+    public void MarkOnboardingCompleted()
+    {
+        PlayerPrefs.SetInt("SeenTheVideo", 1);
+    }
+}

@@ -1,0 +1,4 @@
+namespace Peldevio {
+    public abstract class BasicControllerBehaviour : View {
+    }
+}

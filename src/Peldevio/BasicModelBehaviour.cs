@@ -1,0 +1,7 @@
+using UnityEngine.Events;
+
+namespace Peldevio {
+  public abstract class BasicModelBehaviour : BasicBehaviour {
+    public UnityEvent onModelChanged;
+  }
+}

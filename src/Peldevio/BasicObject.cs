@@ -1,0 +1,7 @@
+namespace Peldevio {
+  public class BasicObject {
+    public BasicObject () {
+
+    }
+  }
+}

@@ -1,0 +1,4 @@
+namespace Peldevio {
+  public class BasicUIComponent : BasicBehaviour {
+  }
+}

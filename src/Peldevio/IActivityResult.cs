@@ -1,0 +1,9 @@
+using System;
+
+namespace Peldevio
+{
+    public interface IActivityResult
+    {
+        DateTime Timestamp { get; }
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace Peldevio
+{
+    public interface IChordPracticeActivity : IActivity, IEquatable<IActivity>
+    {
+        string Chord { get; }
+    }
+}

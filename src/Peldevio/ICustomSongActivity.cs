@@ -1,0 +1,9 @@
+using System;
+
+namespace Peldevio
+{
+    public interface ICustomSongActivity : IActivity, IEquatable<IActivity>
+    {
+        string Id { get; }
+    }
+}

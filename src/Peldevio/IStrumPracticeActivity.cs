@@ -1,0 +1,9 @@
+using System;
+
+namespace Peldevio
+{
+    public interface IStrumPracticeActivity : IActivity, IEquatable<IActivity>
+    {
+        Strum Strum { get; }
+    }
+}

@@ -1,0 +1,12 @@
+using DG.Tweening;
+using Peldevio.Remoting.Analytics;
+using Peldevio.Remoting.Authentication;
+using Peldevio.Reporting;
+using Peldevio.UI;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Peldevio {
+    public class MainNavigationViewController : View {
+    }
+}

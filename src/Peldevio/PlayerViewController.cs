@@ -1,0 +1,14 @@
+using UnityEngine;
+using UnityEngine.UI;
+using Kii;
+using Peldevio.Reporting;
+using Peldevio.UI;
+using DG.Tweening;
+using Peldevio.API;
+using Peldevio.Remoting.Analytics;
+using Peldevio.Remoting.Persistence;
+
+namespace Peldevio {
+    public class PlayerViewController : View {
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace Peldevio.Remoting.Authentication
+{
+    public interface IUserIdentity : IEquatable<IUserIdentity>
+    {
+        string Uid { get; }
+        string Email { get; }
+        bool IsRegistered { get; }
+    }
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace Peldevio.Remoting.Core
+{
+    public class FirebaseRemoteConfig : BasicObject
+    {
+    }
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class PlayerTweaks : MonoBehaviour
+{
+  public float[] rowAlphas = new float[4];
+}

@@ -1,0 +1,38 @@
+using UnityEngine;
+
+public class PresentNavigationController : NavigationController
+{
+	public void PresentView (View view, bool animated)
+	{
+		Debug.Log ("Present view " + view.gameObject.name + "\n");
+		Transition (null, view, animated);
+	}
+
+	public void DismissView (View view, bool animated)
+	{
+		Debug.Log ("Dismiss view " + view.gameObject.name + "\n");
+		Transition (view, null, animated);
+	}
+
+	// interfaces
+
+	public void PresentViewAnimated (View view)
+	{
+		PresentView (view, true);
+	}
+
+	public void PresentViewImmediate (View view)
+	{
+		PresentView (view, false);
+	}
+
+	public void DismissViewAnimated (View view)
+	{
+		DismissView (view, true);
+	}
+
+	public void DismissViewImmediate (View view)
+	{
+		DismissView (view, false);
+	}
+}

@@ -1,0 +1,26 @@
+using UnityEngine;
+using UnityEngine.UI;
+using Peldevio.Monetization;
+
+public class RestorePurchasesTab : MonoBehaviour
+{
+	public Button restorePurchasesButton;
+	public Text restorePurchasesText;
+
+	public void RestorePurchasesPressed()
+	{
+		PurchasingManager.RestorePurchases();
+	}
+
+	public void IndicateWorkingOnRestore()
+	{
+		restorePurchasesButton.interactable = false;
+		restorePurchasesText.text = "RESTORING...";
+	}
+
+	public void EnableRestoreButton()
+	{
+		restorePurchasesButton.interactable = true;
+		restorePurchasesText.text = "RESTORE PURCHASES";
+	}
+}

@@ -1,0 +1,16 @@
+using UnityEngine;
+
+public class TermsAndConditionsScript : MonoBehaviour
+{
+	void Start ()
+    {
+	}
+	
+	void OnClick()
+    {
+    }
+
+	void Update ()
+    {
+	}
+}

@@ -1,0 +1,8 @@
+using System;
+using UnityEngine.Events;
+
+namespace UnityEngine.Events
+{
+	[Serializable]
+	public class UnityEventWithBool : UnityEvent<bool> {}
+}

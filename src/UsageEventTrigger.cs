@@ -1,0 +1,32 @@
+public class UsageEventTrigger : StateBehaviour
+{
+    public string enter;
+    public string exit;
+    public float delay = 0.5f;
+
+    public override void Enter() 
+    {
+        if (enter != null && enter.Length > 0)
+        {
+            Invoke("TriggerEnter", delay);
+        }
+    }
+
+    public override void Exit()
+    {
+        if (exit != null && exit.Length > 0)
+        {
+            Invoke("TriggerExit", delay);
+        }
+    }
+
+    private void TriggerEnter()
+    {
+        UsageEventDispatcher.TriggerUsageEvent(enter);
+    }
+
+    private void TriggerExit()
+    {
+        UsageEventDispatcher.TriggerUsageEvent(exit);
+    }
+}
