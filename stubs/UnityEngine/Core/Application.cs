@@ -1,0 +1,190 @@
+// Stand-in for the Unity engine: the application, screen, input and device.
+using System;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
+
+namespace UnityEngine
+{
+	public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13, LinuxEditor = 16, tvOS = 31 }
+	public enum NetworkReachability { NotReachable = 0, ReachableViaCarrierDataNetwork = 1, ReachableViaLocalAreaNetwork = 2 }
+	public enum UserAuthorization { WebCam = 1, Microphone = 2 }
+	public enum SystemLanguage { English = 10, French = 14, German = 15, Italian = 21, Portuguese = 28, Spanish = 34, Unknown = 42 }
+	public enum DeviceType { Unknown = 0, Handheld = 1, Console = 2, Desktop = 3 }
+
+	public static class Application
+	{
+		static string persistent;
+
+		public static bool isPlaying => true;
+		public static bool isEditor => false;
+		public static bool isMobilePlatform => false;
+		public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
+		public static string version => "1.0";
+		public static string identifier => "com.app.player";
+		public static string productName => "App";
+		public static string unityVersion => "2019.4";
+		public static int targetFrameRate { get; set; } = -1;
+		public static bool runInBackground { get; set; }
+		public static NetworkReachability internetReachability => NetworkReachability.ReachableViaLocalAreaNetwork;
+
+		public static SystemLanguage systemLanguage =>
+			Enum.TryParse(CultureInfo.CurrentUICulture.Parent.EnglishName.Split(' ')[0], out SystemLanguage l) && Enum.IsDefined(typeof(SystemLanguage), l)
+				? l : CultureInfo.CurrentUICulture.Name == "" ? SystemLanguage.English : SystemLanguage.Unknown;
+
+		public static string persistentDataPath
+		{
+			get
+			{
+				if (persistent == null)
+				{
+					persistent = Environment.GetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH");
+					if (string.IsNullOrEmpty(persistent))
+						persistent = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".local", "share", "app-data");
+					Directory.CreateDirectory(persistent);
+				}
+				return persistent;
+			}
+		}
+		public static string temporaryCachePath
+		{
+			get { var p = Path.Combine(Path.GetTempPath(), "app-cache"); Directory.CreateDirectory(p); return p; }
+		}
+		public static string streamingAssetsPath => FromEnvOrRepo("UNITY_STREAMING_ASSETS", "StreamingAssets");
+		public static string dataPath => RepoSrc ?? AppContext.BaseDirectory;
+
+		internal static string RepoSrc
+		{
+			get
+			{
+				foreach (var start in new[] { Directory.GetCurrentDirectory(), AppContext.BaseDirectory })
+					for (var d = new DirectoryInfo(start); d != null; d = d.Parent)
+						if (File.Exists(Path.Combine(d.FullName, "src", "App.csproj"))) return Path.Combine(d.FullName, "src");
+				return null;
+			}
+		}
+		internal static string FromEnvOrRepo(string env, string folder)
+		{
+			var p = Environment.GetEnvironmentVariable(env);
+			return !string.IsNullOrEmpty(p) ? p : Path.Combine(RepoSrc ?? AppContext.BaseDirectory, folder);
+		}
+
+		public static void OpenURL(string url) => Debug.Log("OpenURL: " + url);
+		public static void Quit() { Host.QuitRequested = true; Host.Broadcast("OnApplicationQuit"); }
+		public static void Quit(int exitCode) => Quit();
+		public static AsyncOperation RequestUserAuthorization(UserAuthorization mode) { var op = new AsyncOperation(); op.Complete(); return op; }
+		public static bool HasUserAuthorization(UserAuthorization mode) => true;
+	}
+
+	public enum ScreenOrientation { Unknown = 0, Portrait = 1, PortraitUpsideDown = 2, LandscapeLeft = 3, LandscapeRight = 4, AutoRotation = 5, Landscape = 3 }
+	public enum FullScreenMode { ExclusiveFullScreen = 0, FullScreenWindow = 1, MaximizedWindow = 2, Windowed = 3 }
+
+	public static class SleepTimeout
+	{
+		public const int NeverSleep = -1;
+		public const int SystemSetting = -2;
+	}
+
+	public struct Resolution
+	{
+		public int width { get; set; }
+		public int height { get; set; }
+		public int refreshRate { get; set; }
+		public override string ToString() => $"{width} x {height} @ {refreshRate}Hz";
+	}
+
+	public static class Screen
+	{
+		public static int width { get; private set; } = 1080;
+		public static int height { get; private set; } = 1920;
+		public static float dpi => 440f;
+		public static ScreenOrientation orientation { get; set; } = ScreenOrientation.Portrait;
+		public static bool autorotateToPortrait { get; set; } = true;
+		public static bool autorotateToPortraitUpsideDown { get; set; } = true;
+		public static bool autorotateToLandscapeLeft { get; set; } = true;
+		public static bool autorotateToLandscapeRight { get; set; } = true;
+		public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
+		public static bool fullScreen { get; set; } = true;
+		public static Resolution currentResolution => new Resolution { width = width, height = height, refreshRate = 60 };
+		public static Resolution[] resolutions => new[] { currentResolution };
+		public static Rect safeArea => new Rect(0f, 0f, width, height);
+		public static void SetResolution(int w, int h, bool fullscreen) { width = w; height = h; fullScreen = fullscreen; }
+		public static void SetResolution(int w, int h, bool fullscreen, int preferredRefreshRate) => SetResolution(w, h, fullscreen);
+	}
+
+	public enum TouchPhase { Began = 0, Moved = 1, Stationary = 2, Ended = 3, Canceled = 4 }
+
+	public struct Touch
+	{
+		public int fingerId { get; set; }
+		public Vector2 position { get; set; }
+		public Vector2 deltaPosition { get; set; }
+		public TouchPhase phase { get; set; }
+		public int tapCount { get; set; }
+	}
+
+	public enum KeyCode
+	{
+		None = 0, Return = 13, Escape = 27, Space = 32, A = 97, L = 108, P = 112, Q = 113, S = 115, U = 117, W = 119,
+		UpArrow = 273, DownArrow = 274, JoystickButton0 = 330, JoystickButton1 = 331, JoystickButton2 = 332, JoystickButton3 = 333,
+		JoystickButton4 = 334, JoystickButton5 = 335, JoystickButton6 = 336, JoystickButton14 = 344, JoystickButton15 = 345
+	}
+
+	public static class Input
+	{
+		public static int touchCount => 0;
+		public static Touch[] touches => new Touch[0];
+		public static Touch GetTouch(int index) => throw new ArgumentException("Index out of bounds.");
+		public static bool GetKey(KeyCode key) => false;
+		public static bool GetKey(string name) => false;
+		public static bool GetKeyDown(KeyCode key) => false;
+		public static bool GetKeyDown(string name) => false;
+		public static bool GetKeyUp(KeyCode key) => false;
+		public static bool GetMouseButton(int button) => false;
+		public static bool GetMouseButtonDown(int button) => false;
+		public static bool GetMouseButtonUp(int button) => false;
+		public static bool GetButton(string buttonName) => false;
+		public static bool GetButtonDown(string buttonName) => false;
+		public static bool GetButtonUp(string buttonName) => false;
+		public static float GetAxis(string axisName) => 0f;
+		public static float GetAxisRaw(string axisName) => 0f;
+		public static bool anyKey => false;
+		public static bool anyKeyDown => false;
+		public static Vector3 mousePosition => Vector3.zero;
+		public static bool multiTouchEnabled { get; set; } = true;
+	}
+
+	public static class SystemInfo
+	{
+		static string id;
+		public static string deviceUniqueIdentifier
+		{
+			get
+			{
+				if (id != null) return id;
+				string seed = File.Exists("/etc/machine-id") ? File.ReadAllText("/etc/machine-id").Trim() : Environment.MachineName + Environment.UserName;
+				using (var sha = SHA1.Create())
+					id = string.Concat(sha.ComputeHash(Encoding.UTF8.GetBytes(seed)).Select(b => b.ToString("x2")));
+				return id;
+			}
+		}
+		public static string deviceModel => "PC";
+		public static string deviceName => Environment.MachineName;
+		public static DeviceType deviceType => DeviceType.Desktop;
+		public static string operatingSystem => System.Runtime.InteropServices.RuntimeInformation.OSDescription;
+		public static int systemMemorySize
+		{
+			get
+			{
+				var line = File.Exists("/proc/meminfo") ? File.ReadLines("/proc/meminfo").FirstOrDefault(l => l.StartsWith("MemTotal:")) : null;
+				return line != null && long.TryParse(line.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries)[1], out long kb) ? (int)(kb / 1024) : 4096;
+			}
+		}
+		public static int processorCount => Environment.ProcessorCount;
+		public static string processorType => System.Runtime.InteropServices.RuntimeInformation.ProcessArchitecture.ToString();
+		public static string graphicsDeviceName => "None";
+		public static int graphicsMemorySize => 0;
+	}
+}
