@@ -13,7 +13,7 @@ namespace UnityEngine
 	{
 		internal readonly List<Component> components = new List<Component>();
 		internal Transform tr;
-		internal bool activeFlag = true, dontDestroy;
+		internal bool activeFlag = true, dontDestroy, dying;
 		internal Scene sceneRef;
 
 		public GameObject() : this("New Game Object") { }
@@ -33,7 +33,7 @@ namespace UnityEngine
 		public Transform transform => tr;
 		public GameObject gameObject => this;
 		public bool activeSelf => activeFlag;
-		public bool activeInHierarchy => activeFlag && !destroyed && (tr.parentT == null || tr.parentT.go.activeInHierarchy);
+		public bool activeInHierarchy => activeFlag && !dying && !destroyed && (tr.parentT == null || tr.parentT.go.activeInHierarchy);
 		[Obsolete] public bool active { get => activeInHierarchy; set => SetActive(value); }
 		public string tag { get; set; } = "Untagged";
 		public int layer { get; set; }

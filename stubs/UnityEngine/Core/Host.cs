@@ -106,7 +106,8 @@ namespace UnityEngine
 			switch (obj)
 			{
 				case GameObject g:
-					if (g.activeInHierarchy) ActiveChanged(g, false);
+					if (g.activeInHierarchy) { g.dying = true; ActiveChanged(g, false); }
+					g.dying = true;
 					g.tr.parentT?.children.Remove(g.tr);
 					g.tr.parentT = null;
 					DestroyTree(g);

@@ -41,7 +41,7 @@ namespace UnityEngine
 			(t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>) && ElementSerializable(t.GetGenericArguments()[0])) ||
 			(!t.IsAbstract && !t.IsInterface && !t.IsGenericType && t.IsDefined(typeof(SerializableAttribute), false) && !typeof(Delegate).IsAssignableFrom(t) && t != typeof(decimal));
 		static bool ElementSerializable(Type t) => !t.IsArray && !(t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) && Serializable(t);
-		static IEnumerable<FieldInfo> Fields(Type t) => ObjectCopier.Fields(t).Reverse().GroupBy(f => f.Name).Select(g => g.Last()).Where(f => Serializable(f.FieldType));
+		static IEnumerable<FieldInfo> Fields(Type t) => ObjectCopier.Fields(t).GroupBy(f => f.DeclaringType).Reverse().SelectMany(g => g).Where(f => Serializable(f.FieldType));
 
 		// Writing
 		static void WriteObject(StringBuilder sb, object obj, bool pretty, int depth)

@@ -51,7 +51,7 @@ namespace UnityEngine
 	{
 		public static bool isDebugBuild => true;
 
-		static void Write(LogType type, string message, string stack = "")
+		static void Write(LogType type, string message)
 		{
 			Console.WriteLine(type == LogType.Log ? message : type + ": " + message);
 		}
@@ -63,7 +63,7 @@ namespace UnityEngine
 		public static void LogWarning(object message, Object context) => LogWarning(message);
 		public static void LogError(object message) => Write(LogType.Error, Text(message));
 		public static void LogError(object message, Object context) => LogError(message);
-		public static void LogException(Exception exception) => Write(LogType.Exception, exception.GetType().Name + ": " + exception.Message, exception.StackTrace ?? "");
+		public static void LogException(Exception exception) => Write(LogType.Exception, exception.ToString());
 		public static void LogException(Exception exception, Object context) => LogException(exception);
 		public static void LogFormat(string format, params object[] args) => Log(string.Format(format, args));
 		public static void LogFormat(Object context, string format, params object[] args) => LogFormat(format, args);

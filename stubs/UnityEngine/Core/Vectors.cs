@@ -300,3 +300,13 @@ namespace UnityEngine
 		public override string ToString() => $"({x:F1}, {y:F1}, {z:F1}, {w:F1})";
 	}
 }
+
+namespace UnityEngine
+{
+	[System.Serializable]
+	public struct Matrix4x4
+	{
+		public float m00, m10, m20, m30, m01, m11, m21, m31, m02, m12, m22, m32, m03, m13, m23, m33;
+		public static Matrix4x4 identity => new Matrix4x4 { m00 = 1f, m11 = 1f, m22 = 1f, m33 = 1f };
+	}
+}
