@@ -1,0 +1,7 @@
+public enum ChordLevel
+{
+	Easy,
+	Medium,
+	Hard,
+	Advanced
+}

@@ -1,0 +1,8 @@
+using System.Collections.Generic;
+
+public class FingerPickingConfiguration
+{
+	public List<FingerPickingNote> notes;
+	public TimeSignature timeSignature;
+	public string chord;
+}

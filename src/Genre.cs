@@ -1,0 +1,9 @@
+public enum Genre
+{
+	Pop,
+	Country,
+	Rock,
+	Christian,
+	Children,
+	Other
+}

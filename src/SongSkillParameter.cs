@@ -1,0 +1,7 @@
+public enum SongSkillParameter
+{
+	None,
+	Chord,
+	Genre,
+	Time
+}

@@ -1,0 +1,7 @@
+// Order matters: TransposingButton indexes its choices by (int) value, Up first.
+public enum TransposeType
+{
+	TransposedUp,
+	Normal,
+	TransposedDown
+}
