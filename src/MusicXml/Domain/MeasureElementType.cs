@@ -1,0 +1,10 @@
+namespace MusicXml.Domain
+{
+    public enum MeasureElementType
+    {
+        Note,
+        Backup,
+        Forward,
+        Harmony
+    }
+}

@@ -1,0 +1,12 @@
+namespace MusicXml.Domain
+{
+    public enum TimeSymbol
+    {
+        Normal,
+        Common,
+        Cut,
+        SingleNumber,
+        Note,
+        DottedNote
+    }
+}
