@@ -4,6 +4,7 @@ using System.Linq;
 using UnityEngine;
 using MusicXml;
 using MusicXml.Domain;
+using Domain = MusicXml.Domain;
 using Utility.Collections;
 
 public class Song {

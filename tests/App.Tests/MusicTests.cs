@@ -50,4 +50,58 @@ public class MusicTests
 		}
 		Assert.Equal(new List<int> { 62, 65, 69 }, ChordService.PitchesForChordForRange("Dm", 1, 3));
 	}
+
+	private const string Score = @"<?xml version='1.0'?>
+<!DOCTYPE score-partwise PUBLIC '-//Recordare//DTD MusicXML 3.1 Partwise//EN' 'http://www.musicxml.org/dtds/partwise.dtd'>
+<score-partwise>
+  <part-list>
+    <score-part id='P1'><part-name>Voice</part-name></score-part>
+    <score-part id='P2'><part-name>Drums</part-name>
+      <score-instrument id='P2-I36'><instrument-name>Kick</instrument-name></score-instrument>
+      <midi-instrument id='P2-I36'><midi-channel>10</midi-channel><midi-unpitched>37</midi-unpitched><volume>50</volume></midi-instrument>
+    </score-part>
+  </part-list>
+  <part id='P1'>
+    <measure number='1'>
+      <attributes><divisions>2</divisions><key><fifths>-1</fifths><mode>major</mode></key><time symbol='common'><beats>4</beats><beat-type>4</beat-type></time></attributes>
+      <direction><direction-type><words>strum-8-1</words></direction-type><sound tempo='96'/></direction>
+      <harmony><root><root-step>B</root-step><root-alter>-1</root-alter></root><kind>minor-seventh</kind></harmony>
+      <note><pitch><step>F</step><alter>1</alter><octave>4</octave></pitch><duration>4</duration><tie type='start'/><lyric><syllabic>begin</syllabic><text>Hel</text></lyric></note>
+      <harmony><root><root-step>F</root-step></root><kind text='7'>dominant</kind><bass><bass-step>A</bass-step></bass><offset>2</offset></harmony>
+      <note><pitch><step>F</step><alter>1</alter><octave>4</octave></pitch><duration>4</duration><tie type='stop'/><tie type='start'/></note>
+    </measure>
+    <measure number='2'>
+      <note><rest/><duration>8</duration></note>
+    </measure>
+  </part>
+  <part id='P2'>
+    <measure number='1'><note><unpitched><display-step>F</display-step><display-octave>4</display-octave></unpitched><duration>8</duration><instrument id='P2-I36'/></note></measure>
+  </part>
+</score-partwise>";
+
+	[Fact]
+	public void MusicXmlReaderReadsPartsMeasuresNotesAndChordSymbols()
+	{
+		var score = MusicXml.MusicXmlReader.GetScoreFromXml(Score);
+		Assert.Equal(new[] { "Voice", "Drums" }, score.Parts.ConvertAll(p => p.Name));
+		var measure = score.Parts[0].Measures[0];
+		Assert.Equal(96, measure.Tempo);
+		Assert.Equal("8-1", measure.Strum);
+		Assert.Equal(-1, measure.Attributes.Key.Fifths);
+		Assert.Equal(MusicXml.Domain.TimeSymbol.Common, measure.Attributes.Time.Symbol);
+		var chords = measure.MeasureElements.FindAll(e => e.Type == MusicXml.Domain.MeasureElementType.Harmony).ConvertAll(e => (MusicXml.Domain.Harmony)e.Element);
+		Assert.Equal(new[] { "Bbm7", "F7/A" }, chords.ConvertAll(h => h.Chord));
+		Assert.Equal(2, chords[1].Offset.value);
+		var notes = measure.MeasureElements.FindAll(e => e.Type == MusicXml.Domain.MeasureElementType.Note).ConvertAll(e => (MusicXml.Domain.Note)e.Element);
+		Assert.Equal(1, notes[0].Pitch.Alter);
+		Assert.Equal(MusicXml.Domain.Note.TieType.Start, notes[0].Tie);
+		Assert.Equal(MusicXml.Domain.Note.TieType.Continue, notes[1].Tie);
+		Assert.Equal(MusicXml.Domain.Syllabic.Begin, notes[0].Lyric.Syllabic);
+		Assert.Equal("", notes[1].Lyric.Text ?? "");
+		Assert.True(((MusicXml.Domain.Note)score.Parts[0].Measures[1].MeasureElements[0].Element).IsRest);
+		var drums = score.Parts[1];
+		Assert.Equal(37, drums.Instruments[0].Key);
+		Assert.Equal(0.5f, drums.Instruments[0].Volume);
+		Assert.Equal("P2-I36", ((MusicXml.Domain.Note)drums.Measures[0].MeasureElements[0].Element).Instrument);
+	}
 }

@@ -1,0 +1,7 @@
+// The outcome of a strumming exercise.
+public class StrumPracticeResult
+{
+	public interface IResult
+	{
+	}
+}
