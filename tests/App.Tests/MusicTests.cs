@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using Xunit;
 
 public class MusicTests
@@ -103,5 +104,66 @@ public class MusicTests
 		Assert.Equal(37, drums.Instruments[0].Key);
 		Assert.Equal(0.5f, drums.Instruments[0].Volume);
 		Assert.Equal("P2-I36", ((MusicXml.Domain.Note)drums.Measures[0].MeasureElements[0].Element).Instrument);
+	}
+
+	[Fact]
+	public void SongAssignBuildsMelodyLyricsChordsDrumsRowsAndStrums()
+	{
+		var song = new Song();
+		song.Assign(Score);
+		Assert.Equal(96f, song.tempo.bpm);
+		Assert.Equal(2u, song.tempo.beats);
+		Assert.Equal(4f, song.timeSignature.BeatsPerMeasure);
+		Assert.Equal(1, song.transpose);
+		Assert.Equal("strum-8-1", song.strumPattern.ID);
+		Assert.Equal(new[] { "Bbm7", "F7/A" }, song.chords[0].Select(c => c.id));
+		Assert.Equal(0.25f, song.chords[0][0].length);
+		// The tied F#4 is one note over the whole measure.
+		Assert.Equal(54, song.melody[0].Single().pitch);
+		Assert.Equal(1f, song.melody[0].Single().length);
+		Assert.StartsWith("Hel-", song.songRows[0].lyricsString);
+		Assert.Equal(new[] { "0" }, song.kicks[0]);
+		// strum-8-1 "d.du.udu" over two chords: the second chord takes over from the third slot.
+		Assert.Equal(new[] { "Bbm7", "F7/A", "F7/A", "F7/A", "F7/A", "F7/A" }, song.strums[0].Select(c => c.id));
+		Assert.Equal(0.25f, song.strums[0][0].length);
+		Assert.Equal(Chord.StrumDirection.Up, song.strums[0][2].strum);
+	}
+
+	[Fact]
+	public void SongTransposesChordsMelodyAndRowsAndBack()
+	{
+		var song = new Song();
+		song.Assign(Score);
+		Assert.True(song.CanTransposeUp());
+		song.UseTransposeType(TransposeType.TransposedUp);
+		Assert.Equal(new[] { "Fm7", "C7/E" }, song.songRows[0].chords.Select(c => c.id));
+		Assert.Equal(61, song.melody[0][0].pitch);
+		song.UseTransposeType(TransposeType.Normal);
+		Assert.Equal("Bbm7", song.songRows[0].chords[0].id);
+	}
+
+	[Fact]
+	public void ChordProgressionFilterGivesTheFollowingChords()
+	{
+		Assert.Equal(new List<string> { "A", "Am" }, ChordProgressionFilter.GetFilteredChords("Asus4"));
+		Assert.DoesNotContain("D5", ChordProgressionFilter.GetFilteredChords("D5"));
+		Assert.Null(ChordProgressionFilter.GetFilteredChords("H7"));
+	}
+
+	[Fact]
+	public void SongCategoryFiltersByTextChordsAndProChords()
+	{
+		var category = new SongCategory();
+		category.AddSong(new Song { songIdInList = "1", artist = "Alpha", title = "Rain", chordNames = new List<string> { "Am7", "C" } });
+		category.AddSong(new Song { songIdInList = "2", artist = "Beta", title = "Sun", chordNames = new List<string> { "Bb", "F" }, chordLevel = ChordLevel.Advanced });
+		category.SetFilter("rain", new List<string>());
+		Assert.Equal(new[] { "1" }, category.GetSongs().Select(s => s.songIdInList));
+		// A song using an excluded chord, even as a seventh or flat spelling, is dropped.
+		category.SetFilter(null, new List<string> { "Am" });
+		Assert.Equal(new[] { "2" }, category.GetSongs().Select(s => s.songIdInList));
+		category.SetFilter("", new List<string> { "A#" });
+		Assert.Equal(new[] { "1" }, category.GetSongs().Select(s => s.songIdInList));
+		category.SetFilter("", new List<string>(), true);
+		Assert.Equal(new[] { "2" }, category.GetSongs().Select(s => s.songIdInList));
 	}
 }
