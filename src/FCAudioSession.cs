@@ -232,9 +232,9 @@ public class FCAudioSession : MonoBehaviour, IParameterObserver
         chunk = new float[Constants.numChannels * Constants.blockSize];
 		head = Constants.blockSize;
 		resampler = new NAudio.Dsp.WdlResampler();
-		resampler.SetMode (interp:true, filtercnt: 0, sinc: false, sinc_size: 64, sinc_interp_size: 32);
-		resampler.SetFilterParms (filtercut:0.693f, filterq:0.707f);
-		resampler.SetFeedMode (wantInputDrive: false);
+		resampler.SetMode (interp:true, filtercnt: 0, sinc: false, sinc_size: 64, sinc_interpsize: 32);
+		resampler.SetFilterParms (filterpos:0.693f, filterq:0.707f);
+		resampler.SetFeedMode (wantInputDriven: false);
         systemSamplingRate = AudioSettings.outputSampleRate;
 
 		UpdateAudioConfiguration();
@@ -357,7 +357,7 @@ public class FCAudioSession : MonoBehaviour, IParameterObserver
 	{
 		if (mixer != null)
 		{
-			if (routing == AudioRouting.Routing.Speaker)
+			if (routing == AudioRouting.Routing.Speakers)
 			{
 				mixer.SetFloat("EqBass", 1.7f);
 				mixer.SetFloat("EqMid", 0.75f);

@@ -14,7 +14,7 @@ public abstract class SongPlayerPolicy : MonoBehaviour, IChordPolicy
 	public UnityEvent onPolicyInvalidated;
 	
 	// caches
-	private ValriRenAudioSession audioSession;
+	private FourChordsAudioSession audioSession;
 	private string cacheString;
 	private int prevSeconds = -1;
 
@@ -106,9 +106,9 @@ public abstract class SongPlayerPolicy : MonoBehaviour, IChordPolicy
 
 	// ========================================================================
 
-	protected ValriRenAudioSession AudioSession
+	protected FourChordsAudioSession AudioSession
     {
-        get { return ValriRenAudioSession.Instance; }
+        get { return FourChordsAudioSession.Instance; }
     }
     
     private IEnumerator GoBackDelayCoroutine()

@@ -9,7 +9,7 @@ public class SongPlayerTab : MonoBehaviour
 	public GameObject playTabButton;
 	public UnityEvent onSongPlayerReset;
 
-	private ValriRenAudioSession audioSession;
+	private FourChordsAudioSession audioSession;
 
 	// ========================================================================
 
@@ -38,7 +38,7 @@ public class SongPlayerTab : MonoBehaviour
 
 	// ========================================================================
 
-	protected ValriRenAudioSession AudioSession
+	protected FourChordsAudioSession AudioSession
 	{
 		get
 		{
@@ -46,7 +46,7 @@ public class SongPlayerTab : MonoBehaviour
 			{
 				GameObject go = GameObject.Find("Main Camera");
 				if (go != null)
-					audioSession = go.GetComponent<ValriRenAudioSession>();
+					audioSession = go.GetComponent<FourChordsAudioSession>();
 			}
 
 			return audioSession;

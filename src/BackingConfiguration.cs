@@ -1,0 +1,7 @@
+public enum BackingConfiguration {
+	None,
+	Full,
+	Bass,
+	CommandedBackingBass,
+	CommandedBackingNone
+}

@@ -1,0 +1,6 @@
+public enum GuitarConfiguration {
+	None,
+	Strum,
+	Backing6String,
+	Backing12String
+}

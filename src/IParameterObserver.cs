@@ -1,0 +1,5 @@
+public interface IParameterObserver {
+
+	void onParameterChanged (Parameter parameter);
+
+}

@@ -1,0 +1,5 @@
+public enum PercussionConfiguration {
+	Drums,
+	Claps,
+	Metronome
+}

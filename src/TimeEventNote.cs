@@ -1,0 +1,14 @@
+/// <summary>
+/// A note: MIDI note number, velocity (0 to 1) and length in bars.
+/// </summary>
+public class TimeEventNote : TimeEvent {
+
+	public float barDuration;
+	public int note;
+	public float velocity;
+
+	public override string ToString () {
+		return "[TimeEventNote note: " + note + ", barPosition: " + barPosition + ", barDuration: " + barDuration + ", velocity: " + velocity + "]";
+	}
+
+}
