@@ -1,0 +1,164 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Xunit;
+
+public class AudioTests
+{
+    const int Rate = 44100;
+
+    static float[] Sine(float frequency, float amplitude, int frames, int channels = 1)
+    {
+        var data = new float[frames * channels];
+        for (int i = 0; i < frames; i++)
+            for (int c = 0; c < channels; c++)
+                data[i * channels + c] = amplitude * (float)Math.Sin(2 * Math.PI * frequency * i / Rate);
+        return data;
+    }
+
+    static float Rms(float[] data, int from, int to)
+    {
+        double sum = 0;
+        for (int i = from; i < to; i++) sum += data[i] * data[i];
+        return (float)Math.Sqrt(sum / (to - from));
+    }
+
+    static float Filtered(Filter filter, float frequency)
+    {
+        filter.SampleRate = Rate;
+        var input = Sine(frequency, 1f, Rate / 2);
+        var output = new float[input.Length];
+        filter.Process(input, output);
+        return Rms(output, input.Length / 2, input.Length) / Rms(input, input.Length / 2, input.Length);
+    }
+
+    [Fact]
+    public void BiquadLowPassAttenuatesHighSineAndPassesLowOne()
+    {
+        var lpf = new BiquadFilter { Type = BiquadFilter.BiquadType.LPF, Cutoff = 1000f };
+        Assert.InRange(Filtered(lpf, 100f), 0.95f, 1.05f);
+        lpf.Reset();
+        Assert.True(Filtered(lpf, 8000f) < 0.05f);
+    }
+
+    [Fact]
+    public void BiquadPeakBoostsAtItsCentreByItsGain()
+    {
+        var peak = new BiquadFilter { Type = BiquadFilter.BiquadType.Peak, Cutoff = 1000f, Gain = 6f };
+        Assert.InRange(Filtered(peak, 1000f), 1.9f, 2.1f);
+    }
+
+    [Fact]
+    public void ButterworthLowAndHighPassSplitAtTheCutoff()
+    {
+        Assert.True(Filtered(new ButterworthLowPassFilter { Cutoff = 500f }, 5000f) < 0.02f);
+        Assert.InRange(Filtered(new ButterworthLowPassFilter { Cutoff = 500f }, 50f), 0.98f, 1.02f);
+        Assert.True(Filtered(new ButterworthHighPassFilter { Cutoff = 500f }, 50f) < 0.02f);
+        Assert.InRange(Filtered(new ButterworthHighPassFilter { Cutoff = 500f }, 5000f), 0.98f, 1.02f);
+        // At the cutoff a Butterworth section is 3 dB down.
+        Assert.InRange(Filtered(new ButterworthLowPassFilter { Cutoff = 500f }, 500f), 0.68f, 0.73f);
+    }
+
+    [Fact]
+    public void ButterworthCutoffIsClampedBelowNyquist()
+    {
+        var lpf = new ButterworthLowPassFilter { Cutoff = 30000f };
+        Assert.Equal(0.4f * 44100f, lpf.Cutoff);
+        Assert.True(float.IsFinite(Filtered(lpf, 1000f)));
+    }
+
+    static float Compressed(float amplitude)
+    {
+        var compressor = new Compressor { ThresholdLevel = -20f, CompressorSlope = 0.5f, AttackTime = 5f, ReleaseTime = 50f };
+        float[] chunk = null;
+        for (int n = 0; n < 40; n++)
+        {
+            chunk = Sine(441f, amplitude, 1000, 2);
+            compressor.Process(chunk);
+        }
+        return Rms(chunk, 0, chunk.Length) / (amplitude / (float)Math.Sqrt(2));
+    }
+
+    [Fact]
+    public void CompressorReducesLoudSignalAndLeavesQuietOne()
+    {
+        // 0.9 is about -1 dB: half the 19 dB above the -20 dB threshold comes off, about 0.33.
+        Assert.InRange(Compressed(0.9f), 0.28f, 0.38f);
+        Assert.InRange(Compressed(0.01f), 0.97f, 1.03f);
+    }
+
+    static string WriteMidi(params byte[] track)
+    {
+        var path = Path.GetTempFileName();
+        var bytes = new List<byte> { (byte)'M', (byte)'T', (byte)'h', (byte)'d', 0, 0, 0, 6, 0, 0, 0, 1, 0, 96 };
+        bytes.AddRange(new byte[] { (byte)'M', (byte)'T', (byte)'r', (byte)'k', 0, 0, 0, (byte)track.Length });
+        bytes.AddRange(track);
+        File.WriteAllBytes(path, bytes.ToArray());
+        return path;
+    }
+
+    [Fact]
+    public void MidiFileDecodesToTimedNotesAndTempo()
+    {
+        var path = WriteMidi(
+            0, 0xFF, 0x51, 3, 0x07, 0xA1, 0x20,     // 500000 us a beat: 120 bpm
+            0, 0x90, 60, 100,                        // C4 on
+            96, 0x80, 60, 0,                         // off a beat later
+            0, 0x90, 64, 127,                        // E4 on
+            48, 64, 0,                               // running status, velocity 0: off
+            0, 0xFF, 0x2F, 0);
+        MidiFormat midi;
+        using (var stream = File.OpenRead(path)) midi = MidiFormat.decode(stream);
+        var container = midi.toTimeEventContainer();
+
+        Assert.Equal(120f, midi.bpm, 3);
+        Assert.Equal(2, container.Count);
+        var c4 = (TimeEventNote)container[0];
+        var e4 = (TimeEventNote)container[1];
+        Assert.Equal((60, 0f, 0.25f, 100 / 127f), (c4.note, c4.barPosition, c4.barDuration, c4.velocity));
+        Assert.Equal((64, 0.25f, 0.125f, 1f), (e4.note, e4.barPosition, e4.barDuration, e4.velocity));
+    }
+
+    [Fact]
+    public void MidiDecodeRejectsDataThatIsNoMidiFile()
+    {
+        var path = Path.GetTempFileName();
+        File.WriteAllBytes(path, new byte[] { (byte)'R', (byte)'I', (byte)'F', (byte)'F', 0, 0, 0, 6 });
+        using (var stream = File.OpenRead(path))
+            Assert.Same(FormatError.HEADER_CORRUPT, Assert.Throws<FormatError>(() => MidiFormat.decode(stream)));
+    }
+
+    [Fact]
+    public void EngineRendersASequencedNoteFromItsBarPosition()
+    {
+        var engine = Engine.Instance;
+        engine.processors.Clear();
+        engine.bpm = 120f;
+        engine.beatsPerBar = 4f;
+        engine.barPosition = 0f;
+        engine.running = true;
+
+        var song = new TimeEventContainer();
+        song.Push(new TimeEventNote { note = 69, velocity = 1f, barPosition = 0.5f, barDuration = 0.25f });
+        var sequencer = new TimeEventContainerSequencer(song);
+        var synth = new PolySynth(SimplePolySynthVoiceFactory.INSTANCE);
+        sequencer.timeEventTarget = synth;
+        engine.processors.Add(sequencer);
+        engine.processors.Add(synth);
+        engine.input = synth.signalOutput;
+
+        // A bar lasts 2 s; the note starts at 1 s and sounds for half a second.
+        var output = new float[2 * Constants.blockSize * 100];
+        engine.render(output, 2);
+
+        int first = Array.FindIndex(output, s => s != 0) / 2;
+        Assert.InRange(first, Rate, Rate + 2);
+        int crossings = 0;
+        for (int i = Rate + 2000; i < Rate + 2000 + Rate / 10; i++)
+            if (output[2 * i] <= 0 && output[2 * i + 2] > 0) crossings++;
+        Assert.InRange(crossings, 43, 45);
+        Assert.Equal(0f, Rms(output, 2 * (Rate * 3 / 2 + 10), output.Length));
+        Assert.Equal(100 * Constants.blockSize * 120f / (60f * 4 * Rate), engine.barPosition, 4);
+        engine.running = false;
+    }
+}
