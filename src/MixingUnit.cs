@@ -126,8 +126,8 @@ public class MixingUnit : SignalProcessor {
 		}
 		
 		if (_fadeFrames > 0) {
+			_gain += System.Math.Min (numSignals, _fadeFrames) * _gainStep;
 			_fadeFrames -= numSignals;
-			_gain += numSignals * _gainStep;
 		}
 	}
 

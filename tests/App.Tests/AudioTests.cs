@@ -131,12 +131,7 @@ public class AudioTests
     [Fact]
     public void EngineRendersASequencedNoteFromItsBarPosition()
     {
-        var engine = Engine.Instance;
-        engine.processors.Clear();
-        engine.bpm = 120f;
-        engine.beatsPerBar = 4f;
-        engine.barPosition = 0f;
-        engine.running = true;
+        var engine = ResetEngine();
 
         var song = new TimeEventContainer();
         song.Push(new TimeEventNote { note = 69, velocity = 1f, barPosition = 0.5f, barDuration = 0.25f });
@@ -160,5 +155,85 @@ public class AudioTests
         Assert.Equal(0f, Rms(output, 2 * (Rate * 3 / 2 + 10), output.Length));
         Assert.Equal(100 * Constants.blockSize * 120f / (60f * 4 * Rate), engine.barPosition, 4);
         engine.running = false;
+    }
+
+    static Engine ResetEngine()
+    {
+        var engine = Engine.Instance;
+        engine.processors.Clear();
+        engine.bpm = 120f;
+        engine.beatsPerBar = 4f;
+        engine.barPosition = 0f;
+        engine.running = true;
+        return engine;
+    }
+
+    [Fact]
+    public void SoundSheetVoicePlaysTheNearestKeyAtTheWantedPitchThenReleases()
+    {
+        // A bass sheet of seven recorded keys, one second each; every key is a sine at its own note.
+        int keyFrames = Rate;
+        var samples = new float[BackingSoundSheet.Notes.Length * keyFrames * 2];
+        for (int k = 0; k < BackingSoundSheet.Notes.Length; k++)
+            Array.Copy(Sine(BackingSoundSheet.IndexToFrequency[k], 0.5f, keyFrames, 2), 0, samples, k * keyFrames * 2, keyFrames * 2);
+        var sheet = new BackingSoundSheet { decoder = new AudioDecoder(samples) };
+
+        var engine = ResetEngine();
+        var synth = new PolySynth(new SoundSheetVoiceFactory(sheet));
+        var song = new TimeEventContainer();
+        // B flat 4 has no key of its own: the A4 key is played faster. A bar lasts 2 s, so the note
+        // is held 0.25 s and then fades over 0.2 s.
+        song.Push(new TimeEventNote { note = 70, velocity = 1f, barPosition = 0f, barDuration = 0.125f });
+        var sequencer = new TimeEventContainerSequencer(song) { timeEventTarget = synth };
+        engine.processors.Add(sequencer);
+        engine.processors.Add(synth);
+        engine.input = synth.signalOutput;
+
+        var output = new float[2 * Constants.blockSize * 30];
+        engine.render(output, 2);
+        engine.running = false;
+
+        int crossings = 0;
+        for (int i = 0; i < Rate / 4 - 1; i++)
+            if (output[2 * i] <= 0 && output[2 * i + 2] > 0) crossings++;
+        Assert.InRange(crossings, 115, 117); // 466 Hz for a quarter second
+        int last = Array.FindLastIndex(output, s => s != 0) / 2;
+        Assert.InRange(last, Rate / 4 + 8800, Rate / 4 + 8830);
+    }
+
+    class Constant : SignalProcessor
+    {
+        public readonly SignalBuffer output = new SignalBuffer(0);
+
+        protected override void processSignals(int numSignals)
+        {
+            var s = output.current;
+            for (int i = 0; i < numSignals; i++, s = s.next) s.l = s.r = 1f;
+            output.advancePointer(numSignals);
+        }
+    }
+
+    [Fact]
+    public void MixingUnitFadeOutEndsInSilence()
+    {
+        var engine = ResetEngine();
+        var source = new Constant();
+        var mixer = new MixingUnit(1);
+        mixer.connectAt(source.output, 0);
+        engine.processors.Add(source);
+        engine.processors.Add(mixer);
+        engine.input = mixer.signalOutput;
+
+        mixer.setGain(0f, 0.5f);
+        Assert.True(mixer.isChangingGain());
+        var output = new float[2 * Constants.blockSize * 43];
+        engine.render(output, 2);
+        engine.running = false;
+
+        Assert.False(mixer.isChangingGain());
+        // Centre pan splits the default gain equally: 0.7 * cos(pi / 4) at the start.
+        Assert.Equal(0.495f, output[0], 3);
+        Assert.InRange(output[2 * (Rate / 4)], 0.24f, 0.26f);
+        Assert.True(Rms(output, Rate + 2, output.Length) < 1e-5f); // below -100 dB
     }
 }
