@@ -120,6 +120,25 @@ public class AudioTests
     }
 
     [Fact]
+    public void MidiRetriggeredNoteEndsTheSoundingOneAndUnendedNotesAreDropped()
+    {
+        var path = WriteMidi(
+            0, 0x91, 60, 64,                         // C4 on, channel 2
+            48, 0x91, 60, 64,                        // C4 again: the first ends here
+            48, 0x81, 60, 0,
+            0, 0x91, 62, 64,                         // D4 never ends
+            0, 0xFF, 0x2F, 0);
+        MidiFormat midi;
+        using (var stream = File.OpenRead(path)) midi = MidiFormat.decode(stream);
+        var container = midi.toTimeEventContainer();
+
+        Assert.Equal(2, container.Count);
+        Assert.All(new[] { 0, 1 }, i => Assert.Equal(60, ((TimeEventNote)container[i]).note));
+        Assert.Equal((0f, 0.125f), (container[0].barPosition, ((TimeEventNote)container[0]).barDuration));
+        Assert.Equal((0.125f, 0.125f), (container[1].barPosition, ((TimeEventNote)container[1]).barDuration));
+    }
+
+    [Fact]
     public void MidiDecodeRejectsDataThatIsNoMidiFile()
     {
         var path = Path.GetTempFileName();
@@ -235,5 +254,40 @@ public class AudioTests
         Assert.Equal(0.495f, output[0], 3);
         Assert.InRange(output[2 * (Rate / 4)], 0.24f, 0.26f);
         Assert.True(Rms(output, Rate + 2, output.Length) < 1e-5f); // below -100 dB
+    }
+
+    static List<int> Onsets(float[] output)
+    {
+        var onsets = new List<int>();
+        for (int i = 0; i < output.Length / 2; i++)
+            if (output[2 * i] != 0 && (i == 0 || (output[2 * i - 2] == 0 && (i < 2 || output[2 * i - 4] == 0))))
+                onsets.Add(i);
+        return onsets;
+    }
+
+    [Fact]
+    public void SequencerPlaysEventsInBarOrderFromWhereverThePositionIsSet()
+    {
+        var engine = ResetEngine();
+        var song = new TimeEventContainer();
+        // Pushed out of order, as humanised strums are; each note lasts an eighth of a second.
+        song.Push(new TimeEventNote { note = 69, velocity = 1f, barPosition = 0.25f, barDuration = 0.0625f });
+        song.Push(new TimeEventNote { note = 57, velocity = 1f, barPosition = 0.125f, barDuration = 0.0625f });
+        var synth = new PolySynth(SimplePolySynthVoiceFactory.INSTANCE);
+        engine.processors.Add(new TimeEventContainerSequencer(song) { timeEventTarget = synth });
+        engine.processors.Add(synth);
+        engine.input = synth.signalOutput;
+
+        var output = new float[2 * Constants.blockSize * 30];
+        engine.render(output, 2);
+        Assert.Collection(Onsets(output),
+            first => Assert.InRange(first, Rate / 4, Rate / 4 + 2),
+            second => Assert.InRange(second, Rate / 2, Rate / 2 + 2));
+
+        engine.barPosition = 0.2f;
+        output = new float[output.Length];
+        engine.render(output, 2);
+        engine.running = false;
+        Assert.Collection(Onsets(output), only => Assert.InRange(only, Rate / 10, Rate / 10 + 2));
     }
 }
