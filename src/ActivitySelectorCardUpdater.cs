@@ -3,7 +3,7 @@ using Elnelix;
 using UnityEngine.UI;
 using System.Collections.Generic;
 
-public class ActivitySelectorCardUpdater : BasicBehaviour
+public class ActivitySelectorCardUpdater : Peldevio.BasicBehaviour
 {
 
     [SerializeField]

@@ -2,7 +2,7 @@ using UnityEngine;
 using System.Collections.Generic;
  
  [RequireComponent(typeof(RectTransform))]
- public class ActivitySelectorCarouselView : BasicBehaviour
+ public class ActivitySelectorCarouselView : Peldevio.BasicBehaviour
  {   
 
     // this is probably bad practice / unnecessary.

@@ -6,7 +6,7 @@ using System.Collections.Generic;
  * in Core, and the various views/UI elements on the ActivitySelector scene. It also
  * handles touch input and animation to update the current Activity.
  */
-public class ActivitySelectorController : BasicControllerBehaviour
+public class ActivitySelectorController : Peldevio.BasicControllerBehaviour
 {
 
     [SerializeField]

@@ -7,7 +7,7 @@ using UnityEngine.UI;
 /* Scripts that shows info about the current activity
  * in the bottom of the ActivitySelector scene.
  */
-public class ActivitySelectorDataView : BasicBehaviour
+public class ActivitySelectorDataView : Peldevio.BasicBehaviour
 {
     [SerializeField]
     private Text helperLabel;

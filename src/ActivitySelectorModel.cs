@@ -5,7 +5,7 @@ using System.Collections.Generic;
 /* ActivitySelectorModel holds the state and behaviour of the model (MVC)
  * in the Activity selection logic. 
  * */
-public class ActivitySelectorModel : BasicModelBehaviour
+public class ActivitySelectorModel : Peldevio.BasicModelBehaviour
 {
     public delegate void UpdateActivitiesDelegate(IList<IActivity> activities);
     public UpdateActivitiesDelegate onUpdateActivities;

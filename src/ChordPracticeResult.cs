@@ -1,6 +1,6 @@
 using UnityEngine;
 
-public class ChordPracticeResult : BasicBehaviour
+public class ChordPracticeResult : Peldevio.BasicBehaviour
 {
     public interface IResult
     {

@@ -1,6 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 using Peldevio.Usage;
+using Peldevio.Usage;
 
 public class FullSongPlayerPolicy : SongPlayerPolicy
 {

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-public abstract class MusicalFeatureEvaluator : BasicBehaviour
+public abstract class MusicalFeatureEvaluator : Peldevio.BasicBehaviour
 {
     /*
     * The idea is to rank songs based on their level of chord repetition.

@@ -23,6 +23,7 @@ using Peldevio.Localization;
 using Peldevio.Usage;
 #if ENABLE_MIXPANEL
 using Mixpanel;
+using Peldevio.Usage;
 #endif
 
 public class PianokeOnboardingManager : MonoBehaviour

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace Melnovel
 {
-	public class ChordBeatExerciseActivityPool : ChordChangeExerciseActivityPool<Peldevio.Activity.IChordBeatExerciseActivity>
+	public class ChordBeatExerciseActivityPool : ChordChangeExerciseActivityPool<Peldevio.IChordBeatExerciseActivity>
 	{
 		protected override IChordChangeExerciseActivity ActivityForChords(IEnumerable<string> chords)
 		{

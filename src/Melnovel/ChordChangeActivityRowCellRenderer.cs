@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using Melnovel.Implementation;
 using Peldevio.Activity;
-using Peldevio.ProgressManager;
+using static Peldevio.ProgressManager;
 using UnityEngine;
 using UnityEngine.UI;
 

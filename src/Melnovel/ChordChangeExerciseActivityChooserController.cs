@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 
 using Peldevio.Activity;
-using Peldevio.ProgressManager;
+using static Peldevio.ProgressManager;
 using Peldevio.Utility.Collections;
 using UnityEngine;
 

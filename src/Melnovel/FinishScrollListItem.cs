@@ -1,5 +1,5 @@
 using Peldevio;
-using Peldevio.ProgressManager;
+using static Peldevio.ProgressManager;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,6 +1,6 @@
 using System;
 using Peldevio;
-using Peldevio.ProgressManager;
+using static Peldevio.ProgressManager;
 using UnityEngine;
 using UnityEngine.UI;
 

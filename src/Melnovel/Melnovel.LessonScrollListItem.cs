@@ -2,7 +2,7 @@ using System;
 using UnityEngine;
 using UnityEngine.UI;
 using Peldevio;
-using Peldevio.ProgressManager;
+using static Peldevio.ProgressManager;
 
 namespace Melnovel {
     /** 

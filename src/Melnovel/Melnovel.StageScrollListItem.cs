@@ -1,7 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 using Peldevio;
-using Peldevio.ProgressManager;
+using static Peldevio.ProgressManager;
 
 namespace Melnovel {
     /** 

@@ -5,7 +5,7 @@ using Peldevio;
 using Peldevio.Activity;
 using Peldevio.Utility;
 using Peldevio.Utility.Collections;
-using Peldevio.ProgressManager;
+using static Peldevio.ProgressManager;
 
 namespace Melnovel {
     /*

@@ -6,7 +6,6 @@ using UnityEngine.SceneManagement;
 using System.Text;
 using Peldevio;
 using Peldevio.Utility;
-using Peldevio.Assets.Firebase;
 using Ext = Peldevio.Utility.Extensions;
 
 namespace Melnovel {

@@ -1,6 +1,5 @@
 using Peldevio;
 using Peldevio.Activity;
-using Peldevio.Performer;
 using System;
 using UnityEngine;
 

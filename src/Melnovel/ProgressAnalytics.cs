@@ -1,6 +1,5 @@
 using Peldevio.Activity;
-using Peldevio.Music;
-using Peldevio.ProgressManager;
+using static Peldevio.ProgressManager;
 using Peldevio.Remoting;
 using Peldevio.Remoting.Analytics;
 using System;

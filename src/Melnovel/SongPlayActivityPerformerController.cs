@@ -7,6 +7,7 @@ using Peldevio.Utility;
 using SimpleJSON;
 using UnityEngine;
 using UnityEngine.UI;
+using Peldevio.Usage;
 using Object = UnityEngine.Object;
 using Utility = Peldevio.Utility;
 

@@ -2,8 +2,6 @@ using System.Xml.Schema;
 using Melnovel.Implementation;
 using Peldevio;
 using Peldevio.Activity;
-using Peldevio.Assets;
-using Peldevio.Progress;
 using Peldevio.Utility;
 using UnityEngine;
 using UnityEngine.Events;

@@ -20,7 +20,7 @@ namespace Peldevio
 		public UnityEventWithBool           onUnlockedChanged;
 
 		private ProgressManager.IStep               step;
-		private List<Peldevio.Activity.IActivity>        activities;
+		private List<Peldevio.IActivity>        activities;
 
 		public virtual ProgressManager.IStep Step
 		{
@@ -35,7 +35,7 @@ namespace Peldevio
 				if (step != null)
 				{
 					Utility.Log.Message("Set step: " + step);
-                                        Activities = new List<Peldevio.Activity.IActivity>(activityPool.ActivitiesForStep(step.Scheme));
+                                        Activities = new List<Peldevio.IActivity>(activityPool.ActivitiesForStep(step.Scheme));
                                         step.OnAccessChangedForStep += OnAccessChangedForStep;
                                         step.OnLockChangedForStep += OnLockChangedForStep;
 					OnAccessChangedForStep(step);
@@ -49,7 +49,7 @@ namespace Peldevio
 			}
 		}
 
-		public IList<Peldevio.Activity.IActivity> Activities
+		public IList<Peldevio.IActivity> Activities
 		{
 			get
 			{
@@ -61,7 +61,7 @@ namespace Peldevio
 				{
 					ResetActivities(activities);
 				}
-				activities = value != null ? new List<Peldevio.Activity.IActivity>(value) : null;
+				activities = value != null ? new List<Peldevio.IActivity>(value) : null;
 				if (activities != null)
 				{
 					DisplayActivities(activities);
@@ -69,10 +69,10 @@ namespace Peldevio
 			}
 		}
 
-		protected abstract void ResetActivities(IList<Peldevio.Activity.IActivity> activities);
-		protected abstract void DisplayActivities(IList<Peldevio.Activity.IActivity> activities);
+		protected abstract void ResetActivities(IList<Peldevio.IActivity> activities);
+		protected abstract void DisplayActivities(IList<Peldevio.IActivity> activities);
 
-		public virtual void OnSelectedActivity(Peldevio.Activity.IActivity activity)
+		public virtual void OnSelectedActivity(Peldevio.IActivity activity)
 		{
 			onSelectedActivity.Invoke(activity);
 		}

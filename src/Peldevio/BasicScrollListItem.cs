@@ -13,7 +13,7 @@ namespace Peldevio {
 		/// OnSelectionStateChanged. Setting the current value does nothing. Transform is the
 		/// object's RectTransform, which RequireComponent guarantees.
 		/// </summary>
-		public Action<BasicScrollListItem> OnSelection { get; set; }
+		public Action<IScrollListItem> OnSelection { get; set; }
 
 		public int Type { get; set; }
 

@@ -1,7 +1,6 @@
 using DG.Tweening;
 using Peldevio.Remoting.Analytics;
 using Peldevio.Remoting.Authentication;
-using Peldevio.Reporting;
 using Peldevio.UI;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,10 +1,8 @@
 using UnityEngine;
 using UnityEngine.UI;
 using Kii;
-using Peldevio.Reporting;
 using Peldevio.UI;
 using DG.Tweening;
-using Peldevio.API;
 using Peldevio.Remoting.Analytics;
 using Peldevio.Remoting.Persistence;
 

@@ -7,7 +7,7 @@ using Peldevio.Activity;
 
 namespace Melnovel.Implementation
 {
-	public class ChordChangeExerciseActivity : BasicActivity<Melnovel.Implementation.ChordChangeExerciseActivityResult>, Peldevio.Activity.IChordChangeExerciseActivity
+	public class ChordChangeExerciseActivity : BasicActivity<Melnovel.Implementation.ChordChangeExerciseActivityResult>, Peldevio.IChordChangeExerciseActivity
 	{
 		public ChordChangeExerciseActivity()
 		{

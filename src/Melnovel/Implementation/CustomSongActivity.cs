@@ -2,7 +2,7 @@ using Peldevio.Activity;
 
 namespace Melnovel.Implementation
 {
-	public class CustomSongActivity : BasicActivity<BooleanActivityResult>, Peldevio.Activity.ICustomSongActivity
+	public class CustomSongActivity : BasicActivity<BooleanActivityResult>, Peldevio.ICustomSongActivity
 	{
 		public CustomSongActivity()
 		{

@@ -2,7 +2,7 @@ using Peldevio.Activity;
 
 namespace Melnovel.Implementation
 {
-	public class FingerPickingExerciseActivity : BasicActivity<BooleanActivityResult>, Peldevio.Activity.IFingerPickingExerciseActivity
+	public class FingerPickingExerciseActivity : BasicActivity<BooleanActivityResult>, Peldevio.IFingerPickingExerciseActivity
 	{
 		public FingerPickingExerciseActivity()
 		{

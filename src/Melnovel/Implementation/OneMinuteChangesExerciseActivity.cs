@@ -2,7 +2,7 @@ using Peldevio.Activity;
 
 namespace Melnovel.Implementation
 {
-	public class OneMinuteChangesExerciseActivity : ChordChangeExerciseActivity, Peldevio.Activity.IOneMinuteChangesExerciseActivity
+	public class OneMinuteChangesExerciseActivity : ChordChangeExerciseActivity, Peldevio.IOneMinuteChangesExerciseActivity
 	{
 		public OneMinuteChangesExerciseActivity()
 		{

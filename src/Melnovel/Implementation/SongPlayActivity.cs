@@ -5,7 +5,7 @@ using Peldevio.Utility.Collections;
 
 namespace Melnovel.Implementation
 {
-	public class SongPlayActivity : BasicActivity<SongPlayActivityResult>, Peldevio.Activity.ISongPlayActivity
+	public class SongPlayActivity : BasicActivity<SongPlayActivityResult>, Peldevio.ISongPlayActivity
 	{
 		public SongPlayActivity()
 		{

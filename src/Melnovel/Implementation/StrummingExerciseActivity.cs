@@ -2,7 +2,7 @@ using Peldevio.Activity;
 
 namespace Melnovel.Implementation
 {
-	public class StrummingExerciseActivity : BasicActivity<BooleanActivityResult>, Peldevio.Activity.IStrummingExerciseActivity
+	public class StrummingExerciseActivity : BasicActivity<BooleanActivityResult>, Peldevio.IStrummingExerciseActivity
 	{
 		public StrummingExerciseActivity()
 		{

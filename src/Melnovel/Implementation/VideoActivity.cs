@@ -2,7 +2,7 @@ using Peldevio.Activity;
 
 namespace Melnovel.Implementation
 {
-	public class VideoActivity : BasicActivity<DurationActivityResult>, Peldevio.Activity.IVideoActivity
+	public class VideoActivity : BasicActivity<DurationActivityResult>, Peldevio.IVideoActivity
 	{
 		public VideoActivity()
 		{

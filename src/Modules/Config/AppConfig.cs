@@ -328,7 +328,7 @@ namespace Modules.Config {
     }
 
     protected override void OnStart() {
-      if (RemotingManager.CurrentState != State.None) {
+      if (RemotingManager.CurrentState != RemotingManager.State.Uninitialized) {
         InitializeRemoteConfig();
       }
       else {

@@ -7,7 +7,7 @@ namespace Peldevio.Remoting
 	using System;
 	using System.Collections.Generic;
 	using Usage;
-	using Utility;
+	using Peldevio.Utility;
 
 	public class FacebookConnector : BasicConnectorBehaviour, IAnalyticsConnector
 	{

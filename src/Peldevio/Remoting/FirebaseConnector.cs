@@ -14,7 +14,7 @@ namespace Peldevio.Remoting
 	using System.Collections.Generic;
 	using UnityEngine;
 	using User;
-	using Utility;
+	using Peldevio.Utility;
 
 	public class FirebaseConnector : BasicConnectorBehaviour, IAnalyticsConnector, IAuthenticationConnector, IProfileStorageConnector
 	{

@@ -9,7 +9,7 @@ namespace Peldevio.Remoting
 	using System.Collections;
 	using System.Collections.Generic;
 	using Usage;
-	using Utility;
+	using Peldevio.Utility;
 
 	public class FirebaseRemoteConfig : BasicObject, IRemoteConfig
 	{

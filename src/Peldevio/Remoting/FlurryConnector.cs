@@ -5,7 +5,7 @@ namespace Peldevio.Remoting
 	using Analytics;
 	using System;
 	using Usage;
-	using Utility;
+	using Peldevio.Utility;
 
 	public class FlurryConnector : BasicConnectorBehaviour, IAnalyticsConnector
 	{

@@ -4,7 +4,7 @@ namespace Peldevio.Remoting
 {
 	using System;
 	using System.Collections.Generic;
-	using Utility;
+	using Peldevio.Utility;
 
 	/// <summary>Provides a connector to OneSignal service.</summary>
 	public class OneSignalConnector : BasicConnectorBehaviour

@@ -7,7 +7,7 @@ namespace Peldevio.Remoting
 	using System.Collections;
 	using UnityEngine;
 	using User;
-	using Utility;
+	using Peldevio.Utility;
 
 	public class UserIdentityConnector : BasicConnectorBehaviour, IUserIdentityConnector
 	{

@@ -112,7 +112,7 @@ namespace Peldevio.Remoting.Analytics
 
 			public override string ToString()
 			{
-				return string.Format("[CloudPurchaseTransactions transactions={0}, version={1}]", Utility.Extensions.Join(",", transactions, null), version);
+				return string.Format("[CloudPurchaseTransactions transactions={0}, version={1}]", Peldevio.Utility.Extensions.Join(",", transactions, null), version);
 			}
 		}
 		

@@ -29,13 +29,13 @@ namespace Peldevio.Remoting.Analytics
 
 		public void OnUserModelChanged(IUserModel user)
 		{
-			Utility.Log.Message("FirebaseAnalytics.OnUserChanged(" + (user == null ? "null" : user.ToString()) + ")");
+			Peldevio.Utility.Log.Message("FirebaseAnalytics.OnUserChanged(" + (user == null ? "null" : user.ToString()) + ")");
 			CommonUserId = user.Identity.CommonUserId;
 		}
 
 		public void LogEvent(string name, Dictionary<string, object> parameters)
 		{
-            Utility.Log.Message("FirebaseAnalytics.LogEvent(" + name + ", ...)");
+            Peldevio.Utility.Log.Message("FirebaseAnalytics.LogEvent(" + name + ", ...)");
 			
 			var firebaseParameters = new List<Parameter>();
 			foreach (var parameter in parameters)
@@ -48,7 +48,7 @@ namespace Peldevio.Remoting.Analytics
 			firebaseParameters.Add(ToFirebaseParameter("partner_branding_id", GuitarCodeManager.IsGuitarCodeUser ? GuitarCodeManager.GuitarCodeIssuer : String.Empty));
 			firebaseParameters.Add(ToFirebaseParameter("partner_branding_code", GuitarCodeManager.IsGuitarCodeUser ? GuitarCodeManager.GuitarCodeCode : String.Empty));
 			firebaseParameters.Add(ToFirebaseParameter("device_orientation", ScreenOrientationToString(UnityEngine.Screen.orientation)));
-			firebaseParameters.Add(ToFirebaseParameter("experiments", ExperimentsToString(Peldevio.Modules.Config.AppConfig.Experiments)));
+			firebaseParameters.Add(ToFirebaseParameter("experiments", ExperimentsToString(Modules.Config.AppConfig.Experiments)));
 			
 			Firebase.Analytics.FirebaseAnalytics.LogEvent(name, firebaseParameters.ToArray());
 		}
@@ -123,7 +123,7 @@ namespace Peldevio.Remoting.Analytics
 
 		public void View(string name, string type)
 		{
-            Utility.Log.Message("View name: " + name + " type: " + type);
+            Peldevio.Utility.Log.Message("View name: " + name + " type: " + type);
             Firebase.Analytics.FirebaseAnalytics.SetCurrentScreen(name, type);
             var eventName = "view";
 			
@@ -137,7 +137,7 @@ namespace Peldevio.Remoting.Analytics
 		
 		public void Set(string name, object value)
 		{
-			Utility.Log.Message("FirebaseAnalytics.Set name: " + name + " value: " + value);
+			Peldevio.Utility.Log.Message("FirebaseAnalytics.Set name: " + name + " value: " + value);
 		    Firebase.Analytics.FirebaseAnalytics.SetUserProperty(name, value.ToString());
 		}
 		
@@ -159,7 +159,7 @@ namespace Peldevio.Remoting.Analytics
 
 		static string ExperimentsToString(IEnumerable<IExperiment> experiments)
         {
-			return "{" + Utility.Extensions.Join(",", experiments, experiment => $"\"{experiment.Id}\":\"{experiment.Group}\"") + "}";
+			return "{" + Peldevio.Utility.Extensions.Join(",", experiments, experiment => $"\"{experiment.Id}\":\"{experiment.Group}\"") + "}";
 		}
 
 		static bool IsOfType<T>(object value)

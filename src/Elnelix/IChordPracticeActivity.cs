@@ -1,0 +1,7 @@
+namespace Elnelix
+{
+    public interface IChordPracticeActivity : IActivity
+    {
+        string Chord { get; }
+    }
+}

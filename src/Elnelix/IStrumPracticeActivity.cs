@@ -1,0 +1,6 @@
+namespace Elnelix
+{
+    public interface IStrumPracticeActivity : IActivity
+    {
+    }
+}

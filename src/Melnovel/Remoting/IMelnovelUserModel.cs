@@ -1,0 +1,6 @@
+using Peldevio.Remoting.User;
+
+namespace Melnovel.Remoting {
+    public interface IMelnovelUserModel : IUserModel {
+    }
+}

@@ -1,0 +1,7 @@
+namespace Peldevio.Config {
+  public interface IExperiment {
+    string Id { get; }
+
+    string Group { get; }
+  }
+}

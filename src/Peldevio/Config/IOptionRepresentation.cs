@@ -1,0 +1,7 @@
+namespace Peldevio.Config {
+  public interface IOptionRepresentation {
+    IExperiment Experiment { get; }
+
+    OptionSource Source { get; }
+  }
+}

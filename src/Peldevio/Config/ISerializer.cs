@@ -1,0 +1,7 @@
+namespace Peldevio.Config {
+  public interface ISerializer<T> {
+    string Serialize(object source);
+
+    T Deserialize(string data);
+  }
+}

@@ -1,0 +1,7 @@
+namespace Peldevio.Config {
+  public enum OptionSource {
+    Default,
+    Local,
+    Remote
+  }
+}

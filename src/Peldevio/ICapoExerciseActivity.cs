@@ -1,0 +1,8 @@
+using System;
+
+namespace Peldevio
+{
+    public interface ICapoExerciseActivity : IActivity, IEquatable<IActivity>
+    {
+    }
+}

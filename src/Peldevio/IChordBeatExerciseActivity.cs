@@ -1,0 +1,6 @@
+namespace Peldevio
+{
+    public interface IChordBeatExerciseActivity : IChordChangeExerciseActivity
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace Peldevio
+{
+    public interface IChordBeatExerciseStep : IChordChangeExerciseStep
+    {
+    }
+}

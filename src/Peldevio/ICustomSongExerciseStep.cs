@@ -1,0 +1,7 @@
+namespace Peldevio
+{
+    public interface ICustomSongExerciseStep : IProgressSchemeStep
+    {
+        string Id { get; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Peldevio
+{
+    public interface IFingerPickingExerciseStep : IProgressSchemeStep
+    {
+        string Pluck { get; }
+    }
+}

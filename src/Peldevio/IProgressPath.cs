@@ -1,0 +1,17 @@
+using System;
+using System.Collections.Generic;
+
+namespace Peldevio
+{
+    public interface IProgressPath
+    {
+        Action<IProgressPathStep> OnCompletedActivityCountChanged { get; set; }
+        Action<IProgressPathStep> OnCompletedStep { get; set; }
+
+        IList<IProgressPathStep> Steps { get; set; }
+
+        IProgressPathStep StepForUid(string uid);
+
+        void CompletedActivityForUid(string uid, IActivity activity);
+    }
+}

@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace Peldevio
+{
+    public interface IProgressScheme
+    {
+        IList<IProgressSchemeStep> Steps { get; }
+    }
+}

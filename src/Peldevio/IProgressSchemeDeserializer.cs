@@ -1,0 +1,8 @@
+using Peldevio.Serializer;
+
+namespace Peldevio
+{
+    public interface IProgressSchemeDeserializer : IDeserializer<IProgressScheme>
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace Peldevio
+{
+    public interface IStrummingExerciseStep : IProgressSchemeStep
+    {
+        string Strum { get; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Peldevio
+{
+    public interface IVideoLessonStep : IProgressSchemeStep
+    {
+        string VideoId { get; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Peldevio.Monetization
+{
+	public interface IAutorenewableProduct : ISubscriptionProduct
+	{
+		SubscriptionPeriod Period { get; }
+	}
+}

@@ -1,0 +1,6 @@
+namespace Peldevio.Monetization
+{
+	public interface IConsumableProduct : IProduct
+	{
+	}
+}

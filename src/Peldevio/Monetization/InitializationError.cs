@@ -1,0 +1,9 @@
+namespace Peldevio.Monetization
+{
+	public enum InitializationError
+	{
+		PurchasingUnavailable,
+		NoProductsAvailable,
+		AppNotKnown,
+	}
+}

@@ -1,0 +1,6 @@
+namespace Peldevio.Monetization.Internal
+{
+    public interface IConsumablePurchase : IPurchase
+    {
+    }
+}

@@ -1,0 +1,13 @@
+using System;
+
+namespace Peldevio.Monetization.Internal
+{
+    public interface IPurchase
+    {
+        string ProductId { get; }
+
+        string TransactionId { get; }
+
+        DateTime PurchaseDate { get; }
+    }
+}

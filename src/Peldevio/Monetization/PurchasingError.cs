@@ -1,0 +1,14 @@
+namespace Peldevio.Monetization
+{
+	public enum PurchasingError
+	{
+		PurchasingUnavailable,
+		ExistingPurchasePending,
+		ProductUnavailable,
+		SignatureInvalid,
+		UserCancelled,
+		PaymentDeclined,
+		DuplicateTransaction,
+		Unknown,
+	}
+}

@@ -1,0 +1,11 @@
+namespace Peldevio.Monetization
+{
+	public enum PurchasingState
+	{
+		Initializing,
+		Offline,
+		Online,
+		Ready,
+		Unavailable,
+	}
+}

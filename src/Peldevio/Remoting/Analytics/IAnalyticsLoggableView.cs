@@ -1,0 +1,9 @@
+namespace Peldevio.Remoting.Analytics
+{
+	public interface IAnalyticsLoggableView
+	{
+		string Name { get; }
+
+		string Type { get; }
+	}
+}

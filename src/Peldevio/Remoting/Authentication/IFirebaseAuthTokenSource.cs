@@ -1,0 +1,9 @@
+using System;
+
+namespace Peldevio.Remoting.Authentication
+{
+    public interface IFirebaseAuthTokenSource
+    {
+        void GenerateAuthToken(string uid, Action<string> onComplete, ErrorCallback onError);
+    }
+}

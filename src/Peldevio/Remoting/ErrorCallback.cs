@@ -1,0 +1,6 @@
+using System;
+
+namespace Peldevio.Remoting
+{
+	public delegate void ErrorCallback(AggregateException exception);
+}

@@ -1,0 +1,9 @@
+using Peldevio.Remoting.Authentication;
+
+namespace Peldevio.Remoting
+{
+	public interface IAuthenticationConnector : IConnector
+	{
+		IAuthenticationService Authentication { get; }
+	}
+}

@@ -1,0 +1,22 @@
+using System;
+using System.Collections.Generic;
+
+namespace Peldevio.Remoting
+{
+	public interface IRemoteConfig
+	{
+		Action OnConfigChanged { get; set; }
+
+		void SetDefaultConfig(Dictionary<string, object> config);
+
+		string GetString(string key);
+
+		int GetInt(string key);
+
+		float GetFloat(string key);
+
+		bool GetBool(string key);
+
+		ValueSource GetSource(string key);
+	}
+}

@@ -1,0 +1,20 @@
+using System;
+using Peldevio.Remoting.User;
+
+namespace Peldevio.Remoting
+{
+	public interface IUserIdentityConnector : IConnector
+	{
+		Action<IUserIdentity, string> OnUserIdentityChanged { get; set; }
+
+		IUserIdentity Identity { get; }
+
+		string Password { get; set; }
+
+		void OnUserAuthenticationChanged(IUserIdentity userIdentity, string password);
+
+		void FlushData();
+
+		void SimulateFirebaseIdChange(string firebaseId);
+	}
+}

@@ -1,0 +1,7 @@
+namespace Peldevio.Remoting.User
+{
+	public interface IAssignable
+	{
+		void Assign(object value);
+	}
+}

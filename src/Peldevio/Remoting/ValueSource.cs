@@ -1,0 +1,9 @@
+namespace Peldevio.Remoting
+{
+	public enum ValueSource
+	{
+		Default,
+		Remote,
+		None,
+	}
+}

@@ -1,0 +1,7 @@
+using System;
+using UnityEngine.Events;
+
+namespace Peldevio {
+  [Serializable]
+  public class UnityEventWithActivity : UnityEvent<IActivity> {}
+}
