@@ -1,4 +1,5 @@
 using Peldevio;
+using UnityEngine.Events;
 
 namespace Melnovel
 {

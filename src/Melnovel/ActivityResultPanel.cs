@@ -2,6 +2,7 @@ using Peldevio;
 using Peldevio.Activity;
 using UnityEngine;
 using UnityEngine.UI;
+using UnityEngine.Events;
 
 namespace Melnovel
 {

@@ -1,4 +1,5 @@
 using Peldevio.Activity;
+using Peldevio;
 
 namespace Melnovel
 {

@@ -4,6 +4,7 @@ using Peldevio.Activity;
 using static Peldevio.ProgressManager;
 using UnityEngine;
 using UnityEngine.UI;
+using Peldevio;
 
 namespace Melnovel
 {

@@ -6,6 +6,7 @@ using Peldevio.Activity;
 using static Peldevio.ProgressManager;
 using Peldevio.Utility.Collections;
 using UnityEngine;
+using Peldevio;
 
 using Extensions = Peldevio.Utility.Extensions;
 

@@ -5,6 +5,7 @@ using Peldevio.Utility.Collections;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
+using Peldevio;
 using Extensions = Peldevio.Utility.Collections.Extensions;
 
 namespace Melnovel

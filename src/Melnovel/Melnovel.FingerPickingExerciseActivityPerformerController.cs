@@ -3,6 +3,7 @@ using Peldevio.Activity;
 using Peldevio.Utility;
 using Peldevio.Utility.Collections;
 using UnityEngine;
+using Peldevio;
 
 namespace Melnovel
 {

@@ -5,6 +5,7 @@ using Peldevio.Utility;
 using Peldevio.Utility.Collections;
 using UnityEngine;
 using UnityEngine.UI;
+using Peldevio;
 using Extensions = Peldevio.Utility.Collections.Extensions;
 
 namespace Melnovel

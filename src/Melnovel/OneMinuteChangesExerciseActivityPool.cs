@@ -1,5 +1,6 @@
 using Peldevio.Activity;
 using System.Collections.Generic;
+using Peldevio;
 
 namespace Melnovel
 {

@@ -11,7 +11,6 @@ using Peldevio.Utility.Collections;
 using Peldevio.Utility.Collections.Linq;
 using UnityEngine;
 using UnityEngine.Events;
-using UnityEngine.Analytics;
 using I2.Loc;
 
 namespace Melnovel

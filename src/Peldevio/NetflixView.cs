@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using Peldevio.Remoting.Core;
 using DG.Tweening;
 using UnityEngine.EventSystems;
 

@@ -3,7 +3,6 @@ using DG.Tweening;
 using UnityEngine.UI;
 using TMPro;
 using UnityEngine.EventSystems;
-using Peldevio.Remoting.Core;
 
 namespace Peldevio
 {
