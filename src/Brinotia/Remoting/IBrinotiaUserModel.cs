@@ -1,0 +1,9 @@
+using Peldevio.Remoting.User;
+
+namespace Brinotia.Remoting
+{
+    public interface IBrinotiaUserModel : IUserModel
+    {
+        UserProperty<float> Revenue { get; }
+    }
+}

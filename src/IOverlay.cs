@@ -1,0 +1,7 @@
+/*
+ * An overlay that ends itself when OverlayController dismisses it.
+ */
+public interface IOverlay
+{
+    void Dismiss();
+}
