@@ -1,11 +1,11 @@
 public class DiagramModalButtonVMP : ChoicePopupButton {
 
-    ProgressSection _progressTab;
+    ProgressTab _progressTab;
     bool _initialized = false;
 
     // Use this for initialization
     void Start() {
-        _progressTab = FindObjectOfType<ProgressSection>();
+        _progressTab = FindObjectOfType<ProgressTab>();
         currentChoice.text = choices[_progressTab.GetTimeScale()];
         _initialized = true;
     }

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 
 public class PurchaseModal : MonoBehaviour {
 
-    public PurchaseWindowBase purchaseWindow;
+    public BasicPurchaseScreen purchaseWindow;
     public Peldevio.View purchaseView;
     public Peldevio.PresentNavigationController navController;
     public FadeableUIWidget backgroundFadeWidget;
