@@ -5,7 +5,6 @@
  */
 using UnityEngine;
 
-using Mellevel;
 
 using System;
 
