@@ -230,10 +230,10 @@ namespace MusicXml
             return note;
         }
 
-        private static Pitch GetPitch(XElement element, string step, string octave)
+        private static Domain.Pitch GetPitch(XElement element, string step, string octave)
         {
             string stepText = Text(element.Element(step));
-            return new Pitch { Step = string.IsNullOrEmpty(stepText) ? '\0' : stepText[0], Octave = Int(element.Element(octave), 0) };
+            return new Domain.Pitch { Step = string.IsNullOrEmpty(stepText) ? '\0' : stepText[0], Octave = Int(element.Element(octave), 0) };
         }
 
         private static Syllabic GetSyllabic(string syllabic)
