@@ -1,0 +1,60 @@
+// Stand-in for the Unity engine: the base of drawable UI elements (colour and settings only, nothing is drawn).
+using UnityEngine.EventSystems;
+
+namespace UnityEngine.UI
+{
+    [RequireComponent(typeof(RectTransform)), RequireComponent(typeof(CanvasRenderer))]
+    public abstract class Graphic : UIBehaviour
+    {
+        [SerializeField]
+        private Color m_Color = Color.white;
+        [SerializeField]
+        private bool m_RaycastTarget = true;
+        [SerializeField]
+        private Material m_Material;
+
+        public virtual Color color
+        {
+            get { return m_Color; }
+            set
+            {
+                if (m_Color == value)
+                    return;
+                m_Color = value;
+                SetVerticesDirty();
+            }
+        }
+
+        public virtual bool raycastTarget
+        {
+            get { return m_RaycastTarget; }
+            set { m_RaycastTarget = value; }
+        }
+
+        public virtual Material material
+        {
+            get { return m_Material; }
+            set { m_Material = value; }
+        }
+
+        public RectTransform rectTransform
+        {
+            get { return GetComponent<RectTransform>(); }
+        }
+
+        public virtual void SetVerticesDirty()
+        {
+        }
+
+        public virtual void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale)
+        {
+            var canvasRenderer = GetComponent<CanvasRenderer>();
+            if (canvasRenderer != null)
+                canvasRenderer.SetAlpha(alpha);
+        }
+    }
+
+    public abstract class MaskableGraphic : Graphic
+    {
+    }
+}
