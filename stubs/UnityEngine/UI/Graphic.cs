@@ -42,13 +42,17 @@ namespace UnityEngine.UI
             get { return GetComponent<RectTransform>(); }
         }
 
+        public CanvasRenderer canvasRenderer
+        {
+            get { return GetComponent<CanvasRenderer>(); }
+        }
+
         public virtual void SetVerticesDirty()
         {
         }
 
         public virtual void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale)
         {
-            var canvasRenderer = GetComponent<CanvasRenderer>();
             if (canvasRenderer != null)
                 canvasRenderer.SetAlpha(alpha);
         }

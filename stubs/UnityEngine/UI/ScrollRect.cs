@@ -1,4 +1,6 @@
 // Stand-in for the Unity engine: a scroll view that moves its content under a viewport by dragging or by position.
+using System;
+using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
@@ -6,6 +8,9 @@ namespace UnityEngine.UI
     [RequireComponent(typeof(RectTransform))]
     public class ScrollRect : UIBehaviour, IInitializePotentialDragHandler, IBeginDragHandler, IDragHandler, IEndDragHandler
     {
+        [Serializable]
+        public class ScrollRectEvent : UnityEvent<Vector2> { }
+
         [SerializeField]
         private RectTransform m_Content;
         [SerializeField]
@@ -15,7 +20,11 @@ namespace UnityEngine.UI
         [SerializeField]
         private bool m_Vertical = true;
 
+        [SerializeField]
+        private ScrollRectEvent m_OnValueChanged = new ScrollRectEvent();
+
         private bool m_Dragging;
+        private Vector2 m_PrevContentPosition;
         private Vector2 m_PointerStart;
         private Vector2 m_ContentStart;
 
@@ -29,6 +38,12 @@ namespace UnityEngine.UI
         {
             get { return m_Viewport; }
             set { m_Viewport = value; }
+        }
+
+        public ScrollRectEvent onValueChanged
+        {
+            get { return m_OnValueChanged; }
+            set { m_OnValueChanged = value; }
         }
 
         public bool horizontal
@@ -134,17 +149,23 @@ namespace UnityEngine.UI
             m_Dragging = false;
         }
 
-        // Out of a drag, content dragged past either end is brought back within range.
+        // Out of a drag, content dragged past either end is brought back within range; any move of
+        // the content since the last frame is reported to onValueChanged.
         protected virtual void LateUpdate()
         {
-            if (m_Dragging || m_Content == null)
+            if (m_Content == null)
                 return;
             Vector2 position = m_Content.anchoredPosition;
             Vector2 clamped = new Vector2(
                 Mathf.Clamp(position.x, -HiddenLength(0), 0f),
                 Mathf.Clamp(position.y, 0f, HiddenLength(1)));
-            if (clamped != position)
+            if (!m_Dragging && clamped != position)
                 SetContentAnchoredPosition(clamped);
+            if (m_Content.anchoredPosition != m_PrevContentPosition)
+            {
+                m_PrevContentPosition = m_Content.anchoredPosition;
+                m_OnValueChanged.Invoke(normalizedPosition);
+            }
         }
     }
 }
