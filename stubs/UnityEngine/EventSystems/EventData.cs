@@ -1,28 +1,10 @@
 // Stand-in for the Unity engine: the data carried by UI events, and raycast hits.
-using System.Collections.Generic;
-
 namespace UnityEngine.EventSystems
 {
     public class BaseEventData
     {
-        private readonly EventSystem m_EventSystem;
-
         public BaseEventData(EventSystem eventSystem)
         {
-            m_EventSystem = eventSystem;
-        }
-
-        public bool used { get; private set; }
-
-        public void Use()
-        {
-            used = true;
-        }
-
-        public GameObject selectedObject
-        {
-            get { return m_EventSystem != null ? m_EventSystem.currentSelectedGameObject : null; }
-            set { if (m_EventSystem != null) m_EventSystem.SetSelectedGameObject(value, this); }
         }
     }
 
@@ -44,14 +26,6 @@ namespace UnityEngine.EventSystems
     public struct RaycastResult
     {
         public GameObject gameObject;
-        public float distance;
         public int depth;
-        public int index;
-        public Vector2 screenPosition;
-
-        public bool isValid
-        {
-            get { return gameObject != null; }
-        }
     }
 }

@@ -23,7 +23,7 @@ namespace UnityEngine.EventSystems
             get { return m_CurrentSelected; }
         }
 
-        public bool alreadySelecting
+        internal bool alreadySelecting
         {
             get { return m_SelectionGuard; }
         }
@@ -45,7 +45,7 @@ namespace UnityEngine.EventSystems
             SetSelectedGameObject(selected, new BaseEventData(this));
         }
 
-        public void SetSelectedGameObject(GameObject selected, BaseEventData pointer)
+        internal void SetSelectedGameObject(GameObject selected, BaseEventData pointer)
         {
             if (m_SelectionGuard || selected == m_CurrentSelected)
                 return;

@@ -20,34 +20,38 @@ namespace UnityEngine.UI
             base.OnDisable();
         }
 
+        // The canvas covers the screen: its lower left corner is screen point (0, 0), its upper
+        // right is (Screen.width, Screen.height).
+        private Vector2 ScreenToWorld(Vector2 screenPoint, Vector3[] corners)
+        {
+            var canvasRect = GetComponent<RectTransform>();
+            if (canvasRect == null || Screen.width <= 0 || Screen.height <= 0)
+                return screenPoint;
+            canvasRect.GetWorldCorners(corners);
+            return new Vector2(
+                corners[0].x + screenPoint.x * (corners[2].x - corners[0].x) / Screen.width,
+                corners[0].y + screenPoint.y * (corners[2].y - corners[0].y) / Screen.height);
+        }
+
         // Adds every active raycast-target graphic under the pointer, frontmost (drawn last) first.
         public virtual void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList)
         {
             var hits = new List<RaycastResult>();
             var graphics = GetComponentsInChildren<Graphic>();
             var corners = new Vector3[4];
+            Vector2 p = ScreenToWorld(eventData.position, corners);
             for (int i = 0; i < graphics.Length; i++)
             {
                 var graphic = graphics[i];
                 if (!graphic.raycastTarget || !graphic.IsActive() || graphic.rectTransform == null)
                     continue;
                 graphic.rectTransform.GetWorldCorners(corners);
-                Vector2 p = eventData.position;
                 if (p.x < corners[0].x || p.x > corners[2].x || p.y < corners[0].y || p.y > corners[2].y)
                     continue;
-                hits.Add(new RaycastResult
-                {
-                    gameObject = graphic.gameObject,
-                    depth = i,
-                    screenPosition = eventData.position
-                });
+                hits.Add(new RaycastResult { gameObject = graphic.gameObject, depth = i });
             }
-            for (int i = hits.Count - 1; i >= 0; i--)
-            {
-                var hit = hits[i];
-                hit.index = resultAppendList.Count;
-                resultAppendList.Add(hit);
-            }
+            hits.Reverse();
+            resultAppendList.AddRange(hits);
         }
     }
 }

@@ -5,12 +5,8 @@ namespace UnityEngine.UI
 {
     public class Image : MaskableGraphic
     {
-        public enum Type { Simple, Sliced, Tiled, Filled }
-
         [SerializeField]
         private Sprite m_Sprite;
-        [SerializeField]
-        private Type m_Type = Type.Simple;
         [SerializeField]
         private bool m_PreserveAspect;
         [SerializeField]
@@ -20,12 +16,6 @@ namespace UnityEngine.UI
         {
             get { return m_Sprite; }
             set { m_Sprite = value; }
-        }
-
-        public Type type
-        {
-            get { return m_Type; }
-            set { m_Type = value; }
         }
 
         public bool preserveAspect

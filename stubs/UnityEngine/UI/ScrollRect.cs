@@ -46,12 +46,6 @@ namespace UnityEngine.UI
             set { m_OnValueChanged = value; }
         }
 
-        public bool horizontal
-        {
-            get { return m_Horizontal; }
-            set { m_Horizontal = value; }
-        }
-
         public bool vertical
         {
             get { return m_Vertical; }
