@@ -1,14 +1,17 @@
-// Stand-in for the Unity engine: animators hold their parameters and current state; no clips are played.
+// Stand-in for the Unity engine: animators holding their parameters, and state machine behaviours.
+using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine
 {
+	// States have no clips here: a state that is played is entered and ends at once. The controller has one
+	// behaviour of each type asked for.
 	public class Animator : Behaviour
 	{
 		private readonly Dictionary<string, bool> bools = new Dictionary<string, bool>();
 		private readonly HashSet<string> triggers = new HashSet<string>();
-		private string state;
-		private float stateTime;
+		private readonly List<StateMachineBehaviour> behaviours = new List<StateMachineBehaviour>();
 
 		public void SetBool(string name, bool value)
 		{
@@ -22,8 +25,22 @@ namespace UnityEngine
 
 		public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity)
 		{
-			state = stateName;
-			stateTime = float.IsNegativeInfinity(normalizedTime) ? 0f : normalizedTime;
+			var info = new AnimatorStateInfo(stateName);
+			int layerIndex = Math.Max(layer, 0);
+			foreach (StateMachineBehaviour behaviour in behaviours.ToArray()) behaviour.OnStateEnter(this, info, layerIndex);
+			foreach (StateMachineBehaviour behaviour in behaviours.ToArray()) behaviour.OnStateExit(this, info, layerIndex);
+		}
+
+		public T GetBehaviour<T>() where T : StateMachineBehaviour
+		{
+			T behaviour = behaviours.OfType<T>().FirstOrDefault();
+			if (behaviour == null) behaviours.Add(behaviour = (T)ScriptableObject.CreateInstance(typeof(T)));
+			return behaviour;
+		}
+
+		public T[] GetBehaviours<T>() where T : StateMachineBehaviour
+		{
+			return new[] { GetBehaviour<T>() };
 		}
 	}
 
@@ -42,7 +59,7 @@ namespace UnityEngine
 		}
 	}
 
-	public abstract class StateMachineBehaviour : Object
+	public abstract class StateMachineBehaviour : ScriptableObject
 	{
 		public virtual void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
 
