@@ -1,0 +1,207 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading.Tasks;
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.Networking;
+using Xunit;
+
+[Collection("Engine")]
+public class MediaTests
+{
+    // Runs frames until done, giving real time to requests in flight.
+    static bool RunUntil(Func<bool> done, double seconds = 10)
+    {
+        var clock = Stopwatch.StartNew();
+        while (!done() && clock.Elapsed.TotalSeconds < seconds)
+        {
+            Host.Frame();
+            System.Threading.Thread.Sleep(1);
+        }
+        return done();
+    }
+
+    // A one-request server on this machine; answers with the given status and body.
+    sealed class LocalServer : IDisposable
+    {
+        readonly HttpListener listener = new HttpListener();
+        public readonly string Url;
+        public string Method, Body;
+        public Dictionary<string, string> Headers = new Dictionary<string, string>();
+
+        public LocalServer(int status, string answer)
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            Url = "http://127.0.0.1:" + port + "/";
+            listener.Prefixes.Add(Url);
+            listener.Start();
+            Task.Run(async () =>
+            {
+                HttpListenerContext context = await listener.GetContextAsync();
+                Method = context.Request.HttpMethod;
+                foreach (string key in context.Request.Headers.AllKeys) Headers[key] = context.Request.Headers[key];
+                Body = new StreamReader(context.Request.InputStream).ReadToEnd();
+                byte[] data = Encoding.UTF8.GetBytes(answer);
+                context.Response.StatusCode = status;
+                context.Response.OutputStream.Write(data, 0, data.Length);
+                context.Response.Close();
+            });
+        }
+
+        public void Dispose() => listener.Close();
+    }
+
+    [Fact]
+    public void MicrophoneInputHandsOnEachNewStretchOfTheRecording()
+    {
+        Host.Reset();
+        var mic = new GameObject("Microphone").AddComponent<MicrophoneInput>();
+        mic.onMicrophoneProcessInput = new MicrophoneInput.ProcessEvent();
+        mic.onSampleRateChanged = new UnityEventWithInt();
+        mic.onMicrophoneInputBegan = new UnityEvent();
+        mic.onMicrophoneInputEnded = new UnityEvent();
+        int frames = 0, began = 0, ended = 0;
+        var channels = new HashSet<int>();
+        bool silent = true;
+        mic.onMicrophoneProcessInput.AddListener((data, ch, n) => { frames += n; channels.Add(ch); silent &= data.All(s => s == 0f); });
+        mic.onMicrophoneInputBegan.AddListener(() => began++);
+        mic.onMicrophoneInputEnded.AddListener(() => ended++);
+
+        Host.RunUntil(() => false, 2f);
+
+        Assert.Equal(1, began);
+        Assert.Equal(new[] { 1 }, channels.ToArray());
+        Assert.True(silent);
+        // Two seconds of a looping one-second clip, less the few frames spent starting up.
+        Assert.InRange(frames, 2 * 44100 - 5 * 44100 / 60, 2 * 44100);
+
+        mic.enabled = false;
+        Assert.Equal(1, ended);
+    }
+
+    [Fact]
+    public void TextureScalerStretchesTheTextureTheRightWayUp()
+    {
+        var texture = new Texture2D(2, 2);
+        texture.SetPixels(new[] { Color.red, Color.green, Color.blue, Color.white });
+
+        Texture2D scaled = TextureScaler.scaled(texture, 4, 4, FilterMode.Point);
+
+        Assert.Equal(4, scaled.width);
+        Assert.Equal(Color.red, scaled.GetPixel(1, 1));
+        Assert.Equal(Color.green, scaled.GetPixel(3, 0));
+        Assert.Equal(Color.blue, scaled.GetPixel(0, 3));
+        Assert.Equal(Color.white, scaled.GetPixel(2, 2));
+    }
+
+    [Fact]
+    public void PrincipalBiasAverageSkipsGreyPixelsOfALoadedImage()
+    {
+        var drawn = new Texture2D(2, 2);
+        var grey = new Color(0.2f, 0.2f, 0.2f);
+        drawn.SetPixels(new[] { Color.red, grey, grey, new Color(0.6f, 0f, 0f) });
+        var loaded = new Texture2D(2, 2);
+        Assert.True(loaded.LoadImage(drawn.EncodeToPNG()));
+
+        Color bias = Texture2DUtils.GetAverageColorWithPrincipalBias(loaded);
+        Color plain = Texture2DUtils.GetAverageColor(loaded);
+
+        Assert.Equal(0.8f, bias.r, 2);
+        Assert.Equal(0f, bias.g, 2);
+        Assert.Equal(0.5f, plain.r, 2);
+        Assert.Equal(0.1f, plain.g, 2);
+    }
+
+    [Fact]
+    public void BackendRequestPutPostsTheBodyWithAMethodOverride()
+    {
+        Host.Reset();
+        using var server = new LocalServer(200, "{\"ok\":true}");
+        WWW answer = null;
+
+        BackendRequest.Instance().PUT(server.Url + "users/7", null, "{\"name\":\"Ann\"}", www => answer = www);
+
+        Assert.True(RunUntil(() => answer != null));
+        Assert.Null(answer.error);
+        Assert.Equal("{\"ok\":true}", answer.text);
+        Assert.StartsWith("HTTP/1.1 200", answer.responseHeaders["STATUS"]);
+        Assert.Equal("POST", server.Method);
+        Assert.Equal("PUT", server.Headers["X-HTTP-Method-Override"]);
+        Assert.Equal("application/json", server.Headers["Content-Type"]);
+        Assert.Equal("{\"name\":\"Ann\"}", server.Body);
+    }
+
+    [Fact]
+    public void BackendWebRequestPostSendsJsonAndReadsTheAnswer()
+    {
+        Host.Reset();
+        using var server = new LocalServer(201, "created");
+        UnityWebRequest answer = null;
+
+        BackendWebRequest.Instance().POST(server.Url + "songplays", new Dictionary<string, string> { { "Authorization", "Bearer t" } }, "[1,2]", r => answer = r);
+
+        Assert.True(RunUntil(() => answer != null));
+        Assert.False(answer.isNetworkError || answer.isHttpError);
+        Assert.Equal(201, answer.responseCode);
+        Assert.Equal("created", answer.downloadHandler.text);
+        Assert.Equal("POST", server.Method);
+        Assert.Equal("Bearer t", server.Headers["Authorization"]);
+        Assert.Equal("[1,2]", server.Body);
+    }
+
+    [Fact]
+    public void BackendWebRequestReportsAnHttpErrorWithItsBody()
+    {
+        Host.Reset();
+        using var server = new LocalServer(404, "no such user");
+        UnityWebRequest answer = null;
+
+        BackendWebRequest.Instance().GET(server.Url + "users/9", null, r => answer = r);
+
+        Assert.True(RunUntil(() => answer != null));
+        Assert.True(answer.isHttpError);
+        Assert.False(answer.isNetworkError);
+        Assert.Equal(404, answer.responseCode);
+        Assert.Equal("no such user", answer.downloadHandler.text);
+    }
+
+    [Fact]
+    public void CopyFilesToSharedFolderCopiesWhatStreamingAssetsHold()
+    {
+        Host.Reset();
+        string assets = Path.Combine(Path.GetTempPath(), "media-assets-" + Guid.NewGuid().ToString("N"));
+        string folder = "media-test-" + Guid.NewGuid().ToString("N");
+        Directory.CreateDirectory(Path.Combine(assets, folder));
+        File.WriteAllText(Path.Combine(assets, folder, "chords.json"), "{\"C\":[0,3,2,0,1,0]}");
+        string saved = Environment.GetEnvironmentVariable("UNITY_STREAMING_ASSETS");
+        Environment.SetEnvironmentVariable("UNITY_STREAMING_ASSETS", assets);
+        try
+        {
+            bool complete = false;
+            new GameObject("Host").AddComponent<MonoBehaviourHost>().StartCoroutine(
+                FileUtils.CopyFilesToSharedFolder(new[] { folder + "/chords.json", folder + "/missing.json" }, () => complete = true));
+
+            Assert.True(RunUntil(() => complete));
+            string copied = Path.Combine(Application.persistentDataPath, folder);
+            Assert.Equal("{\"C\":[0,3,2,0,1,0]}", File.ReadAllText(Path.Combine(copied, "chords.json")));
+            Assert.False(File.Exists(Path.Combine(copied, "missing.json")));
+            Directory.Delete(copied, true);
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("UNITY_STREAMING_ASSETS", saved);
+            Directory.Delete(assets, true);
+        }
+    }
+
+    public class MonoBehaviourHost : MonoBehaviour { }
+}
