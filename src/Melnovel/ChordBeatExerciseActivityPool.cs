@@ -1,9 +1,10 @@
 using Peldevio.Activity;
 using System.Collections.Generic;
+using Peldevio;
 
 namespace Melnovel
 {
-	public class ChordBeatExerciseActivityPool : ChordChangeExerciseActivityPool<Peldevio.Activity.IChordBeatExerciseActivity>
+	public class ChordBeatExerciseActivityPool : ChordChangeExerciseActivityPool<Peldevio.IChordBeatExerciseActivity>
 	{
 		protected override IChordChangeExerciseActivity ActivityForChords(IEnumerable<string> chords)
 		{

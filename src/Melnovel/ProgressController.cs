@@ -4,15 +4,13 @@ using System.Collections.Generic;
 using System.IO;
 using Peldevio;
 using Peldevio.Activity;
-using Peldevio.ProgressManager;
+using static Peldevio.ProgressManager;
 using Peldevio.Serializer;
 using Peldevio.Utility;
 using Peldevio.Utility.Collections;
 using Peldevio.Utility.Collections.Linq;
-using Peldevio.Utility.Serializer;
 using UnityEngine;
 using UnityEngine.Events;
-using UnityEngine.Analytics;
 using I2.Loc;
 
 namespace Melnovel

@@ -1,0 +1,169 @@
+using System.Collections.Generic;
+using System.Linq;
+using Xunit;
+
+public class MusicTests
+{
+	[Fact]
+	public void ChordNamesAreStandardizedAndSimplified()
+	{
+		Assert.Equal("A#m7", ChordService.StandardizedChord("Bbmin7"));
+		Assert.Equal("A#m", ChordService.SimplifiedChord("Bbm7"));
+		Assert.Equal("C", ChordService.SimplifiedChord("Cmaj7/G"));
+		Assert.Equal("m7", ChordService.TypeForChord("Amin7"));
+		Assert.True(ChordService.IsMinor("Am7"));
+		Assert.False(ChordService.IsMinor("Amaj7"));
+		Assert.True(ChordService.IsBasicChord("Bb"));
+		Assert.False(ChordService.IsBasicChord("G7"));
+	}
+
+	[Fact]
+	public void TransposingMovesAFifthAndKeepsTheType()
+	{
+		Assert.Equal("Em7", ChordService.TransposeUp("Am7"));
+		Assert.Equal("A#/D", ChordService.TransposeDown("F/A"));
+		Assert.Null(ChordService.TransposeUp("_"));
+	}
+
+	[Fact]
+	public void FingeringsFollowTheLevel()
+	{
+		// Open A minor, strings from the highest: e0 B1 G2 D2 A0 E muted.
+		var frets = new List<int>();
+		for (int i = 0; i < ChordService.StringCount; i++) frets.Add(ChordService.FretIndex("Am7", i, ChordLevel.Hard));
+		Assert.Equal(new[] { 0, 1, 2, 2, 0, -1 }, frets);
+		Assert.Equal(-1, ChordService.FretIndex("Am", 4, ChordLevel.Easy));
+		Assert.Equal(1, ChordService.FretIndex("Am7", 1, ChordLevel.Advanced) - 0);
+	}
+
+	[Fact]
+	public void MissingChordsAreMovedShapesWithTheRightPitches()
+	{
+		foreach (var chord in ChordService.BasicChords) {
+			var root = ChordService.BaseNoteForChord(chord);
+			var wanted = new HashSet<string> { root };
+			foreach (int p in ChordService.PitchesForChordForRange(chord, 1, 3)) wanted.Add(ChordService.NoteNameForPitch(p));
+			for (int i = 0; i < ChordService.StringCount; i++) {
+				int fret = ChordService.FretIndex(chord, i, ChordLevel.Hard);
+				if (fret >= 0) Assert.Contains(ChordService.NoteNameForPitch(ChordService.PitchForFretOnString(i, fret)), wanted);
+				Assert.InRange(ChordService.FingerIndex(chord, i, ChordLevel.Hard), 0, 4);
+			}
+		}
+		Assert.Equal(new List<int> { 62, 65, 69 }, ChordService.PitchesForChordForRange("Dm", 1, 3));
+	}
+
+	private const string Score = @"<?xml version='1.0'?>
+<!DOCTYPE score-partwise PUBLIC '-//Recordare//DTD MusicXML 3.1 Partwise//EN' 'http://www.musicxml.org/dtds/partwise.dtd'>
+<score-partwise>
+  <part-list>
+    <score-part id='P1'><part-name>Voice</part-name></score-part>
+    <score-part id='P2'><part-name>Drums</part-name>
+      <score-instrument id='P2-I36'><instrument-name>Kick</instrument-name></score-instrument>
+      <midi-instrument id='P2-I36'><midi-channel>10</midi-channel><midi-unpitched>37</midi-unpitched><volume>50</volume></midi-instrument>
+    </score-part>
+  </part-list>
+  <part id='P1'>
+    <measure number='1'>
+      <attributes><divisions>2</divisions><key><fifths>-1</fifths><mode>major</mode></key><time symbol='common'><beats>4</beats><beat-type>4</beat-type></time></attributes>
+      <direction><direction-type><words>strum-8-1</words></direction-type><sound tempo='96'/></direction>
+      <harmony><root><root-step>B</root-step><root-alter>-1</root-alter></root><kind>minor-seventh</kind></harmony>
+      <note><pitch><step>F</step><alter>1</alter><octave>4</octave></pitch><duration>4</duration><tie type='start'/><lyric><syllabic>begin</syllabic><text>Hel</text></lyric></note>
+      <harmony><root><root-step>F</root-step></root><kind text='7'>dominant</kind><bass><bass-step>A</bass-step></bass><offset>2</offset></harmony>
+      <note><pitch><step>F</step><alter>1</alter><octave>4</octave></pitch><duration>4</duration><tie type='stop'/><tie type='start'/></note>
+    </measure>
+    <measure number='2'>
+      <note><rest/><duration>8</duration></note>
+    </measure>
+  </part>
+  <part id='P2'>
+    <measure number='1'><note><unpitched><display-step>F</display-step><display-octave>4</display-octave></unpitched><duration>8</duration><instrument id='P2-I36'/></note></measure>
+  </part>
+</score-partwise>";
+
+	[Fact]
+	public void MusicXmlReaderReadsPartsMeasuresNotesAndChordSymbols()
+	{
+		var score = MusicXml.MusicXmlReader.GetScoreFromXml(Score);
+		Assert.Equal(new[] { "Voice", "Drums" }, score.Parts.ConvertAll(p => p.Name));
+		var measure = score.Parts[0].Measures[0];
+		Assert.Equal(96, measure.Tempo);
+		Assert.Equal("8-1", measure.Strum);
+		Assert.Equal(-1, measure.Attributes.Key.Fifths);
+		Assert.Equal(MusicXml.Domain.TimeSymbol.Common, measure.Attributes.Time.Symbol);
+		var chords = measure.MeasureElements.FindAll(e => e.Type == MusicXml.Domain.MeasureElementType.Harmony).ConvertAll(e => (MusicXml.Domain.Harmony)e.Element);
+		Assert.Equal(new[] { "Bbm7", "F7/A" }, chords.ConvertAll(h => h.Chord));
+		Assert.Equal(2, chords[1].Offset.value);
+		var notes = measure.MeasureElements.FindAll(e => e.Type == MusicXml.Domain.MeasureElementType.Note).ConvertAll(e => (MusicXml.Domain.Note)e.Element);
+		Assert.Equal(1, notes[0].Pitch.Alter);
+		Assert.Equal(MusicXml.Domain.Note.TieType.Start, notes[0].Tie);
+		Assert.Equal(MusicXml.Domain.Note.TieType.Continue, notes[1].Tie);
+		Assert.Equal(MusicXml.Domain.Syllabic.Begin, notes[0].Lyric.Syllabic);
+		Assert.Equal("", notes[1].Lyric.Text ?? "");
+		Assert.True(((MusicXml.Domain.Note)score.Parts[0].Measures[1].MeasureElements[0].Element).IsRest);
+		var drums = score.Parts[1];
+		Assert.Equal(37, drums.Instruments[0].Key);
+		Assert.Equal(0.5f, drums.Instruments[0].Volume);
+		Assert.Equal("P2-I36", ((MusicXml.Domain.Note)drums.Measures[0].MeasureElements[0].Element).Instrument);
+	}
+
+	[Fact]
+	public void SongAssignBuildsMelodyLyricsChordsDrumsRowsAndStrums()
+	{
+		var song = new Song();
+		song.Assign(Score);
+		Assert.Equal(96f, song.tempo.bpm);
+		Assert.Equal(2u, song.tempo.beats);
+		Assert.Equal(4f, song.timeSignature.BeatsPerMeasure);
+		Assert.Equal(1, song.transpose);
+		Assert.Equal("strum-8-1", song.strumPattern.ID);
+		Assert.Equal(new[] { "Bbm7", "F7/A" }, song.chords[0].Select(c => c.id));
+		Assert.Equal(0.25f, song.chords[0][0].length);
+		// The tied F#4 is one note over the whole measure.
+		Assert.Equal(54, song.melody[0].Single().pitch);
+		Assert.Equal(1f, song.melody[0].Single().length);
+		Assert.StartsWith("Hel-", song.songRows[0].lyricsString);
+		Assert.Equal(new[] { "0" }, song.kicks[0]);
+		// strum-8-1 "d.du.udu" over two chords: the second chord takes over from the third slot.
+		Assert.Equal(new[] { "Bbm7", "F7/A", "F7/A", "F7/A", "F7/A", "F7/A" }, song.strums[0].Select(c => c.id));
+		Assert.Equal(0.25f, song.strums[0][0].length);
+		Assert.Equal(Chord.StrumDirection.Up, song.strums[0][2].strum);
+	}
+
+	[Fact]
+	public void SongTransposesChordsMelodyAndRowsAndBack()
+	{
+		var song = new Song();
+		song.Assign(Score);
+		Assert.True(song.CanTransposeUp());
+		song.UseTransposeType(TransposeType.TransposedUp);
+		Assert.Equal(new[] { "Fm7", "C7/E" }, song.songRows[0].chords.Select(c => c.id));
+		Assert.Equal(61, song.melody[0][0].pitch);
+		song.UseTransposeType(TransposeType.Normal);
+		Assert.Equal("Bbm7", song.songRows[0].chords[0].id);
+	}
+
+	[Fact]
+	public void ChordProgressionFilterGivesTheFollowingChords()
+	{
+		Assert.Equal(new List<string> { "A", "Am" }, ChordProgressionFilter.GetFilteredChords("Asus4"));
+		Assert.DoesNotContain("D5", ChordProgressionFilter.GetFilteredChords("D5"));
+		Assert.Null(ChordProgressionFilter.GetFilteredChords("H7"));
+	}
+
+	[Fact]
+	public void SongCategoryFiltersByTextChordsAndProChords()
+	{
+		var category = new SongCategory();
+		category.AddSong(new Song { songIdInList = "1", artist = "Alpha", title = "Rain", chordNames = new List<string> { "Am7", "C" } });
+		category.AddSong(new Song { songIdInList = "2", artist = "Beta", title = "Sun", chordNames = new List<string> { "Bb", "F" }, chordLevel = ChordLevel.Advanced });
+		category.SetFilter("rain", new List<string>());
+		Assert.Equal(new[] { "1" }, category.GetSongs().Select(s => s.songIdInList));
+		// A song using an excluded chord, even as a seventh or flat spelling, is dropped.
+		category.SetFilter(null, new List<string> { "Am" });
+		Assert.Equal(new[] { "2" }, category.GetSongs().Select(s => s.songIdInList));
+		category.SetFilter("", new List<string> { "A#" });
+		Assert.Equal(new[] { "1" }, category.GetSongs().Select(s => s.songIdInList));
+		category.SetFilter("", new List<string>(), true);
+		Assert.Equal(new[] { "2" }, category.GetSongs().Select(s => s.songIdInList));
+	}
+}
