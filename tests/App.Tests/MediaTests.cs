@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -35,7 +36,9 @@ public class MediaTests
         public string Method, Body;
         public Dictionary<string, string> Headers = new Dictionary<string, string>();
 
-        public LocalServer(int status, string answer)
+        public LocalServer(int status, string answer) : this(status, Encoding.UTF8.GetBytes(answer), null) { }
+
+        public LocalServer(int status, byte[] answer, string contentEncoding)
         {
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
@@ -50,9 +53,9 @@ public class MediaTests
                 Method = context.Request.HttpMethod;
                 foreach (string key in context.Request.Headers.AllKeys) Headers[key] = context.Request.Headers[key];
                 Body = new StreamReader(context.Request.InputStream).ReadToEnd();
-                byte[] data = Encoding.UTF8.GetBytes(answer);
                 context.Response.StatusCode = status;
-                context.Response.OutputStream.Write(data, 0, data.Length);
+                if (contentEncoding != null) context.Response.AddHeader("Content-Encoding", contentEncoding);
+                context.Response.OutputStream.Write(answer, 0, answer.Length);
                 context.Response.Close();
             });
         }
@@ -172,6 +175,41 @@ public class MediaTests
         Assert.False(answer.isNetworkError);
         Assert.Equal(404, answer.responseCode);
         Assert.Equal("no such user", answer.downloadHandler.text);
+    }
+
+    [Fact]
+    public void DownloaderUnpacksAGzippedAnswer()
+    {
+        Host.Reset();
+        var packed = new MemoryStream();
+        using (var gzip = new GZipStream(packed, CompressionLevel.Optimal, true))
+            gzip.Write(Encoding.UTF8.GetBytes("{\"songs\":[\"Wonderwall\"]}"));
+        using var server = new LocalServer(200, packed.ToArray(), "gzip");
+        Downloader.Result result = null;
+        bool failed = false;
+        var seen = new List<float>();
+
+        new GameObject("Downloader").AddComponent<Downloader>().Load(server.Url + "catalog", null, false, r => result = r, () => failed = true, seen.Add);
+
+        Assert.True(RunUntil(() => result != null || failed));
+        Assert.Equal("{\"songs\":[\"Wonderwall\"]}", result.text);
+        Assert.Equal("GET", server.Method);
+        Assert.Equal(0f, seen.First());
+        Assert.Equal(1f, seen.Last());
+    }
+
+    [Fact]
+    public void DownloaderReportsAServerErrorAsAFailure()
+    {
+        Host.Reset();
+        using var server = new LocalServer(500, "down");
+        bool succeeded = false, failed = false;
+
+        new GameObject("Downloader").AddComponent<Downloader>().Load(server.Url + "catalog", null, true, r => succeeded = true, () => failed = true);
+
+        Assert.True(RunUntil(() => succeeded || failed));
+        Assert.True(failed);
+        Assert.Equal("POST", server.Method);
     }
 
     [Fact]

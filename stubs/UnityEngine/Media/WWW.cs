@@ -91,10 +91,14 @@ namespace UnityEngine
 			}
 		}
 
-		// A bundle read from a local folder; null for anything else.
+		// A bundle from the folder or zip read, or from a zip downloaded.
 		public AssetBundle assetBundle
 		{
-			get { return isDone && Response.localPath != null ? AssetBundle.LoadFromFile(Response.localPath) : null; }
+			get
+			{
+				if (!isDone || error != null) return null;
+				return Response.localPath != null ? AssetBundle.LoadFromFile(Response.localPath) : AssetBundle.FromZip(System.IO.Path.GetFileName(new Uri(url).AbsolutePath), new System.IO.MemoryStream(bytes));
+			}
 		}
 
 		public void Dispose() { }
