@@ -99,11 +99,12 @@ public class MediaTests
 
         Texture2D scaled = TextureScaler.scaled(texture, 4, 4, FilterMode.Point);
 
-        Assert.Equal(4, scaled.width);
-        Assert.Equal(Color.red, scaled.GetPixel(1, 1));
-        Assert.Equal(Color.green, scaled.GetPixel(3, 0));
-        Assert.Equal(Color.blue, scaled.GetPixel(0, 3));
-        Assert.Equal(Color.white, scaled.GetPixel(2, 2));
+        Color[] pixels = scaled.GetPixels();
+        Assert.Equal(16, pixels.Length);
+        Assert.Equal(Color.red, pixels[1 * 4 + 1]);
+        Assert.Equal(Color.green, pixels[0 * 4 + 3]);
+        Assert.Equal(Color.blue, pixels[3 * 4 + 0]);
+        Assert.Equal(Color.white, pixels[2 * 4 + 2]);
     }
 
     [Fact]

@@ -24,7 +24,7 @@ namespace UnityEngine
 	[Serializable]
 	public class AnimationCurve
 	{
-		public Keyframe[] keys;
+		private readonly Keyframe[] keys;
 
 		public AnimationCurve(params Keyframe[] keys)
 		{
@@ -45,17 +45,6 @@ namespace UnityEngine
 			float t = (time - a.time) / dt, t2 = t * t, t3 = t2 * t;
 			return (2 * t3 - 3 * t2 + 1) * a.value + (t3 - 2 * t2 + t) * dt * a.outTangent
 				+ (-2 * t3 + 3 * t2) * b.value + (t3 - t2) * dt * b.inTangent;
-		}
-
-		public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
-		{
-			float slope = (valueEnd - valueStart) / (timeEnd - timeStart);
-			return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, slope), new Keyframe(timeEnd, valueEnd, slope, 0f));
-		}
-
-		public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd)
-		{
-			return new AnimationCurve(new Keyframe(timeStart, valueStart), new Keyframe(timeEnd, valueEnd));
 		}
 	}
 }

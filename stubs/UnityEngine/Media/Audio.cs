@@ -13,7 +13,7 @@ namespace UnityEngine
 		public int channels { get; private set; }
 		public int frequency { get; private set; }
 
-		public float length
+		internal float length
 		{
 			get { return frequency > 0 ? (float)samples / frequency : 0f; }
 		}
@@ -85,15 +85,6 @@ namespace UnityEngine
 			{
 				Advance();
 				return playing;
-			}
-		}
-
-		public float time
-		{
-			get
-			{
-				Advance();
-				return position;
 			}
 		}
 

@@ -10,7 +10,7 @@ namespace UnityEngine
 			Allocate(width, height);
 		}
 
-		public static RenderTexture active { get; set; }
+		internal static RenderTexture active { get; set; }
 	}
 
 	public static class Graphics

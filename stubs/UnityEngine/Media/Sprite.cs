@@ -7,7 +7,7 @@ namespace UnityEngine
 		public Rect rect { get; private set; }
 		// In pixels from the rectangle's bottom left corner.
 		public Vector2 pivot { get; private set; }
-		public float pixelsPerUnit { get; private set; }
+		private float pixelsPerUnit;
 
 		public Bounds bounds
 		{

@@ -64,11 +64,8 @@ namespace UnityEngine
 
 		public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain, bool linear)
 		{
-			format = textureFormat;
 			Allocate(width, height);
 		}
-
-		public TextureFormat format { get; private set; }
 
 		public Color[] GetPixels()
 		{
@@ -81,12 +78,7 @@ namespace UnityEngine
 			Array.Copy(colors, pixels, colors.Length);
 		}
 
-		public Color GetPixel(int x, int y)
-		{
-			return Texel(x, y);
-		}
-
-		public void SetPixel(int x, int y, Color color)
+		private void SetPixel(int x, int y, Color color)
 		{
 			if (x >= 0 && y >= 0 && x < width && y < height) pixels[y * width + x] = color;
 		}

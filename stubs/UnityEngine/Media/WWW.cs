@@ -125,7 +125,7 @@ namespace UnityEngine
 			fields.Add(new KeyValuePair<string, string>(fieldName, value));
 		}
 
-		public Dictionary<string, string> headers
+		internal Dictionary<string, string> headers
 		{
 			get { return new Dictionary<string, string> { { "Content-Type", "application/x-www-form-urlencoded" } }; }
 		}

@@ -28,7 +28,7 @@ namespace UnityEngine.Audio
 
 	public class AudioMixerSnapshot : Object
 	{
-		public AudioMixer audioMixer { get; internal set; }
+		internal AudioMixer audioMixer;
 
 		public void TransitionTo(float timeToReach)
 		{

@@ -11,6 +11,8 @@ namespace UnityEngine.Networking
 		private readonly Dictionary<string, string> headers = new Dictionary<string, string>();
 		private Task<WebResponse> task;
 
+		private readonly string url, method;
+
 		public UnityWebRequest(string url, string method)
 		{
 			this.url = url;
@@ -34,8 +36,6 @@ namespace UnityEngine.Networking
 			return request;
 		}
 
-		public string url { get; set; }
-		public string method { get; set; }
 		public UploadHandler uploadHandler { get; set; }
 		public DownloadHandler downloadHandler { get; set; }
 
