@@ -171,3 +171,9 @@ namespace KiiCorp.Cloud.Storage
         static bool IsNumber(object o) => o is int || o is long || o is float || o is double || o is short || o is byte || o is decimal;
     }
 }
+
+namespace Kii
+{
+    // Only imported by the app; nothing of it is called.
+    public static class KiiSdk { }
+}
