@@ -166,4 +166,43 @@ public class MusicTests
 		category.SetFilter("", new List<string>(), true);
 		Assert.Equal(new[] { "2" }, category.GetSongs().Select(s => s.songIdInList));
 	}
+
+	[Fact]
+	public void FingerPickingPatternIsReadFromItsTabPart()
+	{
+		var path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "music-tests-picking.xml");
+		System.IO.File.WriteAllText(path, @"<score-partwise><part-list>
+  <score-part id='P1'><part-name>pluck-8-0</part-name></score-part>
+  <score-part id='P2'><part-name>pluck-6-0</part-name></score-part></part-list>
+<part id='P1'><measure><attributes><divisions>2</divisions><time><beats>4</beats><beat-type>4</beat-type></time></attributes>
+  <note><rest/><duration>8</duration></note></measure></part>
+<part id='P2'><measure><attributes><divisions>2</divisions><time><beats>6</beats><beat-type>8</beat-type></time></attributes>
+  <harmony><root><root-step>A</root-step></root><kind>minor</kind></harmony>
+  <note><pitch><step>A</step><octave>2</octave></pitch><duration>2</duration><notations><technical><string>5</string><fret>0</fret><fingering>T</fingering></technical></notations></note>
+  <note><pitch><step>C</step><octave>4</octave></pitch><duration>4</duration><notations><technical><string>2</string><fret>1</fret><fingering>1</fingering></technical></notations></note>
+</measure></part></score-partwise>");
+		var configuration = new FingerPickingConfigurationDeserializer().Deserialize(path, "pluck-6-0");
+		Assert.Equal("Am", configuration.chord);
+		Assert.Equal(6, configuration.timeSignature.beats);
+		Assert.Equal(8, configuration.timeSignature.type);
+		Assert.Equal(new[] { 4, 1 }, configuration.notes.Select(n => n.stringIndex));
+		Assert.Equal(new[] { 0, 1 }, configuration.notes.Select(n => n.fretIndex));
+		Assert.Equal(new[] { "T", "1" }, configuration.notes.Select(n => n.fingering));
+		// A 6/8 measure has 6 divisions here: a quarter is a third of it.
+		Assert.Equal(new[] { 1 / 3f, 2 / 3f }, configuration.notes.Select(n => n.duration));
+	}
+
+	[Fact]
+	public void SongPlayResultCountsOnlyChordsTheTrajectoryReached()
+	{
+		var chords = new List<SongPlayResult.Chord> { new SongPlayResult.Chord("A", 0, 1), new SongPlayResult.Chord("D", 1, 1), new SongPlayResult.Chord("E", 2, 1) };
+		chords[0].isCounted = chords[0].isDetected = true;
+		chords[1].isCounted = true;
+		chords[2].isDetected = true;
+		var result = SongPlayResult.ResultForTrajectory(chords);
+		Assert.Equal(1, result.DetectedCount);
+		Assert.Equal(2, result.TotalCount);
+		Assert.Equal(0.5f, result.Score);
+		Assert.Equal(0f, SongPlayResult.ResultForTrajectory(new List<SongPlayResult.Chord>()).Score);
+	}
 }
