@@ -3,9 +3,10 @@ using System.Collections.Generic;
 using System.Linq;
 
 using Peldevio.Activity;
-using Peldevio.ProgressManager;
+using static Peldevio.ProgressManager;
 using Peldevio.Utility.Collections;
 using UnityEngine;
+using Peldevio;
 
 using Extensions = Peldevio.Utility.Extensions;
 
