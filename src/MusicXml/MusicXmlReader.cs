@@ -10,10 +10,11 @@ using System.IO;
 using System.Linq;
 using System.Xml;
 using System.Xml.Linq;
-using MusicXml.Domain;
 
 namespace MusicXml
 {
+    using MusicXml.Domain;
+
     public static class MusicXmlReader
     {
         private const string StrumPrefix = "strum-";
