@@ -205,4 +205,33 @@ public class MusicTests
 		Assert.Equal(0.5f, result.Score);
 		Assert.Equal(0f, SongPlayResult.ResultForTrajectory(new List<SongPlayResult.Chord>()).Score);
 	}
+
+	[Fact]
+	public void CatalogXmlGivesCategoriesWithTheirSongs()
+	{
+		var categories = SongCatalogParser.ParseSongCategoriesXml(@"<catalog>
+  <category name='SONGPACKS'><song id='x'><title>Pack</title></song></category>
+  <category name='Country Hits' type='offline'>
+    <song id='s1' free='true' timestamp='2020-01-02T03:04:05Z'><title>Road</title><artist>Ann</artist><chord>G</chord><chord>Bb</chord>
+      <strum>strum-8-2</strum><transpose>2</transpose><chordType>pro</chordType></song>
+    <song id='s2'><title>Field</title><artist>Bob</artist><chord>G</chord><chord>Cmaj7</chord></song>
+  </category>
+  <category name='Empty'></category>
+</catalog>");
+		var category = Assert.Single(categories);
+		Assert.Equal("Country Hits", category.GetName());
+		Assert.True(category.IsAvailableOffline);
+		var road = category.GetSong("s1");
+		Assert.True(road.isFree);
+		Assert.Equal("Road", road.title);
+		Assert.Equal("Ann", road.artist);
+		Assert.Equal(new[] { "G", "Bb" }, road.chordNames);
+		Assert.Equal(ChordLevel.Hard, road.chordLevel);
+		Assert.Equal("strum-8-2", road.strumPattern.ID);
+		Assert.Equal(2, road.transpose);
+		Assert.True(road.isProChordXml);
+		Assert.Equal(Genre.Country, road.genre);
+		// A chord that is no basic chord makes the song an advanced one.
+		Assert.Equal(ChordLevel.Advanced, category.GetSong("s2").chordLevel);
+	}
 }
