@@ -1,4 +1,3 @@
-using Sound.FourChords;
 using System;
 using System.Collections;
 using System.Collections.Generic;
