@@ -40,7 +40,7 @@ public class SymbolicChordDynamicDetector : MonoBehaviour {
     }
 
     public void ExpectChord(string chord, float position, float length) {
-        expectedChords.Add(new Chord(ChordService.SimplifiedChord(chord), position, length, chordToPitches[chord]));
+        expectedChords.Add(new Chord(ChordService.SimplifiedChord(chord), position, length, chordToPitches[ChordService.SimplifiedChord(chord)]));
     }
 
     public void OnTriggerNote(int pitch) {
