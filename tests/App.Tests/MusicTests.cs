@@ -234,4 +234,28 @@ public class MusicTests
 		// A chord that is no basic chord makes the song an advanced one.
 		Assert.Equal(ChordLevel.Advanced, category.GetSong("s2").chordLevel);
 	}
+
+	[Fact]
+	public void JsonCatalogGivesCategoriesWithSongAttributes()
+	{
+		var categories = SongCatalogParser.ParseSongCategories(SimpleJSON.JSON.Parse(@"{
+  'artists': [ { 'uid': 'a1', 'name': 'Ann' } ],
+  'songs': [ { 'uid': 's1', 'artist': 'a1', 'title': 'Road', 'freeDownload': true,
+    'musicDataModifiedAt': '2020-01-02T03:04:05.678Z', 'publishedAt': '2020-01-01T00:00:00Z',
+    'musicAttributes': { 'tempo': 92, 'length': 40, 'timeSignature': { 'beats': 6, 'beatType': 8 },
+      'chords': [ 'G', 'Em7' ], 'strum': 'strum-6-0', 'keySignature': { 'fifths': 1, 'mode': 'major' },
+      'chordChanges': { 'G:Em7': { 'fastWeight': 0.5, 'slowWeight': 0.25, 'maxWeight': 1, 'count': 3 } } } } ],
+  'categories': [ { 'name': 'Worship', 'songs': [ 's1' ] } ]
+}".Replace('\'', '"')));
+		var song = Assert.Single(Assert.Single(categories).GetAllSongs());
+		Assert.Equal("Ann", song.artist);
+		Assert.Equal(92f, song.tempo.bpm);
+		Assert.Equal(40u, song.tempo.beats);
+		Assert.Equal(3f, song.timeSignature.BeatsPerMeasure);
+		Assert.Equal(ChordLevel.Advanced, song.chordLevel);
+		Assert.Equal("strum-6-0", song.strumPattern.ID);
+		Assert.Equal("G", song.keySignature.ToString());
+		Assert.Equal(3, song.chordChangeToStatistics[new Song.ChordChange("G", "Em7")].count);
+		Assert.Equal(Genre.Christian, song.genre);
+	}
 }
