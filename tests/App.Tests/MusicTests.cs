@@ -130,6 +130,19 @@ public class MusicTests
 	}
 
 	[Fact]
+	public void SongKnowsItsLengthAndTheRowPlayingAtATime()
+	{
+		var song = new Song();
+		song.Assign(Score);
+		// Two 4/4 measures at 96 bpm last 5 s, a measure per row.
+		Assert.Equal(5f, song.songLength, 3);
+		Assert.Equal(0, song.getCurrentRowForTimeinterval(2.4f));
+		Assert.Equal(1, song.getCurrentRowForTimeinterval(2.6f));
+		Assert.Equal(1, song.getCurrentRowForTimeinterval(9f));
+		Assert.Equal(new HashSet<string> { "Bbm7", "F7/A" }, song.usedChords());
+	}
+
+	[Fact]
 	public void SongTransposesChordsMelodyAndRowsAndBack()
 	{
 		var song = new Song();
@@ -257,5 +270,45 @@ public class MusicTests
 		Assert.Equal("G", song.keySignature.ToString());
 		Assert.Equal(3, song.chordChangeToStatistics[new Song.ChordChange("G", "Em7")].count);
 		Assert.Equal(Genre.Christian, song.genre);
+	}
+
+	private static StrumDetector StrumDetectorFor(params string[] chords)
+	{
+		var detector = new UnityEngine.GameObject("strum").AddComponent<StrumDetector>();
+		detector.onStrumBegan = new UnityEngine.Events.UnityEventWithString();
+		detector.onStrumCompleted = new UnityEngine.Events.UnityEventWithString();
+		detector.onStrumFailed = new UnityEngine.Events.UnityEventWithString();
+		detector.chords = chords;
+		// The open A minor shape of the hard level, highest string first, the low E unplayed.
+		int[] frets = { 0, 1, 2, 2, 0, 0 };
+		for (int i = 0; i < frets.Length; i++) detector.SetFretForString(frets[i], i);
+		// Strokes count for a strum span of 1.2 s; the clock starts past it.
+		UnityEngine.Host.RunUntil(() => false, 1.5f);
+		return detector;
+	}
+
+	[Fact]
+	public void StrumDetectorCompletesAStrumOverTheChordsStrings()
+	{
+		var detector = StrumDetectorFor("C", "Am");
+		Assert.Equal("Am", detector.chord);
+		var completed = new List<string>();
+		detector.onStrumCompleted.AddListener(completed.Add);
+		int[] frets = { 0, 1, 2, 2, 0 };
+		for (int i = 4; i >= 0; i--) detector.StrokeFretWithString(frets[i], i);
+		Assert.Equal(new[] { "Am" }, completed);
+	}
+
+	[Fact]
+	public void StrumDetectorFailsWhenTheChordIsLeftMidStrum()
+	{
+		var detector = StrumDetectorFor("C", "Am");
+		var failed = new List<string>();
+		detector.onStrumFailed.AddListener(failed.Add);
+		detector.StrokeFretWithString(0, 4);
+		detector.StrokeFretWithString(2, 3);
+		detector.SetFretForString(0, 1);
+		Assert.Null(detector.chord);
+		Assert.Equal(new[] { "Am" }, failed);
 	}
 }
