@@ -51,7 +51,8 @@ namespace MusicXml
                 {
                     part.Instruments.AddRange(scorePart.Elements("score-instrument").Select(i => GetInstrument(i, scorePart)));
                 }
-                part.Measures.AddRange(partElement.Elements("measure").Select(GetMeasure));
+                string instrumentId = part.Instruments.Count == 1 ? part.Instruments[0].Id : string.Empty;
+                part.Measures.AddRange(partElement.Elements("measure").Select(m => GetMeasure(m, instrumentId)));
                 score.Parts.Add(part);
             }
             return score;
@@ -106,7 +107,7 @@ namespace MusicXml
             return instrument;
         }
 
-        private static Measure GetMeasure(XElement element)
+        private static Measure GetMeasure(XElement element, string instrumentId)
         {
             var measure = new Measure();
             decimal width;
@@ -123,7 +124,7 @@ namespace MusicXml
                         measure.Attributes = GetAttributes(child, measure.Attributes);
                         break;
                     case "note":
-                        measure.MeasureElements.Add(new MeasureElement { Type = MeasureElementType.Note, Element = GetNote(child) });
+                        measure.MeasureElements.Add(new MeasureElement { Type = MeasureElementType.Note, Element = GetNote(child, instrumentId) });
                         break;
                     case "backup":
                         measure.MeasureElements.Add(new MeasureElement { Type = MeasureElementType.Backup, Element = new Backup { Duration = Int(child.Element("duration"), 0) } });
@@ -196,14 +197,17 @@ namespace MusicXml
             }
         }
 
-        private static Note GetNote(XElement element)
+        /// <summary>
+        /// A note names no instrument when its part has only one: it is played by that one.
+        /// </summary>
+        private static Note GetNote(XElement element, string instrumentId)
         {
             var note = new Note
             {
                 Duration = Int(element.Element("duration"), 0),
                 IsRest = element.Element("rest") != null,
                 IsChordTone = element.Element("chord") != null,
-                Instrument = (string)element.Element("instrument")?.Attribute("id") ?? string.Empty
+                Instrument = (string)element.Element("instrument")?.Attribute("id") ?? instrumentId
             };
 
             var pitch = element.Element("pitch");

@@ -76,7 +76,7 @@ public class MusicTests
     </measure>
   </part>
   <part id='P2'>
-    <measure number='1'><note><unpitched><display-step>F</display-step><display-octave>4</display-octave></unpitched><duration>8</duration><instrument id='P2-I36'/></note></measure>
+    <measure number='1'><note><unpitched><display-step>F</display-step><display-octave>4</display-octave></unpitched><duration>8</duration></note></measure>
   </part>
 </score-partwise>";
 
@@ -310,5 +310,30 @@ public class MusicTests
 		detector.SetFretForString(0, 1);
 		Assert.Null(detector.chord);
 		Assert.Equal(new[] { "Am" }, failed);
+	}
+
+	[Fact]
+	public void ChordDefinitionReplacesTuningAndShapesUntilReset()
+	{
+		int changes = 0;
+		System.Action changed = () => changes++;
+		ChordService.onChordDefinitionChanged += changed;
+		try {
+			// A ukulele: G4 C4 E4 A4, the highest string last.
+			ChordService.ChordDefinition = "tuning 67 60 64 69\nC 0003 0003\n";
+			Assert.Equal(4, ChordService.StringCount);
+			Assert.Equal("A", ChordService.NoteNameForString(0));
+			Assert.Equal(3, ChordService.FretIndex("C", 0, ChordLevel.Hard));
+			// D is the C shape two frets up, barred by the first finger.
+			Assert.Equal(new[] { 5, 2, 2, 2 }, Enumerable.Range(0, 4).Select(i => ChordService.FretIndex("D", i, ChordLevel.Hard)));
+			Assert.Equal(new[] { 4, 1, 1, 1 }, Enumerable.Range(0, 4).Select(i => ChordService.FingerIndex("D", i, ChordLevel.Hard)));
+			Assert.False(ChordService.IsValid("Am"));
+		} finally {
+			ChordService.ChordDefinition = null;
+			ChordService.onChordDefinitionChanged -= changed;
+		}
+		Assert.Equal(2, changes);
+		Assert.Equal(6, ChordService.StringCount);
+		Assert.True(ChordService.IsValid("Am"));
 	}
 }
