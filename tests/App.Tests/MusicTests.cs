@@ -76,7 +76,7 @@ public class MusicTests
     </measure>
   </part>
   <part id='P2'>
-    <measure number='1'><note><unpitched><display-step>F</display-step><display-octave>4</display-octave></unpitched><duration>8</duration><instrument id='P2-I36'/></note></measure>
+    <measure number='1'><note><unpitched><display-step>F</display-step><display-octave>4</display-octave></unpitched><duration>8</duration></note></measure>
   </part>
 </score-partwise>";
 
@@ -130,6 +130,19 @@ public class MusicTests
 	}
 
 	[Fact]
+	public void SongKnowsItsLengthAndTheRowPlayingAtATime()
+	{
+		var song = new Song();
+		song.Assign(Score);
+		// Two 4/4 measures at 96 bpm last 5 s, a measure per row.
+		Assert.Equal(5f, song.songLength, 3);
+		Assert.Equal(0, song.getCurrentRowForTimeinterval(2.4f));
+		Assert.Equal(1, song.getCurrentRowForTimeinterval(2.6f));
+		Assert.Equal(1, song.getCurrentRowForTimeinterval(9f));
+		Assert.Equal(new HashSet<string> { "Bbm7", "F7/A" }, song.usedChords());
+	}
+
+	[Fact]
 	public void SongTransposesChordsMelodyAndRowsAndBack()
 	{
 		var song = new Song();
@@ -165,5 +178,162 @@ public class MusicTests
 		Assert.Equal(new[] { "1" }, category.GetSongs().Select(s => s.songIdInList));
 		category.SetFilter("", new List<string>(), true);
 		Assert.Equal(new[] { "2" }, category.GetSongs().Select(s => s.songIdInList));
+	}
+
+	[Fact]
+	public void FingerPickingPatternIsReadFromItsTabPart()
+	{
+		var path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "music-tests-picking.xml");
+		System.IO.File.WriteAllText(path, @"<score-partwise><part-list>
+  <score-part id='P1'><part-name>pluck-8-0</part-name></score-part>
+  <score-part id='P2'><part-name>pluck-6-0</part-name></score-part></part-list>
+<part id='P1'><measure><attributes><divisions>2</divisions><time><beats>4</beats><beat-type>4</beat-type></time></attributes>
+  <note><rest/><duration>8</duration></note></measure></part>
+<part id='P2'><measure><attributes><divisions>2</divisions><time><beats>6</beats><beat-type>8</beat-type></time></attributes>
+  <harmony><root><root-step>A</root-step></root><kind>minor</kind></harmony>
+  <note><pitch><step>A</step><octave>2</octave></pitch><duration>2</duration><notations><technical><string>5</string><fret>0</fret><fingering>T</fingering></technical></notations></note>
+  <note><pitch><step>C</step><octave>4</octave></pitch><duration>4</duration><notations><technical><string>2</string><fret>1</fret><fingering>1</fingering></technical></notations></note>
+</measure></part></score-partwise>");
+		var configuration = new FingerPickingConfigurationDeserializer().Deserialize(path, "pluck-6-0");
+		Assert.Equal("Am", configuration.chord);
+		Assert.Equal(6, configuration.timeSignature.beats);
+		Assert.Equal(8, configuration.timeSignature.type);
+		Assert.Equal(new[] { 4, 1 }, configuration.notes.Select(n => n.stringIndex));
+		Assert.Equal(new[] { 0, 1 }, configuration.notes.Select(n => n.fretIndex));
+		Assert.Equal(new[] { "T", "1" }, configuration.notes.Select(n => n.fingering));
+		// A 6/8 measure has 6 divisions here: a quarter is a third of it.
+		Assert.Equal(new[] { 1 / 3f, 2 / 3f }, configuration.notes.Select(n => n.duration));
+	}
+
+	[Fact]
+	public void SongPlayResultCountsOnlyChordsTheTrajectoryReached()
+	{
+		var chords = new List<SongPlayResult.Chord> { new SongPlayResult.Chord("A", 0, 1), new SongPlayResult.Chord("D", 1, 1), new SongPlayResult.Chord("E", 2, 1) };
+		chords[0].isCounted = chords[0].isDetected = true;
+		chords[1].isCounted = true;
+		chords[2].isDetected = true;
+		var result = SongPlayResult.ResultForTrajectory(chords);
+		Assert.Equal(1, result.DetectedCount);
+		Assert.Equal(2, result.TotalCount);
+		Assert.Equal(0.5f, result.Score);
+		Assert.Equal(0f, SongPlayResult.ResultForTrajectory(new List<SongPlayResult.Chord>()).Score);
+	}
+
+	[Fact]
+	public void CatalogXmlGivesCategoriesWithTheirSongs()
+	{
+		var categories = SongCatalogParser.ParseSongCategoriesXml(@"<catalog>
+  <category name='SONGPACKS'><song id='x'><title>Pack</title></song></category>
+  <category name='Country Hits' type='offline'>
+    <song id='s1' free='true' timestamp='2020-01-02T03:04:05Z'><title>Road</title><artist>Ann</artist><chord>G</chord><chord>Bb</chord>
+      <strum>strum-8-2</strum><transpose>2</transpose><chordType>pro</chordType></song>
+    <song id='s2'><title>Field</title><artist>Bob</artist><chord>G</chord><chord>Cmaj7</chord></song>
+  </category>
+  <category name='Empty'></category>
+</catalog>");
+		var category = Assert.Single(categories);
+		Assert.Equal("Country Hits", category.GetName());
+		Assert.True(category.IsAvailableOffline);
+		var road = category.GetSong("s1");
+		Assert.True(road.isFree);
+		Assert.Equal("Road", road.title);
+		Assert.Equal("Ann", road.artist);
+		Assert.Equal(new[] { "G", "Bb" }, road.chordNames);
+		Assert.Equal(ChordLevel.Hard, road.chordLevel);
+		Assert.Equal("strum-8-2", road.strumPattern.ID);
+		Assert.Equal(2, road.transpose);
+		Assert.True(road.isProChordXml);
+		Assert.Equal(Genre.Country, road.genre);
+		// A chord that is no basic chord makes the song an advanced one.
+		Assert.Equal(ChordLevel.Advanced, category.GetSong("s2").chordLevel);
+	}
+
+	[Fact]
+	public void JsonCatalogGivesCategoriesWithSongAttributes()
+	{
+		var categories = SongCatalogParser.ParseSongCategories(SimpleJSON.JSON.Parse(@"{
+  'artists': [ { 'uid': 'a1', 'name': 'Ann' } ],
+  'songs': [ { 'uid': 's1', 'artist': 'a1', 'title': 'Road', 'freeDownload': true,
+    'musicDataModifiedAt': '2020-01-02T03:04:05.678Z', 'publishedAt': '2020-01-01T00:00:00Z',
+    'musicAttributes': { 'tempo': 92, 'length': 40, 'timeSignature': { 'beats': 6, 'beatType': 8 },
+      'chords': [ 'G', 'Em7' ], 'strum': 'strum-6-0', 'keySignature': { 'fifths': 1, 'mode': 'major' },
+      'chordChanges': { 'G:Em7': { 'fastWeight': 0.5, 'slowWeight': 0.25, 'maxWeight': 1, 'count': 3 } } } } ],
+  'categories': [ { 'name': 'Worship', 'songs': [ 's1' ] } ]
+}".Replace('\'', '"')));
+		var song = Assert.Single(Assert.Single(categories).GetAllSongs());
+		Assert.Equal("Ann", song.artist);
+		Assert.Equal(92f, song.tempo.bpm);
+		Assert.Equal(40u, song.tempo.beats);
+		Assert.Equal(3f, song.timeSignature.BeatsPerMeasure);
+		Assert.Equal(ChordLevel.Advanced, song.chordLevel);
+		Assert.Equal("strum-6-0", song.strumPattern.ID);
+		Assert.Equal("G", song.keySignature.ToString());
+		Assert.Equal(3, song.chordChangeToStatistics[new Song.ChordChange("G", "Em7")].count);
+		Assert.Equal(Genre.Christian, song.genre);
+	}
+
+	private static StrumDetector StrumDetectorFor(params string[] chords)
+	{
+		var detector = new UnityEngine.GameObject("strum").AddComponent<StrumDetector>();
+		detector.onStrumBegan = new UnityEngine.Events.UnityEventWithString();
+		detector.onStrumCompleted = new UnityEngine.Events.UnityEventWithString();
+		detector.onStrumFailed = new UnityEngine.Events.UnityEventWithString();
+		detector.chords = chords;
+		// The open A minor shape of the hard level, highest string first, the low E unplayed.
+		int[] frets = { 0, 1, 2, 2, 0, 0 };
+		for (int i = 0; i < frets.Length; i++) detector.SetFretForString(frets[i], i);
+		// Strokes count for a strum span of 1.2 s; the clock starts past it.
+		UnityEngine.Host.RunUntil(() => false, 1.5f);
+		return detector;
+	}
+
+	[Fact]
+	public void StrumDetectorCompletesAStrumOverTheChordsStrings()
+	{
+		var detector = StrumDetectorFor("C", "Am");
+		Assert.Equal("Am", detector.chord);
+		var completed = new List<string>();
+		detector.onStrumCompleted.AddListener(completed.Add);
+		int[] frets = { 0, 1, 2, 2, 0 };
+		for (int i = 4; i >= 0; i--) detector.StrokeFretWithString(frets[i], i);
+		Assert.Equal(new[] { "Am" }, completed);
+	}
+
+	[Fact]
+	public void StrumDetectorFailsWhenTheChordIsLeftMidStrum()
+	{
+		var detector = StrumDetectorFor("C", "Am");
+		var failed = new List<string>();
+		detector.onStrumFailed.AddListener(failed.Add);
+		detector.StrokeFretWithString(0, 4);
+		detector.StrokeFretWithString(2, 3);
+		detector.SetFretForString(0, 1);
+		Assert.Null(detector.chord);
+		Assert.Equal(new[] { "Am" }, failed);
+	}
+
+	[Fact]
+	public void ChordDefinitionReplacesTuningAndShapesUntilReset()
+	{
+		int changes = 0;
+		System.Action changed = () => changes++;
+		ChordService.onChordDefinitionChanged += changed;
+		try {
+			// A ukulele: G4 C4 E4 A4, the highest string last.
+			ChordService.ChordDefinition = "tuning 67 60 64 69\nC 0003 0003\n";
+			Assert.Equal(4, ChordService.StringCount);
+			Assert.Equal("A", ChordService.NoteNameForString(0));
+			Assert.Equal(3, ChordService.FretIndex("C", 0, ChordLevel.Hard));
+			// D is the C shape two frets up, barred by the first finger.
+			Assert.Equal(new[] { 5, 2, 2, 2 }, Enumerable.Range(0, 4).Select(i => ChordService.FretIndex("D", i, ChordLevel.Hard)));
+			Assert.Equal(new[] { 4, 1, 1, 1 }, Enumerable.Range(0, 4).Select(i => ChordService.FingerIndex("D", i, ChordLevel.Hard)));
+			Assert.False(ChordService.IsValid("Am"));
+		} finally {
+			ChordService.ChordDefinition = null;
+			ChordService.onChordDefinitionChanged -= changed;
+		}
+		Assert.Equal(2, changes);
+		Assert.Equal(6, ChordService.StringCount);
+		Assert.True(ChordService.IsValid("Am"));
 	}
 }
