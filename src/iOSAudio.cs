@@ -29,7 +29,7 @@ public static class iOSAudio {
 		{ "analysisFrameRate", 10f },
 		{ "minRecognitionFrequency", 70f },
 		{ "maxRecognitionFrequency", 800f },
-		{ "rejectScoreThreshold", -2f },
+		{ "rejectScoreThreshold", 0f },
 		{ "peakThreshold", -80f },
 		{ "dynamicRange", 30f },
 		{ "recognitionAcceptDistance", 0.5f },
