@@ -108,7 +108,7 @@ namespace Peldevio.Validation
                 {
 					return true;
                 }
-                if (unlockedUids.Contains(dependency.Uid))
+                if (unlockedUids.Contains(dependency.Uid) && path.StepForUid(dependency.Uid).CompletedActivityCount >= dependency.RequiredActivityCount)
                 {
 					continue;
                 }

@@ -1,4 +1,3 @@
-using Peldevio.IO.Storage.Derived;
 using Peldevio.Remoting.User;
 using System;
 using UnityEngine;

@@ -1,5 +1,6 @@
 using Peldevio.Remoting.Analytics;
 using UnityEngine;
+using System;
 
 namespace Peldevio.Remoting.Components
 {

@@ -29,7 +29,7 @@ namespace Peldevio.Remoting.User
 
 		public void Assign(T value)
 		{
-			if (!Equals(value))
+			if (!Equals(this.value, value))
 			{
 				this.value = value;
 

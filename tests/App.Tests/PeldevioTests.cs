@@ -1,0 +1,229 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Peldevio;
+using Peldevio.Activity;
+using Peldevio.Remoting;
+using Peldevio.Remoting.User;
+using Peldevio.Remoting.Utility;
+using Peldevio.Serializer;
+using Peldevio.Validation;
+using Peldevio.Utility.Collections;
+using UnityEngine;
+using Xunit;
+
+public class PeldevioTests
+{
+	class Step : IProgressSchemeStep
+	{
+		public string Uid { get; set; }
+		public string Title => Uid;
+		public string Description => Uid;
+		public int RequiredActivityCount { get; set; } = 1;
+		public IList<string> Requirements { get; } = new List<string>();
+		public IList<IProgressSchemeStep> Dependencies { get; set; } = new List<IProgressSchemeStep>();
+		public bool IsCompletingActivityResult(IActivity activity, IActivityResult result) => true;
+	}
+
+	class Scheme : IProgressScheme
+	{
+		public IList<IProgressSchemeStep> Steps { get; set; }
+	}
+
+	class Access : ProgressManager.IAccess
+	{
+		public Action OnAccessChanged { get; set; }
+		public bool AccessForStep(ProgressManager.IStep step) => true;
+	}
+
+	class Pool : IActivityPool
+	{
+		public IActivityResultHistoryManager HistoryManager { get; set; }
+		public T ActivityForKey<T>(string key) where T : class, IActivity => Activity(key) as T;
+		public IEnumerable<IActivity> ActivitiesForStep(IProgressSchemeStep step) =>
+			Enumerable.Range(0, step.RequiredActivityCount).Select(i => Activity(step.Uid + "/" + i));
+		public IEnumerable<IActivity> ActivitiesUniverseForStep(IProgressSchemeStep step) => ActivitiesForStep(step);
+	}
+
+	static IActivity Activity(string key) => new BasicActivity<BooleanActivityResult> { Key = key, Title = key };
+
+	// A <- B (two activities), A + B <- C
+	static Scheme Diamond(out Step a, out Step b, out Step c)
+	{
+		a = new Step { Uid = "a" };
+		b = new Step { Uid = "b", RequiredActivityCount = 2, Dependencies = new List<IProgressSchemeStep> { a } };
+		c = new Step { Uid = "c", Dependencies = new List<IProgressSchemeStep> { a, b } };
+		return new Scheme { Steps = new List<IProgressSchemeStep> { a, b, c } };
+	}
+
+	[Fact]
+	public void ProgressManagerUnlocksStepsWhenDependenciesComplete()
+	{
+		var scheme = Diamond(out _, out _, out _);
+		var manager = new GameObject("progress").AddComponent<ProgressManager>();
+		manager.Access = new Access();
+		manager.Initialize(scheme, new ProgressPath());
+		var steps = manager.Steps;
+		var unlocked = new List<string>();
+		foreach (var s in steps) s.OnLockChangedForStep += x => unlocked.Add(x.Uid);
+
+		Assert.Equal(new[] { true, false, false }, steps.Select(s => s.Unlocked));
+
+		manager.OnCompletedActivityForStep(steps[0], Activity("a/0"));
+		Assert.True(steps[0].IsComplete);
+		Assert.Equal(new[] { "b" }, unlocked);
+
+		manager.OnCompletedActivityForStep(steps[1], Activity("b/0"));
+		manager.OnCompletedActivityForStep(steps[1], Activity("b/0"));
+		Assert.False(steps[1].IsComplete);
+		Assert.False(steps[2].Unlocked);
+
+		manager.OnCompletedActivityForStep(steps[1], Activity("b/1"));
+		Assert.True(steps[1].IsComplete);
+		Assert.True(steps[2].Unlocked);
+		Assert.Equal(new[] { "b", "c" }, unlocked);
+	}
+
+	[Fact]
+	public void ProgressManagerRestoresUnlocksFromSavedPath()
+	{
+		var scheme = Diamond(out _, out _, out _);
+		var path = new ProgressPath();
+		path.CompletedActivityForUid("a", Activity("a/0"));
+		var manager = new GameObject("progress").AddComponent<ProgressManager>();
+		manager.Access = new Access();
+		manager.Initialize(scheme, path);
+
+		Assert.Equal(new[] { true, true, false }, manager.Steps.Select(s => s.Unlocked));
+		Assert.Equal(new[] { true, false, false }, manager.Steps.Select(s => s.IsComplete));
+	}
+
+	[Fact]
+	public void ProgressValidationWalksEveryStepToCompletion()
+	{
+		var validation = new ProgressValidation { CompleteActivity = activity => { } };
+		validation.TestProgressManager(Diamond(out _, out _, out _), new ProgressPath(), new Pool());
+	}
+
+	[Fact]
+	public void ProgressValidationRejectsDuplicateUidsAndMisorderedDependencies()
+	{
+		var validation = new ProgressValidation();
+		var scheme = Diamond(out var a, out var b, out var c);
+		validation.ValidateProgressScheme(scheme);
+
+		c.Uid = "a";
+		Assert.Throws<Exception>(() => validation.ValidateProgressScheme(scheme));
+
+		c.Uid = "c";
+		scheme.Steps = new List<IProgressSchemeStep> { b, a, c };
+		Assert.Throws<Exception>(() => validation.ValidateProgressScheme(scheme));
+	}
+
+	[Fact]
+	public void ProgressPathIsInvalidWhenALockedStepHasProgress()
+	{
+		var scheme = Diamond(out _, out _, out _);
+		var path = new ProgressPath();
+		path.CompletedActivityForUid("c", Activity("c/0"));
+		Assert.False(ProgressValidation.IsValidProgressPath(scheme, path));
+
+		path.CompletedActivityForUid("a", Activity("a/0"));
+		path.CompletedActivityForUid("b", Activity("b/0"));
+		Assert.False(ProgressValidation.IsValidProgressPath(scheme, path));
+
+		path.CompletedActivityForUid("b", Activity("b/1"));
+		Assert.True(ProgressValidation.IsValidProgressPath(scheme, path));
+	}
+
+	class Connector : IConnector
+	{
+		public List<IConnector> Deps = new List<IConnector>();
+		public IEnumerable<IConnector> Dependencies => Deps;
+		public List<string> Log;
+		public string Name;
+		public bool Fails;
+		public Action Pending;
+
+		public void Begin(Action onComplete, ErrorCallback onError)
+		{
+			Log.Add(Name);
+			Pending = Fails ? () => onError(new AggregateException(new Exception(Name))) : onComplete;
+		}
+	}
+
+	static List<Connector> Connectors(List<string> log)
+	{
+		var a = new Connector { Name = "a", Log = log };
+		var b = new Connector { Name = "b", Log = log, Deps = { a } };
+		var c = new Connector { Name = "c", Log = log, Deps = { a } };
+		var d = new Connector { Name = "d", Log = log, Deps = { b, c } };
+		return new List<Connector> { d, c, b, a };
+	}
+
+	[Fact]
+	public void ConnectorInitializerBeginsConnectorsAfterTheirDependencies()
+	{
+		var log = new List<string>();
+		var connectors = Connectors(log);
+		var completed = 0;
+		var succeeded = new List<IConnector>();
+		ConnectorInitializer.Initialize(connectors, () => completed++, succeeded.Add, (x, e) => throw e);
+
+		Assert.Equal(new[] { "a" }, log);
+		connectors[3].Pending();
+		Assert.Equal(new[] { "a", "c", "b" }, log);
+		connectors[2].Pending();
+		Assert.DoesNotContain("d", log);
+		connectors[1].Pending();
+		Assert.Equal("d", log.Last());
+		Assert.Equal(0, completed);
+		connectors[0].Pending();
+		Assert.Equal(1, completed);
+		Assert.Equal(4, succeeded.Count);
+		Assert.Equal(4, log.Count);
+	}
+
+	[Fact]
+	public void ConnectorInitializerDoesNotBeginDependantsOfAFailedConnector()
+	{
+		var log = new List<string>();
+		var connectors = Connectors(log);
+		connectors[2].Fails = true;
+		IConnector failed = null;
+		ConnectorInitializer.Initialize(connectors, () => throw new Exception("complete"), x => { }, (x, e) => failed = x);
+
+		connectors[3].Pending();
+		connectors[2].Pending();
+		connectors[1].Pending();
+		Assert.Same(connectors[2], failed);
+		Assert.DoesNotContain("d", log);
+	}
+
+	[Fact]
+	public void CollectionStatistics()
+	{
+		Assert.Equal(2.5f, new List<float> { 1, 2, 3, 4 }.Mean());
+		Assert.Equal(3f, new List<float> { 5, 1, 3 }.Median());
+		Assert.Equal(3f, new List<float> { 4, 1, 3, 2 }.Median());
+		Assert.Equal(new List<float> { 0, 5, 7.5f }, new List<float> { 0, 10, 10 }.Smooth());
+		Assert.Equal(new List<float> { 4, 7, 8.5f }, new List<float> { 4, 10, 10 }.Smooth());
+	}
+
+	[Fact]
+	public void UserPropertyConvertsStoredValues()
+	{
+		var revenue = new UserProperty<float>();
+		var changes = new List<float>();
+		revenue.OnChanged += changes.Add;
+		revenue.Assign((object)2.5d);
+		revenue.Assign((object)2.5d);
+		revenue.Assign((object)3L);
+		Assert.Equal(3f, revenue.Get());
+		Assert.Equal(new[] { 2.5f, 3f }, changes);
+
+		var count = new UserProperty<int>();
+		count.Assign((object)7L);
+		Assert.Equal(7, count.Get());
+	}
+}
