@@ -1,4 +1,3 @@
-using System.Linq;
 
 using Peldevio;
 using Peldevio.Activity;

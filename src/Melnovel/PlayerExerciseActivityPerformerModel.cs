@@ -34,7 +34,7 @@ namespace Melnovel
                 if (value != configuration)
                 {
                     configuration = value;
-                    onModelChanged();
+                    onModelChanged.Invoke();
                 }
             }
         }

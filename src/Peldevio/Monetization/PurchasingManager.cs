@@ -218,7 +218,7 @@ namespace Peldevio.Monetization
 			catalog.Products = new List<IProduct>();
 			foreach (var item in inventory.products)
 			{
-				if (item.type == Inventory.InventoryProduct.Type.Autorenewable)
+				if (item.type == Inventory.InventoryProduct.Type.AutoRenewable)
 				{
 					var product = new AutoRenewableProduct();
 					product.Identifier = item.id;
@@ -283,7 +283,7 @@ namespace Peldevio.Monetization
 
 			//Start initialization.
 			purchasing.Begin(catalog.Products, (products) => {
-				CurrentState = Connectivity.HasConnectivity ? PurchasingState.Ready : PurchasingState.Offline;
+				CurrentState = Connectivity.HasConnectivity ? PurchasingState.Online : PurchasingState.Offline;
 				foreach (var item in catalog.Products)
 				{
 					foreach (var product in products)

@@ -5,7 +5,6 @@ namespace Peldevio.Monetization
 		Initializing,
 		Offline,
 		Online,
-		Ready,
 		Unavailable,
 	}
 }
