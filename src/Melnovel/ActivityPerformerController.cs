@@ -9,10 +9,10 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
 
-using Utility = Peldevio.Utility;
 
 namespace Melnovel
 {
+    using Utility = Peldevio.Utility;
     public class ActivityPerformerController : BasicActivityPerformerController, IAnalyticsLoggableView
     {
         [Header("Overlay")]

@@ -9,10 +9,10 @@ using SimpleJSON;
 using UnityEngine;
 using GameObject = UnityEngine.GameObject;
 using Object = UnityEngine.Object;
-using Utility = Peldevio.Utility;
 
 namespace Melnovel
 {
+    using Utility = Peldevio.Utility;
     public class LegacyProgressState : BasicObject
     {
 		public interface IProgressPathState

@@ -9,10 +9,10 @@ using UnityEngine;
 using UnityEngine.UI;
 using Peldevio.Usage;
 using Object = UnityEngine.Object;
-using Utility = Peldevio.Utility;
 
 namespace Melnovel
 {
+	using Utility = Peldevio.Utility;
 	public class SongPlayActivityPerformerController : PlayerExerciseActivityPerformerController
 	{
 		public ISongPlayActivity SongPlayActivity { get { return Activity as ISongPlayActivity; } }

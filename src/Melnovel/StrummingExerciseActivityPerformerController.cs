@@ -6,10 +6,10 @@ using Peldevio.Utility;
 using UnityEngine;
 using GameObject = UnityEngine.GameObject;
 using Object = UnityEngine.Object;
-using Utility = Peldevio.Utility;
 
 namespace Melnovel
 {
+	using Utility = Peldevio.Utility;
 	public class StrummingExerciseActivityPerformerController : ActivityPerformerController
 	{
 		const int InitialConfigurationIndex = 1;

@@ -8,10 +8,10 @@ using UnityEngine.Events;
 using UnityEngine.UI;
 using GameObject = UnityEngine.GameObject;
 using Object = UnityEngine.Object;
-using Utility = Peldevio.Utility;
 
 namespace Melnovel
 {
+	using Utility = Peldevio.Utility;
 	public class VideoActivityPerformerController : ActivityPerformerController
 	{
 		[SerializeField]
