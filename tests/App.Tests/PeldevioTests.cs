@@ -9,6 +9,9 @@ using Peldevio.Remoting.Utility;
 using Peldevio.Serializer;
 using Peldevio.Validation;
 using Peldevio.Utility.Collections;
+using Peldevio.Persistence;
+using Melnovel;
+using Melnovel.Implementation;
 using UnityEngine;
 using Xunit;
 
@@ -45,7 +48,7 @@ public class PeldevioTests
 		public IEnumerable<IActivity> ActivitiesUniverseForStep(IProgressSchemeStep step) => ActivitiesForStep(step);
 	}
 
-	static IActivity Activity(string key) => new BasicActivity<BooleanActivityResult> { Key = key, Title = key };
+	static IActivity Activity(string key) => new BasicActivity<Melnovel.BooleanActivityResult> { Key = key, Title = key };
 
 	// A <- B (two activities), A + B <- C
 	static Scheme Diamond(out Step a, out Step b, out Step c)
@@ -225,5 +228,44 @@ public class PeldevioTests
 		var count = new UserProperty<int>();
 		count.Assign((object)7L);
 		Assert.Equal(7, count.Get());
+	}
+
+	[Fact]
+	public void ChordChangePoolPairsRequiredWithOptionalChordsAndStepAcceptsFastChanges()
+	{
+		var pool = new OneMinuteChangesExerciseActivityPool();
+		var step = new OneMinuteChangesExerciseStep
+		{
+			RequirementChords = new List<string> { "D", "A" },
+			OptionalChords = new List<string> { "A", "D", "E" },
+		};
+
+		var activities = pool.ActivitiesForStep(step).ToList();
+		Assert.Equal(new[] { "A,D", "D,E", "A,E" }, activities.Select(a => a.Key));
+		Assert.Equal("One Minute Changes with D and E", activities[1].Title);
+		Assert.Same(activities[0], pool.ActivityForKey<IOneMinuteChangesExerciseActivity>("D,A"));
+		Assert.Null(pool.ActivityForKey<IChordBeatExerciseActivity>("A,D"));
+
+		var fast = new ChordChangeExerciseActivityResult { ChordsPerMinute = 20 };
+		var slow = new ChordChangeExerciseActivityResult { ChordsPerMinute = 19 };
+		Assert.True(step.IsCompletingActivityResult(activities[0], fast));
+		Assert.False(step.IsCompletingActivityResult(activities[0], slow));
+
+		var other = new OneMinuteChangesExerciseStep { RequirementChords = new List<string> { "G" }, OptionalChords = new List<string> { "C" } };
+		Assert.False(other.IsCompletingActivityResult(activities[0], fast));
+	}
+
+	[Fact]
+	public void ApplicationPersistentValuesKeepTheirTypeAcrossInstances()
+	{
+		var key = "peldevio.test." + Guid.NewGuid();
+		Assert.False(new ApplicationPersistentValue<bool>(key).Exists);
+		new ApplicationPersistentValue<bool>(key) { Value = true };
+		Assert.True(new ApplicationPersistentValue<bool>(key).Value);
+		Assert.Equal(1, PlayerPrefs.GetInt(key));
+
+		new ApplicationPersistentValue<string>(key + ".s") { Value = "x" };
+		Assert.Equal("x", new ApplicationPersistentValue<string>(key + ".s").Value);
+		Assert.Throws<Exception>(() => new ApplicationPersistentValue<DateTime>(key).Value);
 	}
 }
