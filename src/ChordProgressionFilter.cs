@@ -3,7 +3,7 @@ using System.Collections.Generic;
 public class ChordProgressionFilter
 {
 	private static readonly List<List<string>> allChordVariations = new List<List<string>> () {
-		new List<string> { "A", "D", "E", "Em", "Dm", "Em", "G" , "C", "B7", "D7", "E7", "F", "Asus2", "Asus4" },
+		new List<string> { "A", "D", "E", "Em", "Dm", "G" , "C", "B7", "D7", "E7", "F", "Asus2", "Asus4" },
 		new List<string> { "D", "A", "E", "Am", "Em", "G", "C", "G7", "C7", "E7", "Asus4", "Dsus2" ,"Dsus4" },
 		new List<string> { "E", "A", "D", "Am", "G", "B7", "Fmaj7", "A7", "Asus2", "Dsus2" ,"Esus4" },
 		new List<string> { "Am", "E", "D", "Dm", "Em", "G", "C", "Fmaj7", "B7", "G7", "C7", "D7", "E7", "F", "Asus2", "Asus4", "Esus4"  },

@@ -1,0 +1,110 @@
+using System;
+using System.Threading;
+using UnityEngine;
+using Xunit;
+
+[Collection("Engine")]
+public class AppTests
+{
+    [Fact]
+    public void TimeUtilsRoundTripsTimestampsThroughLocalTime()
+    {
+        var date = new DateTime(2024, 3, 1, 12, 30, 15, DateTimeKind.Local);
+        double stamp = TimeUtils.DateTimeToUnixTimeStamp(date);
+        Assert.Equal(date, TimeUtils.UnixTimeStampToDateTime(stamp));
+        Assert.Equal(new DateTime(1970, 1, 1, 0, 1, 30, 500, DateTimeKind.Utc).ToLocalTime(), TimeUtils.UnixTimeStampToDateTime(90.5));
+    }
+
+    [Theory]
+    [InlineData("player@example.com", true)]
+    [InlineData("first.last@sub.example.org", true)]
+    [InlineData("no-at-sign.example.com", false)]
+    [InlineData("double..dot@example.com", false)]
+    [InlineData("", false)]
+    public void EmailValidatorAcceptsOnlyWellFormedAddresses(string email, bool valid)
+    {
+        Assert.Equal(valid, new EmailValidator().IsValidEmail(email));
+    }
+
+    [Fact]
+    public void ChordProgressionFilterGivesTheChordsThatMayFollow()
+    {
+        var next = ChordProgressionFilter.GetFilteredChords("C7");
+        Assert.Equal(new[] { "C", "F", "G7" }, next.ToArray());
+        Assert.DoesNotContain("C7", next);
+    }
+
+    [Fact]
+    public void ChordProgressionFilterListsEachFollowingChordOnce()
+    {
+        var next = ChordProgressionFilter.GetFilteredChords("A");
+        Assert.Equal(next.Count, new System.Collections.Generic.HashSet<string>(next).Count);
+        Assert.Null(ChordProgressionFilter.GetFilteredChords("H"));
+    }
+
+    [Fact]
+    public void OnboardingCompletionIsRememberedUntilReset()
+    {
+        Onboard.Reset();
+        Onboard.MarkIsBoarding();
+        Assert.True(Onboard.isBoarding);
+        Assert.False(Onboard.HasAlreadyOnboarded);
+
+        Onboard.MarkBoardingComplete();
+        Assert.False(Onboard.isBoarding);
+        Assert.True(Onboard.HasAlreadyOnboarded);
+        Assert.Equal(1, PlayerPrefs.GetInt("HasAlreadyBeenOnBoarded", 0));
+
+        Onboard.Reset();
+        Assert.False(Onboard.HasAlreadyOnboarded);
+        Assert.Equal(1, Onboard.chordsToPlayPhase);
+    }
+
+    [Fact]
+    public void AESPlayerPrefsKeepsValuesEncrypted()
+    {
+        AESPlayerPrefs.SetString("test_token", "secret-token");
+        AESPlayerPrefs.SetInt("test_plays", 15);
+        AESPlayerPrefs.SetFloat("test_days", 4.5f);
+
+        Assert.True(AESPlayerPrefs.Contains("test_token"));
+        Assert.Equal("secret-token", AESPlayerPrefs.GetString("test_token"));
+        Assert.Equal(15, AESPlayerPrefs.GetInt("test_plays"));
+        Assert.Equal(4.5f, AESPlayerPrefs.GetFloat("test_days"));
+        Assert.False(PlayerPrefs.HasKey("test_token"));
+        Assert.DoesNotContain("secret", PlayerPrefs.GetString("aes_test_token"));
+    }
+
+    [Fact]
+    public void AESPlayerPrefsTreatsMissingOrDamagedValuesAsAbsent()
+    {
+        Assert.Equal(string.Empty, AESPlayerPrefs.GetString("test_never_set"));
+        Assert.Equal(7, AESPlayerPrefs.GetInt("test_never_set", 7));
+
+        PlayerPrefs.SetString("aes_test_damaged", "not base64!");
+        Assert.Equal("fallback", AESPlayerPrefs.GetString("test_damaged", "fallback"));
+    }
+
+    [Fact]
+    public void GuitarDataCodeIsCreatedOnceAndKept()
+    {
+        string code = GuitarDataLogger.GetGuitarDataCode();
+        Assert.True(Guid.TryParse(code, out _));
+        Assert.Equal(code, GuitarDataLogger.GetGuitarDataCode());
+    }
+
+    [Fact]
+    public void UnityThreadRunsQueuedActionsOnTheNextFrame()
+    {
+        UnityThread.Begin();
+        int mainThread = Environment.CurrentManagedThreadId;
+        int ranOn = -1;
+        var worker = new Thread(() => UnityThread.ExecuteInUpdate(() => ranOn = Environment.CurrentManagedThreadId));
+        worker.Start();
+        worker.Join();
+
+        Assert.Equal(-1, ranOn);
+        Host.Frame();
+        Assert.Equal(mainThread, ranOn);
+    }
+}
