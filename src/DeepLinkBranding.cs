@@ -1,5 +1,3 @@
-using MiniJSON;
-using Peldevio.Debug;
 using Peldevio.Remoting;
 using UnityEngine;
 

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using DG.Tweening;
-using AlteRex;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
 using System;

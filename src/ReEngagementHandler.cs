@@ -2,7 +2,6 @@
  * Tracks whether a trial purchase screen may be offered: a menu must grant permission first, and
  * each trigger uses that permission up and consults a request counter.
  */
-using Mellevel;
 using UnityEngine;
 using UnityEngine.Purchasing;
 using DG.Tweening;

@@ -7,7 +7,6 @@
 using System;
 using UnityEngine;
 using LitJson;
-using GuitarHeroClone;
 
 public class Skill
 {

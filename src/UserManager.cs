@@ -11,10 +11,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using MellevelProgression;
 using System;
-using MellevelProgression.Backend;
-using MellevelProgression.Backend.UserData;
 using Facebook.Unity;
 
 public class UserManager

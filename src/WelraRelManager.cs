@@ -6,7 +6,6 @@
  * the player had before. A coroutine waits until the branding end time so the mode is turned off
  * without an outside event.
  */
-using MellevelProgression;
 using System;
 using System.Collections;
 using UnityEngine;
