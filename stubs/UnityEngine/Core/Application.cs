@@ -156,6 +156,11 @@ namespace UnityEngine
 		public static bool multiTouchEnabled { get; set; } = true;
 	}
 
+	public static class Cursor
+	{
+		public static bool visible { get; set; } = true;
+	}
+
 	public static class SystemInfo
 	{
 		static string id;

@@ -86,6 +86,28 @@ namespace UnityEngine
 		public override string ToString() => $"RGBA({r}, {g}, {b}, {a})";
 	}
 
+	public static class ColorUtility
+	{
+		public static bool TryParseHtmlString(string htmlString, out Color color)
+		{
+			color = new Color(1f, 1f, 1f, 1f);
+			if (string.IsNullOrEmpty(htmlString) || htmlString[0] != '#') return false;
+			string h = htmlString.Substring(1);
+			if (h.Length == 3 || h.Length == 4)
+			{
+				var sb = new System.Text.StringBuilder();
+				foreach (char c in h) sb.Append(c).Append(c);
+				h = sb.ToString();
+			}
+			if ((h.Length != 6 && h.Length != 8) || !uint.TryParse(h, System.Globalization.NumberStyles.HexNumber, null, out uint v)) return false;
+			if (h.Length == 6) v = (v << 8) | 0xff;
+			color = new Color32((byte)(v >> 24), (byte)(v >> 16), (byte)(v >> 8), (byte)v);
+			return true;
+		}
+		public static string ToHtmlStringRGB(Color color) { Color32 c = color; return $"{c.r:X2}{c.g:X2}{c.b:X2}"; }
+		public static string ToHtmlStringRGBA(Color color) { Color32 c = color; return $"{c.r:X2}{c.g:X2}{c.b:X2}{c.a:X2}"; }
+	}
+
 	[Serializable]
 	public struct Rect : IEquatable<Rect>
 	{
