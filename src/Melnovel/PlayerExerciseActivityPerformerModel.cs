@@ -1,6 +1,5 @@
 using Peldevio;
 using Peldevio.Activity;
-using Peldevio.Performer;
 using System;
 using UnityEngine;
 
@@ -35,7 +34,7 @@ namespace Melnovel
                 if (value != configuration)
                 {
                     configuration = value;
-                    onModelChanged();
+                    onModelChanged.Invoke();
                 }
             }
         }

@@ -7,11 +7,12 @@ using Peldevio.Utility;
 using SimpleJSON;
 using UnityEngine;
 using UnityEngine.UI;
+using Peldevio.Usage;
 using Object = UnityEngine.Object;
-using Utility = Peldevio.Utility;
 
 namespace Melnovel
 {
+	using Utility = Peldevio.Utility;
 	public class SongPlayActivityPerformerController : PlayerExerciseActivityPerformerController
 	{
 		public ISongPlayActivity SongPlayActivity { get { return Activity as ISongPlayActivity; } }

@@ -2,18 +2,16 @@ using System.Xml.Schema;
 using Melnovel.Implementation;
 using Peldevio;
 using Peldevio.Activity;
-using Peldevio.Assets;
-using Peldevio.Progress;
 using Peldevio.Utility;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
 using GameObject = UnityEngine.GameObject;
 using Object = UnityEngine.Object;
-using Utility = Peldevio.Utility;
 
 namespace Melnovel
 {
+	using Utility = Peldevio.Utility;
 	public class VideoActivityPerformerController : ActivityPerformerController
 	{
 		[SerializeField]

@@ -1,0 +1,10 @@
+namespace Peldevio.Monetization
+{
+	public enum PurchasingState
+	{
+		Initializing,
+		Offline,
+		Online,
+		Unavailable,
+	}
+}
