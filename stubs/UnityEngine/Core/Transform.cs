@@ -200,7 +200,11 @@ namespace UnityEngine
 		}
 		public override Vector3 localPosition
 		{
-			get { var p = AnchorReference + anchoredPos; return new Vector3(p.x, p.y, posZ); }
+			get
+			{
+				var p = IsScreenRoot ? Vector2.Scale(pivotV, new Vector2(Screen.width, Screen.height)) : AnchorReference + anchoredPos;
+				return new Vector3(p.x, p.y, posZ);
+			}
 			set { anchoredPos = (Vector2)value - AnchorReference; posZ = value.z; }
 		}
 
@@ -245,5 +249,13 @@ namespace UnityEngine
 			}
 			else localPosition = src.localPos;
 		}
+	}
+
+	public static class RectTransformUtility
+	{
+		public static Vector2 WorldToScreenPoint(Camera cam, Vector3 worldPoint) => worldPoint;
+		public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint) => RectangleContainsScreenPoint(rect, screenPoint, null);
+		public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint, Camera cam) =>
+			rect != null && rect.rect.Contains(rect.InverseTransformPoint(screenPoint));
 	}
 }
