@@ -9,6 +9,12 @@ namespace UnityEngine
 	public enum SendMessageOptions { RequireReceiver = 0, DontRequireReceiver = 1 }
 	public enum PrimitiveType { Sphere, Capsule, Cylinder, Cube, Plane, Quad }
 
+	public struct LayerMask
+	{
+		static readonly string[] builtin = { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI" };
+		public static int NameToLayer(string layerName) => string.IsNullOrEmpty(layerName) ? -1 : Array.IndexOf(builtin, layerName);
+	}
+
 	public sealed class GameObject : Object
 	{
 		internal readonly List<Component> components = new List<Component>();
