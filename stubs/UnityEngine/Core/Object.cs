@@ -101,18 +101,33 @@ namespace UnityEngine
 		internal static bool IsSerialized(FieldInfo f) =>
 			!f.IsStatic && !f.IsInitOnly && !f.IsNotSerialized && (f.IsPublic || f.IsDefined(typeof(SerializeField), true));
 
-		internal static IEnumerable<FieldInfo> Fields(Type t)
+		static readonly Type[] engineBases = { typeof(Component), typeof(Behaviour), typeof(MonoBehaviour), typeof(Transform), typeof(RectTransform) };
+
+		// The stand-ins' own state (UI, media) is what the engine would serialize, so a copy takes all of it.
+		static bool IsCopied(FieldInfo f) =>
+			f.DeclaringType.Assembly == typeof(Object).Assembly && Array.IndexOf(engineBases, f.DeclaringType) < 0
+				? !f.IsStatic && !f.IsNotSerialized && !typeof(Delegate).IsAssignableFrom(f.FieldType)
+				: IsSerialized(f);
+
+		internal static IEnumerable<FieldInfo> Fields(Type t, bool copying = false)
 		{
 			for (; t != null && t != typeof(object) && t != typeof(Object); t = t.BaseType)
 				foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-					if (IsSerialized(f)) yield return f;
+					if (copying ? IsCopied(f) : IsSerialized(f)) yield return f;
 		}
 
 		internal static void CopyFields(object from, object to, Dictionary<Object, Object> map)
 		{
-			foreach (var f in Fields(from.GetType()))
-				f.SetValue(to, CopyValue(f.GetValue(from), map));
+			foreach (var f in Fields(from.GetType(), true))
+			{
+				var v = CopyValue(f.GetValue(from), map);
+				if (v != Keep) f.SetValue(to, v);
+			}
 		}
+
+		// Other objects (caches, services) are not copied: the copy keeps its own.
+		static readonly object Keep = new object();
+		static object CopyItem(object v, Dictionary<Object, Object> map) { var c = CopyValue(v, map); return c == Keep ? v : c; }
 
 		static object CopyValue(object v, Dictionary<Object, Object> map)
 		{
@@ -128,23 +143,23 @@ namespace UnityEngine
 			if (v is Array a)
 			{
 				var copy = Array.CreateInstance(t.GetElementType(), a.Length);
-				for (int i = 0; i < a.Length; i++) copy.SetValue(CopyValue(a.GetValue(i), map), i);
+				for (int i = 0; i < a.Length; i++) copy.SetValue(CopyItem(a.GetValue(i), map), i);
 				return copy;
 			}
 			if (v is IList list && t.IsGenericType)
 			{
 				var copy = (IList)Activator.CreateInstance(t);
-				foreach (var e in list) copy.Add(CopyValue(e, map));
+				foreach (var e in list) copy.Add(CopyItem(e, map));
 				return copy;
 			}
 			if (t.IsValueType || t.IsDefined(typeof(SerializableAttribute), false))
 			{
 				object copy = t.IsValueType ? v : Activator.CreateInstance(t, true);
 				if (copy == null) return v;
-				foreach (var f in Fields(t)) f.SetValue(copy, CopyValue(f.GetValue(v), map));
+				foreach (var f in Fields(t, true)) f.SetValue(copy, CopyItem(f.GetValue(v), map));
 				return copy;
 			}
-			return v;
+			return Keep;
 		}
 	}
 
