@@ -16,8 +16,6 @@ namespace UnityEngine
 
 	public static class Application
 	{
-		static string persistent;
-
 		public static bool isPlaying => true;
 		public static bool isEditor => false;
 		public static bool isMobilePlatform => false;
@@ -38,14 +36,11 @@ namespace UnityEngine
 		{
 			get
 			{
-				if (persistent == null)
-				{
-					persistent = Environment.GetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH");
-					if (string.IsNullOrEmpty(persistent))
-						persistent = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".local", "share", "app-data");
-					Directory.CreateDirectory(persistent);
-				}
-				return persistent;
+				var p = Environment.GetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH");
+				if (string.IsNullOrEmpty(p))
+					p = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".local", "share", "app-data");
+				Directory.CreateDirectory(p);
+				return p;
 			}
 		}
 		public static string temporaryCachePath
@@ -97,10 +92,17 @@ namespace UnityEngine
 
 	public static class Screen
 	{
-		public static int width { get; private set; } = 1080;
-		public static int height { get; private set; } = 1920;
+		static int w = 1080, h = 1920;
+		static bool Landscape => orientation == ScreenOrientation.LandscapeLeft || orientation == ScreenOrientation.LandscapeRight;
+		public static int width => Landscape ? Math.Max(w, h) : Math.Min(w, h);
+		public static int height => Landscape ? Math.Min(w, h) : Math.Max(w, h);
 		public static float dpi => 440f;
-		public static ScreenOrientation orientation { get; set; } = ScreenOrientation.Portrait;
+		static ScreenOrientation current = ScreenOrientation.Portrait;
+		public static ScreenOrientation orientation
+		{
+			get => current;
+			set { if (value != ScreenOrientation.AutoRotation && value != ScreenOrientation.Unknown) current = value; }
+		}
 		public static bool autorotateToPortrait { get; set; } = true;
 		public static bool autorotateToPortraitUpsideDown { get; set; } = true;
 		public static bool autorotateToLandscapeLeft { get; set; } = true;
@@ -110,8 +112,12 @@ namespace UnityEngine
 		public static Resolution currentResolution => new Resolution { width = width, height = height, refreshRate = 60 };
 		public static Resolution[] resolutions => new[] { currentResolution };
 		public static Rect safeArea => new Rect(0f, 0f, width, height);
-		public static void SetResolution(int w, int h, bool fullscreen) { width = w; height = h; fullScreen = fullscreen; }
-		public static void SetResolution(int w, int h, bool fullscreen, int preferredRefreshRate) => SetResolution(w, h, fullscreen);
+		public static void SetResolution(int width, int height, bool fullscreen)
+		{
+			w = width; h = height; fullScreen = fullscreen;
+			current = width > height ? ScreenOrientation.LandscapeLeft : ScreenOrientation.Portrait;
+		}
+		public static void SetResolution(int width, int height, bool fullscreen, int preferredRefreshRate) => SetResolution(width, height, fullscreen);
 	}
 
 	public enum TouchPhase { Began = 0, Moved = 1, Stationary = 2, Ended = 3, Canceled = 4 }
