@@ -16,12 +16,16 @@ namespace UnityEngine
 		static readonly List<(MonoBehaviour mb, string method, double due, float rate)> invokes = new List<(MonoBehaviour, string, double, float)>();
 		static readonly List<(Object obj, double due)> doomed = new List<(Object, double)>();
 
+		static float fixedDue;
+
 		public static bool QuitRequested { get; internal set; }
 
 		public static void Frame()
 		{
 			Time.Advance(FrameTime);
 			foreach (var mb in Live()) Begin(mb);
+			for (fixedDue += Time.deltaTime; Time.fixedDeltaTime > 0f && fixedDue >= Time.fixedDeltaTime; fixedDue -= Time.fixedDeltaTime)
+				foreach (var mb in Live()) if (mb.started && mb.isActiveAndEnabled) Messages.Send(mb, "FixedUpdate");
 			foreach (var mb in Live()) { Begin(mb); if (mb.isActiveAndEnabled) Messages.Send(mb, "Update"); }
 			RunInvokes();
 			ResumeCoroutines(false);
@@ -50,6 +54,7 @@ namespace UnityEngine
 			Time.Reset();
 			SceneManager.Reset();
 			QuitRequested = false;
+			fixedDue = 0f;
 		}
 
 		static void Begin(MonoBehaviour mb)
