@@ -31,7 +31,13 @@ namespace UnityEngine.UI
         [SerializeField]
         private Navigation m_Navigation = new Navigation { mode = Navigation.Mode.Automatic };
         [SerializeField]
-        private ColorBlock m_Colors;
+        private ColorBlock m_Colors = new ColorBlock
+        {
+            normalColor = Color.white,
+            highlightedColor = Color.white,
+            pressedColor = new Color(0.78f, 0.78f, 0.78f, 1f),
+            disabledColor = new Color(0.78f, 0.78f, 0.78f, 0.5f)
+        };
         [SerializeField]
         private bool m_Interactable = true;
 
