@@ -33,7 +33,7 @@ public class MediaTests
     {
         readonly HttpListener listener = new HttpListener();
         public readonly string Url;
-        public string Method, Body;
+        public string Method, Body, Path;
         public Dictionary<string, string> Headers = new Dictionary<string, string>();
 
         public LocalServer(int status, string answer) : this(status, Encoding.UTF8.GetBytes(answer), null) { }
@@ -51,6 +51,7 @@ public class MediaTests
             {
                 HttpListenerContext context = await listener.GetContextAsync();
                 Method = context.Request.HttpMethod;
+                Path = context.Request.Url.AbsolutePath;
                 foreach (string key in context.Request.Headers.AllKeys) Headers[key] = context.Request.Headers[key];
                 Body = new StreamReader(context.Request.InputStream).ReadToEnd();
                 context.Response.StatusCode = status;
@@ -211,6 +212,40 @@ public class MediaTests
         Assert.True(RunUntil(() => succeeded || failed));
         Assert.True(failed);
         Assert.Equal("POST", server.Method);
+    }
+
+    [Fact]
+    public void DynamicTextureUpdaterShowsADownloadedImageAndThenServesItFromTheCache()
+    {
+        Host.Reset();
+        var drawn = new Texture2D(2, 1);
+        drawn.SetPixels(new[] { Color.red, Color.blue });
+        string file = "media-test-" + Guid.NewGuid().ToString("N") + ".png";
+        string cached = Path.Combine(Application.persistentDataPath, "textureCache", file);
+        var updater = new GameObject("Banner").AddComponent<DynamicTextureUpdater>();
+        var image = new GameObject("Image").AddComponent<UnityEngine.UI.Image>();
+        image.sprite = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), new Vector2(0.5f, 0.5f));
+        updater.targetGraphics = new[] { image };
+        try
+        {
+            using (var server = new LocalServer(200, drawn.EncodeToPNG(), null))
+            {
+                updater.DownloadImage(server.Url + "banners", file);
+                Assert.True(RunUntil(() => image.sprite.texture.width == 2));
+                Assert.Equal("/banners/" + file, server.Path);
+            }
+            Assert.Equal(new[] { Color.red, Color.blue }, image.sprite.texture.GetPixels());
+            Assert.True(File.Exists(cached));
+
+            image.sprite = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), new Vector2(0.5f, 0.5f));
+            updater.DownloadImage("http://127.0.0.1:9/gone", file);
+
+            Assert.Equal(new[] { Color.red, Color.blue }, image.sprite.texture.GetPixels());
+        }
+        finally
+        {
+            File.Delete(cached);
+        }
     }
 
     [Fact]
