@@ -9,7 +9,7 @@ using System;
 // cached.
 public class OnlineSongCatalog : SongCatalog
 {
-    public const string DefaultAppId = "fourchords";
+    public const string DefaultAppId = "guitar";
     const string PlaylistDisplayName = "Playlist";
     const string SongbookDisplayName = "My Songbook";
 
