@@ -224,7 +224,7 @@ public class AudioChordRecognizer : MonoBehaviour {
 
 		}
 		else {
-			Log.Error("Unsupported audio channel layout.");
+			Utility.Log.Error("Unsupported audio channel layout.");
 		}
 	}
 	private void OnDisable() {

@@ -1,18 +1,21 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using UnityEngine;
+using UnityEngine.Events;
 using Xunit;
 
+[Collection("Engine")]
 public class AudioTests
 {
     const int Rate = 44100;
 
-    static float[] Sine(float frequency, float amplitude, int frames, int channels = 1)
+    static float[] Sine(float frequency, float amplitude, int frames, int channels = 1, int rate = Rate)
     {
         var data = new float[frames * channels];
         for (int i = 0; i < frames; i++)
             for (int c = 0; c < channels; c++)
-                data[i * channels + c] = amplitude * (float)Math.Sin(2 * Math.PI * frequency * i / Rate);
+                data[i * channels + c] = amplitude * (float)Math.Sin(2 * Math.PI * frequency * i / rate);
         return data;
     }
 
@@ -289,5 +292,62 @@ public class AudioTests
         engine.render(output, 2);
         engine.running = false;
         Assert.Collection(Onsets(output), only => Assert.InRange(only, Rate / 10, Rate / 10 + 2));
+    }
+
+    [Fact]
+    public void TunerEngineFindsThePitchOfASine()
+    {
+        Host.Reset();
+        var engine = new TunerEngine();
+        bool begun = false;
+        float updated = 0;
+        engine.onBeginDetection += (sender, pitch) => begun = true;
+        engine.onUpdateDetection += (sender, pitch) => updated = pitch;
+
+        // Audio arrives in callbacks of 1024 frames; the frame loop analyses what has come in.
+        var a2 = Sine(110f, 0.5f, Rate * 2);
+        for (int i = 0; i + 1024 <= a2.Length; i += 1024)
+        {
+            engine.Process(a2[i..(i + 1024)], 1, 1024);
+            if (i % 8192 == 0)
+            {
+                Host.Frame();
+                engine.Update();
+            }
+        }
+
+        Assert.True(begun);
+        Assert.InRange(updated, 44.9f, 45.1f); // A2
+    }
+
+    [Fact]
+    public void ChromaticTunerSettlesOnTheNearestNoteAndReportsInTune()
+    {
+        Host.Reset();
+        var tuner = new GameObject("Tuner").AddComponent<ChromaticTuner>();
+        var targets = new List<int>();
+        var states = new List<bool>();
+        float offset = float.NaN;
+        tuner.onTargetPitchChanged = new UnityEngine.Events.UnityEventWithInt();
+        tuner.onTuneOffsetChanged = new UnityEngine.Events.UnityEventWithFloat();
+        tuner.onTuningStateChanged = new UnityEngine.Events.UnityEventWithBool();
+        tuner.onTuningBegan = new UnityEvent();
+        tuner.onTuningEnded = new UnityEvent();
+        tuner.onTargetPitchChanged.AddListener(targets.Add);
+        tuner.onTuneOffsetChanged.AddListener(value => offset = value);
+        tuner.onTuningStateChanged.AddListener(states.Add);
+
+        // Three seconds of a slightly sharp D3 at the output rate, one frame's worth at a time.
+        int rate = AudioSettings.outputSampleRate, perFrame = rate / 60;
+        var d3 = Sine(Analysis.PitchToFrequency(50.02f), 0.5f, rate * 3, 1, rate);
+        for (int i = 0; i + perFrame <= d3.Length; i += perFrame)
+        {
+            tuner.Process(d3[i..(i + perFrame)], 1, perFrame);
+            Host.Frame();
+        }
+
+        Assert.Equal(new List<int> { 50 }, targets);
+        Assert.Equal(new List<bool> { true }, states);
+        Assert.InRange(offset, 0f, 0.05f);
     }
 }
