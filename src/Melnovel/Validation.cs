@@ -1,4 +1,3 @@
-using Facebook.MiniJSON;
 using Peldevio;
 using Peldevio.Activity;
 using Peldevio.Serializer;

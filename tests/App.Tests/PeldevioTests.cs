@@ -268,4 +268,52 @@ public class PeldevioTests
 		Assert.Equal("x", new ApplicationPersistentValue<string>(key + ".s").Value);
 		Assert.Throws<Exception>(() => new ApplicationPersistentValue<DateTime>(key).Value);
 	}
+
+	const string SchemeJson = @"{""steps"":[
+		{""uid"":""s1"",""type"":""melnovel.step.Stage"",""title"":""Stage 1"",""requiredActivityCount"":0,""dependencies"":[]},
+		{""uid"":""v1"",""type"":""melnovel.step.ChordVideoLesson"",""title"":""Learn A"",""videoId"":""vid-a"",""chords"":[""A""],""requiredActivityCount"":1,""dependencies"":[""s1""]},
+		{""uid"":""c1"",""type"":""melnovel.step.OneMinuteChangesExercise"",""title"":""A and D"",""requirementChords"":[""A""],""optionalChords"":[""D"",""E""],""requirements"":[""fast""],""requiredActivityCount"":2,""dependencies"":[""s1"",""v1""]}]}";
+
+	[Fact]
+	public void SchemeDeserializerBuildsTypedStepsWithSharedDependencies()
+	{
+		IProgressScheme scheme = null;
+		new ProgressSchemeDeserializer { SchemeDefinition = SchemeJson }.Deserialize(s => scheme = s);
+
+		Assert.IsType<StageStep>(scheme.Steps[0]);
+		var video = Assert.IsType<ChordVideoLessonStep>(scheme.Steps[1]);
+		Assert.Equal("vid-a", video.VideoId);
+		Assert.Equal(new[] { "A" }, video.Chords);
+		var changes = Assert.IsType<OneMinuteChangesExerciseStep>(scheme.Steps[2]);
+		Assert.Equal(new[] { "D", "E" }, changes.OptionalChords);
+		Assert.Equal(new[] { "fast" }, changes.Requirements);
+		Assert.Equal(2, changes.RequiredActivityCount);
+		Assert.Same(scheme.Steps[1], changes.Dependencies[1]);
+		new ProgressValidation().ValidateProgressScheme(scheme);
+
+		var bad = new ProgressSchemeDeserializer { SchemeDefinition = @"{""steps"":[{""uid"":""x"",""type"":""melnovel.step.Unknown""}]}" };
+		Assert.ThrowsAny<Exception>(() => bad.Deserialize(s => { }));
+	}
+
+	[Fact]
+	public void ProgressPathSurvivesSaveAndLoad()
+	{
+		var key = "peldevio.test.path." + Guid.NewGuid();
+		var pool = new Melnovel.ActivityPool();
+		var path = new ProgressPath();
+		path.CompletedActivityForUid("v1", pool.ActivityForKey<IVideoActivity>("vid-a"));
+		path.CompletedActivityForUid("c1", pool.ActivityForKey<IOneMinuteChangesExerciseActivity>("A,D"));
+		path.CompletedActivityForUid("c1", pool.ActivityForKey<IOneMinuteChangesExerciseActivity>("A,E"));
+		path.StepForUid("s1");
+
+		new ProgressPathSerializer { PlayerPrefsKey = key, ActivityPool = pool }.Serialize(path);
+		IProgressPath loaded = null;
+		new ProgressPathDeserializer { PlayerPrefsKey = key, ActivityPool = new Melnovel.ActivityPool() }.Deserialize(p => loaded = p);
+
+		Assert.Equal(new[] { "c1", "v1" }, loaded.Steps.Select(s => s.Uid).OrderBy(u => u));
+		Assert.Equal(new[] { "A,D", "A,E" }, loaded.StepForUid("c1").CompletedActivities.Select(a => a.Key));
+		Assert.All(loaded.StepForUid("c1").CompletedActivities, a => Assert.IsAssignableFrom<IOneMinuteChangesExerciseActivity>(a));
+		Assert.IsAssignableFrom<IVideoActivity>(loaded.StepForUid("v1").CompletedActivities.Single());
+		Assert.Equal(0, loaded.StepForUid("s1").CompletedActivityCount);
+	}
 }
