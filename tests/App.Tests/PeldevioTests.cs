@@ -316,4 +316,31 @@ public class PeldevioTests
 		Assert.IsAssignableFrom<IVideoActivity>(loaded.StepForUid("v1").CompletedActivities.Single());
 		Assert.Equal(0, loaded.StepForUid("s1").CompletedActivityCount);
 	}
+
+	[Fact]
+	public void ActivityResultHistorySurvivesSaveAndLoad()
+	{
+		var key = "peldevio.test.history." + Guid.NewGuid();
+		var time = new DateTime(2020, 5, 1, 10, 0, 0, DateTimeKind.Utc).ToLocalTime();
+		var pool = new Melnovel.ActivityPool { HistoryManager = new ActivityResultHistoryManager() };
+		var changes = (OneMinuteChangesExerciseActivity)pool.ActivityForKey<IOneMinuteChangesExerciseActivity>("A,D");
+		changes.Result = new ChordChangeExerciseActivityResult { ChordsPerMinute = 12, Timestamp = time, Duration = 60 };
+		changes.Result = new ChordChangeExerciseActivityResult { ChordsPerMinute = 25, Timestamp = time.AddDays(1), Configuration = 2 };
+		var video = (VideoActivity)pool.ActivityForKey<IVideoActivity>("vid-a");
+		video.Result = new Melnovel.DurationActivityResult { Timestamp = time, Duration = 42 };
+		Assert.Equal(new[] { 25, 12 }, changes.History.Cast<ChordChangeExerciseActivityResult>().Select(r => r.ChordsPerMinute));
+
+		new ActivityResultHistoryManagerSerializer { PlayerPrefsKey = key }.Serialize(pool.HistoryManager);
+		IActivityResultHistoryManager loaded = null;
+		new ActivityResultHistoryManagerDeserializer { PlayerPrefsKey = key }.Deserialize(m => loaded = m);
+
+		var reloaded = new Melnovel.ActivityPool { HistoryManager = loaded };
+		var results = reloaded.ActivityForKey<IOneMinuteChangesExerciseActivity>("A,D").History.Cast<ChordChangeExerciseActivityResult>().ToList();
+		Assert.Equal(new[] { 25, 12 }, results.Select(r => r.ChordsPerMinute));
+		Assert.Equal(new[] { 2, 0 }, results.Select(r => r.Configuration));
+		Assert.Equal(time.AddDays(1), results[0].Timestamp);
+		Assert.Equal(60f, results[1].Duration);
+		var watched = Assert.IsType<Melnovel.DurationActivityResult>(reloaded.ActivityForKey<IVideoActivity>("vid-a").History.Single());
+		Assert.Equal(42f, watched.Duration);
+	}
 }
