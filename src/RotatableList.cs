@@ -37,7 +37,7 @@ namespace Peldevio. Collection {
       this.head = 0;
     }
 
-    public new System.Collections.IEnumerator GetEnumerator() {
+    public new System.Collections.Generic.IEnumerator<T> GetEnumerator() {
       int i = this.head;
       while (i < this.Count) {
         yield return base[i++];
