@@ -241,12 +241,12 @@ namespace Peldevio {
 				if (position <= firstVisiblePosition) {
 					positionMovement -= firstPartialHeight;
 					for (var i = position; i < firstVisiblePosition; i++) {
-						positionMovement -= Collection.HeightForPosition (firstVisiblePosition);
+						positionMovement -= Collection.HeightForPosition (i);
 					}
 				} else {
 					var totalHeight = secondPartialHeight;
 					for (var i = firstVisiblePosition + 1; i <= position; i++) {
-						totalHeight += Collection.HeightForPosition (firstVisiblePosition);
+						totalHeight += Collection.HeightForPosition (i);
 					}
 					if (totalHeight > rectHeight) {
 						positionMovement = totalHeight - rectHeight;

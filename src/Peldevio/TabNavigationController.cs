@@ -17,7 +17,7 @@ namespace Peldevio
 
 		public virtual void SwitchToTab (int tabIndex)
 		{
-			if (tabIndex < defaultTabIndex || tabIndex >= tabBar.tabItems.Count)
+			if (tabIndex < 0 || tabIndex >= tabBar.tabItems.Count)
 			{
 				Debug.LogWarning ("The selected tab index is out of range.");
 				return;
