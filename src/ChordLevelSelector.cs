@@ -18,7 +18,7 @@ public class ChordLevelSelector : MonoBehaviour {
 
 	public void OnValueChanged(float value) {
 		var chordLevel = (ChordLevel)Mathf.RoundToInt(value);
-		GuitarDiaryManager.Instance().SetCurrentChordLevel(chordLevel, inform: true);
+		GuitarDiaryManager.Instance().SetCurrentChordLevel(chordLevel, logMixpanel: true);
 	}
 
 	public void OnChordLevelChanged(ChordLevel chordLevel) {

@@ -11,12 +11,12 @@ public class DummyCtaBanner : SongListContainerScalerDelegate
 {
 	private void OnEnable()
 	{
-		onScalingRequirementChanged();
+		onScalingRequirementChanged.Invoke();
 	}
 
 	private void OnDisable()
 	{
-		onScalingRequirementChanged();
+		onScalingRequirementChanged.Invoke();
 	} 
 
 	public override bool ShouldScaleSongListContainer(SongListContainerScaler scaler)

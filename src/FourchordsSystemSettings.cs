@@ -80,7 +80,7 @@ public class FourchordsSystemSettings : MonoBehaviour {
         menuSoundsEnabled = PlayerPrefs.GetInt(menuSoundsKey, 1) == 1 ? true : false;
         menuMusicEnabled = PlayerPrefs.GetInt(menuMusicKey, 1) == 1 ? true : false;
 
-        selectedAudioQuality = (FCAudioSession.AudioPerformance)PlayerPrefs.GetInt(audioQualityKey, (int)FCAudioSession.AudioPerformance.Average);
+        selectedAudioQuality = (FCAudioSession.AudioPerformance)PlayerPrefs.GetInt(audioQualityKey, (int)FCAudioSession.AudioPerformance.Medium);
     }
 
     // Apply the settings once game starts
