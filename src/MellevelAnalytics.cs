@@ -1,10 +1,10 @@
 /*
- * The app's analytics front: Mixpanel-style events and purchases go to the remoting analytics
- * service when it runs, Flurry-style events to the Flurry SDK; without a service they are logged.
- * Flurry parameters given as "key:value" strings become a dictionary.
+ * The app's analytics front over the Mixpanel and Flurry SDKs. Mixpanel properties become SDK
+ * values (numbers, flags and text; anything else as its text). Flurry parameters given as
+ * "key:value" strings become a dictionary.
  */
 using System.Collections.Generic;
-using Peldevio.Remoting;
+using mixpanel;
 using UnityEngine;
 
 public class MellevelAnalytics
@@ -27,14 +27,17 @@ public class MellevelAnalytics
 
     public void MixpanelLogEvent(string eventName, Dictionary<string, object> parameters)
     {
-        if (RemotingManager.Analytics != null)
+        Value properties = new Value();
+        if (parameters != null)
         {
-            RemotingManager.Analytics.Track(eventName, parameters ?? new Dictionary<string, object>());
+            foreach (var parameter in parameters)
+            {
+                object v = parameter.Value;
+                properties[parameter.Key] = v is int ? new Value((int)v) : v is bool ? new Value((bool)v) : v is float ? new Value((float)v)
+                    : v is double ? new Value((double)v) : new Value(v == null ? string.Empty : v.ToString());
+            }
         }
-        else
-        {
-            Debug.Log("Analytics event: " + eventName + "\n");
-        }
+        Mixpanel.Track(eventName, properties);
     }
 
     public void FlurryLogEvent(string eventName)
@@ -72,7 +75,8 @@ public class MellevelAnalytics
 
     public void TrackPurchase(string purchaseId, string storeId, string receipt, float proceeds, bool isRestore, bool isTrial)
     {
-        MixpanelLogEvent("purchase", new Dictionary<string, object>
+        Mixpanel.people.TrackCharge(proceeds);
+        MixpanelLogEvent("Purchase", new Dictionary<string, object>
         {
             { "purchase_id", purchaseId }, { "store_id", storeId }, { "receipt", receipt },
             { "proceeds", proceeds }, { "restore", isRestore }, { "trial", isTrial }
