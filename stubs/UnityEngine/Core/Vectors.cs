@@ -230,7 +230,7 @@ namespace UnityEngine
 				var q = this;
 				float sinX = 2f * (q.w * q.x - q.y * q.z);
 				float ex, ey, ez;
-				if (Math.Abs(sinX) >= 0.99999f)
+				if (Math.Abs(sinX) >= 0.9999995f)
 				{
 					ex = Math.Sign(sinX) * 90f;
 					ey = (float)Math.Atan2(2f * (q.w * q.y - q.x * q.z), 1f - 2f * (q.y * q.y + q.z * q.z)) * Mathf.Rad2Deg;
