@@ -18,14 +18,11 @@ namespace UnityEngine
 	{
 		public static bool isPlaying => true;
 		public static bool isEditor => false;
-		public static bool isMobilePlatform => false;
 		public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
 		public static string version => "1.0";
 		public static string identifier => "com.app.player";
 		public static string productName => "App";
-		public static string unityVersion => "2019.4";
 		public static int targetFrameRate { get; set; } = -1;
-		public static bool runInBackground { get; set; }
 		public static NetworkReachability internetReachability => NetworkReachability.ReachableViaLocalAreaNetwork;
 
 		public static SystemLanguage systemLanguage =>
@@ -48,7 +45,6 @@ namespace UnityEngine
 			get { var p = Path.Combine(Path.GetTempPath(), "app-cache"); Directory.CreateDirectory(p); return p; }
 		}
 		public static string streamingAssetsPath => FromEnvOrRepo("UNITY_STREAMING_ASSETS", "StreamingAssets");
-		public static string dataPath => RepoSrc ?? AppContext.BaseDirectory;
 
 		internal static string RepoSrc
 		{
@@ -74,7 +70,6 @@ namespace UnityEngine
 	}
 
 	public enum ScreenOrientation { Unknown = 0, Portrait = 1, PortraitUpsideDown = 2, LandscapeLeft = 3, LandscapeRight = 4, AutoRotation = 5, Landscape = 3 }
-	public enum FullScreenMode { ExclusiveFullScreen = 0, FullScreenWindow = 1, MaximizedWindow = 2, Windowed = 3 }
 
 	public static class SleepTimeout
 	{
@@ -111,7 +106,6 @@ namespace UnityEngine
 		public static bool fullScreen { get; set; } = true;
 		public static Resolution currentResolution => new Resolution { width = width, height = height, refreshRate = 60 };
 		public static Resolution[] resolutions => new[] { currentResolution };
-		public static Rect safeArea => new Rect(0f, 0f, width, height);
 		public static void SetResolution(int width, int height, bool fullscreen)
 		{
 			w = width; h = height; fullScreen = fullscreen;
@@ -126,9 +120,7 @@ namespace UnityEngine
 	{
 		public int fingerId { get; set; }
 		public Vector2 position { get; set; }
-		public Vector2 deltaPosition { get; set; }
 		public TouchPhase phase { get; set; }
-		public int tapCount { get; set; }
 	}
 
 	public enum KeyCode
@@ -153,13 +145,10 @@ namespace UnityEngine
 		public static bool GetMouseButtonUp(int button) => false;
 		public static bool GetButton(string buttonName) => false;
 		public static bool GetButtonDown(string buttonName) => false;
-		public static bool GetButtonUp(string buttonName) => false;
 		public static float GetAxis(string axisName) => 0f;
-		public static float GetAxisRaw(string axisName) => 0f;
 		public static bool anyKey => false;
 		public static bool anyKeyDown => false;
 		public static Vector3 mousePosition => Vector3.zero;
-		public static bool multiTouchEnabled { get; set; } = true;
 	}
 
 	public static class Cursor
@@ -194,8 +183,5 @@ namespace UnityEngine
 			}
 		}
 		public static int processorCount => Environment.ProcessorCount;
-		public static string processorType => System.Runtime.InteropServices.RuntimeInformation.ProcessArchitecture.ToString();
-		public static string graphicsDeviceName => "None";
-		public static int graphicsMemorySize => 0;
 	}
 }

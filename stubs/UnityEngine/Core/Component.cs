@@ -13,7 +13,6 @@ namespace UnityEngine
 		public Transform transform => go?.tr;
 		public override string name { get => go?.name; set { if (go != null) go.name = value; } }
 		public string tag { get => go.tag; set => go.tag = value; }
-		public bool CompareTag(string t) => go.CompareTag(t);
 
 		public T GetComponent<T>() => go.GetComponent<T>();
 		public Component GetComponent(Type type) => go.GetComponent(type);
@@ -45,7 +44,6 @@ namespace UnityEngine
 		public void BroadcastMessage(string methodName) => go.BroadcastMessage(methodName);
 		public void BroadcastMessage(string methodName, object parameter) => go.BroadcastMessage(methodName, parameter);
 		public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options) => go.BroadcastMessage(methodName, parameter, options);
-		public void SendMessageUpwards(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) => go.SendMessageUpwards(methodName, value, options);
 	}
 
 	public class Behaviour : Component
@@ -72,7 +70,6 @@ namespace UnityEngine
 	{
 		internal bool awoken, started, enableSent;
 
-		public bool useGUILayout { get; set; } = true;
 		public static void print(object message) => Debug.Log(message);
 
 		public Coroutine StartCoroutine(IEnumerator routine) => Host.StartCoroutine(this, routine, null);

@@ -26,7 +26,6 @@ namespace UnityEngine
 	}
 
 	public sealed class WaitForEndOfFrame : YieldInstruction { }
-	public sealed class WaitForFixedUpdate : YieldInstruction { }
 
 	public abstract class CustomYieldInstruction : IEnumerator
 	{
@@ -75,7 +74,6 @@ namespace UnityEngine
 
 		public virtual bool isDone => done;
 		public virtual float progress => done ? 1f : progressValue;
-		public bool allowSceneActivation { get; set; } = true;
 		public int priority { get; set; }
 		public event Action<AsyncOperation> completed
 		{

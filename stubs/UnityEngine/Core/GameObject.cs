@@ -7,7 +7,6 @@ using UnityEngine.SceneManagement;
 namespace UnityEngine
 {
 	public enum SendMessageOptions { RequireReceiver = 0, DontRequireReceiver = 1 }
-	public enum PrimitiveType { Sphere, Capsule, Cylinder, Cube, Plane, Quad }
 
 	public struct LayerMask
 	{
@@ -43,9 +42,7 @@ namespace UnityEngine
 		[Obsolete] public bool active { get => activeInHierarchy; set => SetActive(value); }
 		public string tag { get; set; } = "Untagged";
 		public int layer { get; set; }
-		public bool isStatic { get; set; }
 		public Scene scene => tr.root.go.sceneRef;
-		public bool CompareTag(string t) => tag == t;
 
 		public void SetActive(bool value)
 		{
@@ -130,7 +127,6 @@ namespace UnityEngine
 		public void BroadcastMessage(string methodName, object parameter) => BroadcastMessage(methodName, parameter, SendMessageOptions.RequireReceiver);
 		public void BroadcastMessage(string methodName, SendMessageOptions options) => BroadcastMessage(methodName, null, options);
 		public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options) => Deliver(Subtree(false).ToArray(), methodName, parameter, options);
-		public void SendMessageUpwards(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) => Deliver(Ancestry(false).ToArray(), methodName, value, options);
 
 		static void Deliver(GameObject[] targets, string method, object value, SendMessageOptions options)
 		{
@@ -157,7 +153,6 @@ namespace UnityEngine
 			}
 			return Host.AllObjects().FirstOrDefault(g => g.name == name && g.activeInHierarchy);
 		}
-		public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
 		public static GameObject FindGameObjectWithTag(string tag) => FindGameObjectsWithTag(tag).FirstOrDefault();
 		public static GameObject[] FindGameObjectsWithTag(string tag) => Host.AllObjects().Where(g => g.tag == tag && g.activeInHierarchy).ToArray();
 

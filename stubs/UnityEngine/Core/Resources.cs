@@ -48,20 +48,8 @@ namespace UnityEngine
 			return Directory.GetFiles(dir, "*", SearchOption.AllDirectories).OrderBy(f => f, StringComparer.Ordinal)
 				.Select(f => LoadFile(f, systemTypeInstance)).Where(o => o != null).ToArray();
 		}
-		public static ResourceRequest LoadAsync<T>(string path) where T : Object => LoadAsync(path, typeof(T));
-		public static ResourceRequest LoadAsync(string path, Type type)
-		{
-			var r = new ResourceRequest { asset = Load(path, type) };
-			r.Complete();
-			return r;
-		}
 		public static T[] FindObjectsOfTypeAll<T>() where T : Object => Host.FindAll(typeof(T), true).Cast<T>().ToArray();
 		public static void UnloadAsset(Object assetToUnload) { }
 		public static AsyncOperation UnloadUnusedAssets() { var op = new AsyncOperation(); op.Complete(); return op; }
-	}
-
-	public class ResourceRequest : AsyncOperation
-	{
-		public Object asset { get; internal set; }
 	}
 }

@@ -13,8 +13,6 @@ namespace UnityEngine
 		internal static double realtimeAsDouble => unscaledNow;
 
 		public static float deltaTime => dt;
-		public static float unscaledDeltaTime => udt;
-		public static float smoothDeltaTime => dt;
 		public static float time => (float)now;
 		public static float unscaledTime => (float)unscaledNow;
 		public static float realtimeSinceStartup => (float)unscaledNow;
@@ -22,9 +20,6 @@ namespace UnityEngine
 		public static int frameCount { get; private set; }
 		public static float timeScale { get; set; } = 1f;
 		public static float fixedDeltaTime { get; set; } = 0.02f;
-		public static float fixedTime => (float)now;
-		public static float maximumDeltaTime { get; set; } = 0.3333333f;
-		public static int captureFramerate { get; set; }
 
 		internal static void Advance(float frame)
 		{
@@ -67,15 +62,8 @@ namespace UnityEngine
 		public static void LogException(Exception exception, Object context) => LogException(exception);
 		public static void LogFormat(string format, params object[] args) => Log(string.Format(format, args));
 		public static void LogFormat(Object context, string format, params object[] args) => LogFormat(format, args);
-		public static void LogWarningFormat(string format, params object[] args) => LogWarning(string.Format(format, args));
-		public static void LogWarningFormat(Object context, string format, params object[] args) => LogWarningFormat(format, args);
-		public static void LogErrorFormat(string format, params object[] args) => LogError(string.Format(format, args));
-		public static void LogErrorFormat(Object context, string format, params object[] args) => LogErrorFormat(format, args);
 		public static void Assert(bool condition) { if (!condition) Write(LogType.Assert, "Assertion failed"); }
 		public static void Assert(bool condition, object message) { if (!condition) Write(LogType.Assert, Text(message)); }
-		public static void DrawLine(Vector3 start, Vector3 end) { }
-		public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration = 0f) { }
-		public static void Break() { }
 	}
 
 	public static class PlayerPrefs

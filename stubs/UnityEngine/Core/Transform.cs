@@ -33,7 +33,6 @@ namespace UnityEngine
 		public Vector3 lossyScale => parentT == null ? localScl : Vector3.Scale(parentT.lossyScale, localScl);
 		public Vector3 right { get => rotation * Vector3.right; set => rotation = Quaternion.FromToRotation(Vector3.right, value); }
 		public Vector3 up { get => rotation * Vector3.up; set => rotation = Quaternion.FromToRotation(Vector3.up, value); }
-		public Vector3 forward { get => rotation * Vector3.forward; set => rotation = Quaternion.LookRotation(value); }
 		public bool hasChanged { get; set; }
 
 		public Vector3 TransformPoint(Vector3 p)
@@ -48,13 +47,6 @@ namespace UnityEngine
 			return Unscale(Quaternion.Inverse(localRot) * (v - localPosition));
 		}
 		public Vector3 TransformDirection(Vector3 d) => rotation * d;
-		public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
-		public Vector3 TransformVector(Vector3 v)
-		{
-			var r = localRot * Vector3.Scale(localScl, v);
-			return parentT == null ? r : parentT.TransformVector(r);
-		}
-		public Vector3 InverseTransformVector(Vector3 v) => Unscale(Quaternion.Inverse(localRot) * (parentT == null ? v : parentT.InverseTransformVector(v)));
 		Vector3 Unscale(Vector3 v) => new Vector3(Div(v.x, localScl.x), Div(v.y, localScl.y), Div(v.z, localScl.z));
 		static float Div(float a, float b) => b == 0f ? 0f : a / b;
 
@@ -70,8 +62,6 @@ namespace UnityEngine
 		}
 		public void Rotate(float x, float y, float z) => Rotate(new Vector3(x, y, z));
 		public void Rotate(Vector3 axis, float angle) => localRot = localRot * Quaternion.AngleAxis(angle, axis);
-		public void LookAt(Transform target) => LookAt(target.position);
-		public void LookAt(Vector3 worldPosition) => rotation = Quaternion.LookRotation(worldPosition - position);
 
 		public Transform parent { get => parentT; set => SetParent(value, true); }
 		public Transform root { get { var t = this; while (t.parentT != null) t = t.parentT; return t; } }
@@ -117,7 +107,6 @@ namespace UnityEngine
 			}
 			return t;
 		}
-		[Obsolete] public Transform FindChild(string n) => Find(n);
 		public bool IsChildOf(Transform p)
 		{
 			for (var t = this; t != null; t = t.parentT) if (t == p) return true;
@@ -165,7 +154,6 @@ namespace UnityEngine
 		public Vector2 anchorMax { get => anchorMaxV; set => anchorMaxV = value; }
 		public Vector2 pivot { get => pivotV; set => pivotV = value; }
 		public Vector2 anchoredPosition { get => anchoredPos; set => anchoredPos = value; }
-		public Vector3 anchoredPosition3D { get => new Vector3(anchoredPos.x, anchoredPos.y, posZ); set { anchoredPos = value; posZ = value.z; } }
 		public Vector2 sizeDelta { get => sizeDeltaV; set => sizeDeltaV = value; }
 		public Vector2 offsetMin
 		{
@@ -215,15 +203,6 @@ namespace UnityEngine
 			sd[i] = size - ParentRect.size[i] * (anchorMaxV[i] - anchorMinV[i]);
 			sizeDeltaV = sd;
 		}
-		public void SetInsetAndSizeFromParentEdge(Edge edge, float inset, float size)
-		{
-			int i = edge == Edge.Top || edge == Edge.Bottom ? 1 : 0;
-			bool end = edge == Edge.Top || edge == Edge.Right;
-			var amin = anchorMinV; amin[i] = end ? 1f : 0f; anchorMinV = amin;
-			var amax = anchorMaxV; amax[i] = end ? 1f : 0f; anchorMaxV = amax;
-			var sd = sizeDeltaV; sd[i] = size; sizeDeltaV = sd;
-			var ap = anchoredPos; ap[i] = end ? -inset - size * (1f - pivotV[i]) : inset + size * pivotV[i]; anchoredPos = ap;
-		}
 		public void GetLocalCorners(Vector3[] corners)
 		{
 			var r = rect;
@@ -237,7 +216,6 @@ namespace UnityEngine
 			GetLocalCorners(corners);
 			for (int i = 0; i < 4; i++) corners[i] = TransformPoint(corners[i]);
 		}
-		public void ForceUpdateRectTransforms() { }
 
 		internal override void CopyFrom(Transform src)
 		{

@@ -39,11 +39,8 @@ namespace UnityEngine
 			float d = (float)Math.Sqrt(from.sqrMagnitude * to.sqrMagnitude);
 			return d < 1e-15f ? 0f : (float)Math.Acos(Mathf.Clamp(Dot(from, to) / d, -1f, 1f)) * Mathf.Rad2Deg;
 		}
-		public static float SignedAngle(Vector2 from, Vector2 to) => Angle(from, to) * Mathf.Sign(from.x * to.y - from.y * to.x);
-		public static Vector2 ClampMagnitude(Vector2 v, float max) => v.sqrMagnitude > max * max ? v.normalized * max : v;
 		public static Vector2 Min(Vector2 a, Vector2 b) => new Vector2(Math.Min(a.x, b.x), Math.Min(a.y, b.y));
 		public static Vector2 Max(Vector2 a, Vector2 b) => new Vector2(Math.Max(a.x, b.x), Math.Max(a.y, b.y));
-		public static Vector2 Perpendicular(Vector2 d) => new Vector2(-d.y, d.x);
 		public static Vector2 operator +(Vector2 a, Vector2 b) => new Vector2(a.x + b.x, a.y + b.y);
 		public static Vector2 operator -(Vector2 a, Vector2 b) => new Vector2(a.x - b.x, a.y - b.y);
 		public static Vector2 operator *(Vector2 a, Vector2 b) => new Vector2(a.x * b.x, a.y * b.y);
@@ -61,24 +58,6 @@ namespace UnityEngine
 		public override int GetHashCode() => x.GetHashCode() ^ (y.GetHashCode() << 2);
 		public override string ToString() => $"({x:F1}, {y:F1})";
 		public string ToString(string format) => $"({x.ToString(format)}, {y.ToString(format)})";
-	}
-
-	[Serializable]
-	public struct Vector2Int : IEquatable<Vector2Int>
-	{
-		public int x, y;
-		public Vector2Int(int x, int y) { this.x = x; this.y = y; }
-		public static Vector2Int zero => new Vector2Int(0, 0);
-		public static Vector2Int one => new Vector2Int(1, 1);
-		public static Vector2Int operator +(Vector2Int a, Vector2Int b) => new Vector2Int(a.x + b.x, a.y + b.y);
-		public static Vector2Int operator -(Vector2Int a, Vector2Int b) => new Vector2Int(a.x - b.x, a.y - b.y);
-		public static bool operator ==(Vector2Int a, Vector2Int b) => a.x == b.x && a.y == b.y;
-		public static bool operator !=(Vector2Int a, Vector2Int b) => !(a == b);
-		public static implicit operator Vector2(Vector2Int v) => new Vector2(v.x, v.y);
-		public bool Equals(Vector2Int o) => this == o;
-		public override bool Equals(object o) => o is Vector2Int v && Equals(v);
-		public override int GetHashCode() => x ^ (y << 2);
-		public override string ToString() => $"({x}, {y})";
 	}
 
 	[Serializable]
@@ -124,20 +103,8 @@ namespace UnityEngine
 			float d = (float)Math.Sqrt(from.sqrMagnitude * to.sqrMagnitude);
 			return d < 1e-15f ? 0f : (float)Math.Acos(Mathf.Clamp(Dot(from, to) / d, -1f, 1f)) * Mathf.Rad2Deg;
 		}
-		public static Vector3 ClampMagnitude(Vector3 v, float max) => v.sqrMagnitude > max * max ? v.normalized * max : v;
-		public static Vector3 Project(Vector3 v, Vector3 n) { float s = Dot(n, n); return s < Mathf.Epsilon ? zero : n * Dot(v, n) / s; }
 		public static Vector3 Min(Vector3 a, Vector3 b) => new Vector3(Math.Min(a.x, b.x), Math.Min(a.y, b.y), Math.Min(a.z, b.z));
 		public static Vector3 Max(Vector3 a, Vector3 b) => new Vector3(Math.Max(a.x, b.x), Math.Max(a.y, b.y), Math.Max(a.z, b.z));
-		public static Vector3 Slerp(Vector3 a, Vector3 b, float t)
-		{
-			t = Mathf.Clamp01(t);
-			float ma = a.magnitude, mb = b.magnitude;
-			if (ma < 1e-6f || mb < 1e-6f) return Lerp(a, b, t);
-			var axis = Cross(a, b);
-			if (axis.sqrMagnitude < 1e-12f) return Lerp(a, b, t);
-			var q = Quaternion.AngleAxis(Angle(a, b) * t, axis);
-			return q * (a / ma) * Mathf.Lerp(ma, mb, t);
-		}
 		public static Vector3 operator +(Vector3 a, Vector3 b) => new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
 		public static Vector3 operator -(Vector3 a, Vector3 b) => new Vector3(a.x - b.x, a.y - b.y, a.z - b.z);
 		public static Vector3 operator -(Vector3 a) => new Vector3(-a.x, -a.y, -a.z);
@@ -257,17 +224,6 @@ namespace UnityEngine
 			}
 			return AngleAxis(angle, axis);
 		}
-		public static Quaternion LookRotation(Vector3 forward) => LookRotation(forward, Vector3.up);
-		public static Quaternion LookRotation(Vector3 forward, Vector3 up)
-		{
-			if (forward.sqrMagnitude < 1e-12f) return identity;
-			var q1 = FromToRotation(Vector3.forward, forward);
-			var right = Vector3.Cross(up, forward);
-			if (right.sqrMagnitude < 1e-12f) return q1;
-			var wantedUp = Vector3.Cross(forward, right);
-			var q2 = FromToRotation(q1 * Vector3.up, wantedUp);
-			return q2 * q1;
-		}
 		public static float Angle(Quaternion a, Quaternion b)
 		{
 			float d = Math.Min(Math.Abs(Dot(a, b)), 1f);
@@ -278,21 +234,6 @@ namespace UnityEngine
 		{
 			if (Dot(a, b) < 0f) b = new Quaternion(-b.x, -b.y, -b.z, -b.w);
 			return Normalize(new Quaternion(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t, a.w + (b.w - a.w) * t));
-		}
-		public static Quaternion Slerp(Quaternion a, Quaternion b, float t) => SlerpUnclamped(a, b, Mathf.Clamp01(t));
-		public static Quaternion SlerpUnclamped(Quaternion a, Quaternion b, float t)
-		{
-			float d = Dot(a, b);
-			if (d < 0f) { b = new Quaternion(-b.x, -b.y, -b.z, -b.w); d = -d; }
-			if (d > 0.9995f) return LerpUnclamped(a, b, t);
-			double th = Math.Acos(d), s = Math.Sin(th);
-			float wa = (float)(Math.Sin((1 - t) * th) / s), wb = (float)(Math.Sin(t * th) / s);
-			return new Quaternion(a.x * wa + b.x * wb, a.y * wa + b.y * wb, a.z * wa + b.z * wb, a.w * wa + b.w * wb);
-		}
-		public static Quaternion RotateTowards(Quaternion from, Quaternion to, float maxDegreesDelta)
-		{
-			float angle = Angle(from, to);
-			return angle == 0f ? to : SlerpUnclamped(from, to, Math.Min(1f, maxDegreesDelta / angle));
 		}
 		public bool Equals(Quaternion o) => x == o.x && y == o.y && z == o.z && w == o.w;
 		public override bool Equals(object o) => o is Quaternion q && Equals(q);

@@ -10,15 +10,10 @@ namespace UnityEngine.Events
 	public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
 	public delegate void UnityAction<T0, T1, T2, T3>(T0 arg0, T1 arg1, T2 arg2, T3 arg3);
 
-	public enum UnityEventCallState { Off = 0, EditorAndRuntime = 1, RuntimeOnly = 2 }
 
 	[Serializable]
 	public abstract class UnityEventBase
 	{
-		public int GetPersistentEventCount() => 0;
-		public string GetPersistentMethodName(int index) => null;
-		public Object GetPersistentTarget(int index) => null;
-		public void SetPersistentListenerState(int index, UnityEventCallState state) { }
 		public abstract void RemoveAllListeners();
 	}
 

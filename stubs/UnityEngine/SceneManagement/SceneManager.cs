@@ -17,8 +17,6 @@ namespace UnityEngine.SceneManagement
 		public string path => name;
 		public bool isLoaded => SceneManager.Info(id)?.loaded ?? false;
 		public bool IsValid() => SceneManager.Info(id) != null;
-		public int rootCount => GetRootGameObjects().Length;
-		public GameObject[] GetRootGameObjects() { var self = this; return Host.Roots().Where(g => g.sceneRef == self && !g.dontDestroy).ToArray(); }
 		public static bool operator ==(Scene a, Scene b) => a.id == b.id;
 		public static bool operator !=(Scene a, Scene b) => a.id != b.id;
 		public bool Equals(Scene other) => id == other.id;
@@ -35,9 +33,7 @@ namespace UnityEngine.SceneManagement
 		static readonly List<Action> pending = new List<Action>();
 		static int nextId, active, building;
 
-		public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
 		public static event UnityAction<Scene> sceneUnloaded;
-		public static event UnityAction<Scene, Scene> activeSceneChanged;
 
 		public static void Register(int buildIndex, string name, Action build) => registered[buildIndex] = (name, build);
 
@@ -50,18 +46,7 @@ namespace UnityEngine.SceneManagement
 		}
 		static int NewScene(int index, string name, bool loaded) { scenes[++nextId] = new SceneInfo { index = index, name = name, loaded = loaded }; return nextId; }
 
-		public static int sceneCount => scenes.Values.Count(s => s.loaded);
-		public static int sceneCountInBuildSettings => registered.Count;
 		public static Scene GetActiveScene() { SceneForNewObjects(); return new Scene { id = active }; }
-		public static bool SetActiveScene(Scene scene)
-		{
-			if (!scene.isLoaded) return false;
-			var old = GetActiveScene();
-			active = scene.id;
-			activeSceneChanged?.Invoke(old, scene);
-			return true;
-		}
-		public static Scene GetSceneAt(int index) => new Scene { id = scenes.Where(p => p.Value.loaded).ElementAt(index).Key };
 		public static Scene GetSceneByName(string name) => new Scene { id = scenes.FirstOrDefault(p => p.Value.loaded && p.Value.name == name).Key };
 		public static Scene GetSceneByBuildIndex(int buildIndex) => new Scene { id = scenes.FirstOrDefault(p => p.Value.loaded && p.Value.index == buildIndex).Key };
 
@@ -87,13 +72,7 @@ namespace UnityEngine.SceneManagement
 				return null;
 			}
 			var op = new AsyncOperation();
-			void Run()
-			{
-				if (!op.allowSceneActivation) { pending.Add(Run); op.progressValue = 0.9f; return; }
-				Load(sceneBuildIndex, mode);
-				op.Complete();
-			}
-			pending.Add(Run);
+			pending.Add(() => { Load(sceneBuildIndex, mode); op.Complete(); });
 			return op;
 		}
 
@@ -107,9 +86,8 @@ namespace UnityEngine.SceneManagement
 			building = id;
 			try { build(); }
 			finally { building = was; }
-			if (mode == LoadSceneMode.Single) { var old = new Scene { id = active }; active = id; Time.LevelLoaded(); activeSceneChanged?.Invoke(old, new Scene { id = id }); }
+			if (mode == LoadSceneMode.Single) { active = id; Time.LevelLoaded(); }
 			foreach (var g in Host.Roots().Where(g => g.sceneRef.id == id).ToList()) Host.Activate(g);
-			sceneLoaded?.Invoke(new Scene { id = id }, mode);
 		}
 
 		static void Unload(int id)
