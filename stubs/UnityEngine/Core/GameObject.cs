@@ -73,9 +73,11 @@ namespace UnityEngine
 					if (rt != null && GetComponent(rt) == null) AddQuiet(rt);
 			var c = (Component)Activator.CreateInstance(type, true);
 			c.go = this;
-			components.Add(c);
+			lock (components) components.Add(c);
 			return c;
 		}
+
+		internal Component[] Snapshot() { lock (components) return components.ToArray(); }
 
 		public T GetComponent<T>() => (T)(object)GetComponent(typeof(T));
 		public Component GetComponent(Type type) => components.FirstOrDefault(c => !c.destroyed && type.IsInstanceOfType(c));
@@ -169,7 +171,7 @@ namespace UnityEngine
 				var copy = (Component)Activator.CreateInstance(c.GetType(), true);
 				copy.go = g;
 				if (c is Behaviour b) ((Behaviour)copy).enabledFlag = b.enabledFlag;
-				g.components.Add(copy);
+				lock (g.components) g.components.Add(copy);
 				map[c] = copy;
 			}
 			foreach (var child in src.tr.children)

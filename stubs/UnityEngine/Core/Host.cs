@@ -31,7 +31,9 @@ namespace UnityEngine
 			ResumeCoroutines(false);
 			foreach (var mb in Live()) if (mb.started && mb.isActiveAndEnabled) Messages.Send(mb, "LateUpdate");
 			ResumeCoroutines(true);
-			foreach (var d in doomed.Where(d => d.due <= Time.timeAsDouble).ToList()) { doomed.Remove(d); if (d.obj) DestroyNow(d.obj); }
+			List<(Object obj, double due)> due;
+			lock (doomed) { due = doomed.Where(d => d.due <= Time.timeAsDouble).ToList(); doomed.RemoveAll(due.Contains); }
+			foreach (var d in due) if (d.obj) DestroyNow(d.obj);
 			SceneManager.RunPending();
 		}
 
@@ -49,7 +51,10 @@ namespace UnityEngine
 		public static void Reset()
 		{
 			foreach (var g in Roots().ToList()) DestroyNow(g);
-			objects.Clear(); coroutines.Clear(); invokes.Clear(); doomed.Clear();
+			lock (objects) objects.Clear();
+			lock (coroutines) coroutines.Clear();
+			lock (invokes) invokes.Clear();
+			lock (doomed) doomed.Clear();
 			PlayerPrefs.DeleteAll();
 			Time.Reset();
 			SceneManager.Reset();
@@ -64,11 +69,12 @@ namespace UnityEngine
 			Messages.Send(mb, "Start");
 		}
 
+		// Snapshots are taken under locks: tests on other threads may build objects meanwhile.
 		static List<MonoBehaviour> Live() =>
-			objects.Where(g => g.activeInHierarchy).SelectMany(g => g.components.OfType<MonoBehaviour>()).Where(mb => mb.enableSent).ToList();
+			AllObjects().Where(g => g.activeInHierarchy).SelectMany(g => g.Snapshot().OfType<MonoBehaviour>()).Where(mb => mb.enableSent).ToList();
 
-		internal static void Register(GameObject g) => objects.Add(g);
-		internal static List<GameObject> AllObjects() => objects.Where(g => !g.destroyed).ToList();
+		internal static void Register(GameObject g) { lock (objects) objects.Add(g); }
+		internal static List<GameObject> AllObjects() { lock (objects) return objects.Where(g => !g.destroyed).ToList(); }
 		internal static IEnumerable<GameObject> Roots() => AllObjects().Where(g => g.tr.parentT == null);
 		internal static IEnumerable<Object> FindAll(Type type, bool includeInactive)
 		{
@@ -104,7 +110,7 @@ namespace UnityEngine
 				if (child.go.activeFlag) ActiveChanged(child.go, active);
 		}
 
-		internal static void ScheduleDestroy(Object obj, float t) => doomed.Add((obj, Time.timeAsDouble + t));
+		internal static void ScheduleDestroy(Object obj, float t) { lock (doomed) doomed.Add((obj, Time.timeAsDouble + t)); }
 
 		internal static void DestroyNow(Object obj)
 		{
@@ -122,7 +128,7 @@ namespace UnityEngine
 					break;
 				case Component c:
 					if (c is MonoBehaviour mb) { Sleep(mb); Retire(mb); }
-					c.go.components.Remove(c);
+					lock (c.go.components) c.go.components.Remove(c);
 					c.OnDestroyed();
 					break;
 				default:
@@ -141,7 +147,7 @@ namespace UnityEngine
 			}
 			foreach (var child in g.tr.children.ToArray()) DestroyTree(child.go);
 			g.OnDestroyed();
-			objects.Remove(g);
+			lock (objects) objects.Remove(g);
 		}
 
 		static void Retire(MonoBehaviour mb)
@@ -161,17 +167,18 @@ namespace UnityEngine
 			}
 			var c = new Coroutine { owner = owner, method = method, Root = routine };
 			c.stack.Push(routine);
-			coroutines.Add(c);
+			lock (coroutines) coroutines.Add(c);
 			Step(c);
 			return c;
 		}
 
 		internal static void StopCoroutines(MonoBehaviour owner, Func<Coroutine, bool> match)
 		{
-			foreach (var c in coroutines.Where(c => c.owner == (object)owner && match(c)).ToList()) Finish(c);
+			foreach (var c in Coroutines().Where(c => c.owner == (object)owner && match(c))) Finish(c);
 		}
 
-		static void Finish(Coroutine c) { c.done = true; coroutines.Remove(c); }
+		static List<Coroutine> Coroutines() { lock (coroutines) return coroutines.ToList(); }
+		static void Finish(Coroutine c) { c.done = true; lock (coroutines) coroutines.Remove(c); }
 
 		static void Step(Coroutine c)
 		{
@@ -204,7 +211,7 @@ namespace UnityEngine
 
 		static void ResumeCoroutines(bool endOfFrame)
 		{
-			foreach (var c in coroutines.ToList())
+			foreach (var c in Coroutines())
 			{
 				if (c.done || c.endOfFrame != endOfFrame || (c.frame == Time.frameCount && !endOfFrame)) continue;
 				if (!c.owner || !c.owner.go.activeInHierarchy) { Finish(c); continue; }
@@ -215,18 +222,23 @@ namespace UnityEngine
 			}
 		}
 
-		internal static void AddInvoke(MonoBehaviour mb, string method, float time, float rate) => invokes.Add((mb, method, Time.timeAsDouble + time, rate));
-		internal static void CancelInvokes(MonoBehaviour mb, string method) => invokes.RemoveAll(i => i.mb == (object)mb && (method == null || i.method == method));
-		internal static bool IsInvoking(MonoBehaviour mb, string method) => invokes.Any(i => i.mb == (object)mb && (method == null || i.method == method));
+		internal static void AddInvoke(MonoBehaviour mb, string method, float time, float rate) { lock (invokes) invokes.Add((mb, method, Time.timeAsDouble + time, rate)); }
+		internal static void CancelInvokes(MonoBehaviour mb, string method) { lock (invokes) invokes.RemoveAll(i => i.mb == (object)mb && (method == null || i.method == method)); }
+		internal static bool IsInvoking(MonoBehaviour mb, string method) { lock (invokes) return invokes.Any(i => i.mb == (object)mb && (method == null || i.method == method)); }
 
 		static void RunInvokes()
 		{
-			foreach (var inv in invokes.Where(i => i.due <= Time.timeAsDouble).ToList())
+			List<(MonoBehaviour mb, string method, double due, float rate)> due;
+			lock (invokes) due = invokes.Where(i => i.due <= Time.timeAsDouble).ToList();
+			foreach (var inv in due)
 			{
-				int at = invokes.IndexOf(inv);
-				if (at < 0) continue;
-				if (inv.rate > 0 && inv.mb) invokes[at] = (inv.mb, inv.method, inv.due + inv.rate, inv.rate);
-				else invokes.RemoveAt(at);
+				lock (invokes)
+				{
+					int at = invokes.IndexOf(inv);
+					if (at < 0) continue;
+					if (inv.rate > 0 && inv.mb) invokes[at] = (inv.mb, inv.method, inv.due + inv.rate, inv.rate);
+					else invokes.RemoveAt(at);
+				}
 				if (inv.mb) Messages.Send(inv.mb, inv.method);
 			}
 		}
