@@ -10,7 +10,7 @@ namespace UnityEngine
 {
 	public static class Host
 	{
-		public const float FrameTime = 1f / 60f;
+		const float FrameTime = 1f / 60f;
 		static readonly List<GameObject> objects = new List<GameObject>();
 		static readonly List<Coroutine> coroutines = new List<Coroutine>();
 		static readonly List<(MonoBehaviour mb, string method, double due, float rate)> invokes = new List<(MonoBehaviour, string, double, float)>();
