@@ -70,9 +70,10 @@ namespace UnityEngine
 			}
 			foreach (RequireComponent req in type.GetCustomAttributes(typeof(RequireComponent), true))
 				foreach (var rt in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
-					if (rt != null && GetComponent(rt) == null) AddQuiet(rt);
+					if (rt != null && !rt.IsAbstract && GetComponent(rt) == null) AddQuiet(rt);
 			var c = (Component)Activator.CreateInstance(type, true);
 			c.go = this;
+			ObjectCopier.InitSerialized(c);
 			lock (components) components.Add(c);
 			return c;
 		}

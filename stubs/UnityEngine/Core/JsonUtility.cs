@@ -35,13 +35,7 @@ namespace UnityEngine
 			Fill(objectToOverwrite, Parse(json));
 		}
 
-		static bool Serializable(Type t) =>
-			t.IsPrimitive || t.IsEnum || t == typeof(string) || typeof(Object).IsAssignableFrom(t) ||
-			(t.IsArray && t.GetArrayRank() == 1 && ElementSerializable(t.GetElementType())) ||
-			(t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>) && ElementSerializable(t.GetGenericArguments()[0])) ||
-			(!t.IsAbstract && !t.IsInterface && !t.IsGenericType && t.IsDefined(typeof(SerializableAttribute), false) && !typeof(Delegate).IsAssignableFrom(t) && t != typeof(decimal));
-		static bool ElementSerializable(Type t) => !t.IsArray && !(t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) && Serializable(t);
-		static IEnumerable<FieldInfo> Fields(Type t) => ObjectCopier.Fields(t).GroupBy(f => f.DeclaringType).Reverse().SelectMany(g => g).Where(f => Serializable(f.FieldType));
+		static IEnumerable<FieldInfo> Fields(Type t) => ObjectCopier.Fields(t).GroupBy(f => f.DeclaringType).Reverse().SelectMany(g => g).Where(f => ObjectCopier.Serializable(f.FieldType));
 
 		// Writing
 		static void WriteObject(StringBuilder sb, object obj, bool pretty, int depth)
@@ -87,8 +81,8 @@ namespace UnityEngine
 				if (!first) NewLine(sb, pretty, depth);
 				sb.Append(']');
 			}
-			else if (depth > 10) sb.Append("{}");
-			else WriteObject(sb, v ?? Activator.CreateInstance(t, true), pretty, depth);
+			else if ((v = v ?? ObjectCopier.New(t)) == null || depth > 10) sb.Append("{}");
+			else WriteObject(sb, v, pretty, depth);
 		}
 
 		static void WriteString(StringBuilder sb, string s)
@@ -166,7 +160,8 @@ namespace UnityEngine
 				return (true, list);
 			}
 			if (!(v is Dictionary<string, object>)) return (false, null);
-			return (true, Fill(existing ?? Activator.CreateInstance(t, true), v));
+			existing = existing ?? ObjectCopier.New(t);
+			return existing == null ? (false, null) : (true, Fill(existing, v));
 		}
 
 		static object Parse(string json)

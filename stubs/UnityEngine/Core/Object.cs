@@ -116,6 +116,31 @@ namespace UnityEngine
 					if (copying ? IsCopied(f) : IsSerialized(f)) yield return f;
 		}
 
+		internal static bool Serializable(Type t) =>
+			t.IsPrimitive || t.IsEnum || t == typeof(string) || typeof(Object).IsAssignableFrom(t) ||
+			(t.IsArray && t.GetArrayRank() == 1 && ElementSerializable(t.GetElementType())) ||
+			(t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>) && ElementSerializable(t.GetGenericArguments()[0])) ||
+			(!t.IsAbstract && !t.IsInterface && !t.IsGenericType && t.IsDefined(typeof(SerializableAttribute), false) && !typeof(Delegate).IsAssignableFrom(t) && t != typeof(decimal));
+		static bool ElementSerializable(Type t) => !t.IsArray && !(t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) && Serializable(t);
+
+		internal static object New(Type t) =>
+			t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) == null ? null : Activator.CreateInstance(t, true);
+
+		// As the engine's serializer does, serialized strings, arrays, lists and classes of a new script are never null.
+		internal static void InitSerialized(object o, int depth = 0)
+		{
+			if (depth > 7) return;
+			foreach (var f in Fields(o.GetType()))
+			{
+				Type t = f.FieldType;
+				if (f.GetValue(o) != null || !Serializable(t) || typeof(Object).IsAssignableFrom(t) || t.IsValueType) continue;
+				object v = t == typeof(string) ? "" : t.IsArray ? Array.CreateInstance(t.GetElementType(), 0) : New(t);
+				if (v == null) continue;
+				f.SetValue(o, v);
+				if (!(v is string) && !(v is IList)) InitSerialized(v, depth + 1);
+			}
+		}
+
 		internal static void CopyFields(object from, object to, Dictionary<Object, Object> map)
 		{
 			foreach (var f in Fields(from.GetType(), true))
@@ -154,7 +179,7 @@ namespace UnityEngine
 			}
 			if (t.IsValueType || t.IsDefined(typeof(SerializableAttribute), false))
 			{
-				object copy = t.IsValueType ? v : Activator.CreateInstance(t, true);
+				object copy = t.IsValueType ? v : New(t);
 				if (copy == null) return v;
 				foreach (var f in Fields(t, true)) f.SetValue(copy, CopyItem(f.GetValue(v), map));
 				return copy;
@@ -169,6 +194,7 @@ namespace UnityEngine
 		public static ScriptableObject CreateInstance(Type type)
 		{
 			var so = (ScriptableObject)Activator.CreateInstance(type, true);
+			ObjectCopier.InitSerialized(so);
 			Messages.Send(so, "Awake");
 			Messages.Send(so, "OnEnable");
 			return so;
