@@ -266,6 +266,7 @@ namespace UnityEngine
 			object[] args = ps.Length == 0 ? null : new[] { arg ?? (ps[0].ParameterType.IsValueType ? Activator.CreateInstance(ps[0].ParameterType) : null) };
 			try { return m.Invoke(target, args); }
 			catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e); return null; }
+			catch (ArgumentException e) { Debug.LogException(e); return null; }
 		}
 
 		internal static bool Send(object target, string name, object arg = null)
