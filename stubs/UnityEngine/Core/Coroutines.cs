@@ -69,24 +69,10 @@ namespace UnityEngine
 	public class AsyncOperation : YieldInstruction
 	{
 		internal bool done;
-		internal float progressValue;
-		Action<AsyncOperation> completedHandlers;
 
 		public virtual bool isDone => done;
-		public virtual float progress => done ? 1f : progressValue;
-		public int priority { get; set; }
-		public event Action<AsyncOperation> completed
-		{
-			add { if (isDone) value(this); else completedHandlers += value; }
-			remove { completedHandlers -= value; }
-		}
+		public virtual float progress => isDone ? 1f : 0f;
 
-		internal void Complete()
-		{
-			if (done) return;
-			done = true;
-			progressValue = 1f;
-			completedHandlers?.Invoke(this);
-		}
+		internal void Complete() => done = true;
 	}
 }
