@@ -11,12 +11,9 @@ namespace UnityEngine.SceneManagement
 	public struct Scene : IEquatable<Scene>
 	{
 		internal int id;
-		public int handle => id;
 		public int buildIndex => SceneManager.Info(id)?.index ?? -1;
 		public string name => SceneManager.Info(id)?.name;
-		public string path => name;
 		public bool isLoaded => SceneManager.Info(id)?.loaded ?? false;
-		public bool IsValid() => SceneManager.Info(id) != null;
 		public static bool operator ==(Scene a, Scene b) => a.id == b.id;
 		public static bool operator !=(Scene a, Scene b) => a.id != b.id;
 		public bool Equals(Scene other) => id == other.id;
@@ -47,8 +44,6 @@ namespace UnityEngine.SceneManagement
 		static int NewScene(int index, string name, bool loaded) { scenes[++nextId] = new SceneInfo { index = index, name = name, loaded = loaded }; return nextId; }
 
 		public static Scene GetActiveScene() { SceneForNewObjects(); return new Scene { id = active }; }
-		public static Scene GetSceneByName(string name) => new Scene { id = scenes.FirstOrDefault(p => p.Value.loaded && p.Value.name == name).Key };
-		public static Scene GetSceneByBuildIndex(int buildIndex) => new Scene { id = scenes.FirstOrDefault(p => p.Value.loaded && p.Value.index == buildIndex).Key };
 
 		static int IndexOf(string name)
 		{
@@ -94,11 +89,10 @@ namespace UnityEngine.SceneManagement
 		{
 			foreach (var g in Host.Roots().Where(g => g.sceneRef.id == id && !g.dontDestroy).ToList()) Object.DestroyImmediate(g);
 			scenes[id].loaded = false;
+			if (active == id) active = scenes.Where(p => p.Value.loaded).Select(p => p.Key).LastOrDefault();
 			sceneUnloaded?.Invoke(new Scene { id = id });
 		}
 
-		public static AsyncOperation UnloadSceneAsync(int sceneBuildIndex) => UnloadSceneAsync(GetSceneByBuildIndex(sceneBuildIndex));
-		public static AsyncOperation UnloadSceneAsync(string sceneName) => UnloadSceneAsync(GetSceneByName(sceneName));
 		public static AsyncOperation UnloadSceneAsync(Scene scene)
 		{
 			if (!scene.isLoaded) return null;
