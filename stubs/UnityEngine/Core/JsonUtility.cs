@@ -61,8 +61,11 @@ namespace UnityEngine
 			if (t == typeof(string)) WriteString(sb, (string)v ?? "");
 			else if (t == typeof(bool)) sb.Append((bool)v ? "true" : "false");
 			else if (t.IsEnum) sb.Append(System.Convert.ToInt64(v).ToString(CultureInfo.InvariantCulture));
-			else if (t == typeof(float)) sb.Append(((float)v).ToString("R", CultureInfo.InvariantCulture));
-			else if (t == typeof(double)) sb.Append(((double)v).ToString("R", CultureInfo.InvariantCulture));
+			else if (t == typeof(float) || t == typeof(double))
+			{
+				string n = t == typeof(float) ? ((float)v).ToString("R", CultureInfo.InvariantCulture) : ((double)v).ToString("R", CultureInfo.InvariantCulture);
+				sb.Append(n).Append(n.IndexOfAny(new[] { '.', 'E', 'N', 'I' }) < 0 ? ".0" : "");
+			}
 			else if (t == typeof(char)) sb.Append((int)(char)v);
 			else if (t.IsPrimitive) sb.Append(System.Convert.ToString(v, CultureInfo.InvariantCulture));
 			else if (typeof(Object).IsAssignableFrom(t)) sb.Append("{\"instanceID\":").Append(v is Object o && o ? o.GetInstanceID() : 0).Append('}');
