@@ -15,7 +15,11 @@ namespace UnityEngine.EventSystems
 
         public static EventSystem current
         {
-            get { return s_Systems.Count > 0 ? s_Systems[0] : null; }
+            get
+            {
+                s_Systems.RemoveAll(s => s == null);
+                return s_Systems.Count > 0 ? s_Systems[0] : null;
+            }
         }
 
         public GameObject currentSelectedGameObject
@@ -59,6 +63,7 @@ namespace UnityEngine.EventSystems
         public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults)
         {
             raycastResults.Clear();
+            GraphicRaycaster.s_Active.RemoveAll(r => r == null);
             foreach (var raycaster in GraphicRaycaster.s_Active.ToArray())
             {
                 if (raycaster.IsActive())

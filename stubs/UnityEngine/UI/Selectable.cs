@@ -92,6 +92,7 @@ namespace UnityEngine.UI
             Vector3 from = transform.position;
             Selectable best = null;
             float bestScore = 0f;
+            s_Selectables.RemoveAll(s => s == null);
             foreach (var other in s_Selectables)
             {
                 if (other == this || !other.IsInteractable() || other.navigation.mode == Navigation.Mode.None)
