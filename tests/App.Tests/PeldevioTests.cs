@@ -268,4 +268,79 @@ public class PeldevioTests
 		Assert.Equal("x", new ApplicationPersistentValue<string>(key + ".s").Value);
 		Assert.Throws<Exception>(() => new ApplicationPersistentValue<DateTime>(key).Value);
 	}
+
+	const string SchemeJson = @"{""steps"":[
+		{""uid"":""s1"",""type"":""melnovel.step.Stage"",""title"":""Stage 1"",""requiredActivityCount"":0,""dependencies"":[]},
+		{""uid"":""v1"",""type"":""melnovel.step.ChordVideoLesson"",""title"":""Learn A"",""videoId"":""vid-a"",""chords"":[""A""],""requiredActivityCount"":1,""dependencies"":[""s1""]},
+		{""uid"":""c1"",""type"":""melnovel.step.OneMinuteChangesExercise"",""title"":""A and D"",""requirementChords"":[""A""],""optionalChords"":[""D"",""E""],""requirements"":[""fast""],""requiredActivityCount"":2,""dependencies"":[""s1"",""v1""]}]}";
+
+	[Fact]
+	public void SchemeDeserializerBuildsTypedStepsWithSharedDependencies()
+	{
+		IProgressScheme scheme = null;
+		new ProgressSchemeDeserializer { SchemeDefinition = SchemeJson }.Deserialize(s => scheme = s);
+
+		Assert.IsType<StageStep>(scheme.Steps[0]);
+		var video = Assert.IsType<ChordVideoLessonStep>(scheme.Steps[1]);
+		Assert.Equal("vid-a", video.VideoId);
+		Assert.Equal(new[] { "A" }, video.Chords);
+		var changes = Assert.IsType<OneMinuteChangesExerciseStep>(scheme.Steps[2]);
+		Assert.Equal(new[] { "D", "E" }, changes.OptionalChords);
+		Assert.Equal(new[] { "fast" }, changes.Requirements);
+		Assert.Equal(2, changes.RequiredActivityCount);
+		Assert.Same(scheme.Steps[1], changes.Dependencies[1]);
+		new ProgressValidation().ValidateProgressScheme(scheme);
+
+		var bad = new ProgressSchemeDeserializer { SchemeDefinition = @"{""steps"":[{""uid"":""x"",""type"":""melnovel.step.Unknown""}]}" };
+		Assert.ThrowsAny<Exception>(() => bad.Deserialize(s => { }));
+	}
+
+	[Fact]
+	public void ProgressPathSurvivesSaveAndLoad()
+	{
+		var key = "peldevio.test.path." + Guid.NewGuid();
+		var pool = new Melnovel.ActivityPool();
+		var path = new ProgressPath();
+		path.CompletedActivityForUid("v1", pool.ActivityForKey<IVideoActivity>("vid-a"));
+		path.CompletedActivityForUid("c1", pool.ActivityForKey<IOneMinuteChangesExerciseActivity>("A,D"));
+		path.CompletedActivityForUid("c1", pool.ActivityForKey<IOneMinuteChangesExerciseActivity>("A,E"));
+		path.StepForUid("s1");
+
+		new ProgressPathSerializer { PlayerPrefsKey = key, ActivityPool = pool }.Serialize(path);
+		IProgressPath loaded = null;
+		new ProgressPathDeserializer { PlayerPrefsKey = key, ActivityPool = new Melnovel.ActivityPool() }.Deserialize(p => loaded = p);
+
+		Assert.Equal(new[] { "c1", "v1" }, loaded.Steps.Select(s => s.Uid).OrderBy(u => u));
+		Assert.Equal(new[] { "A,D", "A,E" }, loaded.StepForUid("c1").CompletedActivities.Select(a => a.Key));
+		Assert.All(loaded.StepForUid("c1").CompletedActivities, a => Assert.IsAssignableFrom<IOneMinuteChangesExerciseActivity>(a));
+		Assert.IsAssignableFrom<IVideoActivity>(loaded.StepForUid("v1").CompletedActivities.Single());
+		Assert.Equal(0, loaded.StepForUid("s1").CompletedActivityCount);
+	}
+
+	[Fact]
+	public void ActivityResultHistorySurvivesSaveAndLoad()
+	{
+		var key = "peldevio.test.history." + Guid.NewGuid();
+		var time = new DateTime(2020, 5, 1, 10, 0, 0, DateTimeKind.Utc).ToLocalTime();
+		var pool = new Melnovel.ActivityPool { HistoryManager = new ActivityResultHistoryManager() };
+		var changes = (OneMinuteChangesExerciseActivity)pool.ActivityForKey<IOneMinuteChangesExerciseActivity>("A,D");
+		changes.Result = new ChordChangeExerciseActivityResult { ChordsPerMinute = 12, Timestamp = time, Duration = 60 };
+		changes.Result = new ChordChangeExerciseActivityResult { ChordsPerMinute = 25, Timestamp = time.AddDays(1), Configuration = 2 };
+		var video = (VideoActivity)pool.ActivityForKey<IVideoActivity>("vid-a");
+		video.Result = new Melnovel.DurationActivityResult { Timestamp = time, Duration = 42 };
+		Assert.Equal(new[] { 25, 12 }, changes.History.Cast<ChordChangeExerciseActivityResult>().Select(r => r.ChordsPerMinute));
+
+		new ActivityResultHistoryManagerSerializer { PlayerPrefsKey = key }.Serialize(pool.HistoryManager);
+		IActivityResultHistoryManager loaded = null;
+		new ActivityResultHistoryManagerDeserializer { PlayerPrefsKey = key }.Deserialize(m => loaded = m);
+
+		var reloaded = new Melnovel.ActivityPool { HistoryManager = loaded };
+		var results = reloaded.ActivityForKey<IOneMinuteChangesExerciseActivity>("A,D").History.Cast<ChordChangeExerciseActivityResult>().ToList();
+		Assert.Equal(new[] { 25, 12 }, results.Select(r => r.ChordsPerMinute));
+		Assert.Equal(new[] { 2, 0 }, results.Select(r => r.Configuration));
+		Assert.Equal(time.AddDays(1), results[0].Timestamp);
+		Assert.Equal(60f, results[1].Duration);
+		var watched = Assert.IsType<Melnovel.DurationActivityResult>(reloaded.ActivityForKey<IVideoActivity>("vid-a").History.Single());
+		Assert.Equal(42f, watched.Duration);
+	}
 }
