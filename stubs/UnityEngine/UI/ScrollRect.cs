@@ -93,6 +93,12 @@ namespace UnityEngine.UI
             m_Content.anchoredPosition = position;
         }
 
+        public float horizontalNormalizedPosition
+        {
+            get { return GetNormalizedPosition(0); }
+            set { SetNormalizedPosition(value, 0); }
+        }
+
         public float verticalNormalizedPosition
         {
             get { return GetNormalizedPosition(1); }
