@@ -249,6 +249,28 @@ public class MediaTests
     }
 
     [Fact]
+    public void TutorialVoiceOverAnimatesItsIconWhileTheClipPlays()
+    {
+        Host.Reset();
+        var voice = new GameObject("Voice").AddComponent<TutorialVoiceOver>();
+        voice.voiceOverClip = AudioClip.Create("intro", 22050, 1, 44100, false);
+        voice.iconToAnimateWhileVoiceOverSpeaks = new GameObject("Speaking").AddComponent<UnityEngine.UI.Image>();
+        voice.iconToAnimateWhileVoiceOverSpeaks.gameObject.SetActive(false);
+        voice.iconToChange = new GameObject("Icon").AddComponent<UnityEngine.UI.Image>();
+        var talking = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), new Vector2(0.5f, 0.5f));
+        voice.voiceOverAnimationSprites = new[] { talking };
+        voice.offSprite = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), new Vector2(0.5f, 0.5f));
+
+        Host.RunUntil(() => voice.iconToAnimateWhileVoiceOverSpeaks.gameObject.activeSelf, 2f);
+        Assert.InRange(Time.time, 0.99f, 1.05f);
+        Assert.Same(talking, voice.iconToChange.sprite);
+
+        Host.RunUntil(() => !voice.iconToAnimateWhileVoiceOverSpeaks.gameObject.activeSelf, 2f);
+        Assert.InRange(Time.time, 1.49f, 1.55f);
+        Assert.Same(voice.offSprite, voice.iconToChange.sprite);
+    }
+
+    [Fact]
     public void CopyFilesToSharedFolderCopiesWhatStreamingAssetsHold()
     {
         Host.Reset();
