@@ -146,3 +146,9 @@ namespace DG.Tweening
         public static int DOKill(this Component target, bool complete = false) => DOTween.Kill(target, complete);
     }
 }
+
+namespace DG.Tweening.Plugins.Options
+{
+    // Only imported by the app; nothing of it is called.
+    public struct FloatOptions { }
+}

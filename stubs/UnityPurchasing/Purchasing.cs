@@ -134,6 +134,9 @@ namespace UnityEngine.Purchasing
     {
         static readonly StandardPurchasingModule instance = new StandardPurchasingModule();
         public static StandardPurchasingModule Instance() => instance;
+
+        // Kept, but there is no store of either kind here: initialization fails all the same.
+        public bool useMockBillingSystem { get; set; }
     }
 
     public class ConfigurationBuilder

@@ -14,6 +14,7 @@ namespace Peldevio.Remoting.Analytics
 {
 	using static Peldevio.Utility.Extensions;
 	using Peldevio.Utility.Collections;
+	using Parameter = Firebase.Analytics.Parameter;
 
 	public class FirebaseAnalytics : BasicObject, IAnalyticsService, IUserModelListener
 	{
