@@ -1,0 +1,121 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Threading;
+using Firebase.Functions;
+using I2.Loc;
+using Peldevio.Persistence;
+using Peldevio.Remoting.Authentication;
+using Peldevio.Remoting.Storage;
+using UnityEngine;
+using Xunit;
+
+// The app's own classes over the outside SDKs they were written against.
+[Collection("Engine")]
+public class SdkTests
+{
+	public class Song
+	{
+		public string title;
+		public int bpm;
+		public List<string> chords;
+		public Dictionary<string, float> weights;
+	}
+
+	[Fact]
+	public void JsonParseFillsFieldsListsAndMapsAndSkipsUnknownKeys()
+	{
+		var song = SimpleJSON.JSON.Parse<Song>(
+			"{\"title\":\"Riff\",\"bpm\":96,\"chords\":[\"G\",\"C\"],\"weights\":{\"G\":0.5,\"C\":1.25},\"extra\":true}");
+		Assert.Equal("Riff", song.title);
+		Assert.Equal(96, song.bpm);
+		Assert.Equal(new[] { "G", "C" }, song.chords);
+		Assert.Equal(1.25f, song.weights["C"]);
+	}
+
+	[Fact]
+	public void JsonParseGivesNullForJsonNull()
+	{
+		Assert.Null(SimpleJSON.JSON.Parse<Song>("{\"title\":null}").title);
+	}
+
+	[Fact]
+	public void AssetDownloaderReadsStorageTextAndFailsOnMissingObjects()
+	{
+		var dir = Directory.CreateTempSubdirectory().FullName;
+		Directory.CreateDirectory(Path.Combine(dir, "AppResources"));
+		File.WriteAllText(Path.Combine(dir, "AppResources", "products.json"), "[1,2]");
+		Environment.SetEnvironmentVariable("FIREBASE_STORAGE_PATH", dir);
+		try
+		{
+			var downloader = new FirebaseAssetDownloader();
+			Assert.Equal("[1,2]", downloader.DownloadText("AppResources/products.json").Result);
+			var missing = downloader.DownloadText("AppResources/none.json");
+			Assert.Throws<AggregateException>(() => missing.Wait());
+			Assert.True(missing.IsFaulted);
+		}
+		finally
+		{
+			Environment.SetEnvironmentVariable("FIREBASE_STORAGE_PATH", null);
+		}
+	}
+
+	[Fact]
+	public void AuthTokenSourceHandsOnTheCloudFunctionsTokenOrItsError()
+	{
+		var source = new FirebaseAuthTokenSource();
+		var done = new ManualResetEventSlim();
+		AggregateException error = null;
+		source.GenerateAuthToken("u1", t => done.Set(), e => { error = e; done.Set(); });
+		Assert.True(done.Wait(5000));
+		Assert.NotNull(error);
+
+		FirebaseFunctions.DefaultInstance.Register("authentication_getToken",
+			data => new Dictionary<object, object> { { "token", "token-for-" + ((Dictionary<string, object>)data)["uid"] } });
+		done.Reset();
+		string token = null;
+		source.GenerateAuthToken("u2", t => { token = t; done.Set(); }, e => done.Set());
+		Assert.True(done.Wait(5000));
+		Assert.Equal("token-for-u2", token);
+	}
+
+	[Serializable]
+	public class Receipt
+	{
+		public string id;
+		public int days;
+	}
+
+	[Fact]
+	public void SecureValueKeepsItsValueInTheKeychainAcrossInstances()
+	{
+		var key = "secure-" + Guid.NewGuid();
+		Assert.False(new SecureCloudPersistentValue<Receipt>(key).Exists);
+		new SecureCloudPersistentValue<Receipt>(key).Value = new Receipt { id = "r", days = 30 };
+		var again = new SecureCloudPersistentValue<Receipt>(key);
+		Assert.True(again.Exists);
+		Assert.Equal(30, again.Value.days);
+	}
+
+	[Fact]
+	public void LocalizationFromScriptTranslatesKnownTermsAndKeepsTheTextOtherwise()
+	{
+		Host.Reset();
+		var source = new GameObject("Languages").AddComponent<LanguageSource>();
+		source.languages.AddRange(new[] { "English", "German" });
+		source.terms.Add(new TermData { Term = "Songs", Languages = new[] { "Songs", "Lieder" } });
+		source.terms.Add(new TermData { Term = "Tuner", Languages = new[] { "Tuner", "" } });
+		LocalizationManager.CurrentLanguage = "German";
+		try
+		{
+			Assert.Equal("Lieder", LocalizationFromScriptUtil.TryGetLocalizationForTerm("Songs", "x"));
+			Assert.Equal("Tuner!", LocalizationFromScriptUtil.TryGetLocalizationForTerm("Tuner", "Tuner!"));
+			Assert.Equal("Chords", LocalizationFromScriptUtil.TryGetLocalizationForTerm("Chords", "Chords"));
+		}
+		finally
+		{
+			LocalizationManager.CurrentLanguage = null;
+			Host.Reset();
+		}
+	}
+}
