@@ -336,4 +336,17 @@ public class MusicTests
 		Assert.Equal(6, ChordService.StringCount);
 		Assert.True(ChordService.IsValid("Am"));
 	}
+
+	[Fact]
+	public void StrumsBecomeStringNotesInTheStrokesDirection()
+	{
+		var chords = new List<Chord> { new Chord("Am", 0.5f, Chord.StrumDirection.Down), new Chord("Am", 0.5f, Chord.StrumDirection.Up) };
+		var events = SongFormatter.strumsToTimeEventContainer(chords, 1);
+		var notes = Enumerable.Range(0, events.Count).Select(i => (TimeEventNote)events[i]).ToList();
+		// A down stroke sounds A2 E3 A3 C4 E4 from the low string up; the up stroke the other way.
+		Assert.Equal(new[] { 45, 52, 57, 60, 64, 64, 60, 57, 52, 45 }, notes.Select(n => n.note % 128));
+		Assert.Equal(new[] { 4, 3, 2, 1, 0, 0, 1, 2, 3, 4 }, notes.Select(n => n.note / 128));
+		Assert.All(notes.Take(5), n => Assert.InRange(n.barPosition, 0f, 0.1f));
+		Assert.All(notes.Skip(5), n => Assert.InRange(n.barPosition, 0.5f, 0.6f));
+	}
 }
