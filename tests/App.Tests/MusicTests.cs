@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Xunit;
 
+[Collection("Engine")]
 public class MusicTests
 {
 	[Fact]
