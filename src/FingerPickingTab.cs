@@ -388,7 +388,7 @@ public class FingerPickingTab : StateBehaviour
 
                 barRepresentation[tempIndex].formatedFingeringLabel.transform.parent.parent.parent.gameObject.SetActive(true);
 
-                beat += (int)note[2];
+                beat += (int)(2 * note[2] / parser.GetDivisions());
             }
 
             AudioSession.createStrummingLoop(SongFormatter.fingerpickingToTimeEventContainer(noteSequence, (float)noteTypes[0] / (float)noteTypes[1] * 4.0f * parser.GetDivisions(), 0), 60f, 4.0f * noteTypes[0] / noteTypes[1]);
