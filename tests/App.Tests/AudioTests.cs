@@ -350,4 +350,45 @@ public class AudioTests
         Assert.Equal(new List<bool> { true }, states);
         Assert.InRange(offset, 0f, 0.05f);
     }
+
+    [Fact]
+    public void AudioSessionResamplesTheEngineToTheOutputRate()
+    {
+        Host.Reset();
+        new GameObject("AudioRouting").AddComponent<AudioRouting>().OnRoutingChanged = new AudioRouting.UnityEventWithRouting();
+        var session = new GameObject("Main Camera").AddComponent<FCAudioSession>();
+        var engine = session.Engine;
+        engine.processors.Clear();
+        engine.bpm = 120f;
+        engine.beatsPerBar = 4f;
+        var song = new TimeEventContainer();
+        song.Push(new TimeEventNote { note = 69, velocity = 1f, barPosition = 0f, barDuration = 0.5f });
+        var synth = new PolySynth(SimplePolySynthVoiceFactory.INSTANCE);
+        engine.processors.Add(new TimeEventContainerSequencer(song) { timeEventTarget = synth });
+        engine.processors.Add(synth);
+        engine.input = synth.signalOutput;
+        bool started = false;
+        session.OnSongStart.AddListener(() => started = true);
+
+        session.StartSong(true);
+        // The device asks for a second of stereo at its own rate, a callback at a time.
+        int rate = AudioSettings.outputSampleRate;
+        var filterRead = typeof(FCAudioSession).GetMethod("OnAudioFilterRead", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+        var output = new float[2 * rate];
+        for (int i = 0; i < output.Length; i += 2048)
+        {
+            var data = new float[2048];
+            filterRead.Invoke(session, new object[] { data, 2 });
+            Array.Copy(data, 0, output, i, Math.Min(2048, output.Length - i));
+        }
+        session.StopSong();
+
+        Assert.True(started);
+        Assert.True(session.IsPaused());
+        int crossings = 0;
+        for (int i = rate / 10; i < rate / 5; i++)
+            if (output[2 * i] <= 0 && output[2 * i + 2] > 0) crossings++;
+        Assert.InRange(crossings, 43, 45); // 440 Hz over a tenth of a second
+        Assert.InRange(engine.barPosition, 0.5f, 0.52f); // a second is half a bar at 120 bpm, rendered a block ahead
+    }
 }
