@@ -5,12 +5,10 @@ using System.Collections.Generic;
 /// </summary>
 public class Parameter {
 
-	public readonly string name;
 	private float _value;
 	private readonly List<IParameterObserver> _observers = new List<IParameterObserver> ();
 
 	public Parameter (string name, float value) {
-		this.name = name;
 		_value = value;
 	}
 

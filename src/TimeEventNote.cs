@@ -7,8 +7,4 @@ public class TimeEventNote : TimeEvent {
 	public int note;
 	public float velocity;
 
-	public override string ToString () {
-		return "[TimeEventNote note: " + note + ", barPosition: " + barPosition + ", barDuration: " + barDuration + ", velocity: " + velocity + "]";
-	}
-
 }
