@@ -6,9 +6,8 @@ namespace Peldevio
     public interface IProgressPath
     {
         Action<IProgressPathStep> OnCompletedActivityCountChanged { get; set; }
-        Action<IProgressPathStep> OnCompletedStep { get; set; }
 
-        IList<IProgressPathStep> Steps { get; set; }
+        IList<IProgressPathStep> Steps { get; }
 
         IProgressPathStep StepForUid(string uid);
 

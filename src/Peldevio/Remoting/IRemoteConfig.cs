@@ -11,12 +11,6 @@ namespace Peldevio.Remoting
 
 		string GetString(string key);
 
-		int GetInt(string key);
-
-		float GetFloat(string key);
-
-		bool GetBool(string key);
-
 		ValueSource GetSource(string key);
 	}
 }

@@ -9,12 +9,8 @@ namespace Peldevio.Remoting
 
 		IUserIdentity Identity { get; }
 
-		string Password { get; set; }
+		string Password { get; }
 
 		void OnUserAuthenticationChanged(IUserIdentity userIdentity, string password);
-
-		void FlushData();
-
-		void SimulateFirebaseIdChange(string firebaseId);
 	}
 }

@@ -1,4 +1,3 @@
-using System;
 using UnityEngine.Purchasing;
 using UnityEngine.Purchasing.Security;
 
@@ -11,7 +10,5 @@ namespace Peldevio.Monetization.Internal
         void Begin(IStoreController controller, IExtensionProvider extensions);
 
         IPurchase PurchaseForReceipt(IPurchaseReceipt purchaseReceipt);
-
-        void RestorePurchases(Action<bool> onComplete);
     }
 }

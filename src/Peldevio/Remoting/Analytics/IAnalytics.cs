@@ -1,10 +1,8 @@
 using System.Collections.Generic;
-using Peldevio.Monetization.Internal;
-using Peldevio.Remoting.User;
 
 namespace Peldevio.Remoting.Analytics
 {
-	public interface IAnalytics : IUserModelListener
+	public interface IAnalytics
 	{
 		void Track(string name);
 
@@ -12,14 +10,8 @@ namespace Peldevio.Remoting.Analytics
 
 		void Track(string name, Dictionary<string, object> parameters);
 
-		void Track(IPurchase receipt);
-
 		void View(string name, string type);
 
 		void Set(string name, object value);
-
-		void Reset();
-
-		void AddAnalyticsService(IAnalyticsService service);
 	}
 }

@@ -10,8 +10,6 @@ namespace Peldevio.Remoting.Storage
 
 		Task<string> DownloadText(string path);
 
-		Task<byte[]> DownloadBytes(string path);
-
 		Task<Uri> GetDownloadUrl(string path);
 	}
 }
