@@ -343,4 +343,26 @@ public class PeldevioTests
 		var watched = Assert.IsType<Melnovel.DurationActivityResult>(reloaded.ActivityForKey<IVideoActivity>("vid-a").History.Single());
 		Assert.Equal(42f, watched.Duration);
 	}
+
+	[Fact]
+	public void SyntheticCompletionsCompleteTheirStepsAcrossTheWholeScheme()
+	{
+		IProgressScheme scheme = null;
+		new ProgressSchemeDeserializer { SchemeDefinition = SchemeJson }.Deserialize(s => scheme = s);
+		var pool = new Melnovel.ActivityPool { HistoryManager = new ActivityResultHistoryManager() };
+
+		foreach (var step in scheme.Steps.Skip(1))
+		{
+			foreach (var activity in pool.ActivitiesForStep(step))
+			{
+				Melnovel.ActivityCompletion.CompleteActivity(activity);
+				Assert.True(step.IsCompletingActivityResult(activity, activity.Result), activity.Key);
+			}
+		}
+
+		var path = new ProgressPath();
+		new ProgressValidation { CompleteActivity = Melnovel.ActivityCompletion.CompleteActivity }.TestProgressManager(scheme, path, pool);
+		Assert.True(ProgressValidation.IsValidProgressPath(scheme, path));
+		Assert.Equal(1, path.StepForUid("v1").CompletedActivityCount);
+	}
 }
