@@ -276,12 +276,12 @@ namespace Melnovel
 					
 					parameters["event_label"] = currentStep.Scheme.Title;
 					parameters["activity_id"] = "video_" + activity.Key;
-					parameters["activity_type"] = currentStep is IChordVideoLessonStep ? "chord_video" : "video";
+					parameters["activity_type"] = currentStep.Scheme is IChordVideoLessonStep ? "chord_video" : "video";
 					parameters["video_id"] = (activity as IVideoActivity).Id;
 
-					if (currentStep is IChordVideoLessonStep)
+					if (currentStep.Scheme is IChordVideoLessonStep)
 					{
-						parameters["chords"] = Peldevio.Utility.Extensions.Join<string>(",", (currentStep as IChordVideoLessonStep).Chords, null);
+						parameters["chords"] = Peldevio.Utility.Extensions.Join<string>(",", (currentStep.Scheme as IChordVideoLessonStep).Chords, null);
 					}
 
 					break;

@@ -119,7 +119,7 @@ namespace Modules.Config {
         result.purchaseScreenConfig = new PurchaseScreenConfig();
         result.purchaseScreenConfig.assetBundle = json["purchaseScreenConfig"]["assetBundle"];
         result.purchaseScreenConfig.prefab = json["purchaseScreenConfig"]["prefab"]["name"];
-        foreach (KeyValuePair<string, JSONNode> pair in json["purchaseScreenConfig"]["availableProducts"]) {
+        foreach (KeyValuePair<string, JSONNode> pair in json["purchaseScreenConfig"]["prefab"]["availableProducts"]) {
           result.purchaseScreenConfig.availableProducts.Add(pair.Value);
         }
 
