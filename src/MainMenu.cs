@@ -1,4 +1,3 @@
-using Peldevio.Cloud;
 using Peldevio.Remoting;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,27 +1,11 @@
 using UnityEngine;
 using System.Collections.Generic;
 using UnityEngine.UI;
-using Peldevio.IO.Storage.Prefs;
-using Peldevio.Audio.Sounds;
-using Peldevio.Reports;
 using Peldevio;
 using UnityEngine.Events;
-using Peldevio.Apps;
-using Peldevio.Apps.Pianoke;
-using Peldevio.Telemetry;
-using Peldevio.Gui;
-using Peldevio.Gui.Transitions;
 using Peldevio.UI;
-using Peldevio.Gui.Components;
-using Peldevio.IO.Storage;
-using Peldevio.Time;
-using Peldevio.Debugging;
 using Peldevio.Utility;
 using MoreLinq;
-using Peldevio.Policy;
-using Peldevio.Tutorials.PianokeTutorials;
-using Peldevio.Tutorials;
-using Peldevio.IO.Pools;
 
 public class PianokeSmartPiano : MonoBehaviour {
 

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Modules.Config;
 using Peldevio;
-using Peldevio.Facebook;
 using Peldevio.Monetization;
 using Peldevio.Monetization.Internal;
 using UnityEngine;

@@ -3,7 +3,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Purchasing;
 using Peldevio.Remoting;
-using Peldevio.Utility.String;
 
 using Peldevio.Remoting.Analytics;
 using Debug = UnityEngine.Debug;
