@@ -3,7 +3,7 @@ using UnityEngine.UI;
 using System.Collections.Generic;
 using System;
 
-public class OverlayController : Peldevio.StateBehaviour {
+public class OverlayController : StateBehaviour {
   private static OverlayController instance;
 
   [SerializeField]
