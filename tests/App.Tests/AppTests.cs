@@ -3,6 +3,9 @@ using System.Threading;
 using UnityEngine;
 using Xunit;
 
+// The engine stand-in (PlayerPrefs, frame loop) is single-threaded like Unity's main thread.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 [Collection("Engine")]
 public class AppTests
 {
