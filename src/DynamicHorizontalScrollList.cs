@@ -42,6 +42,6 @@ public class DynamicHorizontalScrollList : ScrollRect
             elements.Add(element);
         }
 
-        horizontalNormalizedPosition = count > 1 ? Mathf.Clamp01(position / (count - 1)) : 0f;
+        normalizedPosition = new Vector2(count > 1 ? Mathf.Clamp01(position / (count - 1)) : 0f, normalizedPosition.y);
     }
 }
