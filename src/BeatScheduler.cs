@@ -1,4 +1,3 @@
-using Sound.FourChords;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Events;

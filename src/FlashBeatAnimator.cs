@@ -5,7 +5,6 @@
  * fadeOutBeats. Beat and bar lengths come from the BPM of the audio session found on the Main
  * Camera.
  */
-using InternalRealtimeCcgEvent;
 using UnityEngine;
 
 [RequireComponent(typeof(CanvasGroup))]

@@ -4,7 +4,6 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.Networking;
 using UnityEngine.SceneManagement;
-using AlteRex;
 using Peldevio.Activity;
 public class PlayerExerciseController : MonoBehaviour
 {

@@ -1,4 +1,3 @@
-using ELNEVAN.FourChords;
 using System;
 using System.Collections.Generic;
 using TMPro;

@@ -6,7 +6,6 @@
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
-using Mystery_Squiggle;
 using System;
 
 public class VipTimeIndicator : MonoBehaviour {

@@ -2,7 +2,6 @@
  * Relays a Slider's drag as three float events: begin on pointer down, update on every value
  * change, and end on pointer up, each carrying the slider's current value.
  */
-using Mystery_Squiggle;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
