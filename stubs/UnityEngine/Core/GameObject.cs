@@ -39,7 +39,6 @@ namespace UnityEngine
 		public GameObject gameObject => this;
 		public bool activeSelf => activeFlag;
 		public bool activeInHierarchy => activeFlag && !dying && !destroyed && (tr.parentT == null || tr.parentT.go.activeInHierarchy);
-		[Obsolete] public bool active { get => activeInHierarchy; set => SetActive(value); }
 		public string tag { get; set; } = "Untagged";
 		public int layer { get; set; }
 		public Scene scene => tr.root.go.sceneRef;
