@@ -8,11 +8,11 @@ using System.Text;
 
 namespace UnityEngine
 {
-	public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13, LinuxEditor = 16, tvOS = 31 }
+	public enum RuntimePlatform { OSXPlayer = 1, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13, tvOS = 31 }
 	public enum NetworkReachability { NotReachable = 0, ReachableViaCarrierDataNetwork = 1, ReachableViaLocalAreaNetwork = 2 }
-	public enum UserAuthorization { WebCam = 1, Microphone = 2 }
+	public enum UserAuthorization { Microphone = 2 }
 	public enum SystemLanguage { English = 10, French = 14, German = 15, Italian = 21, Portuguese = 28, Spanish = 34, Unknown = 42 }
-	public enum DeviceType { Unknown = 0, Handheld = 1, Console = 2, Desktop = 3 }
+	public enum DeviceType { Handheld = 1, Desktop = 3 }
 
 	public static class Application
 	{
@@ -69,7 +69,7 @@ namespace UnityEngine
 		public static bool HasUserAuthorization(UserAuthorization mode) => true;
 	}
 
-	public enum ScreenOrientation { Unknown = 0, Portrait = 1, PortraitUpsideDown = 2, LandscapeLeft = 3, LandscapeRight = 4, AutoRotation = 5, Landscape = 3 }
+	public enum ScreenOrientation { Unknown = 0, Portrait = 1, PortraitUpsideDown = 2, LandscapeLeft = 3, LandscapeRight = 4, AutoRotation = 5 }
 
 	public static class SleepTimeout
 	{
@@ -114,7 +114,7 @@ namespace UnityEngine
 		public static void SetResolution(int width, int height, bool fullscreen, int preferredRefreshRate) => SetResolution(width, height, fullscreen);
 	}
 
-	public enum TouchPhase { Began = 0, Moved = 1, Stationary = 2, Ended = 3, Canceled = 4 }
+	public enum TouchPhase { Began = 0, Moved = 1, Ended = 3, Canceled = 4 }
 
 	public struct Touch
 	{
