@@ -150,20 +150,31 @@ namespace UnityEngine
 		Vector2 anchoredPos, sizeDeltaV = new Vector2(100f, 100f);
 		float posZ;
 
-		public Vector2 anchorMin { get => anchorMinV; set => anchorMinV = value; }
-		public Vector2 anchorMax { get => anchorMaxV; set => anchorMaxV = value; }
+		public Vector2 anchorMin { get => anchorMinV; set => Resize(() => anchorMinV = value); }
+		public Vector2 anchorMax { get => anchorMaxV; set => Resize(() => anchorMaxV = value); }
 		public Vector2 pivot { get => pivotV; set => pivotV = value; }
 		public Vector2 anchoredPosition { get => anchoredPos; set => anchoredPos = value; }
-		public Vector2 sizeDelta { get => sizeDeltaV; set => sizeDeltaV = value; }
+		public Vector2 sizeDelta { get => sizeDeltaV; set => Resize(() => sizeDeltaV = value); }
 		public Vector2 offsetMin
 		{
 			get => anchoredPos - Vector2.Scale(sizeDeltaV, pivotV);
-			set { var d = value - offsetMin; sizeDeltaV -= d; anchoredPos += Vector2.Scale(d, Vector2.one - pivotV); }
+			set => Resize(() => { var d = value - offsetMin; sizeDeltaV -= d; anchoredPos += Vector2.Scale(d, Vector2.one - pivotV); });
 		}
 		public Vector2 offsetMax
 		{
 			get => anchoredPos + Vector2.Scale(sizeDeltaV, Vector2.one - pivotV);
-			set { var d = value - offsetMax; sizeDeltaV += d; anchoredPos += Vector2.Scale(d, pivotV); }
+			set => Resize(() => { var d = value - offsetMax; sizeDeltaV += d; anchoredPos += Vector2.Scale(d, pivotV); });
+		}
+
+		// Scripts on rectangles whose size changed (this one or those inside it) hear OnRectTransformDimensionsChange.
+		void Resize(Action change)
+		{
+			var tree = go.Subtree(false).Select(g => g.tr).OfType<RectTransform>().Select(r => (r, r.rect.size)).ToList();
+			change();
+			foreach (var (r, size) in tree)
+				if (r.rect.size != size)
+					foreach (var mb in r.go.Snapshot().OfType<MonoBehaviour>())
+						if (mb.isActiveAndEnabled) Messages.Send(mb, "OnRectTransformDimensionsChange");
 		}
 
 		bool IsScreenRoot => parentT == null && go.components.Exists(c => c.GetType().Name == "Canvas");
@@ -201,7 +212,7 @@ namespace UnityEngine
 			int i = (int)axis;
 			var sd = sizeDeltaV;
 			sd[i] = size - ParentRect.size[i] * (anchorMaxV[i] - anchorMinV[i]);
-			sizeDeltaV = sd;
+			sizeDelta = sd;
 		}
 		public void GetLocalCorners(Vector3[] corners)
 		{
