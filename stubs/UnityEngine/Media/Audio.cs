@@ -102,12 +102,6 @@ namespace UnityEngine
 			position = 0f;
 		}
 
-		public void Pause()
-		{
-			Advance();
-			playing = false;
-		}
-
 		public void PlayOneShot(AudioClip clip, float volumeScale = 1f) { }
 
 		public static void PlayClipAtPoint(AudioClip clip, Vector3 position) { }
