@@ -70,7 +70,7 @@ namespace SimpleJSON
         public static implicit operator bool(JSONNode d) => d != null && d.AsBool;
         public static implicit operator JSONNode(KeyValuePair<string, JSONNode> p) => p.Value;
 
-        static bool IsNullish(object o) => o is null || o is JSONNull || o is JSONLazyCreator;
+        static bool IsNullish(object o) => o is null || o is JSONNull || (o is JSONLazyCreator lazy && !lazy.IsMade);
         public static bool operator ==(JSONNode a, object b)
         {
             if (ReferenceEquals(a, b)) return true;
@@ -258,32 +258,38 @@ namespace SimpleJSON
     // A node read from a missing key or index: it stands for null and, when written to, creates itself in its parent.
     internal class JSONLazyCreator : JSONNode
     {
-        JSONNode node;
+        readonly JSONNode parent;
         readonly string key;
+        JSONNode made;
 
-        public JSONLazyCreator(JSONNode parent, string key = null) { node = parent; this.key = key; }
+        internal bool IsMade => made != null;
 
-        T Set<T>(T created) where T : JSONNode
+        public JSONLazyCreator(JSONNode parent, string key = null) { this.parent = parent; this.key = key; }
+
+        T Put<T>(T created) where T : JSONNode
         {
-            if (key == null) node.Add(created);
-            else node[key] = created;
-            node = null;
+            if (key == null && made == null) parent.Add(created);
+            else if (key != null) parent[key] = created;
+            made = created;
             return created;
         }
 
-        public override JSONNode this[int index] { get { return new JSONLazyCreator(this); } set { Set(new JSONArray()).Add(value); } }
-        public override JSONNode this[string key] { get { return new JSONLazyCreator(this, key); } set { Set(new JSONObject()).Add(key, value); } }
+        JSONArray Array() => made as JSONArray ?? Put(new JSONArray());
+        JSONObject Object() => made as JSONObject ?? Put(new JSONObject());
+
+        public override JSONNode this[int index] { get { return made != null ? made[index] : new JSONLazyCreator(this); } set { Array()[index] = value; } }
+        public override JSONNode this[string key] { get { return made != null ? made[key] : new JSONLazyCreator(this, key); } set { Object()[key] = value; } }
         public override void Add(string key, JSONNode item)
         {
-            if (key == null) Set(new JSONArray()).Add(item);
-            else Set(new JSONObject()).Add(key, item);
+            if (key == null) Array().Add(item);
+            else Object().Add(key, item);
         }
-        public override JSONArray AsArray => Set(new JSONArray());
-        public override JSONObject AsObject => Set(new JSONObject());
-        public override string Value { get { return ""; } set { Set(new JSONString(value)); } }
-        public override double AsDouble { get { return 0; } set { Set(new JSONNumber(value)); } }
-        public override long AsLong { get { return 0; } set { Set(new JSONNumber(value)); } }
-        public override bool AsBool { get { return false; } set { Set(new JSONBool(value)); } }
+        public override JSONArray AsArray => Array();
+        public override JSONObject AsObject => Object();
+        public override string Value { get { return made != null ? made.Value : ""; } set { Put(new JSONString(value)); } }
+        public override double AsDouble { get { return made != null ? made.AsDouble : 0; } set { Put(new JSONNumber(value)); } }
+        public override long AsLong { get { return made != null ? made.AsLong : 0; } set { Put(new JSONNumber(value)); } }
+        public override bool AsBool { get { return made != null && made.AsBool; } set { Put(new JSONBool(value)); } }
         internal override void Write(StringBuilder sb, int indent, bool pretty) => sb.Append("null");
     }
 
