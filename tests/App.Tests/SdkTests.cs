@@ -7,6 +7,7 @@ using I2.Loc;
 using Peldevio.Persistence;
 using Peldevio.Remoting.Authentication;
 using Peldevio.Remoting.Storage;
+using RenderHeads.Media.AVProVideo;
 using UnityEngine;
 using Xunit;
 
@@ -117,5 +118,41 @@ public class SdkTests
 			LocalizationManager.CurrentLanguage = null;
 			Host.Reset();
 		}
+	}
+
+	static GameObject WithCanvasGroup(string name)
+	{
+		var go = new GameObject(name);
+		go.AddComponent<CanvasGroup>();
+		return go;
+	}
+
+	[Fact]
+	public void VideoPlayerShowsTheErrorOverlayWhenTheVideoCannotBeLoaded()
+	{
+		Host.Reset();
+		var root = new GameObject("Video");
+		root.SetActive(false);
+		var player = root.AddComponent<Modules.VideoPlayer.VideoPlayer>();
+		player.mediaPlayer = new GameObject("Media").AddComponent<MediaPlayer>();
+		player.displayUGUI = new GameObject("Display").AddComponent<DisplayUGUI>();
+		player.controlsOverlay = WithCanvasGroup("Controls");
+		player.closeButtonOverlay = WithCanvasGroup("Close");
+		player.playButton = new GameObject("Play").AddComponent<UnityEngine.UI.Button>();
+		player.pauseButton = new GameObject("Pause").AddComponent<UnityEngine.UI.Button>();
+		player.errorOverlay = new GameObject("Error");
+		player.errorOverlay.SetActive(false);
+		player.errorText = new GameObject("ErrorText").AddComponent<UnityEngine.UI.Text>();
+		root.SetActive(true);
+
+		player.Open("/no/such/video.mp4");
+		Assert.Equal(Modules.VideoPlayer.VideoPlayer.VideoPlayerState.Loading, player.State);
+		Host.Frame();
+		Host.Frame();
+		Assert.Equal(Modules.VideoPlayer.VideoPlayer.VideoPlayerState.Error, player.State);
+		Assert.True(player.errorOverlay.activeSelf);
+		Assert.StartsWith("Oops, failed to load the video", player.errorText.text);
+		Assert.False(player.displayUGUI.enabled);
+		Host.Reset();
 	}
 }
