@@ -11,14 +11,9 @@ namespace UnityEngine.SceneManagement
 	public struct Scene : IEquatable<Scene>
 	{
 		internal int id;
-		public int handle => id;
 		public int buildIndex => SceneManager.Info(id)?.index ?? -1;
 		public string name => SceneManager.Info(id)?.name;
-		public string path => name;
 		public bool isLoaded => SceneManager.Info(id)?.loaded ?? false;
-		public bool IsValid() => SceneManager.Info(id) != null;
-		public int rootCount => GetRootGameObjects().Length;
-		public GameObject[] GetRootGameObjects() { var self = this; return Host.Roots().Where(g => g.sceneRef == self && !g.dontDestroy).ToArray(); }
 		public static bool operator ==(Scene a, Scene b) => a.id == b.id;
 		public static bool operator !=(Scene a, Scene b) => a.id != b.id;
 		public bool Equals(Scene other) => id == other.id;
@@ -35,9 +30,7 @@ namespace UnityEngine.SceneManagement
 		static readonly List<Action> pending = new List<Action>();
 		static int nextId, active, building;
 
-		public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
 		public static event UnityAction<Scene> sceneUnloaded;
-		public static event UnityAction<Scene, Scene> activeSceneChanged;
 
 		public static void Register(int buildIndex, string name, Action build) => registered[buildIndex] = (name, build);
 
@@ -50,20 +43,7 @@ namespace UnityEngine.SceneManagement
 		}
 		static int NewScene(int index, string name, bool loaded) { scenes[++nextId] = new SceneInfo { index = index, name = name, loaded = loaded }; return nextId; }
 
-		public static int sceneCount => scenes.Values.Count(s => s.loaded);
-		public static int sceneCountInBuildSettings => registered.Count;
 		public static Scene GetActiveScene() { SceneForNewObjects(); return new Scene { id = active }; }
-		public static bool SetActiveScene(Scene scene)
-		{
-			if (!scene.isLoaded) return false;
-			var old = GetActiveScene();
-			active = scene.id;
-			activeSceneChanged?.Invoke(old, scene);
-			return true;
-		}
-		public static Scene GetSceneAt(int index) => new Scene { id = scenes.Where(p => p.Value.loaded).ElementAt(index).Key };
-		public static Scene GetSceneByName(string name) => new Scene { id = scenes.FirstOrDefault(p => p.Value.loaded && p.Value.name == name).Key };
-		public static Scene GetSceneByBuildIndex(int buildIndex) => new Scene { id = scenes.FirstOrDefault(p => p.Value.loaded && p.Value.index == buildIndex).Key };
 
 		static int IndexOf(string name)
 		{
@@ -87,13 +67,7 @@ namespace UnityEngine.SceneManagement
 				return null;
 			}
 			var op = new AsyncOperation();
-			void Run()
-			{
-				if (!op.allowSceneActivation) { pending.Add(Run); op.progressValue = 0.9f; return; }
-				Load(sceneBuildIndex, mode);
-				op.Complete();
-			}
-			pending.Add(Run);
+			pending.Add(() => { Load(sceneBuildIndex, mode); op.Complete(); });
 			return op;
 		}
 
@@ -107,20 +81,18 @@ namespace UnityEngine.SceneManagement
 			building = id;
 			try { build(); }
 			finally { building = was; }
-			if (mode == LoadSceneMode.Single) { var old = new Scene { id = active }; active = id; Time.LevelLoaded(); activeSceneChanged?.Invoke(old, new Scene { id = id }); }
+			if (mode == LoadSceneMode.Single) { active = id; Time.LevelLoaded(); }
 			foreach (var g in Host.Roots().Where(g => g.sceneRef.id == id).ToList()) Host.Activate(g);
-			sceneLoaded?.Invoke(new Scene { id = id }, mode);
 		}
 
 		static void Unload(int id)
 		{
 			foreach (var g in Host.Roots().Where(g => g.sceneRef.id == id && !g.dontDestroy).ToList()) Object.DestroyImmediate(g);
 			scenes[id].loaded = false;
+			if (active == id) active = scenes.Where(p => p.Value.loaded).Select(p => p.Key).LastOrDefault();
 			sceneUnloaded?.Invoke(new Scene { id = id });
 		}
 
-		public static AsyncOperation UnloadSceneAsync(int sceneBuildIndex) => UnloadSceneAsync(GetSceneByBuildIndex(sceneBuildIndex));
-		public static AsyncOperation UnloadSceneAsync(string sceneName) => UnloadSceneAsync(GetSceneByName(sceneName));
 		public static AsyncOperation UnloadSceneAsync(Scene scene)
 		{
 			if (!scene.isLoaded) return null;
