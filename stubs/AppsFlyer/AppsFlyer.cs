@@ -1,4 +1,4 @@
-// Stand-in for the AppsFlyer SDK (legacy static API): settings are kept, events are accepted and dropped.
+// Stand-in for the AppsFlyer SDK (legacy static API): calls are accepted; init gives the device an id.
 using System;
 using System.Collections.Generic;
 

@@ -1,4 +1,4 @@
-// Stand-in for the Mystery.Graphing debug asset: named graphs of values and the bases of their renderers; nothing is drawn.
+// Stand-in for the Mystery.Graphing debug asset: graphs found by name and the bases of their renderers; nothing is drawn.
 using System.Collections.Generic;
 using Mystery.Graphing;
 using UnityEngine;
