@@ -365,4 +365,40 @@ public class PeldevioTests
 		Assert.True(ProgressValidation.IsValidProgressPath(scheme, path));
 		Assert.Equal(1, path.StepForUid("v1").CompletedActivityCount);
 	}
+
+	class Tabs : TabNavigationController
+	{
+		public TabBar Bar { set { tabBar = value; } }
+	}
+
+	[Fact]
+	public void TabNavigationShowsOnlyTheSelectedTab()
+	{
+		var bar = new GameObject("bar").AddComponent<TabBar>();
+		var appeared = new List<int>();
+		bar.tabItems = new List<TabItem>();
+		for (int i = 0; i < 3; i++)
+		{
+			var index = i;
+			var item = new TabItem { tabButton = new GameObject("button" + i).AddComponent<NaviButton>(), itemView = new GameObject("view" + i), itemViewWillAppear = new UnityEngine.Events.UnityEvent() };
+			item.itemViewWillAppear.AddListener(() => appeared.Add(index));
+			bar.tabItems.Add(item);
+		}
+		var tabs = new GameObject("tabs").AddComponent<Tabs>();
+		tabs.Bar = bar;
+		tabs.defaultTabIndex = 1;
+		Host.Frame();
+		Assert.Equal(new[] { false, true, false }, bar.tabItems.Select(t => t.itemView.activeSelf));
+
+		tabs.SwitchToTab(0);
+		Assert.Equal(0, tabs.currentTabIndex);
+		Assert.Equal(new[] { true, false, false }, bar.tabItems.Select(t => t.itemView.activeSelf));
+
+		tabs.SwitchToTab(bar.tabItems[2].itemView);
+		tabs.SwitchToTab(new GameObject("elsewhere"));
+		tabs.SwitchToTab(3);
+		Assert.Equal(2, tabs.currentTabIndex);
+		Assert.Equal(new[] { false, false, true }, bar.tabItems.Select(t => t.itemView.activeSelf));
+		Assert.Equal(new[] { 1, 0, 2 }, appeared);
+	}
 }
