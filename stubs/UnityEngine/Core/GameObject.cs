@@ -7,7 +7,6 @@ using UnityEngine.SceneManagement;
 namespace UnityEngine
 {
 	public enum SendMessageOptions { RequireReceiver = 0, DontRequireReceiver = 1 }
-	public enum PrimitiveType { Sphere, Capsule, Cylinder, Cube, Plane, Quad }
 
 	public struct LayerMask
 	{
@@ -43,9 +42,7 @@ namespace UnityEngine
 		[Obsolete] public bool active { get => activeInHierarchy; set => SetActive(value); }
 		public string tag { get; set; } = "Untagged";
 		public int layer { get; set; }
-		public bool isStatic { get; set; }
 		public Scene scene => tr.root.go.sceneRef;
-		public bool CompareTag(string t) => tag == t;
 
 		public void SetActive(bool value)
 		{
@@ -73,12 +70,15 @@ namespace UnityEngine
 			}
 			foreach (RequireComponent req in type.GetCustomAttributes(typeof(RequireComponent), true))
 				foreach (var rt in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
-					if (rt != null && GetComponent(rt) == null) AddQuiet(rt);
+					if (rt != null && !rt.IsAbstract && GetComponent(rt) == null) AddQuiet(rt);
 			var c = (Component)Activator.CreateInstance(type, true);
 			c.go = this;
-			components.Add(c);
+			ObjectCopier.InitSerialized(c);
+			lock (components) components.Add(c);
 			return c;
 		}
+
+		internal Component[] Snapshot() { lock (components) return components.ToArray(); }
 
 		public T GetComponent<T>() => (T)(object)GetComponent(typeof(T));
 		public Component GetComponent(Type type) => components.FirstOrDefault(c => !c.destroyed && type.IsInstanceOfType(c));
@@ -130,7 +130,6 @@ namespace UnityEngine
 		public void BroadcastMessage(string methodName, object parameter) => BroadcastMessage(methodName, parameter, SendMessageOptions.RequireReceiver);
 		public void BroadcastMessage(string methodName, SendMessageOptions options) => BroadcastMessage(methodName, null, options);
 		public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options) => Deliver(Subtree(false).ToArray(), methodName, parameter, options);
-		public void SendMessageUpwards(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) => Deliver(Ancestry(false).ToArray(), methodName, value, options);
 
 		static void Deliver(GameObject[] targets, string method, object value, SendMessageOptions options)
 		{
@@ -157,7 +156,6 @@ namespace UnityEngine
 			}
 			return Host.AllObjects().FirstOrDefault(g => g.name == name && g.activeInHierarchy);
 		}
-		public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
 		public static GameObject FindGameObjectWithTag(string tag) => FindGameObjectsWithTag(tag).FirstOrDefault();
 		public static GameObject[] FindGameObjectsWithTag(string tag) => Host.AllObjects().Where(g => g.tag == tag && g.activeInHierarchy).ToArray();
 
@@ -174,7 +172,7 @@ namespace UnityEngine
 				var copy = (Component)Activator.CreateInstance(c.GetType(), true);
 				copy.go = g;
 				if (c is Behaviour b) ((Behaviour)copy).enabledFlag = b.enabledFlag;
-				g.components.Add(copy);
+				lock (g.components) g.components.Add(copy);
 				map[c] = copy;
 			}
 			foreach (var child in src.tr.children)
