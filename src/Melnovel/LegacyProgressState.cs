@@ -214,7 +214,7 @@ namespace Melnovel
 		static Dictionary<string, int> KeyToResultForBasicChordChanges(string type)
 		{
 			var result = new Dictionary<string, int>();
-			var exercise = type == nameof(OneMinuteLesson) ? nameof(OneMinuteExercise) : nameof(BeatExercise);
+			var exercise = type == nameof(OneMinuteLesson) ? nameof(OneMinuteExercise) : nameof(MatrixDataValue.ExerciseType.BeatExercise);
 			foreach (var log in Load(exercise))
 			{
 				var assessment = log["m_result"].AsInt;
