@@ -35,13 +35,7 @@ namespace UnityEngine
 			Fill(objectToOverwrite, Parse(json));
 		}
 
-		static bool Serializable(Type t) =>
-			t.IsPrimitive || t.IsEnum || t == typeof(string) || typeof(Object).IsAssignableFrom(t) ||
-			(t.IsArray && t.GetArrayRank() == 1 && ElementSerializable(t.GetElementType())) ||
-			(t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>) && ElementSerializable(t.GetGenericArguments()[0])) ||
-			(!t.IsAbstract && !t.IsInterface && !t.IsGenericType && t.IsDefined(typeof(SerializableAttribute), false) && !typeof(Delegate).IsAssignableFrom(t) && t != typeof(decimal));
-		static bool ElementSerializable(Type t) => !t.IsArray && !(t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) && Serializable(t);
-		static IEnumerable<FieldInfo> Fields(Type t) => ObjectCopier.Fields(t).GroupBy(f => f.DeclaringType).Reverse().SelectMany(g => g).Where(f => Serializable(f.FieldType));
+		static IEnumerable<FieldInfo> Fields(Type t) => ObjectCopier.Fields(t).GroupBy(f => f.DeclaringType).Reverse().SelectMany(g => g).Where(f => ObjectCopier.Serializable(f.FieldType));
 
 		// Writing
 		static void WriteObject(StringBuilder sb, object obj, bool pretty, int depth)
@@ -67,8 +61,11 @@ namespace UnityEngine
 			if (t == typeof(string)) WriteString(sb, (string)v ?? "");
 			else if (t == typeof(bool)) sb.Append((bool)v ? "true" : "false");
 			else if (t.IsEnum) sb.Append(System.Convert.ToInt64(v).ToString(CultureInfo.InvariantCulture));
-			else if (t == typeof(float)) sb.Append(((float)v).ToString("R", CultureInfo.InvariantCulture));
-			else if (t == typeof(double)) sb.Append(((double)v).ToString("R", CultureInfo.InvariantCulture));
+			else if (t == typeof(float) || t == typeof(double))
+			{
+				string n = t == typeof(float) ? ((float)v).ToString("R", CultureInfo.InvariantCulture) : ((double)v).ToString("R", CultureInfo.InvariantCulture);
+				sb.Append(n).Append(n.IndexOfAny(new[] { '.', 'E', 'N', 'I' }) < 0 ? ".0" : "");
+			}
 			else if (t == typeof(char)) sb.Append((int)(char)v);
 			else if (t.IsPrimitive) sb.Append(System.Convert.ToString(v, CultureInfo.InvariantCulture));
 			else if (typeof(Object).IsAssignableFrom(t)) sb.Append("{\"instanceID\":").Append(v is Object o && o ? o.GetInstanceID() : 0).Append('}');
@@ -87,8 +84,8 @@ namespace UnityEngine
 				if (!first) NewLine(sb, pretty, depth);
 				sb.Append(']');
 			}
-			else if (depth > 10) sb.Append("{}");
-			else WriteObject(sb, v ?? Activator.CreateInstance(t, true), pretty, depth);
+			else if ((v = v ?? ObjectCopier.New(t)) == null || depth > 10) sb.Append("{}");
+			else WriteObject(sb, v, pretty, depth);
 		}
 
 		static void WriteString(StringBuilder sb, string s)
@@ -166,7 +163,8 @@ namespace UnityEngine
 				return (true, list);
 			}
 			if (!(v is Dictionary<string, object>)) return (false, null);
-			return (true, Fill(existing ?? Activator.CreateInstance(t, true), v));
+			existing = existing ?? ObjectCopier.New(t);
+			return existing == null ? (false, null) : (true, Fill(existing, v));
 		}
 
 		static object Parse(string json)
