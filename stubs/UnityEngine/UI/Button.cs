@@ -10,20 +10,13 @@ namespace UnityEngine.UI
         [Serializable]
         public class ButtonClickedEvent : UnityEvent { }
 
-        [SerializeField]
-        private ButtonClickedEvent m_OnClick = new ButtonClickedEvent();
-
-        public ButtonClickedEvent onClick
-        {
-            get { return m_OnClick; }
-            set { m_OnClick = value; }
-        }
+        public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
 
         public virtual void OnPointerClick(PointerEventData eventData)
         {
             if (eventData.button != PointerEventData.InputButton.Left || !IsActive() || !IsInteractable())
                 return;
-            m_OnClick.Invoke();
+            onClick.Invoke();
         }
     }
 }

@@ -26,8 +26,6 @@ namespace UnityEngine.UI
         private List<OptionData> m_Options = new List<OptionData>();
         [SerializeField]
         private int m_Value;
-        [SerializeField]
-        private DropdownEvent m_OnValueChanged = new DropdownEvent();
 
         public Text captionText
         {
@@ -41,11 +39,7 @@ namespace UnityEngine.UI
             set { m_Options = value; RefreshShownValue(); }
         }
 
-        public DropdownEvent onValueChanged
-        {
-            get { return m_OnValueChanged; }
-            set { m_OnValueChanged = value; }
-        }
+        public DropdownEvent onValueChanged { get; set; } = new DropdownEvent();
 
         public int value
         {
@@ -57,7 +51,7 @@ namespace UnityEngine.UI
                     return;
                 m_Value = index;
                 RefreshShownValue();
-                m_OnValueChanged.Invoke(m_Value);
+                onValueChanged.Invoke(m_Value);
             }
         }
 

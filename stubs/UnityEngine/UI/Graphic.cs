@@ -8,10 +8,6 @@ namespace UnityEngine.UI
     {
         [SerializeField]
         private Color m_Color = Color.white;
-        [SerializeField]
-        private bool m_RaycastTarget = true;
-        [SerializeField]
-        private Material m_Material;
 
         public virtual Color color
         {
@@ -25,17 +21,9 @@ namespace UnityEngine.UI
             }
         }
 
-        public virtual bool raycastTarget
-        {
-            get { return m_RaycastTarget; }
-            set { m_RaycastTarget = value; }
-        }
+        public virtual bool raycastTarget { get; set; } = true;
 
-        public virtual Material material
-        {
-            get { return m_Material; }
-            set { m_Material = value; }
-        }
+        public virtual Material material { get; set; }
 
         public RectTransform rectTransform
         {

@@ -6,23 +6,11 @@ namespace UnityEngine.UI
     public class Image : MaskableGraphic
     {
         [SerializeField]
-        private Sprite m_Sprite;
-        [SerializeField]
-        private bool m_PreserveAspect;
-        [SerializeField]
         private float m_FillAmount = 1f;
 
-        public Sprite sprite
-        {
-            get { return m_Sprite; }
-            set { m_Sprite = value; }
-        }
+        public Sprite sprite { get; set; }
 
-        public bool preserveAspect
-        {
-            get { return m_PreserveAspect; }
-            set { m_PreserveAspect = value; }
-        }
+        public bool preserveAspect { get; set; }
 
         public float fillAmount
         {
@@ -32,21 +20,14 @@ namespace UnityEngine.UI
 
         public void SetNativeSize()
         {
-            if (m_Sprite == null || rectTransform == null)
+            if (sprite == null || rectTransform == null)
                 return;
-            rectTransform.sizeDelta = new Vector2(m_Sprite.rect.width, m_Sprite.rect.height);
+            rectTransform.sizeDelta = new Vector2(sprite.rect.width, sprite.rect.height);
         }
     }
 
     public class RawImage : MaskableGraphic
     {
-        [SerializeField]
-        private Texture m_Texture;
-
-        public Texture texture
-        {
-            get { return m_Texture; }
-            set { m_Texture = value; }
-        }
+        public Texture texture { get; set; }
     }
 }

@@ -15,12 +15,6 @@ namespace UnityEngine.UI
 
         [SerializeField]
         private string m_Text = "";
-        [SerializeField]
-        private Graphic m_Placeholder;
-        [SerializeField]
-        private SubmitEvent m_OnEndEdit = new SubmitEvent();
-        [SerializeField]
-        private OnChangeEvent m_OnValueChanged = new OnChangeEvent();
 
         private bool m_Focused;
 
@@ -33,34 +27,22 @@ namespace UnityEngine.UI
                 if (m_Text == newText)
                     return;
                 m_Text = newText;
-                if (m_Placeholder != null)
-                    m_Placeholder.enabled = m_Text.Length == 0;
-                m_OnValueChanged.Invoke(m_Text);
+                if (placeholder != null)
+                    placeholder.enabled = m_Text.Length == 0;
+                onValueChanged.Invoke(m_Text);
             }
         }
 
-        public Graphic placeholder
-        {
-            get { return m_Placeholder; }
-            set { m_Placeholder = value; }
-        }
+        public Graphic placeholder { get; set; }
 
         public bool isFocused
         {
             get { return m_Focused; }
         }
 
-        public SubmitEvent onEndEdit
-        {
-            get { return m_OnEndEdit; }
-            set { m_OnEndEdit = value; }
-        }
+        public SubmitEvent onEndEdit { get; set; } = new SubmitEvent();
 
-        public OnChangeEvent onValueChanged
-        {
-            get { return m_OnValueChanged; }
-            set { m_OnValueChanged = value; }
-        }
+        public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
 
         public void ActivateInputField()
         {
@@ -74,7 +56,7 @@ namespace UnityEngine.UI
             if (!m_Focused)
                 return;
             m_Focused = false;
-            m_OnEndEdit.Invoke(m_Text);
+            onEndEdit.Invoke(m_Text);
         }
 
         public override void OnSelect(BaseEventData eventData)

@@ -11,14 +11,7 @@ namespace UnityEngine.UI
     [RequireComponent(typeof(RectTransform))]
     public abstract class LayoutGroup : UIBehaviour, ILayoutElement
     {
-        [SerializeField]
-        private RectOffset m_Padding = new RectOffset(0, 0, 0, 0);
-
-        public RectOffset padding
-        {
-            get { return m_Padding; }
-            set { m_Padding = value; }
-        }
+        public RectOffset padding { get; set; } = new RectOffset(0, 0, 0, 0);
 
         public abstract float preferredWidth { get; }
 
@@ -34,14 +27,7 @@ namespace UnityEngine.UI
 
     public abstract class HorizontalOrVerticalLayoutGroup : LayoutGroup
     {
-        [SerializeField]
-        private float m_Spacing;
-
-        public float spacing
-        {
-            get { return m_Spacing; }
-            set { m_Spacing = value; }
-        }
+        public float spacing { get; set; }
 
         public bool childForceExpandWidth { get; set; } = true;
         public bool childForceExpandHeight { get; set; } = true;

@@ -51,15 +51,9 @@ namespace UnityEngine.UI
     public class Shadow : BaseMeshEffect
     {
         [SerializeField]
-        private Color m_EffectColor = new Color(0f, 0f, 0f, 0.5f);
-        [SerializeField]
         private Vector2 m_EffectDistance = new Vector2(1f, -1f);
 
-        public Color effectColor
-        {
-            get { return m_EffectColor; }
-            set { m_EffectColor = value; }
-        }
+        public Color effectColor { get; set; } = new Color(0f, 0f, 0f, 0.5f);
 
         protected virtual Vector2[] Offsets
         {
@@ -80,7 +74,7 @@ namespace UnityEngine.UI
                 {
                     var copy = vertex;
                     copy.position += new Vector3(offset.x, offset.y, 0f);
-                    copy.color = m_EffectColor;
+                    copy.color = effectColor;
                     result.Add(copy);
                 }
             }

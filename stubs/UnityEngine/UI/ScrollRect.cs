@@ -11,60 +11,32 @@ namespace UnityEngine.UI
         [Serializable]
         public class ScrollRectEvent : UnityEvent<Vector2> { }
 
-        [SerializeField]
-        private RectTransform m_Content;
-        [SerializeField]
-        private RectTransform m_Viewport;
-        [SerializeField]
-        private bool m_Horizontal = true;
-        [SerializeField]
-        private bool m_Vertical = true;
-
-        [SerializeField]
-        private ScrollRectEvent m_OnValueChanged = new ScrollRectEvent();
-
         private bool m_Dragging;
         private Vector2 m_PrevContentPosition;
         private Vector2 m_PointerStart;
         private Vector2 m_ContentStart;
 
-        public RectTransform content
-        {
-            get { return m_Content; }
-            set { m_Content = value; }
-        }
+        public RectTransform content { get; set; }
 
-        public RectTransform viewport
-        {
-            get { return m_Viewport; }
-            set { m_Viewport = value; }
-        }
+        public RectTransform viewport { get; set; }
 
-        public ScrollRectEvent onValueChanged
-        {
-            get { return m_OnValueChanged; }
-            set { m_OnValueChanged = value; }
-        }
+        public ScrollRectEvent onValueChanged { get; set; } = new ScrollRectEvent();
 
-        public bool vertical
-        {
-            get { return m_Vertical; }
-            set { m_Vertical = value; }
-        }
+        public bool vertical { get; set; } = true;
 
         private RectTransform viewRect
         {
-            get { return m_Viewport != null ? m_Viewport : GetComponent<RectTransform>(); }
+            get { return viewport != null ? viewport : GetComponent<RectTransform>(); }
         }
 
         // How far the content reaches past the view on an axis; zero when it fits.
         private float HiddenLength(int axis)
         {
-            if (m_Content == null || viewRect == null)
+            if (content == null || viewRect == null)
                 return 0f;
             float hidden = axis == 0
-                ? m_Content.rect.width - viewRect.rect.width
-                : m_Content.rect.height - viewRect.rect.height;
+                ? content.rect.width - viewRect.rect.width
+                : content.rect.height - viewRect.rect.height;
             return Mathf.Max(0f, hidden);
         }
 
@@ -76,21 +48,21 @@ namespace UnityEngine.UI
             if (hidden <= 0f)
                 return axis == 0 ? 0f : 1f;
             return axis == 0
-                ? -m_Content.anchoredPosition.x / hidden
-                : 1f - m_Content.anchoredPosition.y / hidden;
+                ? -content.anchoredPosition.x / hidden
+                : 1f - content.anchoredPosition.y / hidden;
         }
 
         private void SetNormalizedPosition(float value, int axis)
         {
-            if (m_Content == null)
+            if (content == null)
                 return;
             float hidden = HiddenLength(axis);
-            Vector2 position = m_Content.anchoredPosition;
+            Vector2 position = content.anchoredPosition;
             if (axis == 0)
                 position.x = -value * hidden;
             else
                 position.y = (1f - value) * hidden;
-            m_Content.anchoredPosition = position;
+            content.anchoredPosition = position;
         }
 
         public float horizontalNormalizedPosition
@@ -117,11 +89,9 @@ namespace UnityEngine.UI
 
         protected virtual void SetContentAnchoredPosition(Vector2 position)
         {
-            if (!m_Horizontal)
-                position.x = m_Content.anchoredPosition.x;
-            if (!m_Vertical)
-                position.y = m_Content.anchoredPosition.y;
-            m_Content.anchoredPosition = position;
+            if (!vertical)
+                position.y = content.anchoredPosition.y;
+            content.anchoredPosition = position;
         }
 
         public virtual void OnInitializePotentialDrag(PointerEventData eventData)
@@ -130,11 +100,11 @@ namespace UnityEngine.UI
 
         public virtual void OnBeginDrag(PointerEventData eventData)
         {
-            if (eventData.button != PointerEventData.InputButton.Left || !IsActive() || m_Content == null)
+            if (eventData.button != PointerEventData.InputButton.Left || !IsActive() || content == null)
                 return;
             m_Dragging = true;
             m_PointerStart = eventData.position;
-            m_ContentStart = m_Content.anchoredPosition;
+            m_ContentStart = content.anchoredPosition;
         }
 
         public virtual void OnDrag(PointerEventData eventData)
@@ -153,18 +123,18 @@ namespace UnityEngine.UI
         // the content since the last frame is reported to onValueChanged.
         protected virtual void LateUpdate()
         {
-            if (m_Content == null)
+            if (content == null)
                 return;
-            Vector2 position = m_Content.anchoredPosition;
+            Vector2 position = content.anchoredPosition;
             Vector2 clamped = new Vector2(
                 Mathf.Clamp(position.x, -HiddenLength(0), 0f),
                 Mathf.Clamp(position.y, 0f, HiddenLength(1)));
             if (!m_Dragging && clamped != position)
                 SetContentAnchoredPosition(clamped);
-            if (m_Content.anchoredPosition != m_PrevContentPosition)
+            if (content.anchoredPosition != m_PrevContentPosition)
             {
-                m_PrevContentPosition = m_Content.anchoredPosition;
-                m_OnValueChanged.Invoke(normalizedPosition);
+                m_PrevContentPosition = content.anchoredPosition;
+                onValueChanged.Invoke(normalizedPosition);
             }
         }
     }

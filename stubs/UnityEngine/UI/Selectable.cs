@@ -28,40 +28,21 @@ namespace UnityEngine.UI
     {
         private static readonly List<Selectable> s_Selectables = new List<Selectable>();
 
-        [SerializeField]
-        private Navigation m_Navigation = new Navigation { mode = Navigation.Mode.Automatic };
-        [SerializeField]
-        private ColorBlock m_Colors = new ColorBlock
+        public Navigation navigation { get; set; } = new Navigation { mode = Navigation.Mode.Automatic };
+
+        public ColorBlock colors { get; set; } = new ColorBlock
         {
             normalColor = Color.white,
             highlightedColor = Color.white,
             pressedColor = new Color(0.78f, 0.78f, 0.78f, 1f),
             disabledColor = new Color(0.78f, 0.78f, 0.78f, 0.5f)
         };
-        [SerializeField]
-        private bool m_Interactable = true;
 
-        public Navigation navigation
-        {
-            get { return m_Navigation; }
-            set { m_Navigation = value; }
-        }
-
-        public ColorBlock colors
-        {
-            get { return m_Colors; }
-            set { m_Colors = value; }
-        }
-
-        public bool interactable
-        {
-            get { return m_Interactable; }
-            set { m_Interactable = value; }
-        }
+        public bool interactable { get; set; } = true;
 
         public virtual bool IsInteractable()
         {
-            return m_Interactable;
+            return interactable;
         }
 
         protected override void OnEnable()

@@ -15,8 +15,6 @@ namespace UnityEngine.UI
         private float m_MaxValue = 1f;
         [SerializeField]
         private float m_Value;
-        [SerializeField]
-        private SliderEvent m_OnValueChanged = new SliderEvent();
 
         public float minValue
         {
@@ -36,11 +34,7 @@ namespace UnityEngine.UI
             set { Set(value, true); }
         }
 
-        public SliderEvent onValueChanged
-        {
-            get { return m_OnValueChanged; }
-            set { m_OnValueChanged = value; }
-        }
+        public SliderEvent onValueChanged { get; set; } = new SliderEvent();
 
         public virtual void SetValueWithoutNotify(float input)
         {
@@ -54,7 +48,7 @@ namespace UnityEngine.UI
                 return;
             m_Value = clamped;
             if (sendCallback)
-                m_OnValueChanged.Invoke(clamped);
+                onValueChanged.Invoke(clamped);
         }
     }
 }

@@ -7,20 +7,6 @@ namespace UnityEngine.UI
     {
         [SerializeField]
         private string m_Text = "";
-        [SerializeField]
-        private Font m_Font;
-        [SerializeField]
-        private int m_FontSize = 14;
-        [SerializeField]
-        private TextAnchor m_Alignment = TextAnchor.UpperLeft;
-        [SerializeField]
-        private float m_LineSpacing = 1f;
-        [SerializeField]
-        private bool m_BestFit;
-        [SerializeField]
-        private int m_MinSize = 10;
-        [SerializeField]
-        private int m_MaxSize = 40;
 
         private TextGenerator m_Generator;
 
@@ -37,47 +23,19 @@ namespace UnityEngine.UI
             }
         }
 
-        public Font font
-        {
-            get { return m_Font; }
-            set { m_Font = value; }
-        }
+        public Font font { get; set; }
 
-        public int fontSize
-        {
-            get { return m_FontSize; }
-            set { m_FontSize = value; }
-        }
+        public int fontSize { get; set; } = 14;
 
-        public TextAnchor alignment
-        {
-            get { return m_Alignment; }
-            set { m_Alignment = value; }
-        }
+        public TextAnchor alignment { get; set; } = TextAnchor.UpperLeft;
 
-        public float lineSpacing
-        {
-            get { return m_LineSpacing; }
-            set { m_LineSpacing = value; }
-        }
+        public float lineSpacing { get; set; } = 1f;
 
-        public bool resizeTextForBestFit
-        {
-            get { return m_BestFit; }
-            set { m_BestFit = value; }
-        }
+        public bool resizeTextForBestFit { get; set; }
 
-        public int resizeTextMinSize
-        {
-            get { return m_MinSize; }
-            set { m_MinSize = value; }
-        }
+        public int resizeTextMinSize { get; set; } = 10;
 
-        public int resizeTextMaxSize
-        {
-            get { return m_MaxSize; }
-            set { m_MaxSize = value; }
-        }
+        public int resizeTextMaxSize { get; set; } = 40;
 
         public TextGenerator cachedTextGenerator
         {
@@ -85,7 +43,7 @@ namespace UnityEngine.UI
             {
                 if (m_Generator == null)
                     m_Generator = new TextGenerator();
-                m_Generator.fontSizeUsedForBestFit = m_BestFit ? Mathf.Clamp(m_FontSize, m_MinSize, m_MaxSize) : m_FontSize;
+                m_Generator.fontSizeUsedForBestFit = resizeTextForBestFit ? Mathf.Clamp(fontSize, resizeTextMinSize, resizeTextMaxSize) : fontSize;
                 return m_Generator;
             }
         }
