@@ -350,4 +350,14 @@ public class MusicTests
 		Assert.All(notes.Take(5), n => Assert.InRange(n.barPosition, 0f, 0.1f));
 		Assert.All(notes.Skip(5), n => Assert.InRange(n.barPosition, 0.5f, 0.6f));
 	}
+
+	[Fact]
+	public void SongInAnotherKeyIsTranslatedByFifths()
+	{
+		// The score is in F (one flat); a song listed in C is moved a fifth up.
+		var song = new Song { translation = new UnityEngine.GameObject("translation").AddComponent<TransposeSongTranslation>() };
+		song.Assign(Score);
+		Assert.Equal("Fm7", song.chords[0][0].id);
+		Assert.Equal(54 + 7, song.melody[0][0].pitch);
+	}
 }
