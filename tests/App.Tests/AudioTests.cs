@@ -391,4 +391,27 @@ public class AudioTests
         Assert.InRange(crossings, 43, 45); // 440 Hz over a tenth of a second
         Assert.InRange(engine.barPosition, 0.5f, 0.52f); // a second is half a bar at 120 bpm, rendered a block ahead
     }
+
+    [Fact]
+    public void SmartGuitarControllerMessagesDecodeToStringsButtonsAndBattery()
+    {
+        var device = new GalmeraDevice(7);
+        var strings = new List<(int, int, bool)>();
+        var buttons = new List<(DPAD.BUTTON, bool)>();
+        int battery = -1;
+        device.onStringMessage += (d, time, str, fret, on) => strings.Add((str, fret, on));
+        device.onButtonMessage += (d, time, button, on) => buttons.Add((button, on));
+        device.onBatteryMessage += (d, time, level) => battery = level;
+
+        // Channel in the high byte (string 4 is channel 3), controller number, then its value.
+        device.OnMIDIMessage(0, 0xB3 << 16 | 0x70 << 8 | 5);
+        device.OnMIDIMessage(0, 0xB3 << 16 | 0x71 << 8 | 5);
+        device.OnMIDIMessage(0, 0xB0 << 16 | 82 << 8 | 127);
+        device.OnMIDIMessage(0, 0xB0 << 16 | 17 << 8 | 64);
+        device.OnMIDIMessage(0, 0x93 << 16 | 0x70 << 8 | 5);   // a note, not a controller
+
+        Assert.Equal(new List<(int, int, bool)> { (3, 5, true), (3, 5, false) }, strings);
+        Assert.Equal(new List<(DPAD.BUTTON, bool)> { (DPAD.BUTTON.LEFT, true) }, buttons);
+        Assert.Equal(64, battery);
+    }
 }
