@@ -401,4 +401,25 @@ public class PeldevioTests
 		Assert.Equal(new[] { false, false, true }, bar.tabItems.Select(t => t.itemView.activeSelf));
 		Assert.Equal(new[] { 1, 0, 2 }, appeared);
 	}
+
+	[Fact]
+	public void UsageEventTriggerDispatchesItsEnterEventAfterTheDelay()
+	{
+		var name = "EnterTest" + Guid.NewGuid();
+		var heard = new List<string>();
+		Action<string> observer = heard.Add;
+		Peldevio.Usage.UsageEventDispatcher.AddObserver(name, observer);
+		var trigger = new GameObject("usage").AddComponent<Peldevio.Usage.UsageEventTrigger>();
+		trigger.enter = name;
+		trigger.delay = 0.2f;
+
+		Host.Frame();
+		Assert.Empty(heard);
+		Assert.True(Host.RunUntil(() => heard.Count > 0, 2f));
+		Assert.Equal(new[] { name }, heard);
+
+		Peldevio.Usage.UsageEventDispatcher.RemoveObserver(name, observer);
+		Peldevio.Usage.UsageEventDispatcher.TriggerUsageEvent(name);
+		Assert.Single(heard);
+	}
 }
