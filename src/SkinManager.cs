@@ -31,6 +31,8 @@ public class SkinManager : MonoBehaviour
     public enum SkinnedColor
     {
         Preserve,
+        NotSet = Preserve,
+        NONE = Preserve,
         White,
         MainIcon,
         IconHighlight,
