@@ -1,6 +1,9 @@
 using System;
 using System.Threading;
+using System.Collections.Generic;
+using System.Reflection;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 // The engine stand-in (PlayerPrefs, frame loop) is single-threaded like Unity's main thread.
@@ -109,5 +112,33 @@ public class AppTests
         Assert.Equal(-1, ranOn);
         Host.Frame();
         Assert.Equal(mainThread, ranOn);
+    }
+    [Fact]
+    public void TabSwitcherShowsOneTabPressesItsButtonAndGoesBack()
+    {
+        var switcher = new GameObject("Tabs").AddComponent<TabSwitcher>();
+        var items = new List<TabSwitcher.TabItem>();
+        for (int i = 0; i < 3; i++)
+        {
+            var button = new GameObject("Button" + i).AddComponent<NaviButton>();
+            button.gameObject.AddComponent<Image>();
+            items.Add(new TabSwitcher.TabItem { TabButton = button, Tab = new GameObject("Tab" + i), AnalyticsName = "tab" + i, RunOnActivate = new UnityEngine.Events.UnityEvent() });
+        }
+        typeof(TabSwitcher).GetField("m_tabItems", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(switcher, items);
+        int reported = -1;
+        switcher.OnTabChanged.AddListener(tab => reported = tab);
+
+        switcher.SwitchToTab(items[2].Tab);
+        Assert.Equal(2, reported);
+        Assert.True(items[2].Tab.activeSelf);
+        Assert.False(items[0].Tab.activeSelf);
+        Assert.Equal(items[2].TabButton.colors.pressedColor, items[2].TabButton.GetComponent<Image>().color);
+        Assert.Equal(items[0].TabButton.colors.normalColor, items[0].TabButton.GetComponent<Image>().color);
+
+        switcher.BackToPreviousTab();
+        Assert.Equal(0, switcher.CurrentTab);
+        Assert.True(items[0].Tab.activeSelf);
+        Assert.False(items[2].Tab.activeSelf);
+        UnityEngine.Object.DestroyImmediate(switcher.gameObject);
     }
 }
