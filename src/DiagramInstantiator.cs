@@ -113,7 +113,7 @@ public class DiagramInstantiator : MonoBehaviour
 	/// The new labels replace that axis's children, and an empty list leaves the axis bare; every
 	/// mark is then repositioned for the new grid, which also redraws the graph.
 	/// </summary>
-	public void SetLabels<T>(List<T> labels, bool horizontal)
+	public void SetLabels<T>(List<T> labels, bool horizontal = true)
 	{
 		DestroyChildren(horizontal ? _xParent : _yParent);
 

@@ -12,6 +12,13 @@ public class DynamicHorizontalScrollList : ScrollRect
 
     private readonly List<DynamicScrollListElement> elements = new List<DynamicScrollListElement>();
 
+    // The position in items: 2.5 is halfway between the third and the fourth element.
+    public float ScrollPosition
+    {
+        get { return elements.Count > 1 ? normalizedPosition.x * (elements.Count - 1) : 0f; }
+        set { RebuildListFromPosition(value); }
+    }
+
     public void UpdateElements()
     {
         foreach (DynamicScrollListElement element in elements)

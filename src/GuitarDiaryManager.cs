@@ -6,6 +6,12 @@ using UnityEngine;
 // Guitar Diary app or just playing normal songs
 public class GuitarDiaryManager
 {
+    // Reported levels of the Pianoke app.
+    public const string PianokeLevelBeginner = PianokeUserData.UserLevelBeginner;
+    public const string PianokeLevelBeginnerPlus = PianokeUserData.UserLevelBeginnerPlus;
+    public const string PianokeLevelIntermediate = PianokeUserData.UserLevelIntermediate;
+    public const string PianokeLevelAdvanced = PianokeUserData.UserLevelAdvanced;
+
     public delegate void OnActionComplete(bool success, int responseCode);
 
     // Games might be able to change the chord level for various customer use cases

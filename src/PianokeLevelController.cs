@@ -5,6 +5,8 @@ using UnityEngine.UI.Extensions;
 
 public class PianokeLevelController : MonoBehaviour
 {
+    public const string PianokeLevelBeginnerPlus = PianokeUserData.UserLevelBeginnerPlus;
+
     [System.Serializable]
     public struct LevelItem
     {
