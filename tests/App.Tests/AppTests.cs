@@ -141,4 +141,80 @@ public class AppTests
         Assert.False(items[2].Tab.activeSelf);
         UnityEngine.Object.DestroyImmediate(switcher.gameObject);
     }
+    // AccessManager's store keeps its backend bucket name from the scene's AppSettings.
+    private static void EnsureAppSettings()
+    {
+        if (GameObject.Find("/Managers/AppSettings") == null)
+        {
+            var settings = new GameObject("AppSettings");
+            settings.AddComponent<AppSettings>();
+            settings.transform.SetParent(new GameObject("Managers").transform);
+        }
+    }
+
+    [Fact]
+    public void PremiumLastsUntilItsEndAndThenEndsTheFreeTrial()
+    {
+        EnsureAppSettings();
+        bool? trialChanged = null;
+        AccessManager.onIsOnFreeTrialChanged = on => trialChanged = on;
+
+        AccessManager.IsOnFreeTrial = true;
+        AccessManager.EnablePremium(4f, false);
+        Assert.True(PlayerProfile.isPremium);
+        Assert.False(AccessManager.IsSubscription);
+        Assert.InRange(AccessManager.DaysToExpiration, 3.99f, 4f);
+
+        AccessManager.PremiumEnd = DateTime.Now.AddMinutes(-1);
+        AccessManager.UpdatePremiumStatus();
+        Assert.False(PlayerProfile.isPremium);
+        Assert.False(AccessManager.IsOnFreeTrial);
+        Assert.False(trialChanged);
+        Assert.Equal(0f, AccessManager.DaysToExpiration);
+        AccessManager.onIsOnFreeTrialChanged = null;
+    }
+
+    [Fact]
+    public void GuitarCodePremiumIsATrialThatCountsAsUsedOnceExpired()
+    {
+        EnsureAppSettings();
+        GuitarCodeManager.GuitarCodeCode = "CODE-123";
+        AccessManager.IsOnFreeTrial = false;
+        AccessManager.HasUsedGuitarCodeTrial = false;
+        AccessManager.EnablePremium(30f);
+        Assert.True(AccessManager.IsOnGuitarCodeTrial);
+
+        AccessManager.ClearPremium();
+        Assert.False(PlayerProfile.isPremium);
+        Assert.False(AccessManager.IsOnGuitarCodeTrial);
+        Assert.True(AccessManager.HasUsedGuitarCodeTrial);
+
+        AccessManager.EnablePremium(365f, true);
+        Assert.False(AccessManager.IsOnGuitarCodeTrial);
+        GuitarCodeManager.GuitarCodeCode = string.Empty;
+        AccessManager.ClearPremium();
+    }
+
+    [Fact]
+    public void BackendDataSetsPremiumIncludingTheLegacyFormat()
+    {
+        EnsureAppSettings();
+        AccessManager.ClearPremium();
+        AccessManager.Update(new Dictionary<string, object>
+        {
+            { "premium_end", TimeUtils.DateTimeToUnixTimeStamp(DateTime.Now.AddDays(2)).ToString(System.Globalization.CultureInfo.InvariantCulture) },
+            { "is_subscription", true }
+        });
+        Assert.True(PlayerProfile.isPremium);
+        Assert.True(AccessManager.IsSubscription);
+        Assert.InRange(AccessManager.DaysToExpiration, 1.9f, 2f);
+
+        AccessManager.Update(new Dictionary<string, object>
+        {
+            { "premium_start", DateTime.Now.AddDays(-10).ToString() },
+            { "premium_days", 7.0 }
+        });
+        Assert.False(PlayerProfile.isPremium);
+        Assert.False(AccessManager.IsSubscription);
+    }
 }
