@@ -217,4 +217,30 @@ public class AppTests
         Assert.False(PlayerProfile.isPremium);
         Assert.False(AccessManager.IsSubscription);
     }
+    [Fact]
+    public void LocalDataKeepsTextFilesOfTheDevicesUser()
+    {
+        string folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "app-tests-" + Guid.NewGuid());
+        string previous = Environment.GetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH");
+        Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", folder);
+        try
+        {
+            EnsureAppSettings();
+            Assert.False(LocalData.FileExists("diary.json"));
+            Assert.True(LocalData.SaveTextToFile("diary.json", "{\"plays\":1}"));
+            Assert.True(LocalData.AppendTextToFile("diary.json", "\n{\"plays\":2}"));
+            Assert.True(LocalData.FileExists("diary.json"));
+            Assert.Equal("{\"plays\":1}\n{\"plays\":2}", LocalData.LoadTextFromFile("diary.json"));
+            Assert.True(System.IO.File.Exists(System.IO.Path.Combine(folder, "localStore", "diary.json_" + AccessManager.GuitarDataCode + "@mellevel.net")));
+
+            Assert.True(LocalData.DeleteAllLocalFiles());
+            Assert.False(LocalData.FileExists("diary.json"));
+            Assert.Throws<System.IO.FileNotFoundException>(() => LocalData.LoadTextFromFile("diary.json"));
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", previous);
+            System.IO.Directory.Delete(folder, true);
+        }
+    }
 }
