@@ -243,4 +243,63 @@ public class AppTests
             System.IO.Directory.Delete(folder, true);
         }
     }
+    [Fact]
+    public void BackendLoginPostsEscapedCredentialsAndReadsTheToken()
+    {
+        EnsureAppSettings();
+        var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        probe.Start();
+        int port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
+        probe.Stop();
+        var server = new System.Net.HttpListener();
+        server.Prefixes.Add("http://127.0.0.1:" + port + "/");
+        server.Start();
+        var requests = new List<string>();
+        var serving = System.Threading.Tasks.Task.Run(() =>
+        {
+            for (int i = 0; i < 2; i++)
+            {
+                var context = server.GetContext();
+                using (var reader = new System.IO.StreamReader(context.Request.InputStream))
+                    requests.Add(context.Request.HttpMethod + " " + context.Request.Url.AbsolutePath + " " + context.Request.ContentType + " " + reader.ReadToEnd());
+                context.Response.StatusCode = i == 0 ? 200 : 401;
+                byte[] body = System.Text.Encoding.UTF8.GetBytes(i == 0 ? "{\"id\":\"token-1\",\"ttl\":1209600,\"userId\":\"u7\"}" : "{}");
+                context.Response.OutputStream.Write(body, 0, body.Length);
+                context.Response.Close();
+            }
+        });
+        try
+        {
+            AppSettings.Instance().guitarDataBackendUrl = "http://127.0.0.1:" + port + "/api";
+            AccessToken token = null;
+            BackendController.ServerResponse? first = null, second = null;
+            BackendController.Instance().Login("jo\"e@example.com", "secret", (ok, response, result) => { first = response; token = result; });
+            Assert.True(RunFramesUntil(() => first != null));
+            BackendController.Instance().Login("jo@example.com", "wrong", (ok, response, result) => { second = ok ? (BackendController.ServerResponse?)null : response; });
+            Assert.True(RunFramesUntil(() => second != null));
+
+            Assert.Equal(BackendController.ServerResponse.OK, first);
+            Assert.Equal("token-1", token.id);
+            Assert.Equal("u7", token.userId);
+            Assert.Equal(BackendController.ServerResponse.UNAUTHORIZED, second);
+            Assert.StartsWith("POST /api/FCUsers/login application/json", requests[0]);
+            Assert.EndsWith("{\"email\":\"jo\\\"e@example.com\",\"password\":\"secret\"}", requests[0]);
+        }
+        finally
+        {
+            server.Stop();
+            serving.Wait(5000);
+        }
+    }
+    // Web requests complete in real time, so frames are run with short real pauses.
+    private static bool RunFramesUntil(Func<bool> done)
+    {
+        var watch = System.Diagnostics.Stopwatch.StartNew();
+        while (!done() && watch.Elapsed.TotalSeconds < 10)
+        {
+            Host.Frame();
+            Thread.Sleep(5);
+        }
+        return done();
+    }
 }
