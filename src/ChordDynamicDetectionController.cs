@@ -36,7 +36,7 @@ public class ChordDynamicDetectionController : StateBehaviour {
 
         AudioRouting.Instance.OnRoutingChanged.AddListener(
             routing => {
-                AudioSession.ShouldFilterOutput = routing == AudioRouting.Routing.Guitar 
+                AudioSession.ShouldFilterOutput = routing == AudioRouting.Routing.Speakers 
                     && ChordDetectionMethodController.CurrentMethod == ChordDetectionMethodController.Method.Audio;
             });
     }
@@ -44,7 +44,7 @@ public class ChordDynamicDetectionController : StateBehaviour {
     public override void Enter() {
         base.Enter();
 
-        AudioSession.ShouldFilterOutput = AudioRouting.Instance.CurrentRouting == AudioRouting.Routing.Guitar && ChordDetectionMethodController.IsAudioChordDetectionEnabled;
+        AudioSession.ShouldFilterOutput = AudioRouting.Instance.CurrentRouting == AudioRouting.Routing.Speakers && ChordDetectionMethodController.IsAudioChordDetectionEnabled;
         if (!isInitialized) {
             StartCoroutine(Initialize());
         }
@@ -155,7 +155,7 @@ public class ChordDynamicDetectionController : StateBehaviour {
     }
 
     public void OnChordDetectionMethodChanged(ChordDetectionMethodController.Method method) {
-        AudioSession.ShouldFilterOutput = AudioRouting.Instance.CurrentRouting == AudioRouting.Routing.Guitar 
+        AudioSession.ShouldFilterOutput = AudioRouting.Instance.CurrentRouting == AudioRouting.Routing.Speakers 
             && method == ChordDetectionMethodController.Method.Audio;
 
         shouldApplySmartTempo = isSmartTempoEnabled && method == ChordDetectionMethodController.Method.Symbolic;

@@ -17,14 +17,14 @@ public class ChordDynamicDetectionLogic : PlaybackBehaviour
 		base.Start();
         AudioRouting.Instance.OnRoutingChanged.AddListener(routing => 
 		{
-			FourChordsAudioSession.Instance.ShouldFilterOutput = routing == AudioRouting.Routing.InternalSpeakers && ChordDetectionMethodController.CurrentMethod == ChordDetectionMethodController.Method.Audio;
+			FourChordsAudioSession.Instance.ShouldFilterOutput = routing == AudioRouting.Routing.Speakers && ChordDetectionMethodController.CurrentMethod == ChordDetectionMethodController.Method.Audio;
 		});
 	}
 
 	public override void Enter()
 	{
 		base.Enter();
-        FourChordsAudioSession.Instance.ShouldFilterOutput = AudioRouting.Instance.CurrentRouting == AudioRouting.Routing.InternalSpeakers && ChordDetectionMethodController.IsAudioChordDetectionEnabled;
+        FourChordsAudioSession.Instance.ShouldFilterOutput = AudioRouting.Instance.CurrentRouting == AudioRouting.Routing.Speakers && ChordDetectionMethodController.IsAudioChordDetectionEnabled;
 	}
 
 	public override void Exit()
@@ -57,7 +57,7 @@ public class ChordDynamicDetectionLogic : PlaybackBehaviour
 
     public void OnChordDetectionMethodChanged(ChordDetectionMethodController.Method method)
     {
-		FourChordsAudioSession.Instance.ShouldFilterOutput = AudioRouting.Instance.CurrentRouting == AudioRouting.Routing.InternalSpeakers && method == ChordDetectionMethodController.Method.Audio;
+		FourChordsAudioSession.Instance.ShouldFilterOutput = AudioRouting.Instance.CurrentRouting == AudioRouting.Routing.Speakers && method == ChordDetectionMethodController.Method.Audio;
     }
 
 	public void Reset()

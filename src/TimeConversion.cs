@@ -11,6 +11,10 @@ public static class TimeConversion {
 		return bars * beatsPerBar * 60000f / bpm;
 	}
 
+	public static double barsToMillis (double bars, double bpm, double beatsPerBar) {
+		return bars * beatsPerBar * 60000.0 / bpm;
+	}
+
 	public static double barsToNumSamples (float bars, float bpm, float beatsPerBar) {
 		return (double) bars * beatsPerBar * 60.0 / bpm * Constants.samplingRate;
 	}

@@ -10,7 +10,7 @@ public class TunerModeToggleGroup : MonoBehaviour {
     /// Set the toggle ON for the mode loaded from profile.
     /// </summary>
     private void Start() {
-        int prop = PlayerProfile.GetProperty<int>("tuner_mode", 0);
+        int prop = PlayerProfile.GetProperty("tuner_mode", 0);
         toggles[prop].Set(true, false);
         toggles[prop].GetComponent<ToggleDispatcher>().onToggleChangedOn.Invoke();
     }
