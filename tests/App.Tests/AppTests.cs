@@ -291,6 +291,37 @@ public class AppTests
             serving.Wait(5000);
         }
     }
+    [Fact]
+    public void BrandingPeriodRunsFromRedeemUntilItsDaysPassAndConvertsTheOldFormat()
+    {
+        EnsureAppSettings();
+        BrandingManager.EnableBranding(10f);
+        Assert.True(BrandingManager.IsOnBrandedGuitarCodePeriod);
+        BrandingManager.ClearBranding();
+        Assert.False(BrandingManager.IsOnBrandedGuitarCodePeriod);
+
+        AESPlayerPrefs.SetString("branding_start", DateTime.Now.AddDays(-2).ToString());
+        AESPlayerPrefs.SetFloat("branding_days", 5f);
+        BrandingManager.ConvertPersistentStore();
+        Assert.True(BrandingManager.IsOnBrandedGuitarCodePeriod);
+        Assert.InRange((BrandingManager.BrandingEnd - DateTime.Now).TotalDays, 2.9, 3.01);
+        Assert.Equal(string.Empty, AESPlayerPrefs.GetString("branding_start"));
+        BrandingManager.ClearBranding();
+    }
+
+    [Fact]
+    public void GuitarCodeUsersAreBrandedUnlessTheCodeIsTheAppMakersOwn()
+    {
+        EnsureAppSettings();
+        GuitarCodeManager.Update(new Dictionary<string, object> { { "GUITARCODE_CODE", "SHOP-1" }, { "GUITARCODE_ISSUER", "GuitarShop" } });
+        Assert.True(GuitarCodeManager.IsBrandedCodeUser);
+        GuitarCodeManager.GuitarCodeIssuer = "Mellevel";
+        Assert.False(GuitarCodeManager.IsBrandedCodeUser);
+        GuitarCodeManager.GuitarCodeCode = string.Empty;
+        Assert.False(GuitarCodeManager.IsGuitarCodeUser);
+        GuitarCodeManager.GuitarCodeIssuer = string.Empty;
+    }
+
     // Web requests complete in real time, so frames are run with short real pauses.
     private static bool RunFramesUntil(Func<bool> done)
     {
