@@ -48,18 +48,18 @@ public class NormalSongListPolicy : SongListPolicy {
             OverlayController.Instance.ShowOverlay(
                 OverlayType.Standard,
                 "song_list_fullAccess_popup",
-                overlayMessage: LocalizationFromScriptUtil.TryGetLocalizationForTerm(
+                description: LocalizationFromScriptUtil.TryGetLocalizationForTerm(
                     "UserPrompt_QueryFullAccess",
                     "Get Full Access to unlock this song"),
-                okButtonText: LocalizationFromScriptUtil.TryGetLocalizationForTerm(
+                confirmButtonText: LocalizationFromScriptUtil.TryGetLocalizationForTerm(
                     "ButtonOption_YES", "Yes"),
-                cancelButtonText: LocalizationFromScriptUtil.TryGetLocalizationForTerm(
+                subButtonText: LocalizationFromScriptUtil.TryGetLocalizationForTerm(
                     "ButtonOption_NO", "No, maybe later"),
-                okCallback: () => {
+                onConfirmButtonPressed: () => {
                     onRequestUnlock.Invoke();
                     OverlayController.Instance.Dismiss();
                 },
-                cancelCallback: () => {
+                onSubButtonPressed: () => {
                     OverlayController.Instance.Dismiss();
                 }
             );

@@ -246,7 +246,7 @@ public class PianokeOnboardingManager : MonoBehaviour
     {
         instrumentQuestion.Hide();
         skillQuestion.Show();
-        ChordDetectionMethodController.SetPreferredMethod(useRealPiano ? ChordDetectionMethodController.Method.UltrasonicSmart : ChordDetectionMethodController.Method.Screen);
+        ChordDetectionMethodController.SetPreferredMethod(useRealPiano ? ChordDetectionMethodController.Method.Audio : ChordDetectionMethodController.Method.Symbolic);
     }
 
     public void OnSkillLevelQuestionAnswer(string skillLevel)
