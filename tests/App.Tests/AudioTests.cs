@@ -414,4 +414,116 @@ public class AudioTests
         Assert.Equal(new List<(DPAD.BUTTON, bool)> { (DPAD.BUTTON.LEFT, true) }, buttons);
         Assert.Equal(64, battery);
     }
+
+    [Fact]
+    public void ChordRecognizerRanksThePlayedChordFirst()
+    {
+        Host.Reset();
+        var recognizer = new GameObject("Recognizer").AddComponent<AudioChordRecognizer>();
+        recognizer.onChordScores = new AudioChordRecognizer.UnityEventWithChordsAndScores();
+        var best = new List<string>();
+        recognizer.onChordScores.AddListener((chords, scores) => best.Add(chords[0]));
+        Host.Frame();
+        recognizer.BeginInput();
+
+        // An open G chord strummed: each string's note with five weakening harmonics.
+        var pitches = new List<float>();
+        for (int i = 0; i < ChordService.StringCount; i++)
+        {
+            int fret = ChordService.FretIndex("G", i, ChordLevel.Advanced);
+            if (fret != -1) pitches.Add(ChordService.PitchForFretOnString(i, fret));
+        }
+        var strum = new float[Rate];
+        foreach (var pitch in pitches)
+            for (int h = 1; h <= 5; h++)
+            {
+                var partial = Sine(Analysis.PitchToFrequency(pitch) * h, 0.1f / h, Rate);
+                for (int i = 0; i < strum.Length; i++) strum[i] += partial[i];
+            }
+        int perFrame = Rate / 60;
+        for (int i = 0; i + perFrame <= strum.Length; i += perFrame)
+        {
+            recognizer.Process(strum[i..(i + perFrame)], 1, perFrame);
+            Host.Frame();
+        }
+        recognizer.EndInput();
+
+        // Ten analyses a second, each on the latest audio.
+        Assert.InRange(best.Count, 8, 10);
+        Assert.All(best, chord => Assert.Equal("G", chord));
+    }
+
+    static void WriteWav(string path, float frequency, float seconds)
+    {
+        Directory.CreateDirectory(Path.GetDirectoryName(path));
+        using var writer = new NAudio.Wave.WaveFileWriter(path, NAudio.Wave.WaveFormat.CreateIeeeFloatWaveFormat(Rate, 2));
+        var samples = Sine(frequency, 0.5f, (int)(seconds * Rate), 2);
+        writer.WriteSamples(samples, 0, samples.Length);
+    }
+
+    // The sound banks the session loads on waking: every instrument a short sine.
+    static string WriteSoundBanks()
+    {
+        string assets = Path.Combine(Path.GetTempPath(), "audio-tests-" + Guid.NewGuid().ToString("N"));
+        string bundles = Path.Combine(assets, "AssetBundles");
+        foreach (var name in new[] { "Metronome1", "Metronome2" })
+            WriteWav(Path.Combine(bundles, "audiosamples", name + ".wav"), 1000f, 0.05f);
+        foreach (var lead in new[] { "Organ", "Synth", "ElPiano" })
+            foreach (var note in new[] { "C2", "E2", "G#2", "C3", "E3", "G#3", "C4", "E4", "G#4", "C5", "E5", "G#5", "C6", "E6", "G#6" })
+                WriteWav(Path.Combine(bundles, "audioleads", lead + "_" + note + ".wav"), 440f, 0.05f);
+        WriteWav(Path.Combine(bundles, "audioleads", "Piano_G#4.wav"), 415.3f, 0.05f);
+        foreach (var bass in new[] { "E1", "F1", "G1", "A1", "B1", "C2", "D2" })
+            WriteWav(Path.Combine(bundles, "audiocombopop", "Bass_" + bass + ".wav"), 55f, 0.05f);
+        foreach (var drum in new[] { "Bd", "Sr", "Hh", "Cp" })
+            for (int i = 1; i <= 3; i++)
+                WriteWav(Path.Combine(bundles, "audiocombopop", drum + i + ".wav"), 100f, 0.05f);
+        WriteWav(Path.Combine(bundles, "audioguitar", "acgtr_str_1_pch_45.wav"), 220f, 1f);
+        return assets;
+    }
+
+    [Fact]
+    public void SongSessionPlaysAStrummingLoopWithItsGuitarSamples()
+    {
+        string saved = Environment.GetEnvironmentVariable("UNITY_STREAMING_ASSETS");
+        Environment.SetEnvironmentVariable("UNITY_STREAMING_ASSETS", WriteSoundBanks());
+        try
+        {
+            Host.Reset();
+            new GameObject("AudioRouting").AddComponent<AudioRouting>().OnRoutingChanged = new AudioRouting.UnityEventWithRouting();
+            var session = new GameObject("Main Camera").AddComponent<FourChordsAudioSession>();
+            int processed = 0;
+            session.onProcessOutput = (data, channels, frames) => processed += frames;
+
+            var loop = new TimeEventContainer();
+            loop.Push(new TimeEventNote { note = ChordService.CodeForPitchOnString(0, 45), velocity = 1f, barPosition = 0.25f, barDuration = 0.25f });
+            session.createStrummingLoop(loop, 120f, 4f);
+            session.StartSong();
+
+            int rate = AudioSettings.outputSampleRate;
+            var filterRead = typeof(FCAudioSession).GetMethod("OnAudioFilterRead", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+            var output = new float[2 * rate];
+            int requested = 0;
+            for (int i = 0; i < output.Length; i += 2048, requested += 1024)
+            {
+                var data = new float[2048];
+                filterRead.Invoke(session, new object[] { data, 2 });
+                Array.Copy(data, 0, output, i, Math.Min(2048, output.Length - i));
+            }
+
+            Assert.Equal(requested, processed);
+            // A quarter bar at 120 bpm is half a second: silence until then, the 220 Hz string after.
+            Assert.True(Rms(output, 0, rate - 200) < 1e-6f);
+            int crossings = 0;
+            for (int i = rate * 6 / 10; i < rate * 7 / 10; i++)
+                if (output[2 * i] <= 0 && output[2 * i + 2] > 0) crossings++;
+            Assert.InRange(crossings, 21, 23);
+
+            session.FadeOut(0.1f);
+            Assert.True(session.IsFading);
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("UNITY_STREAMING_ASSETS", saved);
+        }
+    }
 }
