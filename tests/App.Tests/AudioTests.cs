@@ -112,6 +112,7 @@ public class AudioTests
             0, 0xFF, 0x2F, 0);
         MidiFormat midi;
         using (var stream = File.OpenRead(path)) midi = MidiFormat.decode(stream);
+        File.Delete(path);
         var container = midi.toTimeEventContainer();
 
         Assert.Equal(120f, midi.bpm, 3);
@@ -133,6 +134,7 @@ public class AudioTests
             0, 0xFF, 0x2F, 0);
         MidiFormat midi;
         using (var stream = File.OpenRead(path)) midi = MidiFormat.decode(stream);
+        File.Delete(path);
         var container = midi.toTimeEventContainer();
 
         Assert.Equal(2, container.Count);
@@ -148,6 +150,7 @@ public class AudioTests
         File.WriteAllBytes(path, new byte[] { (byte)'R', (byte)'I', (byte)'F', (byte)'F', 0, 0, 0, 6 });
         using (var stream = File.OpenRead(path))
             Assert.Same(FormatError.HEADER_CORRUPT, Assert.Throws<FormatError>(() => MidiFormat.decode(stream)));
+        File.Delete(path);
     }
 
     [Fact]
@@ -485,7 +488,8 @@ public class AudioTests
     public void SongSessionPlaysAStrummingLoopWithItsGuitarSamples()
     {
         string saved = Environment.GetEnvironmentVariable("UNITY_STREAMING_ASSETS");
-        Environment.SetEnvironmentVariable("UNITY_STREAMING_ASSETS", WriteSoundBanks());
+        string assets = WriteSoundBanks();
+        Environment.SetEnvironmentVariable("UNITY_STREAMING_ASSETS", assets);
         try
         {
             Host.Reset();
@@ -524,6 +528,7 @@ public class AudioTests
         finally
         {
             Environment.SetEnvironmentVariable("UNITY_STREAMING_ASSETS", saved);
+            Directory.Delete(assets, true);
         }
     }
 }
