@@ -66,9 +66,9 @@ public class MelnovelSongListPolicy : SongListPolicy {
             OverlayController.Instance.ShowOverlay(
                 OverlayType.Standard,
                 "compose_song_chords_locked_popup",
-                overlayMessage: ComposeSongChordsLockedMessage(song),
-                okButtonText: "OK",
-                okCallback: () => {
+                description: ComposeSongChordsLockedMessage(song),
+                confirmButtonText: "OK",
+                onConfirmButtonPressed: () => {
                     Highlighter.HighlighterOptions options =
                             new Highlighter.HighlighterOptions();
                     options.stayOnTopOfAll = true;
@@ -84,14 +84,14 @@ public class MelnovelSongListPolicy : SongListPolicy {
             OverlayController.Instance.ShowOverlay(
                     OverlayType.Standard,
                     "compose_playground_song_chords_locked_popup",
-                    overlayMessage: ComposePlaygroundSongChordsLockedMessage(song),
-                    okButtonText: "PLAY SONG",
-                    cancelButtonText: "CANCEL",
-                    okCallback: () => {
+                    description: ComposePlaygroundSongChordsLockedMessage(song),
+                    confirmButtonText: "PLAY SONG",
+                    subButtonText: "CANCEL",
+                    onConfirmButtonPressed: () => {
                         OverlayController.Instance.Dismiss();
                         controller.ForceSongLoad(song);
                     },
-                    cancelCallback: () => {
+                    onSubButtonPressed: () => {
                         Highlighter.HighlighterOptions options =
                                 new Highlighter.HighlighterOptions();
                         options.stayOnTopOfAll = true;

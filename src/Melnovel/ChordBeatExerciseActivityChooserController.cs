@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 
 using Peldevio.Activity;
+using Peldevio;
 
 namespace Melnovel
 {

@@ -127,7 +127,7 @@ namespace Melnovel
         #region Initialization
         void Initialize()
         {
-            if (activityCell != null)
+            if (this.activityCell != null)
                 return;
 
             chordLabels = new List<Text>();

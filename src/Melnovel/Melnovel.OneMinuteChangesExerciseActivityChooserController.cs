@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Peldevio.Activity;
+using Peldevio;
 
 namespace Melnovel
 {

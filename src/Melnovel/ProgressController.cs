@@ -167,14 +167,13 @@ namespace Melnovel
                 Log.Message("Persistent backup permission denied.");
                 OverlayController.Instance.ShowOverlay(
                     type: OverlayType.Standard,
-                    key: "enable_storage_popup",
-                    evtname: string.Empty,
-                    message: "Please enable storage permission in your Anroid device settings:\n\nOpen Settings and select Apps / Melnovel Guitar / Permissions and enable Storage",
+                    name: "enable_storage_popup",
+                    description: "Please enable storage permission in your Anroid device settings:\n\nOpen Settings and select Apps / Melnovel Guitar / Permissions and enable Storage",
                     title: string.Empty,
-                    buttonText2: "OK",
-                    buttonText1: string.Empty,
+                    confirmButtonText: "OK",
+                    subButtonText: string.Empty,
                     showCloseButton: false,
-                    onButton2: new Action(() =>
+                    onConfirmButtonPressed: new Action(() =>
                         {
                             OverlayController.Instance.Dismiss();
                         }));
@@ -244,14 +243,13 @@ namespace Melnovel
         public void ResetProgress()
         {
             OverlayController.Instance.ShowOverlay(type: OverlayType.Standard,
-                                                         key: "learning_path_reset_popup",
-                                                         evtname: string.Empty,
-                                                         message: "Learning path reset will erase your current progress and exercise history.\n\nAre you sure?",
+                                                         name: "learning_path_reset_popup",
+                                                         description: "Learning path reset will erase your current progress and exercise history.\n\nAre you sure?",
                                                          title: string.Empty,
-                                                         buttonText2: "Erase progress",
-                                                         buttonText1: "Cancel",
+                                                         confirmButtonText: "Erase progress",
+                                                         subButtonText: "Cancel",
                                                          showCloseButton: false,
-                                                         onButton2: new Action(() =>
+                                                         onConfirmButtonPressed: new Action(() =>
                                                                                     {
                                                                                         this.Editing = false;
 
@@ -271,7 +269,7 @@ namespace Melnovel
                                                                                         this.Load();
                                                                                         OverlayController.Instance.Dismiss();
                                                                                     }),
-                                                         onButton1: new Action(() =>
+                                                         onSubButtonPressed: new Action(() =>
                                                                                     {
                                                                                         OverlayController.Instance.Dismiss();
                                                                                     }));
