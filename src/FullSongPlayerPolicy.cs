@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using Peldevio.Usage;
-using Peldevio.Usage;
 
 public class FullSongPlayerPolicy : SongPlayerPolicy
 {

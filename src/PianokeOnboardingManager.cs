@@ -9,7 +9,6 @@ using Peldevio.UI;
 using Peldevio.Usage;
 #if ENABLE_MIXPANEL
 using Mixpanel;
-using Peldevio.Usage;
 #endif
 
 public class PianokeOnboardingManager : MonoBehaviour

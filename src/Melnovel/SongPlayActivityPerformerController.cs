@@ -7,7 +7,6 @@ using Peldevio.Utility;
 using SimpleJSON;
 using UnityEngine;
 using UnityEngine.UI;
-using Peldevio.Usage;
 using Object = UnityEngine.Object;
 
 namespace Melnovel
