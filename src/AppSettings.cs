@@ -118,7 +118,8 @@ public class AppSettings : MonoBehaviour {
 		Free = 0, // dont have to register, but can if they want to.
 		Forced = 1, // have to register to use the app, no skip allowed
 		ForcedWithSkip = 2, // have to register to use the app, skip allowed
-		FreeWithSkip = 3
+		FreeWithSkip = 3,
+		Disabled = 4
 	};
 
 	/// <summary>
