@@ -1,0 +1,59 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using KiiCorp.Cloud.Storage;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+[Collection("Engine")]
+public class LaunchTests
+{
+    // A fresh device: empty storage, its own Kii account; the start's scenes registered.
+    static void FreshDevice(string kiiUser)
+    {
+        Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", Path.Combine(Path.GetTempPath(), "launch-" + Guid.NewGuid().ToString("N")));
+        Host.Reset();
+        AccessManager.ClearPremium();
+        AccessManager.ClearTrial();
+        KiiUser.LogOut();
+        Program.KiiUser = kiiUser;
+        Program.UseAppData();
+        Program.Register();
+    }
+
+    static void RunLaunch()
+    {
+        SceneManager.LoadScene(Program.LoadingSceneIndex);
+        Assert.True(Host.RunUntil(() => Program.EntryScreen != null && Program.EntryScreen.activeInHierarchy, 60f), "entry screen not reached");
+        Assert.True(Host.RunUntil(() => AccessManager.HasUsedFreeTrial, 10f), "free trial not checked");
+    }
+
+    [Fact]
+    public void LaunchReachesTheEntryScreenAndGrantsAFreshDeviceItsTrial()
+    {
+        FreshDevice("launch-fresh-" + Guid.NewGuid().ToString("N"));
+        RunLaunch();
+        Host.Frame();
+        Assert.True(Program.EntryScreen.transform.Find("default").gameObject.activeSelf);
+        Assert.True(AccessManager.IsOnFreeTrial);
+        Assert.True(PlayerProfile.isPremium);
+        KiiUser.CurrentUser.Bucket(AppSettings.Instance().kiiFCNoHassleBucket).Query(new KiiQuery(KiiClause.Equals("devID", BackendStoreManager.DeviceID)),
+            (result, e) => Assert.Single(result));
+    }
+
+    [Fact]
+    public void LaunchGrantsNoTrialToADeviceTheNoHassleBucketHolds()
+    {
+        string user = "launch-held-" + Guid.NewGuid().ToString("N");
+        FreshDevice(user);
+        KiiUser.LogIn(user, "launch", (u, e) => Assert.Null(e));
+        var held = KiiUser.CurrentUser.Bucket("NoHassleDevIdsIOS").NewKiiObject();
+        held["devID"] = BackendStoreManager.DeviceID;
+        held.SaveAllFields(true, (o, e) => Assert.Null(e));
+
+        RunLaunch();
+        Assert.False(AccessManager.IsOnFreeTrial);
+        Assert.False(PlayerProfile.isPremium);
+    }
+}
