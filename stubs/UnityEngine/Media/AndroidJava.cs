@@ -1,5 +1,6 @@
-// Stand-in for the Unity engine: the Java bridge as on a host that is not Android; calls do nothing and return defaults.
+// Stand-in for the Unity engine: the Java bridge; the few device members src/ reads answer from this machine, other calls do nothing and return defaults.
 using System;
+using System.IO;
 
 namespace UnityEngine
 {
@@ -7,25 +8,44 @@ namespace UnityEngine
 
 	public class AndroidJavaObject : IDisposable
 	{
-		public AndroidJavaObject(string className, params object[] args) { }
+		private readonly string className;
+		private object value;
+
+		public AndroidJavaObject(string className, params object[] args) { this.className = className; }
+
+		private T Answer<T>(string member)
+		{
+			object answer;
+			switch (className + "." + member)
+			{
+				case "com.unity3d.player.UnityPlayer.currentActivity": answer = new AndroidJavaObject("android.app.Activity"); break;
+				case "android.app.Activity.getContentResolver": answer = new AndroidJavaObject("android.content.ContentResolver"); break;
+				case "android.provider.Settings$Secure.ANDROID_ID": answer = "android_id"; break;
+				case "android.provider.Settings$Secure.getString": answer = SystemInfo.deviceUniqueIdentifier; break;
+				case "android.os.Environment.getExternalStorageDirectory": answer = new AndroidJavaObject("java.io.File") { value = Path.Combine(Application.persistentDataPath, "external") }; break;
+				case "java.io.File.getAbsolutePath": answer = value; break;
+				default: answer = null; break;
+			}
+			return answer is T t ? t : default(T);
+		}
 
 		public void Call(string methodName, params object[] args) { }
 
 		public ReturnType Call<ReturnType>(string methodName, params object[] args)
 		{
-			return default(ReturnType);
+			return Answer<ReturnType>(methodName);
 		}
 
 		public void CallStatic(string methodName, params object[] args) { }
 
 		public ReturnType CallStatic<ReturnType>(string methodName, params object[] args)
 		{
-			return default(ReturnType);
+			return Answer<ReturnType>(methodName);
 		}
 
 		public FieldType GetStatic<FieldType>(string fieldName)
 		{
-			return default(FieldType);
+			return Answer<FieldType>(fieldName);
 		}
 
 		public void Dispose() { }
