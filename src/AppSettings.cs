@@ -119,7 +119,7 @@ public class AppSettings : MonoBehaviour {
 		Forced = 1, // have to register to use the app, no skip allowed
 		ForcedWithSkip = 2, // have to register to use the app, skip allowed
 		FreeWithSkip = 3,
-		Disabled = 4
+		Disabled = 4 // registration is never offered
 	};
 
 	/// <summary>

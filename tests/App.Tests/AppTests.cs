@@ -141,4 +141,165 @@ public class AppTests
         Assert.False(items[2].Tab.activeSelf);
         UnityEngine.Object.DestroyImmediate(switcher.gameObject);
     }
+    // AccessManager's store keeps its backend bucket name from the scene's AppSettings.
+    private static void EnsureAppSettings()
+    {
+        if (GameObject.Find("/Managers/AppSettings") == null)
+        {
+            var settings = new GameObject("AppSettings");
+            settings.AddComponent<AppSettings>();
+            settings.transform.SetParent(new GameObject("Managers").transform);
+        }
+    }
+
+    [Fact]
+    public void PremiumLastsUntilItsEndAndThenEndsTheFreeTrial()
+    {
+        EnsureAppSettings();
+        bool? trialChanged = null;
+        AccessManager.onIsOnFreeTrialChanged = on => trialChanged = on;
+
+        AccessManager.IsOnFreeTrial = true;
+        AccessManager.EnablePremium(4f, false);
+        Assert.True(PlayerProfile.isPremium);
+        Assert.False(AccessManager.IsSubscription);
+        Assert.InRange(AccessManager.DaysToExpiration, 3.99f, 4f);
+
+        AccessManager.PremiumEnd = DateTime.Now.AddMinutes(-1);
+        AccessManager.UpdatePremiumStatus();
+        Assert.False(PlayerProfile.isPremium);
+        Assert.False(AccessManager.IsOnFreeTrial);
+        Assert.False(trialChanged);
+        Assert.Equal(0f, AccessManager.DaysToExpiration);
+        AccessManager.onIsOnFreeTrialChanged = null;
+    }
+
+    [Fact]
+    public void GuitarCodePremiumIsATrialThatCountsAsUsedOnceExpired()
+    {
+        EnsureAppSettings();
+        GuitarCodeManager.GuitarCodeCode = "CODE-123";
+        AccessManager.IsOnFreeTrial = false;
+        AccessManager.HasUsedGuitarCodeTrial = false;
+        AccessManager.EnablePremium(30f);
+        Assert.True(AccessManager.IsOnGuitarCodeTrial);
+
+        AccessManager.ClearPremium();
+        Assert.False(PlayerProfile.isPremium);
+        Assert.False(AccessManager.IsOnGuitarCodeTrial);
+        Assert.True(AccessManager.HasUsedGuitarCodeTrial);
+
+        AccessManager.EnablePremium(365f, true);
+        Assert.False(AccessManager.IsOnGuitarCodeTrial);
+        GuitarCodeManager.GuitarCodeCode = string.Empty;
+        AccessManager.ClearPremium();
+    }
+
+    [Fact]
+    public void BackendDataSetsPremiumIncludingTheLegacyFormat()
+    {
+        EnsureAppSettings();
+        AccessManager.ClearPremium();
+        AccessManager.Update(new Dictionary<string, object>
+        {
+            { "premium_end", TimeUtils.DateTimeToUnixTimeStamp(DateTime.Now.AddDays(2)).ToString(System.Globalization.CultureInfo.InvariantCulture) },
+            { "is_subscription", true }
+        });
+        Assert.True(PlayerProfile.isPremium);
+        Assert.True(AccessManager.IsSubscription);
+        Assert.InRange(AccessManager.DaysToExpiration, 1.9f, 2f);
+
+        AccessManager.Update(new Dictionary<string, object>
+        {
+            { "premium_start", DateTime.Now.AddDays(-10).ToString() },
+            { "premium_days", 7.0 }
+        });
+        Assert.False(PlayerProfile.isPremium);
+        Assert.False(AccessManager.IsSubscription);
+    }
+    [Fact]
+    public void LocalDataKeepsTextFilesOfTheDevicesUser()
+    {
+        string folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "app-tests-" + Guid.NewGuid());
+        string previous = Environment.GetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH");
+        Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", folder);
+        try
+        {
+            EnsureAppSettings();
+            Assert.False(LocalData.FileExists("diary.json"));
+            Assert.True(LocalData.SaveTextToFile("diary.json", "{\"plays\":1}"));
+            Assert.True(LocalData.AppendTextToFile("diary.json", "\n{\"plays\":2}"));
+            Assert.True(LocalData.FileExists("diary.json"));
+            Assert.Equal("{\"plays\":1}\n{\"plays\":2}", LocalData.LoadTextFromFile("diary.json"));
+            Assert.True(System.IO.File.Exists(System.IO.Path.Combine(folder, "localStore", "diary.json_" + AccessManager.GuitarDataCode + "@mellevel.net")));
+
+            Assert.True(LocalData.DeleteAllLocalFiles());
+            Assert.False(LocalData.FileExists("diary.json"));
+            Assert.Throws<System.IO.FileNotFoundException>(() => LocalData.LoadTextFromFile("diary.json"));
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", previous);
+            System.IO.Directory.Delete(folder, true);
+        }
+    }
+    [Fact]
+    public void BackendLoginPostsEscapedCredentialsAndReadsTheToken()
+    {
+        EnsureAppSettings();
+        var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        probe.Start();
+        int port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
+        probe.Stop();
+        var server = new System.Net.HttpListener();
+        server.Prefixes.Add("http://127.0.0.1:" + port + "/");
+        server.Start();
+        var requests = new List<string>();
+        var serving = System.Threading.Tasks.Task.Run(() =>
+        {
+            for (int i = 0; i < 2; i++)
+            {
+                var context = server.GetContext();
+                using (var reader = new System.IO.StreamReader(context.Request.InputStream))
+                    requests.Add(context.Request.HttpMethod + " " + context.Request.Url.AbsolutePath + " " + context.Request.ContentType + " " + reader.ReadToEnd());
+                context.Response.StatusCode = i == 0 ? 200 : 401;
+                byte[] body = System.Text.Encoding.UTF8.GetBytes(i == 0 ? "{\"id\":\"token-1\",\"ttl\":1209600,\"userId\":\"u7\"}" : "{}");
+                context.Response.OutputStream.Write(body, 0, body.Length);
+                context.Response.Close();
+            }
+        });
+        try
+        {
+            AppSettings.Instance().guitarDataBackendUrl = "http://127.0.0.1:" + port + "/api";
+            AccessToken token = null;
+            BackendController.ServerResponse? first = null, second = null;
+            BackendController.Instance().Login("jo\"e@example.com", "secret", (ok, response, result) => { first = response; token = result; });
+            Assert.True(RunFramesUntil(() => first != null));
+            BackendController.Instance().Login("jo@example.com", "wrong", (ok, response, result) => { second = ok ? (BackendController.ServerResponse?)null : response; });
+            Assert.True(RunFramesUntil(() => second != null));
+
+            Assert.Equal(BackendController.ServerResponse.OK, first);
+            Assert.Equal("token-1", token.id);
+            Assert.Equal("u7", token.userId);
+            Assert.Equal(BackendController.ServerResponse.UNAUTHORIZED, second);
+            Assert.StartsWith("POST /api/FCUsers/login application/json", requests[0]);
+            Assert.EndsWith("{\"email\":\"jo\\\"e@example.com\",\"password\":\"secret\"}", requests[0]);
+        }
+        finally
+        {
+            server.Stop();
+            serving.Wait(5000);
+        }
+    }
+    // Web requests complete in real time, so frames are run with short real pauses.
+    private static bool RunFramesUntil(Func<bool> done)
+    {
+        var watch = System.Diagnostics.Stopwatch.StartNew();
+        while (!done() && watch.Elapsed.TotalSeconds < 10)
+        {
+            Host.Frame();
+            Thread.Sleep(5);
+        }
+        return done();
+    }
 }
