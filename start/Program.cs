@@ -90,6 +90,8 @@ public static class Program
 		settings.kiiUsername_ = KiiUser;
 		settings.kiiPassword_ = "launch";
 		settings.apiUrl = settings.guitarDataBackendUrl = LocalUrl;
+		settings.androidBundleId = Application.identifier;
+		settings.androidVersion = Application.version;
 		Child(managers, "BackendStoreManager", true).AddComponent<BackendStoreManager>();
 		var killed = Child(managers, "KilledContent", false);
 		Set(Child(managers, "KillSwitch", true).AddComponent<KillSwitch>(), "content", killed);

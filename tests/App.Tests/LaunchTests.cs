@@ -34,6 +34,7 @@ public class LaunchTests
     {
         FreshDevice("launch-fresh-" + Guid.NewGuid().ToString("N"));
         RunLaunch();
+        Assert.True(Time.time > 15f, "launched before the remote config timeout");
         Host.Frame();
         Assert.True(Program.EntryScreen.transform.Find("default").gameObject.activeSelf);
         Assert.True(AccessManager.IsOnFreeTrial);
@@ -55,5 +56,24 @@ public class LaunchTests
         RunLaunch();
         Assert.False(AccessManager.IsOnFreeTrial);
         Assert.False(PlayerProfile.isPremium);
+    }
+
+    [Fact]
+    public void LaunchToTheTunerSceneDoesNotWaitForRemoteConfig()
+    {
+        FreshDevice("launch-tuner-" + Guid.NewGuid().ToString("N"));
+        PlayerProfile.SetProperty("default_loading_scene", LaunchSceneChooser.TunerSceneIndex);
+        RunLaunch();
+        Assert.True(Time.time < 15f, "waited for the remote config");
+        Assert.Equal(LaunchSceneChooser.TunerSceneIndex, SceneManager.GetActiveScene().buildIndex);
+    }
+
+    [Fact]
+    public void LaunchShowsTheKilledContentForAVersionKilledBefore()
+    {
+        FreshDevice("launch-killed-" + Guid.NewGuid().ToString("N"));
+        PlayerPrefs.SetString("KillSwitchAppVersion", Application.version);
+        RunLaunch();
+        Assert.True(AppSettings.Instance().transform.parent.Find("KilledContent").gameObject.activeSelf);
     }
 }
