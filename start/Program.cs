@@ -62,6 +62,12 @@ public static class Program
 		scene.loadingText = Child(loading, "LoadingText", false).AddComponent<Text>();
 		scene.tipText = Child(loading, "TipText", true).AddComponent<Text>();
 		scene.tipIcon = Child(loading, "TipIcon", true).AddComponent<Image>();
+		var landscape = new[] { ScreenOrientation.LandscapeLeft, ScreenOrientation.LandscapeRight };
+		scene.sceneOrientations = new[]
+		{
+			new LoadingScene.SceneOrientation { sceneId = LaunchSceneChooser.TunerSceneIndex, orientations = landscape },
+			new LoadingScene.SceneOrientation { sceneId = LaunchSceneChooser.SongbookSceneIndex, orientations = landscape },
+		};
 
 		new GameObject("AppConfig").AddComponent<AppConfig>();
 
