@@ -271,6 +271,41 @@ public class MediaTests
     }
 
     [Fact]
+    public void AssetBundleManagerLoadsALocalBundleAndItsAssets()
+    {
+        Host.Reset();
+        string assets = Path.Combine(Path.GetTempPath(), "media-assets-" + Guid.NewGuid().ToString("N"));
+        string name = "skin_" + Guid.NewGuid().ToString("N");
+        string folder = Path.Combine(assets, "AssetBundles", name, "Sprites");
+        Directory.CreateDirectory(folder);
+        var drawn = new Texture2D(2, 1);
+        drawn.SetPixels(new[] { Color.green, Color.black });
+        File.WriteAllBytes(Path.Combine(folder, "Icon.png"), drawn.EncodeToPNG());
+        string saved = Environment.GetEnvironmentVariable("UNITY_STREAMING_ASSETS");
+        Environment.SetEnvironmentVariable("UNITY_STREAMING_ASSETS", assets);
+        try
+        {
+            AssetBundleManager.AssetLoader loader = null;
+            Sprite icon = null;
+            bool missing = false;
+
+            AssetBundleManager.LoadAssetBundle(name, 1, "", l => loader = l, () => Assert.Fail("bundle not loaded"));
+            Assert.True(RunUntil(() => loader != null));
+            Assert.Equal(new[] { "sprites/icon.png" }, loader.AssetBundle.GetAllAssetNames());
+
+            loader.LoadAsset<Sprite>("icon", s => icon = s);
+            loader.LoadAsset<Sprite>("frame", s => { }, () => missing = true);
+            Assert.True(RunUntil(() => icon != null && missing));
+            Assert.Equal(new[] { Color.green, Color.black }, icon.texture.GetPixels());
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("UNITY_STREAMING_ASSETS", saved);
+            Directory.Delete(assets, true);
+        }
+    }
+
+    [Fact]
     public void CopyFilesToSharedFolderCopiesWhatStreamingAssetsHold()
     {
         Host.Reset();
