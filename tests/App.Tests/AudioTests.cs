@@ -531,4 +531,52 @@ public class AudioTests
             Directory.Delete(assets, true);
         }
     }
+
+    [Fact]
+    public void DynamicChordDetectorCountsChordsStrummedInTimeAndMissesTheRest()
+    {
+        string saved = Environment.GetEnvironmentVariable("UNITY_STREAMING_ASSETS");
+        string assets = WriteSoundBanks();
+        Environment.SetEnvironmentVariable("UNITY_STREAMING_ASSETS", assets);
+        try
+        {
+            Host.Reset();
+            new GameObject("AudioRouting").AddComponent<AudioRouting>().OnRoutingChanged = new AudioRouting.UnityEventWithRouting();
+            var session = new GameObject("Main Camera").AddComponent<FourChordsAudioSession>();
+            var detector = new GameObject("Detector").AddComponent<AudioChordDynamicDetector>();
+            detector.onDetectedChord = new AudioChordDynamicDetector.ChordDetectionEvent();
+            detector.onMissedChord = new AudioChordDynamicDetector.ChordDetectionEvent();
+            detector.onCorrectChordAt = new UnityEngine.Events.UnityEventWithFloat();
+            var detected = new List<(string, float)>();
+            var missed = new List<(string, float)>();
+            detector.onDetectedChord.AddListener((chord, position, length) => detected.Add((chord, position)));
+            detector.onMissedChord.AddListener((chord, position, length) => missed.Add((chord, position)));
+
+            session.createStrummingLoop(new TimeEventContainer(), 120f, 4f);
+            detector.ExpectChord("G", 0.5f, 0.5f);
+            detector.ExpectChord("C", 1f, 0.5f);
+            session.StartSong();
+
+            // The device pulls audio every frame; a G is heard early, then again just after its time.
+            var filterRead = typeof(FCAudioSession).GetMethod("OnAudioFilterRead", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+            int perFrame = AudioSettings.outputSampleRate / 60;
+            for (int frame = 0; frame < 240; frame++)
+            {
+                filterRead.Invoke(session, new object[] { new float[2 * perFrame], 2 });
+                Host.Frame();
+                if (frame == 30 || frame == 66)
+                    detector.UpdateWithChordScores(new List<string> { "G", "C" }, new List<float> { 1f, -2f });
+                if (frame == 30)
+                    Assert.Empty(detected); // half a second early is too early
+            }
+
+            Assert.Equal(new List<(string, float)> { ("G", 0.5f) }, detected);
+            Assert.Equal(new List<(string, float)> { ("C", 1f) }, missed);
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("UNITY_STREAMING_ASSETS", saved);
+            Directory.Delete(assets, true);
+        }
+    }
 }
