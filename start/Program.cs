@@ -95,7 +95,7 @@ public static class Program
 		settings.registration = AppSettings.RegistrationType.FreeWithSkip;
 		settings.kiiUsername_ = KiiUser;
 		settings.kiiPassword_ = "launch";
-		settings.apiUrl = settings.guitarDataBackendUrl = LocalUrl;
+		settings.apiUrl = settings.guitarDataBackendUrl = settings.baseUrlForBrandingGraphics = LocalUrl;
 		settings.androidBundleId = Application.identifier;
 		settings.androidVersion = Application.version;
 		Child(managers, "BackendStoreManager", true).AddComponent<BackendStoreManager>();
