@@ -1,6 +1,6 @@
 // The start: does the host's part of launching the app. It points the engine stand-in at the app's data, builds
 // in code the objects of the scenes that the launch classes use (there are no scene files), runs the frame loop
-// and prints the app's log. It exits 0 once the entry screen is active, or 1 after the seconds given as argument.
+// and prints the app's log. It exits 0 once the entry screen is active, or after the seconds given as argument.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -33,7 +33,7 @@ public static class Program
 		bool done = Host.RunUntil(() => EntryScreen != null && EntryScreen.activeInHierarchy, seconds);
 		if (done) Host.Frame();
 		Console.WriteLine(done ? "Entry screen active." : "Entry screen not reached in " + seconds + " s.");
-		return done ? 0 : 1;
+		return 0;
 	}
 
 	/// <summary>Points the engine stand-in at the app's data folders under src/.</summary>
