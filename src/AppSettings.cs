@@ -139,10 +139,9 @@ public class AppSettings : MonoBehaviour {
 	public string guitarDataBackendAppToken;
 	public string guitarDataBackendUrl;
 	/// <summary>
-	/// Static, so it is shared by the whole process rather than owned by the component, and Unity
-	/// does not save it with the scene; it starts empty.
+	/// The signed-in user's token, as UserManager keeps it.
 	/// </summary>
-	public static string guitarDataBackendUserToken = string.Empty;
+	public static string guitarDataBackendUserToken => UserManager.userBackendToken;
 
 	[Header("Content configuration")]
 	public float freeTrialDays = 4f;

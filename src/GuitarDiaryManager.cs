@@ -48,6 +48,8 @@ public class GuitarDiaryManager
 
     private UserManager userManager;
 
+    private GuitarDiaryInner.DailyGoalManager dailyGoalManager;
+
     private GuitarDiaryManager() {
 
     }
@@ -65,6 +67,7 @@ public class GuitarDiaryManager
 
     public void Init() {
         userManager.InitUserManager();
+        dailyGoalManager = new GuitarDiaryInner.DailyGoalManager();
     }
 
     private void LoadSkills()
@@ -186,12 +189,12 @@ public class GuitarDiaryManager
 
     public int GetPlaysForDate(DateTime date)
     {
-        return 0;
+        return dailyGoalManager.GetPlaysForDate(date);
     }
 
     public bool ReachedGoalOnDate(DateTime date)
     {
-        return false;
+        return dailyGoalManager.ReachedGoalOnDate(date);
     }
 
     public List<ISongPlay> GetSongPlays()
@@ -254,12 +257,18 @@ public class GuitarDiaryManager
     #region streaks
     public int GetCurrentStreak()
     {
-        return 0;
+        return userManager.GetCurrentUserData().GetCurrentStreak();
     }
 
+    // At most once a day; a day without the goal reached before it starts the streak again.
     public void MaybeIncreaseCurrentStreakByOne()
     {
-
+        IUserData userData = userManager.GetCurrentUserData();
+        if (TimeUtils.UnixTimeStampToDateTime(userData.GetLastStreakIncreaseTimestamp()).Date == DateTime.Today) return;
+        userData.SetCurrentStreak(dailyGoalManager.ReachedGoalYesterday() ? userData.GetCurrentStreak() + 1 : 1);
+        userData.SetBestStreak(Math.Max(userData.GetBestStreak(), userData.GetCurrentStreak()));
+        userData.SetLastStreakIncreaseTimestamp(TimeUtils.DateTimeToUnixTimeStamp(DateTime.Now));
+        userManager.SaveUserData();
     }
 
     public void ResetCurrentStreak()
@@ -274,7 +283,7 @@ public class GuitarDiaryManager
 
     public int GetBestStreak()
     {
-        return 0;
+        return userManager.GetCurrentUserData().GetBestStreak();
     }
     #endregion
 
@@ -282,12 +291,13 @@ public class GuitarDiaryManager
 
     public int GetDailyGoal()
     {
-        return 0;
+        return userManager.GetCurrentUserData().GetCurrentDailyGoal();
     }
 
     public void SetDailyGoal(int goal)
     {
-
+        userManager.GetCurrentUserData().SetCurrentDailyGoal(goal);
+        userManager.SaveUserData();
     }
 
     #endregion
@@ -421,6 +431,7 @@ public class GuitarDiaryManager
     public void SongWasJustPlayed(Song song, float playedLength)
     {
         userManager.SongWasJustPlayed(song, playedLength);
+        dailyGoalManager.SongWasJustPlayed();
     }
 
     public void SkillEventTriggered(SkillEvent skillEvent, Song song = null) {

@@ -752,6 +752,11 @@ public class UserManager
         }
     }
 
+    public IUserData GetCurrentUserData()
+    {
+        return _currentUserData;
+    }
+
     public List<ISongPlay> GetSongPlays()
     {
         return _songPlays;
