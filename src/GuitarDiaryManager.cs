@@ -50,6 +50,8 @@ public class GuitarDiaryManager
 
     private GuitarDiaryInner.DailyGoalManager dailyGoalManager;
 
+    private GuitarDiaryInner.SkillManager skillManager = new GuitarDiaryInner.SkillManager();
+
     private GuitarDiaryManager() {
 
     }
@@ -66,8 +68,8 @@ public class GuitarDiaryManager
     }
 
     public void Init() {
-        userManager.InitUserManager();
         dailyGoalManager = new GuitarDiaryInner.DailyGoalManager();
+        userManager.InitUserManager();
     }
 
     private void LoadSkills()
@@ -357,16 +359,17 @@ public class GuitarDiaryManager
 
     public Skill GetSkillWithId(int id)
     {
-        return null;
+        return skillManager.GetSkillWithId(id);
     }
 
     public List<Skill> GetAllSkills()
     {
-        return null;
+        return skillManager.GetAllSkills();
     }
 
     public void SkillProgressed(Skill skill)
     {
+        AddUncheckedSkillProgress();
     }
     #endregion
 
@@ -435,6 +438,7 @@ public class GuitarDiaryManager
     }
 
     public void SkillEventTriggered(SkillEvent skillEvent, Song song = null) {
+        skillManager.SkillEventTriggered(skillEvent, song);
 
     }
 
@@ -447,6 +451,8 @@ public class GuitarDiaryManager
         if (AppSettings.Instance().useGuitarDataBackend)
         {
             userManager.SyncUserDataWithBackend();
+            dailyGoalManager.SyncWithBackend();
+            skillManager.SyncWithBackend();
         }
     }
 
@@ -455,6 +461,8 @@ public class GuitarDiaryManager
         if (AppSettings.Instance().useGuitarDataBackend)
         {
             userManager.GetUserDataFromBackend();
+            dailyGoalManager.GetDailyProgressesFromBackend();
+            skillManager.GetSkillProgressesFromBackend();
         }
     }
 

@@ -214,6 +214,7 @@ namespace GuitarDiaryInner {
 						}
 						weekAgo = weekAgo.AddDays(1);
 					}
+					dailyProgressList.Sort((a, b) => a.timestamp.CompareTo(b.timestamp));
 					SaveDailyProgresses();
 				} else {
 					Debug.Log("Getting daily progresses failed with response: " + response.ToString());

@@ -1,0 +1,159 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using System.Threading;
+using UnityEngine;
+using Xunit;
+
+[Collection("Engine")]
+public class DiaryTests : IDisposable
+{
+    readonly string folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "diary-tests-" + Guid.NewGuid());
+    readonly string previous = Environment.GetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH");
+
+    public DiaryTests()
+    {
+        Host.Reset();
+        Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", folder);
+        SetStatic(typeof(AppSettings), "_instance", null);
+        SetStatic(typeof(BackendRequest), "_instance", null);
+        UserManager.userBackendToken = null;
+        var settings = new GameObject("AppSettings");
+        settings.AddComponent<AppSettings>().useGuitarDataBackend = false;
+        settings.transform.SetParent(new GameObject("Managers").transform);
+    }
+
+    public void Dispose()
+    {
+        SetStatic(typeof(GuitarDiaryManager), "_manager", null);
+        Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", previous);
+        if (System.IO.Directory.Exists(folder)) System.IO.Directory.Delete(folder, true);
+    }
+
+    static void SetStatic(Type type, string name, object value)
+    {
+        type.GetField(name, BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public).SetValue(null, value);
+    }
+
+    // A fresh start of the app: the diary is built again from the files on disk.
+    static GuitarDiaryManager Restart()
+    {
+        SetStatic(typeof(GuitarDiaryManager), "_manager", null);
+        return GuitarDiaryManager.Instance();
+    }
+
+    static void WriteDailyProgresses(params DailyProgress[] days)
+    {
+        var list = new JSONList { jsonList = LocalData.ConvertToJSONList<DailyProgress>(new List<DailyProgress>(days)) };
+        LocalData.SaveTextToFile("DailyProgress", JsonUtility.ToJson(list));
+    }
+
+    static DailyProgress Day(DateTime date, int plays, bool reached)
+    {
+        return new DailyProgress { timestamp = TimeUtils.DateTimeToUnixTimeStamp(date), plays = plays, reached = reached };
+    }
+
+    [Fact]
+    public void PlaysCountTowardsTheDailyGoalAndTheStreakRisesOnceADay()
+    {
+        var diary = Restart();
+        diary.SetDailyGoal(2);
+        diary.SongWasJustPlayed(null, 30f);
+        Assert.Equal(1, diary.GetPlaysForDate(DateTime.Now));
+        Assert.False(diary.ReachedGoalOnDate(DateTime.Now));
+        Assert.Equal(0, diary.GetCurrentStreak());
+
+        diary.SongWasJustPlayed(null, 30f);
+        diary.SongWasJustPlayed(null, 30f);
+        Assert.True(diary.ReachedGoalOnDate(DateTime.Now));
+        Assert.Equal(1, diary.GetCurrentStreak());
+
+        diary = Restart();
+        Assert.Equal(2, diary.GetDailyGoal());
+        Assert.Equal(3, diary.GetPlaysForDate(DateTime.Now));
+        Assert.Equal(0, diary.GetPlaysForDate(DateTime.Now.AddDays(-1)));
+        Assert.Equal(1, diary.GetBestStreak());
+    }
+
+    [Fact]
+    public void TheStreakGoesOnAfterAGoalReachedYesterdayAndStartsAgainAfterAMissedDay()
+    {
+        EnsureUserData(streak: 4, best: 6);
+        WriteDailyProgresses(Day(DateTime.Now.AddDays(-1), 1, true));
+        var diary = Restart();
+        diary.SongWasJustPlayed(null, 30f);
+        Assert.Equal(5, diary.GetCurrentStreak());
+        Assert.Equal(6, diary.GetBestStreak());
+
+        EnsureUserData(streak: 6, best: 6);
+        WriteDailyProgresses(Day(DateTime.Now.AddDays(-2), 1, true), Day(DateTime.Now.AddDays(-1), 0, false));
+        diary = Restart();
+        diary.SongWasJustPlayed(null, 30f);
+        Assert.Equal(1, diary.GetCurrentStreak());
+        Assert.Equal(6, diary.GetBestStreak());
+    }
+
+    static void EnsureUserData(int streak, int best)
+    {
+        var data = new FCUserData { currentStreak = streak, bestStreak = best, lastStreakIncreaseTimestamp = TimeUtils.DateTimeToUnixTimeStamp(DateTime.Now.AddDays(-1)) };
+        LocalData.SaveTextToFile("FCUserData", JsonUtility.ToJson(data));
+    }
+
+    [Fact]
+    public void SyncSendsTheUsersTokenAndMergesTheBackendsDaysInDateOrder()
+    {
+        WriteDailyProgresses(Day(DateTime.Now, 1, true));
+        var diary = Restart();
+        var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        probe.Start();
+        int port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
+        probe.Stop();
+        var server = new System.Net.HttpListener();
+        server.Prefixes.Add("http://127.0.0.1:" + port + "/");
+        server.Start();
+        var urls = new List<string>();
+        string yesterday = JsonUtility.ToJson(Day(DateTime.Now.AddDays(-1), 5, true));
+        var serving = System.Threading.Tasks.Task.Run(() =>
+        {
+            try
+            {
+                while (true)
+                {
+                    var context = server.GetContext();
+                    string url = context.Request.Url.PathAndQuery;
+                    lock (urls) urls.Add(url);
+                    byte[] body = System.Text.Encoding.UTF8.GetBytes(url.Contains("/dailyProgresses?") ? "[" + yesterday + "]" : "[]");
+                    context.Response.OutputStream.Write(body, 0, body.Length);
+                    context.Response.Close();
+                }
+            }
+            catch (Exception) { }
+        });
+        try
+        {
+            AppSettings.Instance().guitarDataBackendUrl = "http://127.0.0.1:" + port + "/api";
+            AppSettings.Instance().useGuitarDataBackend = true;
+            UserManager.userBackendToken = "token-7";
+            diary.SyncBackend();
+            var watch = System.Diagnostics.Stopwatch.StartNew();
+            while (watch.Elapsed.TotalSeconds < 10 && !LocalData.LoadTextFromFile("DailyProgress").Contains("plays\\\":5"))
+            {
+                Host.Frame();
+                Thread.Sleep(5);
+            }
+            AppSettings.Instance().useGuitarDataBackend = false;
+            lock (urls) Assert.Contains(urls, u => u.Contains("/dailyProgresses?") && u.EndsWith("access_token=token-7"));
+
+            diary = Restart();
+            Assert.Equal(5, diary.GetPlaysForDate(DateTime.Now.AddDays(-1)));
+            Assert.True(diary.ReachedGoalOnDate(DateTime.Now));
+            diary.SongWasJustPlayed(null, 30f);
+            Assert.Equal(2, diary.GetPlaysForDate(DateTime.Now));
+        }
+        finally
+        {
+            server.Stop();
+            serving.Wait(5000);
+        }
+    }
+}
