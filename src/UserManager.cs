@@ -493,6 +493,7 @@ public class UserManager
                         GuitarDiaryManager.Instance().SaveAllLocalData();
                     });
                 }
+                else onComplete(false, (int)response);
             });
         }
         else

@@ -156,4 +156,48 @@ public class DiaryTests : IDisposable
             serving.Wait(5000);
         }
     }
+
+    [Fact]
+    public void SkillEventsAdvanceTheirSkillsToCompletionAndCountAsUncheckedProgress()
+    {
+        string resources = System.IO.Path.Combine(folder, "Resources");
+        System.IO.Directory.CreateDirectory(System.IO.Path.Combine(resources, "Skills"));
+        var skills = new JSONList { jsonList = new List<string> {
+            "{\"skillId\":3,\"relatedEvent\":1,\"increment\":1,\"maxValue\":2}",
+            "{\"skillId\":4,\"relatedEvent\":2,\"increment\":1,\"maxValue\":2}" } };
+        System.IO.File.WriteAllText(System.IO.Path.Combine(resources, "Skills", "SkillsList.json"), JsonUtility.ToJson(skills));
+        string previousResources = Environment.GetEnvironmentVariable("UNITY_RESOURCES");
+        Environment.SetEnvironmentVariable("UNITY_RESOURCES", resources);
+        try
+        {
+            var diary = Restart();
+            var manager = new GuitarDiaryInner.SkillManager();
+            manager.LoadSkillsFromJson();
+            for (int i = 0; i < 3; i++) manager.SkillEventTriggered(SkillEvent.WatchedMelnovelIntro);
+            Assert.True(manager.GetSkillWithId(3).Completed());
+            Assert.False(manager.GetSkillWithId(4).Completed());
+            Assert.Equal(2, diary.GetUncheckedSkillProgress());
+
+            var reloaded = new GuitarDiaryInner.SkillManager();
+            reloaded.LoadSkillsFromJson();
+            Assert.True(reloaded.GetSkillWithId(3).Completed());
+            Assert.Equal(0, reloaded.GetSkillWithId(4).GetSkillProgress().progression);
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("UNITY_RESOURCES", previousResources);
+        }
+    }
+
+    [Fact]
+    public void AFailedChangeOfEmailIsReportedToTheAccountScreen()
+    {
+        var diary = Restart();
+        UserManager.userBackendToken = string.Empty;
+        bool? done = null;
+        int code = 0;
+        diary.UpdateUser("new@example.com", "18-24", "female", (success, responseCode) => { done = success; code = responseCode; });
+        Assert.False(done);
+        Assert.Equal(403, code);
+    }
 }
