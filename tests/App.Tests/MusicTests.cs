@@ -360,4 +360,39 @@ public class MusicTests
 		Assert.Equal("Fm7", song.chords[0][0].id);
 		Assert.Equal(54 + 7, song.melody[0][0].pitch);
 	}
+
+	[Fact]
+	public void OnlineCatalogReadsItsDelegatesCatalogAndKeepsSongbookAndPlaylist()
+	{
+		var go = new UnityEngine.GameObject("catalog");
+		go.SetActive(false);
+		var source = go.AddComponent<OnlineSongCatalogDelegate>();
+		var catalog = go.AddComponent<OnlineSongCatalog>();
+		catalog.onCatalogUpdate = new SongCatalog.SongListEvent();
+		typeof(OnlineSongCatalogDelegate).GetField("offlineCatalogSource", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+			.SetValue(source, new UnityEngine.TextAsset(@"{'artists':[{'uid':'a','name':'Ann'}],'songs':[{'uid':'s1','artist':'a','title':'Road','freeDownload':false,
+'musicDataModifiedAt':'2020-01-01T00:00:00Z','publishedAt':'2020-01-01T00:00:00Z','musicAttributes':{'tempo':90,'length':4,
+'timeSignature':{'beats':4,'beatType':4},'chords':['G'],'strum':'strum-8-1','keySignature':{'fifths':0,'mode':'major'},'chordChanges':{}}}],
+'categories':[{'name':'Pop','songs':['s1']}]}".Replace('\'', '"')));
+		int updates = 0;
+		catalog.onCatalogUpdate.AddListener(c => updates++);
+		catalog.Delegate = source;
+		Assert.Equal(1, updates);
+		var song = catalog.GetSongById("s1");
+		Assert.Equal("Road", song.title);
+		catalog.AddSongToMyPlaylist(song);
+		Assert.Equal(1, catalog.MyPlaylistCategory.NumSongs());
+		catalog.RemoveSongFromMyPlaylist(song);
+		Assert.Equal(0, catalog.MyPlaylistCategory.NumSongs());
+		PlayerProfile.AddSongbookSongId("", "s1");
+		catalog.UpdateMySongbook();
+		Assert.Equal(1, catalog.MySongbookCategory.NumSongs());
+		catalog.RemoveSongFromMySongbook(song);
+		Assert.Equal(0, catalog.MySongbookCategory.NumSongs());
+		// Neither cached nor downloadable: the request fails.
+		go.SetActive(true);
+		bool failed = false;
+		catalog.RequestSong(song, s => { }, () => failed = true);
+		Assert.True(failed);
+	}
 }
