@@ -49,7 +49,7 @@ public class StrumButton : MonoBehaviour
 
     public static bool IsOverlayOpen()
     {
-        return false;
+        return overlayOpen;
     }
 
     public void ToggleOverlay()
