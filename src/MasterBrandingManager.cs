@@ -72,7 +72,6 @@ public class MasterBrandingManager : MonoBehaviour {
     }
 
     public void Success(AssetBundleManager.AssetLoader loader) {
-        Transform linkButton;
         Debug.Log("Success loading assetBundle in Master branding");
         node = node["socialmediaLinks"];
 
@@ -100,7 +99,7 @@ public class MasterBrandingManager : MonoBehaviour {
             for (int linkIndex = 0; linkIndex < node[blockIndex]["links"].Count; linkIndex++) {
                 
                 Debug.Log("Title: " + node[blockIndex]["links"][linkIndex]["legend"] + ", designated url: " + node[blockIndex]["links"][linkIndex]["url"] + ", wih icon graphics: " + node[blockIndex]["links"][linkIndex]["icon"]);
-                linkButton = blockButton.Find(node[blockIndex]["links"][linkIndex]["id"] + "Button");
+                var linkButton = blockButton.Find(node[blockIndex]["links"][linkIndex]["id"] + "Button");
                 linkButton.GetComponent<OpenWebpageOnClick>().url = node[blockIndex]["links"][linkIndex]["url"];
 
                 Debug.Log("." + node[blockIndex]["links"][linkIndex]["icon"].Value + ".");
