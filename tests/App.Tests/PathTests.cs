@@ -7,8 +7,11 @@ using UnityEngine.UI;
 using Xunit;
 
 [Collection("Engine")]
-public class PathTests
+public class PathTests : IDisposable
 {
+	// The managers made here stay subscribed to the static premium event after the engine is reset.
+	public void Dispose() => PlayerProfile.onPremiumStatusChanged = null;
+
 	static T Child<T>(GameObject parent, string name) where T : Component
 	{
 		var go = new GameObject(name);
