@@ -104,34 +104,11 @@ public class DiaryTests : IDisposable
     {
         WriteDailyProgresses(Day(DateTime.Now, 1, true));
         var diary = Restart();
-        var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-        probe.Start();
-        int port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
-        probe.Stop();
-        var server = new System.Net.HttpListener();
-        server.Prefixes.Add("http://127.0.0.1:" + port + "/");
-        server.Start();
         var urls = new List<string>();
         string yesterday = JsonUtility.ToJson(Day(DateTime.Now.AddDays(-1), 5, true));
-        var serving = System.Threading.Tasks.Task.Run(() =>
-        {
-            try
-            {
-                while (true)
-                {
-                    var context = server.GetContext();
-                    string url = context.Request.Url.PathAndQuery;
-                    lock (urls) urls.Add(url);
-                    byte[] body = System.Text.Encoding.UTF8.GetBytes(url.Contains("/dailyProgresses?") ? "[" + yesterday + "]" : "[]");
-                    context.Response.OutputStream.Write(body, 0, body.Length);
-                    context.Response.Close();
-                }
-            }
-            catch (Exception) { }
-        });
+        var server = Serve(urls, url => url.Contains("/dailyProgresses?") ? "[" + yesterday + "]" : "[]");
         try
         {
-            AppSettings.Instance().guitarDataBackendUrl = "http://127.0.0.1:" + port + "/api";
             AppSettings.Instance().useGuitarDataBackend = true;
             UserManager.userBackendToken = "token-7";
             diary.SyncBackend();
@@ -153,7 +130,65 @@ public class DiaryTests : IDisposable
         finally
         {
             server.Stop();
-            serving.Wait(5000);
+        }
+    }
+
+    // A backend on this machine that records each request's path and answers with the given body.
+    static System.Net.HttpListener Serve(List<string> urls, Func<string, string> answer)
+    {
+        var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        probe.Start();
+        int port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
+        probe.Stop();
+        var server = new System.Net.HttpListener();
+        server.Prefixes.Add("http://127.0.0.1:" + port + "/");
+        server.Start();
+        System.Threading.Tasks.Task.Run(() =>
+        {
+            try
+            {
+                while (true)
+                {
+                    var context = server.GetContext();
+                    string url = context.Request.Url.PathAndQuery;
+                    lock (urls) urls.Add(url);
+                    byte[] body = System.Text.Encoding.UTF8.GetBytes(answer(url));
+                    context.Response.OutputStream.Write(body, 0, body.Length);
+                    context.Response.Close();
+                }
+            }
+            catch (Exception) { }
+        });
+        AppSettings.Instance().guitarDataBackendUrl = "http://127.0.0.1:" + port + "/api";
+        return server;
+    }
+
+    [Fact]
+    public void TheBackendIsSyncedTenMinutesAfterTheStart()
+    {
+        Restart();
+        var urls = new List<string>();
+        var server = Serve(urls, url => "[]");
+        try
+        {
+            AppSettings.Instance().useGuitarDataBackend = true;
+            UserManager.userBackendToken = "token-9";
+            new GameObject("SyncManager").AddComponent<SyncManager>();
+            Host.RunUntil(() => false, 599f);
+            Thread.Sleep(100);
+            lock (urls) Assert.Empty(urls);
+            var watch = System.Diagnostics.Stopwatch.StartNew();
+            while (watch.Elapsed.TotalSeconds < 10)
+            {
+                lock (urls) if (urls.Exists(u => u.Contains("/dailyProgresses?"))) break;
+                Host.Frame();
+                Thread.Sleep(5);
+            }
+            lock (urls) Assert.Contains(urls, u => u.Contains("/dailyProgresses?") && u.EndsWith("access_token=token-9"));
+        }
+        finally
+        {
+            server.Stop();
         }
     }
 
