@@ -235,4 +235,43 @@ public class DiaryTests : IDisposable
         Assert.False(done);
         Assert.Equal(403, code);
     }
+
+    static GuitarEditor Editor()
+    {
+        var go = new GameObject("GuitarEditor");
+        var editor = go.AddComponent<GuitarEditor>();
+        editor.makeDropdown = new GameObject("make").AddComponent<UnityEngine.UI.Dropdown>();
+        editor.modelDropdown = new GameObject("model").AddComponent<UnityEngine.UI.Dropdown>();
+        editor.guitarImage = new GameObject("image").AddComponent<UnityEngine.UI.RawImage>();
+        editor.takePicText = new GameObject("takePic");
+        editor.onDismiss = new UnityEngine.Events.UnityEvent();
+        Host.Frame();
+        return editor;
+    }
+
+    [Fact]
+    public void TheGuitarEditorSavesTheChosenMakeAndModelAndCancelTakesThemBack()
+    {
+        var diary = Restart();
+        var editor = Editor();
+        int dismissed = 0;
+        editor.onDismiss.AddListener(() => dismissed++);
+        Assert.Equal("Other", editor.makeDropdown.options[editor.makeDropdown.value].text);
+
+        editor.makeDropdown.value = 1;
+        string model = editor.modelDropdown.options[0].text;
+        editor.modelDropdown.value = 0;
+        editor.CommitChanges();
+        Assert.Equal(1, dismissed);
+
+        diary = Restart();
+        Assert.Equal("Ashton", diary.GetGuitarMake());
+        Assert.Equal(model, diary.GetGuitarModel());
+
+        editor = Editor();
+        editor.makeDropdown.value = 2;
+        editor.CancelChanges();
+        Assert.Equal("Ashton", editor.makeDropdown.options[editor.makeDropdown.value].text);
+        Assert.Equal(model, editor.modelDropdown.options[editor.modelDropdown.value].text);
+    }
 }
