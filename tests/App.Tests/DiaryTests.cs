@@ -152,7 +152,9 @@ public class DiaryTests : IDisposable
                     var context = server.GetContext();
                     string url = context.Request.Url.PathAndQuery;
                     lock (urls) urls.Add(url);
-                    byte[] body = System.Text.Encoding.UTF8.GetBytes(answer(url));
+                    string text = answer(url);
+                    context.Response.StatusCode = text == null ? 204 : 200;
+                    byte[] body = System.Text.Encoding.UTF8.GetBytes(text ?? "");
                     context.Response.OutputStream.Write(body, 0, body.Length);
                     context.Response.Close();
                 }
@@ -273,5 +275,50 @@ public class DiaryTests : IDisposable
         editor.CancelChanges();
         Assert.Equal("Ashton", editor.makeDropdown.options[editor.makeDropdown.value].text);
         Assert.Equal(model, editor.modelDropdown.options[editor.modelDropdown.value].text);
+    }
+
+    [Fact]
+    public void TheAccountSectionShowsTheLoginStateAndLogsOut()
+    {
+        var diary = Restart();
+        var urls = new List<string>();
+        var server = Serve(urls, url => url.Contains("/logout") ? null : "{\"id\":\"tok-1\",\"ttl\":3600,\"userId\":\"u1\"}");
+        try
+        {
+            var go = new GameObject("Account");
+            go.SetActive(false);
+            var section = go.AddComponent<AccountSectionController>();
+            var loginState = new GameObject("login");
+            var loggedIn = new GameObject("loggedIn");
+            foreach (var field in new[] { ("loginOrSignUpState", (object)loginState), ("loggedInState", loggedIn), ("logoutMessageText", new GameObject("message").AddComponent<UnityEngine.UI.Text>()) })
+                typeof(AccountSectionController).GetField(field.Item1, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(section, field.Item2);
+            section.onBeginLogout = new UnityEngine.Events.UnityEvent();
+            section.onEndLogout = new UnityEngine.Events.UnityEvent();
+            go.SetActive(true);
+            Assert.True(loginState.activeSelf);
+            Assert.False(loggedIn.activeSelf);
+
+            bool? loggedInOk = null;
+            diary.LoginUserWithEmail("Me@Example.com", "secret", (success, code) => loggedInOk = success);
+            var watch = System.Diagnostics.Stopwatch.StartNew();
+            while (loggedInOk == null && watch.Elapsed.TotalSeconds < 10) { Host.Frame(); Thread.Sleep(5); }
+            Assert.True(loggedInOk);
+            section.OnLoginChanged();
+            Assert.True(loggedIn.activeSelf);
+            Assert.False(loginState.activeSelf);
+
+            bool ended = false;
+            section.onEndLogout.AddListener(() => ended = true);
+            section.Logout();
+            while (!ended && watch.Elapsed.TotalSeconds < 20) { Host.Frame(); Thread.Sleep(5); }
+            Assert.True(loginState.activeSelf);
+            Assert.False(loggedIn.activeSelf);
+            Assert.False(diary.IsLoggedInWithEmail());
+            lock (urls) Assert.Contains(urls, u => u.StartsWith("/api/FCUsers/logout"));
+        }
+        finally
+        {
+            server.Stop();
+        }
     }
 }
