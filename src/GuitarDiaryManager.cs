@@ -469,6 +469,8 @@ public class GuitarDiaryManager
     public void LoadLocalData(bool clearPrev = false)
     {
         userManager.LoadLocalUserData();
+        dailyGoalManager.LoadDailyProgresses();
+        skillManager.LoadSkillProgresses(clearPrev);
     }
 
     public void SaveAllLocalData()

@@ -307,6 +307,8 @@ public class DiaryTests : IDisposable
             Assert.True(loggedIn.activeSelf);
             Assert.False(loginState.activeSelf);
 
+            diary.SongWasJustPlayed(null, 30f);
+            Assert.Equal(1, diary.GetPlaysForDate(DateTime.Now));
             bool ended = false;
             section.onEndLogout.AddListener(() => ended = true);
             section.Logout();
@@ -314,6 +316,7 @@ public class DiaryTests : IDisposable
             Assert.True(loginState.activeSelf);
             Assert.False(loggedIn.activeSelf);
             Assert.False(diary.IsLoggedInWithEmail());
+            Assert.Equal(0, diary.GetPlaysForDate(DateTime.Now));
             lock (urls) Assert.Contains(urls, u => u.StartsWith("/api/FCUsers/logout"));
         }
         finally
