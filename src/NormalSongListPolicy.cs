@@ -89,12 +89,12 @@ public class NormalSongListPolicy : SongListPolicy {
         } else {
             if (isGroupingByArtist) {
                 newCategories = AlphabetCategories(controller.Songs);
-            }
-
-            newCategories = new List<SongCategory>();
-            foreach (SongCategory category in controller.catalog.Categories) {
-                if (ShouldDisplayCategory(controller, category)) {
-                    newCategories.Add(category);
+            } else {
+                newCategories = new List<SongCategory>();
+                foreach (SongCategory category in controller.catalog.Categories) {
+                    if (ShouldDisplayCategory(controller, category)) {
+                        newCategories.Add(category);
+                    }
                 }
             }
         }

@@ -54,6 +54,7 @@ public class OfflineSongCatalog : SongCatalog
                 {
                     int.TryParse(idAsset.text, out identifier);
                 }
+                dlcBundles.Add(bundle);
             }
             dlcBundlesRead = true;
         }

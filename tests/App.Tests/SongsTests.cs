@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
@@ -96,5 +97,62 @@ public class SongsTests
 		Assert.True(strum.trackBarSelector.interactable);
 		Assert.True(other.naviInteractable);
 		Assert.False(strum.bottomMenu.disableAutoHide);
+	}
+
+	const string Pack = @"<catalog>
+  <category name='Rock'><song id='r1'><title>Stone</title><artist>Beatles</artist><chord>G</chord></song>
+    <song id='r2'><title>Door</title><artist>3 Doors</artist><chord>C</chord></song></category>
+  <category name='Pop'><song id='p1'><title>Dance</title><artist>abba</artist><chord>Am</chord></song>
+    <song id='p2'><title>Queen</title><artist>Bono</artist><chord>D</chord></song></category>
+</catalog>";
+
+	[Fact]
+	public void OfflineCatalogReadsItsDlcPacksAndTheListGroupsThemByArtist()
+	{
+		Host.Reset();
+		string dlc = Path.Combine(Path.GetFullPath("./"), "DLC");
+		Directory.CreateDirectory(dlc);
+		using (var zip = System.IO.Compression.ZipFile.Open(Path.Combine(dlc, "pack1"), System.IO.Compression.ZipArchiveMode.Create))
+		using (var writer = new StreamWriter(zip.CreateEntry("SongPack.xml").Open())) writer.Write(Pack);
+		try
+		{
+			var catalog = new GameObject("Catalog").AddComponent<OfflineSongCatalog>();
+			catalog.starterBundleFileNames = new string[0];
+			catalog.onCatalogUpdate = new SongCatalog.SongListEvent();
+			var list = new GameObject("SongList");
+			var policy = list.AddComponent<NormalSongListPolicy>();
+			typeof(SongListPolicy).GetField("enableSongbook", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(policy, false);
+			var controller = list.AddComponent<SongListController>();
+			controller.catalog = catalog;
+			controller.policy = policy;
+			controller.searchBar = new GameObject("Search");
+			controller.searchInputField = new GameObject("Field").AddComponent<InputField>();
+			controller.clearButton = new GameObject("Clear").AddComponent<NaviButton>();
+			controller.loadingIndicator = new GameObject("Loading");
+			controller.filterStatusIndicator = new GameObject("FilterStatus");
+			controller.categoryListCollection = new GameObject("Categories").AddComponent<SongCategoryListCollection>();
+			var filter = new GameObject("Filter").AddComponent<FilterPopup>();
+			filter.chordToggles = Enumerable.Range(0, 14).Select(i => new GameObject("T" + i).AddComponent<Toggle>()).ToArray();
+			filter.foundSongsAmountText = new GameObject("Found").AddComponent<Text>();
+			filter.proOnlyToggle = new GameObject("Pro");
+			filter.songListController = controller;
+			controller.filterPopup = filter;
+			Host.Frame();
+
+			Assert.Equal(new[] { "Playlist", "Rock", "Pop" }, controller.categoryListCollection.Categories.Select(c => c.GetName()));
+			Assert.Equal("4", filter.foundSongsAmountText.text);
+
+			controller.OnGroupingChanged(true);
+			var groups = controller.categoryListCollection.Categories;
+			Assert.Equal(new[] { "Playlist", "A", "B", "#" }, groups.Select(c => c.GetName()));
+			Assert.Equal(new[] { "Beatles", "Bono" }, groups[2].GetSongs().Select(s => s.artist));
+
+			controller.OnGroupingChanged(false);
+			Assert.Equal(new[] { "Playlist", "Rock", "Pop" }, controller.categoryListCollection.Categories.Select(c => c.GetName()));
+		}
+		finally
+		{
+			Directory.Delete(dlc, true);
+		}
 	}
 }
