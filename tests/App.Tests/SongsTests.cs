@@ -155,4 +155,67 @@ public class SongsTests
 			Directory.Delete(dlc, true);
 		}
 	}
+
+	static FourChordsAudioSession NewAudioSession()
+	{
+		new GameObject("AudioRouting").AddComponent<AudioRouting>().OnRoutingChanged = new AudioRouting.UnityEventWithRouting();
+		return new GameObject("Main Camera").AddComponent<FourChordsAudioSession>();
+	}
+
+	[Fact]
+	public void TheSongsTempoShowsOnTheSliderAndThenFadesOut()
+	{
+		Host.Reset();
+		var session = NewAudioSession();
+		var observer = new GameObject("Tempo").AddComponent<TempoObserver>();
+		observer.onTempoChanged = new UnityEngine.Events.UnityEventWithFloat();
+		var display = observer.gameObject.AddComponent<TempoDisplay>();
+		display.tempoSlider = new GameObject("Slider").AddComponent<Slider>();
+		display.canvasGroup = display.gameObject.AddComponent<CanvasGroup>();
+		display.backgroundFadeImage = new GameObject("Fade").AddComponent<Image>();
+		display.targetFade = 0.2f;
+		observer.onTempoChanged.AddListener(display.TempoChanged);
+		Host.Frame();
+
+		display.EnableFadeout(true);
+		session.OnSongTempo.Invoke(125f);
+		Assert.Equal(0.5f, display.tempoSlider.value, 3);
+		Assert.Equal(1f, display.canvasGroup.alpha);
+		Host.RunUntil(() => false, 1f);
+		Assert.Equal(0.2f, display.canvasGroup.alpha, 3);
+	}
+
+	[Fact]
+	public void ChordsOfTheCurrentSongFollowTheChordLevelAndTheSong()
+	{
+		Host.Reset();
+		NewAudioSession();
+		var level = ChordService.chordLevel;
+		try
+		{
+			ChordService.chordLevel = ChordLevel.Hard;
+			var song = new Song { chords = new List<List<Chord>> { new List<Chord> { new Chord("G", 1f, Chord.StrumDirection.Down), new Chord("Am7", 1f, Chord.StrumDirection.Down) },
+				new List<Chord> { new Chord("_", 1f, Chord.StrumDirection.Down), new Chord("Am", 1f, Chord.StrumDirection.Down), new Chord("C", 1f, Chord.StrumDirection.Down) } } };
+			CurrentSong.song = song;
+			var observer = new GameObject("Chords").AddComponent<SongChordsObserver>();
+			var shown = new List<IList<string>>();
+			observer.onChordsChanged = new UnityEngine.Events.UnityEventWithStringList();
+			observer.onChordsChanged.AddListener(shown.Add);
+			Host.Frame();
+			Assert.Equal(new[] { "Am", "C", "G" }, shown.Last());
+
+			ChordService.chordLevel = ChordLevel.Advanced;
+			FourChordsAudioSession.Instance.OnSongTranspose.Invoke(TransposeType.Normal);
+			Assert.Equal(new[] { "Am", "Am7", "C", "G" }, shown.Last());
+
+			CurrentSong.song = new Song { chords = new List<List<Chord>> { new List<Chord> { new Chord("D", 1f, Chord.StrumDirection.Down) } } };
+			Assert.Equal(new[] { "D" }, shown.Last());
+			Assert.Equal(3, shown.Count);
+		}
+		finally
+		{
+			ChordService.chordLevel = level;
+			CurrentSong.song = null;
+		}
+	}
 }
