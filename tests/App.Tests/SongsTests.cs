@@ -106,19 +106,72 @@ public class SongsTests
     <song id='p2'><title>Queen</title><artist>Bono</artist><chord>D</chord></song></category>
 </catalog>";
 
-	[Fact]
-	public void OfflineCatalogReadsItsDlcPacksAndTheListGroupsThemByArtist()
+	static string WriteDlcPack()
 	{
-		Host.Reset();
 		string dlc = Path.Combine(Path.GetFullPath("./"), "DLC");
 		Directory.CreateDirectory(dlc);
 		using (var zip = System.IO.Compression.ZipFile.Open(Path.Combine(dlc, "pack1"), System.IO.Compression.ZipArchiveMode.Create))
 		using (var writer = new StreamWriter(zip.CreateEntry("SongPack.xml").Open())) writer.Write(Pack);
+		foreach (var id in PlayerProfile.PlaylistSongs.ToList()) PlayerProfile.RemovePlaylistSong(id);
+		return dlc;
+	}
+
+	static OfflineSongCatalog NewOfflineCatalog()
+	{
+		var catalog = new GameObject("Catalog").AddComponent<OfflineSongCatalog>();
+		catalog.starterBundleFileNames = new string[0];
+		catalog.onCatalogUpdate = new SongCatalog.SongListEvent();
+		return catalog;
+	}
+
+	[Fact]
+	public void PlaylistButtonsAddMoveAndRemoveSongsOfThePlaylist()
+	{
+		Host.Reset();
+		string dlc = WriteDlcPack();
 		try
 		{
-			var catalog = new GameObject("Catalog").AddComponent<OfflineSongCatalog>();
-			catalog.starterBundleFileNames = new string[0];
-			catalog.onCatalogUpdate = new SongCatalog.SongListEvent();
+			var catalog = NewOfflineCatalog();
+			new GameObject("Categories").AddComponent<SongCategoryListCollection>();
+			Host.Frame();
+			var handlers = new[] { "r2", "p1" }.Select(id =>
+			{
+				var handler = new GameObject("Row " + id).AddComponent<PlaylistHandler>();
+				foreach (var field in new[] { "_addToPlaylistGraphic", "_removeFromPlaylistGraphic", "_sortingButtons" })
+					typeof(PlaylistHandler).GetField(field, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(handler, new GameObject(field));
+				handler.SetSongID(catalog.GetSongById(id));
+				return handler;
+			}).ToList();
+			var adds = handlers.Select(h => (GameObject)typeof(PlaylistHandler).GetField("_addToPlaylistGraphic", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(h)).ToList();
+			Assert.True(adds[0].activeSelf);
+
+			handlers[0].AddSong();
+			handlers[1].AddSong();
+			Assert.False(adds[0].activeSelf);
+			Assert.Equal(new[] { "Door", "Dance" }, catalog.MyPlaylistCategory.GetSongs().Select(s => s.title));
+
+			handlers[1].MoveSongInList(-1);
+			Assert.Equal(new[] { "Dance", "Door" }, catalog.MyPlaylistCategory.GetSongs().Select(s => s.title));
+
+			handlers[0].RemoveSong();
+			Assert.True(adds[0].activeSelf);
+			Assert.Equal(new[] { "Dance" }, catalog.MyPlaylistCategory.GetSongs().Select(s => s.title));
+		}
+		finally
+		{
+			foreach (var id in PlayerProfile.PlaylistSongs.ToList()) PlayerProfile.RemovePlaylistSong(id);
+			Directory.Delete(dlc, true);
+		}
+	}
+
+	[Fact]
+	public void OfflineCatalogReadsItsDlcPacksAndTheListGroupsThemByArtist()
+	{
+		Host.Reset();
+		string dlc = WriteDlcPack();
+		try
+		{
+			var catalog = NewOfflineCatalog();
 			var list = new GameObject("SongList");
 			var policy = list.AddComponent<NormalSongListPolicy>();
 			typeof(SongListPolicy).GetField("enableSongbook", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(policy, false);
