@@ -164,6 +164,50 @@ public class SongsTests
 		}
 	}
 
+	static SongListController NewSongList(SongCatalog catalog)
+	{
+		var list = new GameObject("SongList");
+		var policy = list.AddComponent<NormalSongListPolicy>();
+		typeof(SongListPolicy).GetField("enableSongbook", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(policy, false);
+		var controller = list.AddComponent<SongListController>();
+		controller.catalog = catalog;
+		controller.policy = policy;
+		controller.searchBar = new GameObject("Search");
+		controller.searchInputField = new GameObject("Field").AddComponent<InputField>();
+		controller.clearButton = new GameObject("Clear").AddComponent<NaviButton>();
+		controller.loadingIndicator = new GameObject("Loading");
+		controller.filterStatusIndicator = new GameObject("FilterStatus");
+		controller.categoryListCollection = new GameObject("Categories").AddComponent<SongCategoryListCollection>();
+		var filter = new GameObject("Filter").AddComponent<FilterPopup>();
+		filter.chordToggles = Enumerable.Range(0, 14).Select(i => new GameObject("T" + i).AddComponent<Toggle>()).ToArray();
+		filter.foundSongsAmountText = new GameObject("Found").AddComponent<Text>();
+		filter.proOnlyToggle = new GameObject("Pro");
+		filter.songListController = controller;
+		controller.filterPopup = filter;
+		return controller;
+	}
+
+	[Fact]
+	public void SearchingListsTheMatchingSongsInOneCategory()
+	{
+		Host.Reset();
+		string dlc = WriteDlcPack();
+		try
+		{
+			var controller = NewSongList(NewOfflineCatalog());
+			Host.Frame();
+			controller.searchInputField.text = "do";
+			controller.SetSearchTermFromInputField(controller.searchInputField);
+			var result = Assert.Single(controller.categoryListCollection.Categories);
+			Assert.Equal(new[] { "Door" }, result.GetSongs().Select(s => s.title));
+			Assert.True(controller.clearButton.naviInteractable);
+		}
+		finally
+		{
+			Directory.Delete(dlc, true);
+		}
+	}
+
 	[Fact]
 	public void OfflineCatalogReadsItsDlcPacksAndTheListGroupsThemByArtist()
 	{
@@ -172,24 +216,8 @@ public class SongsTests
 		try
 		{
 			var catalog = NewOfflineCatalog();
-			var list = new GameObject("SongList");
-			var policy = list.AddComponent<NormalSongListPolicy>();
-			typeof(SongListPolicy).GetField("enableSongbook", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(policy, false);
-			var controller = list.AddComponent<SongListController>();
-			controller.catalog = catalog;
-			controller.policy = policy;
-			controller.searchBar = new GameObject("Search");
-			controller.searchInputField = new GameObject("Field").AddComponent<InputField>();
-			controller.clearButton = new GameObject("Clear").AddComponent<NaviButton>();
-			controller.loadingIndicator = new GameObject("Loading");
-			controller.filterStatusIndicator = new GameObject("FilterStatus");
-			controller.categoryListCollection = new GameObject("Categories").AddComponent<SongCategoryListCollection>();
-			var filter = new GameObject("Filter").AddComponent<FilterPopup>();
-			filter.chordToggles = Enumerable.Range(0, 14).Select(i => new GameObject("T" + i).AddComponent<Toggle>()).ToArray();
-			filter.foundSongsAmountText = new GameObject("Found").AddComponent<Text>();
-			filter.proOnlyToggle = new GameObject("Pro");
-			filter.songListController = controller;
-			controller.filterPopup = filter;
+			var controller = NewSongList(catalog);
+			var filter = controller.filterPopup;
 			Host.Frame();
 
 			Assert.Equal(new[] { "Playlist", "Rock", "Pop" }, controller.categoryListCollection.Categories.Select(c => c.GetName()));
