@@ -209,6 +209,39 @@ public class SongsTests
 	}
 
 	[Fact]
+	public void ChordTogglesOfTheFilterHideSongsWithThoseChords()
+	{
+		Host.Reset();
+		string dlc = WriteDlcPack();
+		try
+		{
+			var controller = NewSongList(NewOfflineCatalog());
+			var filter = controller.filterPopup;
+			filter.onChordFilterChanged = new FilterPopup.OnChordFilterChanged();
+			filter.onChordFilterChanged.AddListener(controller.SetChordFilter);
+			Host.Frame();
+
+			filter.chordToggles[4].isOn = false;
+			filter.OnChordToggleChanged("G");
+			Assert.True(controller.filterStatusIndicator.activeSelf);
+			Assert.Equal("3", filter.foundSongsAmountText.text);
+			var rock = controller.categoryListCollection.Categories.First(c => c.GetName() == "Rock");
+			Assert.Equal(new[] { "Door" }, rock.GetSongs().Select(s => s.title));
+
+			controller.SetIncludedChords(new List<string> { "Am" });
+			Assert.Equal(new[] { "Playlist", "Pop" }, controller.categoryListCollection.Categories.Select(c => c.GetName()));
+			Assert.Equal("1", filter.foundSongsAmountText.text);
+
+			controller.ClearChordFilter();
+			Assert.Equal("4", filter.foundSongsAmountText.text);
+		}
+		finally
+		{
+			Directory.Delete(dlc, true);
+		}
+	}
+
+	[Fact]
 	public void OfflineCatalogReadsItsDlcPacksAndTheListGroupsThemByArtist()
 	{
 		Host.Reset();
