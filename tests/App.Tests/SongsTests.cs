@@ -8,6 +8,10 @@ using Xunit;
 [Collection("Engine")]
 public class SongsTests
 {
+	// Sets a field that the scene would set through the inspector.
+	static void SetSerialized<T>(T target, string field, object value) =>
+		typeof(T).GetField(field, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(target, value);
+
 	static Song NewSong(string id, string title) => new Song { songIdInList = id, title = title, artist = "Band" };
 
 	static SongCategory Category(params Song[] songs)
@@ -134,15 +138,17 @@ public class SongsTests
 			var catalog = NewOfflineCatalog();
 			new GameObject("Categories").AddComponent<SongCategoryListCollection>();
 			Host.Frame();
+			var adds = new List<GameObject>();
 			var handlers = new[] { "r2", "p1" }.Select(id =>
 			{
 				var handler = new GameObject("Row " + id).AddComponent<PlaylistHandler>();
-				foreach (var field in new[] { "_addToPlaylistGraphic", "_removeFromPlaylistGraphic", "_sortingButtons" })
-					typeof(PlaylistHandler).GetField(field, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(handler, new GameObject(field));
+				adds.Add(new GameObject("Add"));
+				SetSerialized(handler, "_addToPlaylistGraphic", adds.Last());
+				SetSerialized(handler, "_removeFromPlaylistGraphic", new GameObject("Remove"));
+				SetSerialized(handler, "_sortingButtons", new GameObject("Sorting"));
 				handler.SetSongID(catalog.GetSongById(id));
 				return handler;
 			}).ToList();
-			var adds = handlers.Select(h => (GameObject)typeof(PlaylistHandler).GetField("_addToPlaylistGraphic", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(h)).ToList();
 			Assert.True(adds[0].activeSelf);
 
 			handlers[0].AddSong();
@@ -168,7 +174,7 @@ public class SongsTests
 	{
 		var list = new GameObject("SongList");
 		var policy = list.AddComponent<NormalSongListPolicy>();
-		typeof(SongListPolicy).GetField("enableSongbook", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(policy, false);
+		SetSerialized<SongListPolicy>(policy, "enableSongbook", false);
 		var controller = list.AddComponent<SongListController>();
 		controller.catalog = catalog;
 		controller.policy = policy;
