@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
@@ -7,6 +8,10 @@ using Xunit;
 [Collection("Engine")]
 public class SongsTests
 {
+	// Sets a field that the scene would set through the inspector.
+	static void SetSerialized<T>(T target, string field, object value) =>
+		typeof(T).GetField(field, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(target, value);
+
 	static Song NewSong(string id, string title) => new Song { songIdInList = id, title = title, artist = "Band" };
 
 	static SongCategory Category(params Song[] songs)
@@ -96,5 +101,241 @@ public class SongsTests
 		Assert.True(strum.trackBarSelector.interactable);
 		Assert.True(other.naviInteractable);
 		Assert.False(strum.bottomMenu.disableAutoHide);
+	}
+
+	const string Pack = @"<catalog>
+  <category name='Rock'><song id='r1'><title>Stone</title><artist>Beatles</artist><chord>G</chord></song>
+    <song id='r2'><title>Door</title><artist>3 Doors</artist><chord>C</chord></song></category>
+  <category name='Pop'><song id='p1'><title>Dance</title><artist>abba</artist><chord>Am</chord></song>
+    <song id='p2'><title>Queen</title><artist>Bono</artist><chord>D</chord></song></category>
+</catalog>";
+
+	static string WriteDlcPack()
+	{
+		string dlc = Path.Combine(Path.GetFullPath("./"), "DLC");
+		Directory.CreateDirectory(dlc);
+		using (var zip = System.IO.Compression.ZipFile.Open(Path.Combine(dlc, "pack1"), System.IO.Compression.ZipArchiveMode.Create))
+		using (var writer = new StreamWriter(zip.CreateEntry("SongPack.xml").Open())) writer.Write(Pack);
+		foreach (var id in PlayerProfile.PlaylistSongs.ToList()) PlayerProfile.RemovePlaylistSong(id);
+		return dlc;
+	}
+
+	static OfflineSongCatalog NewOfflineCatalog()
+	{
+		var catalog = new GameObject("Catalog").AddComponent<OfflineSongCatalog>();
+		catalog.starterBundleFileNames = new string[0];
+		catalog.onCatalogUpdate = new SongCatalog.SongListEvent();
+		return catalog;
+	}
+
+	[Fact]
+	public void PlaylistButtonsAddMoveAndRemoveSongsOfThePlaylist()
+	{
+		Host.Reset();
+		string dlc = WriteDlcPack();
+		try
+		{
+			var catalog = NewOfflineCatalog();
+			new GameObject("Categories").AddComponent<SongCategoryListCollection>();
+			Host.Frame();
+			var adds = new List<GameObject>();
+			var handlers = new[] { "r2", "p1" }.Select(id =>
+			{
+				var handler = new GameObject("Row " + id).AddComponent<PlaylistHandler>();
+				adds.Add(new GameObject("Add"));
+				SetSerialized(handler, "_addToPlaylistGraphic", adds.Last());
+				SetSerialized(handler, "_removeFromPlaylistGraphic", new GameObject("Remove"));
+				SetSerialized(handler, "_sortingButtons", new GameObject("Sorting"));
+				handler.SetSongID(catalog.GetSongById(id));
+				return handler;
+			}).ToList();
+			Assert.True(adds[0].activeSelf);
+
+			handlers[0].AddSong();
+			handlers[1].AddSong();
+			Assert.False(adds[0].activeSelf);
+			Assert.Equal(new[] { "Door", "Dance" }, catalog.MyPlaylistCategory.GetSongs().Select(s => s.title));
+
+			handlers[1].MoveSongInList(-1);
+			Assert.Equal(new[] { "Dance", "Door" }, catalog.MyPlaylistCategory.GetSongs().Select(s => s.title));
+
+			handlers[0].RemoveSong();
+			Assert.True(adds[0].activeSelf);
+			Assert.Equal(new[] { "Dance" }, catalog.MyPlaylistCategory.GetSongs().Select(s => s.title));
+		}
+		finally
+		{
+			foreach (var id in PlayerProfile.PlaylistSongs.ToList()) PlayerProfile.RemovePlaylistSong(id);
+			Directory.Delete(dlc, true);
+		}
+	}
+
+	static SongListController NewSongList(SongCatalog catalog)
+	{
+		var list = new GameObject("SongList");
+		var policy = list.AddComponent<NormalSongListPolicy>();
+		SetSerialized<SongListPolicy>(policy, "enableSongbook", false);
+		var controller = list.AddComponent<SongListController>();
+		controller.catalog = catalog;
+		controller.policy = policy;
+		controller.searchBar = new GameObject("Search");
+		controller.searchInputField = new GameObject("Field").AddComponent<InputField>();
+		controller.clearButton = new GameObject("Clear").AddComponent<NaviButton>();
+		controller.loadingIndicator = new GameObject("Loading");
+		controller.filterStatusIndicator = new GameObject("FilterStatus");
+		controller.categoryListCollection = new GameObject("Categories").AddComponent<SongCategoryListCollection>();
+		var filter = new GameObject("Filter").AddComponent<FilterPopup>();
+		filter.chordToggles = Enumerable.Range(0, 14).Select(i => new GameObject("T" + i).AddComponent<Toggle>()).ToArray();
+		filter.foundSongsAmountText = new GameObject("Found").AddComponent<Text>();
+		filter.proOnlyToggle = new GameObject("Pro");
+		filter.songListController = controller;
+		controller.filterPopup = filter;
+		return controller;
+	}
+
+	[Fact]
+	public void SearchingListsTheMatchingSongsInOneCategory()
+	{
+		Host.Reset();
+		string dlc = WriteDlcPack();
+		try
+		{
+			var controller = NewSongList(NewOfflineCatalog());
+			Host.Frame();
+			controller.searchInputField.text = "do";
+			controller.SetSearchTermFromInputField(controller.searchInputField);
+			var result = Assert.Single(controller.categoryListCollection.Categories);
+			Assert.Equal(new[] { "Door" }, result.GetSongs().Select(s => s.title));
+			Assert.True(controller.clearButton.naviInteractable);
+		}
+		finally
+		{
+			Directory.Delete(dlc, true);
+		}
+	}
+
+	[Fact]
+	public void ChordTogglesOfTheFilterHideSongsWithThoseChords()
+	{
+		Host.Reset();
+		string dlc = WriteDlcPack();
+		try
+		{
+			var controller = NewSongList(NewOfflineCatalog());
+			var filter = controller.filterPopup;
+			filter.onChordFilterChanged = new FilterPopup.OnChordFilterChanged();
+			filter.onChordFilterChanged.AddListener(controller.SetChordFilter);
+			Host.Frame();
+
+			filter.chordToggles[4].isOn = false;
+			filter.OnChordToggleChanged("G");
+			Assert.True(controller.filterStatusIndicator.activeSelf);
+			Assert.Equal("3", filter.foundSongsAmountText.text);
+			var rock = controller.categoryListCollection.Categories.First(c => c.GetName() == "Rock");
+			Assert.Equal(new[] { "Door" }, rock.GetSongs().Select(s => s.title));
+
+			controller.SetIncludedChords(new List<string> { "Am" });
+			Assert.Equal(new[] { "Playlist", "Pop" }, controller.categoryListCollection.Categories.Select(c => c.GetName()));
+			Assert.Equal("1", filter.foundSongsAmountText.text);
+
+			controller.ClearChordFilter();
+			Assert.Equal("4", filter.foundSongsAmountText.text);
+		}
+		finally
+		{
+			Directory.Delete(dlc, true);
+		}
+	}
+
+	[Fact]
+	public void OfflineCatalogReadsItsDlcPacksAndTheListGroupsThemByArtist()
+	{
+		Host.Reset();
+		string dlc = WriteDlcPack();
+		try
+		{
+			var catalog = NewOfflineCatalog();
+			var controller = NewSongList(catalog);
+			var filter = controller.filterPopup;
+			Host.Frame();
+
+			Assert.Equal(new[] { "Playlist", "Rock", "Pop" }, controller.categoryListCollection.Categories.Select(c => c.GetName()));
+			Assert.Equal("4", filter.foundSongsAmountText.text);
+
+			controller.OnGroupingChanged(true);
+			var groups = controller.categoryListCollection.Categories;
+			Assert.Equal(new[] { "Playlist", "A", "B", "#" }, groups.Select(c => c.GetName()));
+			Assert.Equal(new[] { "Beatles", "Bono" }, groups[2].GetSongs().Select(s => s.artist));
+
+			controller.OnGroupingChanged(false);
+			Assert.Equal(new[] { "Playlist", "Rock", "Pop" }, controller.categoryListCollection.Categories.Select(c => c.GetName()));
+		}
+		finally
+		{
+			Directory.Delete(dlc, true);
+		}
+	}
+
+	static FourChordsAudioSession NewAudioSession()
+	{
+		new GameObject("AudioRouting").AddComponent<AudioRouting>().OnRoutingChanged = new AudioRouting.UnityEventWithRouting();
+		return new GameObject("Main Camera").AddComponent<FourChordsAudioSession>();
+	}
+
+	[Fact]
+	public void TheSongsTempoShowsOnTheSliderAndThenFadesOut()
+	{
+		Host.Reset();
+		var session = NewAudioSession();
+		var observer = new GameObject("Tempo").AddComponent<TempoObserver>();
+		observer.onTempoChanged = new UnityEngine.Events.UnityEventWithFloat();
+		var display = observer.gameObject.AddComponent<TempoDisplay>();
+		display.tempoSlider = new GameObject("Slider").AddComponent<Slider>();
+		display.canvasGroup = display.gameObject.AddComponent<CanvasGroup>();
+		display.backgroundFadeImage = new GameObject("Fade").AddComponent<Image>();
+		display.targetFade = 0.2f;
+		observer.onTempoChanged.AddListener(display.TempoChanged);
+		Host.Frame();
+
+		display.EnableFadeout(true);
+		session.OnSongTempo.Invoke(125f);
+		Assert.Equal(0.5f, display.tempoSlider.value, 3);
+		Assert.Equal(1f, display.canvasGroup.alpha);
+		Host.RunUntil(() => false, 1f);
+		Assert.Equal(0.2f, display.canvasGroup.alpha, 3);
+	}
+
+	[Fact]
+	public void ChordsOfTheCurrentSongFollowTheChordLevelAndTheSong()
+	{
+		Host.Reset();
+		NewAudioSession();
+		var level = ChordService.chordLevel;
+		try
+		{
+			ChordService.chordLevel = ChordLevel.Hard;
+			var song = new Song { chords = new List<List<Chord>> { new List<Chord> { new Chord("G", 1f, Chord.StrumDirection.Down), new Chord("Am7", 1f, Chord.StrumDirection.Down) },
+				new List<Chord> { new Chord("_", 1f, Chord.StrumDirection.Down), new Chord("Am", 1f, Chord.StrumDirection.Down), new Chord("C", 1f, Chord.StrumDirection.Down) } } };
+			CurrentSong.song = song;
+			var observer = new GameObject("Chords").AddComponent<SongChordsObserver>();
+			var shown = new List<IList<string>>();
+			observer.onChordsChanged = new UnityEngine.Events.UnityEventWithStringList();
+			observer.onChordsChanged.AddListener(shown.Add);
+			Host.Frame();
+			Assert.Equal(new[] { "Am", "C", "G" }, shown.Last());
+
+			ChordService.chordLevel = ChordLevel.Advanced;
+			FourChordsAudioSession.Instance.OnSongTranspose.Invoke(TransposeType.Normal);
+			Assert.Equal(new[] { "Am", "Am7", "C", "G" }, shown.Last());
+
+			CurrentSong.song = new Song { chords = new List<List<Chord>> { new List<Chord> { new Chord("D", 1f, Chord.StrumDirection.Down) } } };
+			Assert.Equal(new[] { "D" }, shown.Last());
+			Assert.Equal(3, shown.Count);
+		}
+		finally
+		{
+			ChordService.chordLevel = level;
+			CurrentSong.song = null;
+		}
 	}
 }
