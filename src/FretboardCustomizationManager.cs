@@ -96,9 +96,6 @@ public class FretboardCustomizationManager : MonoBehaviour, IRewardManager
     {
         _instance = this;
 
-        // Assigning 0 also stores 0 in PlayerPrefs, so each start returns to the tier-0 fretboard
-        // rather than one saved earlier.
-        currentlySelectedFretboardTier = 0;
         SelectCustomFretboardForTier(currentlySelectedFretboardTier);
     }
 

@@ -1,0 +1,88 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.Events;
+using Xunit;
+
+[Collection("Engine")]
+public class TunerTests
+{
+    [Fact]
+    public void TunerLogicInAutomaticModePicksTheNearestStringAndHoldsInTune()
+    {
+        Host.Reset();
+        var logic = new GameObject("Tuner").AddComponent<TunerLogic>();
+        var strings = new List<int>();
+        var states = new List<bool>();
+        logic.onTargetStringChanged = new UnityEventWithInt();
+        logic.onTargetStringChangedManual = new UnityEventWithInt();
+        logic.onTargetStringSelected = new UnityEventWithInt();
+        logic.onTuneOffsetChanged = new UnityEventWithFloat();
+        logic.onTuningStateChanged = new UnityEventWithBool();
+        logic.onTuningBegan = new UnityEvent();
+        logic.onTuningEnded = new UnityEvent();
+        logic.onTargetStringChanged.AddListener(strings.Add);
+        logic.onTuningStateChanged.AddListener(states.Add);
+        logic.StringSelectionMode = TunerLogic.StringSelection.Automatic;
+        Host.Frame();
+
+        // The open string index 2 counts from the highest string down, as the tuner's string order does.
+        int target = 2, pitch = ChordService.PitchForFretOnString(ChordService.StringCount - target - 1, 0);
+        int rate = AudioSettings.outputSampleRate, perFrame = rate / 60;
+        double f = 440.0 * Math.Pow(2, (pitch + 0.02 - 69) / 12.0);
+        var data = new float[perFrame];
+        for (int n = 0; n < rate * 2; n += perFrame)
+        {
+            for (int i = 0; i < perFrame; i++) data[i] = 0.5f * (float)Math.Sin(2 * Math.PI * f * (n + i) / rate);
+            logic.Process(data, 1, perFrame);
+            Host.Frame();
+        }
+
+        Assert.Equal(new List<int> { target }, strings);
+        Assert.Equal(new List<bool> { true }, states);
+    }
+
+    [Fact]
+    public void PlayLogicCountsChordsStrummedInTimeAndMissesTheRest()
+    {
+        Host.Reset();
+        var logic = new GameObject("Play").AddComponent<PlayLogic>();
+        var detected = new List<string>();
+        var missed = new List<string>();
+        logic.onChordPlayed = new UnityEventWithString();
+        logic.onCorrectChordCountChanged = new UnityEventWithInt();
+        logic.onTotalChordCountChanged = new UnityEventWithInt();
+        logic.onCorrectChordAt = new UnityEventWithFloat();
+        logic.onDetectedChord = new SymbolicChordDynamicDetector.ChordDetectionEvent();
+        logic.onMissedChord = new SymbolicChordDynamicDetector.ChordDetectionEvent();
+        logic.onDetectedChord.AddListener((chord, position, length) => detected.Add(chord));
+        logic.onMissedChord.AddListener((chord, position, length) => missed.Add(chord));
+
+        logic.SetChordWithPosition("G", 4f);
+        logic.UpdateWithSongPosition(4.1f);
+        logic.UpdateWithChordStrum("G");
+        logic.UpdateWithChordStrum("G");
+        logic.SetChordWithPosition("C", 8f);
+        logic.UpdateWithSongPosition(9f);
+        logic.UpdateWithChordStrum("C");
+        logic.SetChordWithPosition("D", 12f);
+
+        Assert.Equal(new List<string> { "G" }, detected);
+        Assert.Equal(new List<string> { "C" }, missed);
+        Assert.Equal(1, logic.correctChordCount);
+        Assert.Equal(2, logic.totalChordCount);
+    }
+
+    [Fact]
+    public void FretboardChoiceSavedEarlierSurvivesTheNextStart()
+    {
+        Host.Reset();
+        PlayerPrefs.SetInt("selected_fretboard_number", 2);
+        var manager = new GameObject("Fretboards").AddComponent<FretboardCustomizationManager>();
+        manager.fretBoards = new CustomFretboard[0];
+        Host.Frame();
+
+        Assert.Equal(2, manager.currentlySelectedFretboardTier);
+        Assert.Equal(2, PlayerPrefs.GetInt("selected_fretboard_number"));
+    }
+}
