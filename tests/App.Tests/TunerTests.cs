@@ -85,4 +85,45 @@ public class TunerTests
         Assert.Equal(2, manager.currentlySelectedFretboardTier);
         Assert.Equal(2, PlayerPrefs.GetInt("selected_fretboard_number"));
     }
+
+    [Fact]
+    public void StaticChordDetectorTakesTheExpectedChordOrItsOpenStringVariantWhenScoredNearTheBest()
+    {
+        Host.Reset();
+        var detector = new GameObject("Detector").AddComponent<AudioChordStaticDetector>();
+        var detected = new List<string>();
+        detector.onExpectedChordDetected = new UnityEventWithString();
+        detector.onExpectedChordDetected.AddListener(detected.Add);
+
+        detector.ExpectedChord = "D";
+        detector.UpdateWithChordScores(new List<string> { "G", "D_AE" }, new List<float> { 4f, 3f });
+        detector.ExpectedChord = "Am";
+        detector.UpdateWithChordScores(new List<string> { "Am_E", "C" }, new List<float> { 4f, 3f });
+        detector.ExpectedChord = "E";
+        detector.UpdateWithChordScores(new List<string> { "G", "E" }, new List<float> { 10f, 1f });
+
+        Assert.Equal(new List<string> { "D", "Am" }, detected);
+    }
+
+    [Fact]
+    public void ChordDetectionStateKeepsTheTrajectoryAndCountsUntilReset()
+    {
+        Host.Reset();
+        var state = new GameObject("State").AddComponent<ChordDynamicDetectionState>();
+        var incorrect = new List<int>();
+        state.onCorrectChordCountChanged = new UnityEventWithInt();
+        state.onIncorrectChordCountChanged = new UnityEventWithInt();
+        state.onTotalChordCountChanged = new UnityEventWithInt();
+        state.onIncorrectChordCountChanged.AddListener(incorrect.Add);
+
+        state.AddChord("G", 0f, 1f, true);
+        state.AddChord("C", 1f, 1f, false);
+        state.AddChord("D", 2f, 1f, false);
+        Assert.Equal(new[] { "G", "C", "D" }, System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Select(state.Trajectory, c => c.name)));
+        Assert.Equal((1, 2, 3), (state.CorrectChordCount, state.IncorrectChordCount, state.TotalChordCount));
+
+        state.Reset();
+        Assert.Empty(state.Trajectory);
+        Assert.Equal(new List<int> { 1, 2, 0 }, incorrect);
+    }
 }
