@@ -126,4 +126,37 @@ public class TunerTests
         Assert.Empty(state.Trajectory);
         Assert.Equal(new List<int> { 1, 2, 0 }, incorrect);
     }
+
+    [Fact]
+    public void CapoOnceUnlockedTogglesAndMovesBetweenTheFirstAndSeventhFret()
+    {
+        Host.Reset();
+        PlayerPrefs.SetInt("MELNOVEL_PATH_CAPO_ENABLED", 1);
+        var go = new GameObject("Capo");
+        go.SetActive(false);
+        new GameObject("Button").transform.SetParent(go.transform);
+        var capo = go.AddComponent<CapoTool>();
+        capo.m_capoButtonEnabled = new GameObject("On").AddComponent<UnityEngine.UI.Image>();
+        capo.m_capoButtonDisabled = new GameObject("Off").AddComponent<UnityEngine.UI.Image>();
+        capo.m_capoBar = new GameObject("Bar").AddComponent<UnityEngine.UI.Image>();
+        capo.m_capoBarFretNumber = new GameObject("Fret").AddComponent<UnityEngine.UI.Text>();
+        capo.m_fretChanger = new GameObject("Changer");
+        capo.m_acceptChangeButton = new GameObject("Accept");
+        capo.m_onCapoValueChange = new UnityEventWithInt();
+        capo.m_onCapoToggled = new UnityEvent();
+        var frets = new List<int>();
+        capo.m_onCapoValueChange.AddListener(frets.Add);
+        go.SetActive(true);
+        frets.Clear();
+
+        capo.ToggleCapo();
+        Assert.True(CapoTool.IsEnabledAndActive());
+        capo.CapoFretChanged(10);
+        capo.CapoFretChanged(-2);
+        Assert.Equal("5", capo.m_capoBarFretNumber.text);
+        capo.ToggleCapo();
+
+        Assert.False(CapoTool.IsEnabledAndActive());
+        Assert.Equal(new List<int> { 1, 7, 5, 0 }, frets);
+    }
 }
