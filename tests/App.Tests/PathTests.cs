@@ -7,8 +7,17 @@ using UnityEngine.UI;
 using Xunit;
 
 [Collection("Engine")]
-public class PathTests
+public class PathTests : IDisposable
 {
+	MelnovelLessonManager legacy;
+
+	// The manager stays on the app's static premium event for the app's life; a test's ends with the test.
+	public void Dispose()
+	{
+		if (legacy != null)
+			PlayerProfile.onPremiumStatusChanged -= legacy.OnPremiumStatusChanged;
+	}
+
 	static T Child<T>(GameObject parent, string name) where T : Component
 	{
 		var go = new GameObject(name);
@@ -16,7 +25,7 @@ public class PathTests
 		return go.AddComponent<T>();
 	}
 
-	static MelnovelLessonManager LegacyPath()
+	MelnovelLessonManager LegacyPath()
 	{
 		Host.Reset();
 		Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", Path.Combine(Path.GetTempPath(), "path-" + Guid.NewGuid().ToString("N")));
@@ -46,7 +55,7 @@ public class PathTests
 
 		var go = new GameObject("path");
 		go.SetActive(false);
-		var manager = go.AddComponent<MelnovelLessonManager>();
+		var manager = legacy = go.AddComponent<MelnovelLessonManager>();
 		manager.lessonListElementPrefab = row;
 		manager.lessonListGapPrefab = new GameObject("gap");
 		manager.lessonCompletePrefab = done;
