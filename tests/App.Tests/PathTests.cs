@@ -113,4 +113,54 @@ public class PathTests : IDisposable
 		Melnovel.ProgressMigration.Process(scheme, songs, (p, h) => again = p == null);
 		Assert.True(again);
 	}
+
+	static GameObject Prefab(string name, params Type[] components)
+	{
+		var go = new GameObject(name, components.Prepend(typeof(RectTransform)).ToArray());
+		go.SetActive(false);
+		return go;
+	}
+
+	[Fact]
+	public void ChordMatrixResultsCompleteTheOneMinuteLessonOnceEveryPairIsFastEnough()
+	{
+		var manager = LegacyPath();
+		var go = Prefab("matrix");
+		var facade = go.AddComponent<ChordMatrixFacade>();
+		facade.onCellSelected = new ChordMatrixFacade.CellEvent();
+		facade.onResult = new ChordMatrixFacade.ResultEvent();
+		facade.onResult.AddListener(manager.CompletedOneMinuteExercise);
+		var matrix = go.AddComponent<ChordMatrix>();
+		typeof(ChordMatrix).GetField("facade", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(matrix, facade);
+		matrix.m_labelPrefab = Prefab("label", typeof(Text), typeof(LayoutElement));
+		matrix.m_columnPrefab = Prefab("column");
+		var cellPrefab = Prefab("cell", typeof(Image), typeof(Button), typeof(LayoutElement));
+		var info = cellPrefab.AddComponent<MatrixCellInfo>();
+		info.m_cellText = Child<Text>(cellPrefab, "value");
+		info.m_lockImageRef = Child<Image>(cellPrefab, "lock");
+		matrix.m_cellPrefab = cellPrefab;
+		matrix.m_horizontalLabelRef = new GameObject("top", typeof(RectTransform));
+		matrix.m_verticalLabelRef = new GameObject("side", typeof(RectTransform));
+		matrix.m_matrixRows = new GameObject("rows", typeof(RectTransform));
+		matrix.m_horizontalLabels = new List<string> { "A", "D", "E" };
+		matrix.m_thresholdMedium = 10;
+		matrix.m_thresholdGood = 20;
+		matrix.m_thresholdExcellent = 40;
+		manager.oneMinuteMatrix = matrix;
+		go.SetActive(true);
+
+		Assert.Equal(new[] { "A,D", "A,E", "D,E" }, matrix.m_matrixCells.Keys.OrderBy(k => k));
+		Assert.False(matrix.m_matrixCells["A,D"].GetComponent<MatrixCellInfo>().Locked);
+		Assert.True(matrix.m_matrixCells["D,E"].GetComponent<MatrixCellInfo>().Locked);
+		var pair = manager.lessons.Single(l => l.id == 9);
+		var triple = manager.lessons.Single(l => l.id == 16);
+
+		matrix.UpdateCell(15, "A", "D", "OMC");
+		Assert.Equal(Lesson.State.Open, pair.CurrentState);
+		matrix.UpdateCell(25, "D", "A", "OMC");
+		Assert.Equal(25, matrix.GetResultForCell("D", "A"));
+		Assert.Equal("25", matrix.m_matrixCells["A,D"].GetComponent<MatrixCellInfo>().m_cellText.text);
+		Assert.Equal(Lesson.State.Done, pair.CurrentState);
+		Assert.Equal(Lesson.State.Open, triple.CurrentState);
+	}
 }
