@@ -793,7 +793,7 @@ public class MelnovelLessonManager : MonoBehaviour {
     }
 
     public void UnlockAll() {
-        _availableChords.AddRange(GetAllMelnovelChords());
+        _availableChords.AddRange(GetAllMelnovelChords().Except(_availableChords).ToList());
         onAvailableChordsUpdated.Invoke(_availableChords);
         for (int i = 0; i < lessons.Count; i++ ) {
             if (lessons[i].CurrentState == Lesson.State.Locked) {

@@ -163,4 +163,15 @@ public class PathTests : IDisposable
 		Assert.Equal(Lesson.State.Done, pair.CurrentState);
 		Assert.Equal(Lesson.State.Open, triple.CurrentState);
 	}
+
+	[Fact]
+	public void UnlockingEverythingOpensEveryStageAndListsEachChordOnce()
+	{
+		var manager = LegacyPath();
+		manager.UnlockAll();
+		Assert.Equal(9, manager.HighestOpenStage());
+		Assert.DoesNotContain(manager.lessons, l => l.CurrentState == Lesson.State.Locked);
+		Assert.Equal(MelnovelLessonManager.GetAllMelnovelChords().OrderBy(c => c), manager.AvailableChords.OrderBy(c => c));
+		Assert.Equal(string.Join(",", manager.AvailableChords), PlayerPrefs.GetString("available_chords"));
+	}
 }
