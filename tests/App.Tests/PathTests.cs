@@ -174,4 +174,18 @@ public class PathTests : IDisposable
 		Assert.Equal(MelnovelLessonManager.GetAllMelnovelChords().OrderBy(c => c), manager.AvailableChords.OrderBy(c => c));
 		Assert.Equal(string.Join(",", manager.AvailableChords), PlayerPrefs.GetString("available_chords"));
 	}
+
+	[Fact]
+	public void SongTranslationTransposesByFifthsAndKeepsToTheSongsStageChords()
+	{
+		Host.Reset();
+		var translation = new GameObject("translation").AddComponent<MelnovelSongTranslation>();
+		var early = translation.TranslatorForSong(new Song { transpose = 1, originalCategory = "Stage 1" });
+		Assert.Equal(67, early.TranslatePitch(60));
+		Assert.Equal("A", early.TranslateChord("D"));
+		Assert.Equal("D", early.TranslateChord("G"));
+		Assert.Equal("E", early.TranslateChord("A7"));
+		var later = translation.TranslatorForSong(new Song { transpose = 1, originalCategory = "Stage 5" });
+		Assert.Equal("E7", later.TranslateChord("A7"));
+	}
 }
