@@ -188,4 +188,32 @@ public class PathTests : IDisposable
 		var later = translation.TranslatorForSong(new Song { transpose = 1, originalCategory = "Stage 5" });
 		Assert.Equal("E7", later.TranslateChord("A7"));
 	}
+
+	[Fact]
+	public void SongPoolOffersTheStagesSongsThatUseOnlyItsChordsAndTwoStarsCompleteTheStep()
+	{
+		Host.Reset();
+		var songs = new GameObject("catalog").AddComponent<OfflineSongCatalog>();
+		songs.Categories.AddRange(SongCatalogParser.ParseSongCategoriesXml(@"<catalog>
+  <category name='Stage 1'>
+    <song id='ad'><title>AD</title><chord>A</chord><chord>D</chord></song>
+    <song id='ae'><title>AE</title><chord>A</chord><chord>E</chord></song>
+    <song id='ag'><title>AG</title><chord>A</chord><chord>G</chord></song>
+  </category>
+  <category name='Playground'><song id='de'><title>DE</title><chord>D</chord><chord>E</chord></song></category>
+</catalog>"));
+		var step = new Melnovel.SongPlayExerciseStep
+		{
+			Categories = new List<string> { "Stage 1" },
+			RequirementChords = new List<string> { "E" },
+			OptionalChords = new List<string> { "A", "D", "E" },
+		};
+		var pool = new Melnovel.ActivityPool { HistoryManager = new Peldevio.Activity.ActivityResultHistoryManager() };
+		pool.SongPlayActivityPool.SongCatalog = songs;
+
+		var activity = Assert.Single(pool.ActivitiesForStep(step));
+		Assert.Equal("ae", activity.Key);
+		Assert.False(step.IsCompletingActivityResult(activity, new Melnovel.Implementation.SongPlayActivityResult { Assessment = 1 }));
+		Assert.True(step.IsCompletingActivityResult(activity, new Melnovel.Implementation.SongPlayActivityResult { Assessment = 2 }));
+	}
 }
