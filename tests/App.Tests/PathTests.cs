@@ -216,4 +216,22 @@ public class PathTests : IDisposable
 		Assert.False(step.IsCompletingActivityResult(activity, new Melnovel.Implementation.SongPlayActivityResult { Assessment = 1 }));
 		Assert.True(step.IsCompletingActivityResult(activity, new Melnovel.Implementation.SongPlayActivityResult { Assessment = 2 }));
 	}
+
+	[Fact]
+	public void ProgressButtonPressesItselfOnlyOnceItsStageIsOpen()
+	{
+		var manager = LegacyPath();
+		var go = new GameObject("next", typeof(Button));
+		var clicks = 0;
+		go.GetComponent<Button>().onClick.AddListener(() => clicks++);
+		go.AddComponent<MelnovelProgressButton>().requiredMinimumStage = 2;
+		Host.Frame();
+		Assert.Equal(0, clicks);
+
+		manager.UnlockAll();
+		go.SetActive(false);
+		go.SetActive(true);
+		Host.Frame();
+		Assert.Equal(1, clicks);
+	}
 }
