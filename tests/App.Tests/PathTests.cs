@@ -234,4 +234,29 @@ public class PathTests : IDisposable
 		Host.Frame();
 		Assert.Equal(1, clicks);
 	}
+
+	class Access : Peldevio.ProgressManager.IAccess
+	{
+		public Action OnAccessChanged { get; set; }
+		public bool AccessForStep(Peldevio.ProgressManager.IStep step) => true;
+	}
+
+	[Fact]
+	public void LockedPanelTellsWhatUnlocksTheSong()
+	{
+		Host.Reset();
+		Peldevio.IProgressScheme scheme = null;
+		new Melnovel.ProgressSchemeDeserializer { SchemeDefinition = SchemeJson.Substring(0, SchemeJson.Length - 2) +
+			@",{""uid"":""7"",""type"":""melnovel.step.SongPlayExercise"",""title"":""Songs"",""requirementChords"":[""E""],""optionalChords"":[""A"",""D"",""E""],""categories"":[""Stage 2""],""requiredActivityCount"":3,""dependencies"":[""stage_1"",""13"",""22""]}]}" }.Deserialize(x => scheme = x);
+		var manager = new GameObject("progress").AddComponent<Peldevio.ProgressManager>();
+		manager.Access = new Access();
+		manager.Initialize(scheme, new Peldevio.Serializer.ProgressPath());
+		var panel = new GameObject("locked").AddComponent<Melnovel.ActivityLockedPanel>();
+		typeof(Melnovel.ActivityLockedPanel).GetField("bodyText", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(panel, Child<Text>(panel.gameObject, "body"));
+
+		panel.Step = manager.Steps.Single(x => x.Uid == "7");
+		Assert.Equal("This song will unlock when you complete Stage 1, complete other lessons and learn the E chord on the learning path.", panel.BodyText.text);
+		panel.Step = manager.Steps.Single(x => x.Uid == "2");
+		Assert.Equal(string.Empty, panel.BodyText.text);
+	}
 }
