@@ -9,13 +9,13 @@ using Xunit;
 [Collection("Engine")]
 public class PathTests : IDisposable
 {
-	MelnovelLessonManager legacy;
+	readonly List<MelnovelLessonManager> legacy = new List<MelnovelLessonManager>();
 
 	// The manager stays on the app's static premium event for the app's life; a test's ends with the test.
 	public void Dispose()
 	{
-		if (legacy != null)
-			PlayerProfile.onPremiumStatusChanged -= legacy.OnPremiumStatusChanged;
+		foreach (var manager in legacy)
+			PlayerProfile.onPremiumStatusChanged -= manager.OnPremiumStatusChanged;
 	}
 
 	static T Child<T>(GameObject parent, string name) where T : Component
@@ -25,10 +25,13 @@ public class PathTests : IDisposable
 		return go.AddComponent<T>();
 	}
 
-	MelnovelLessonManager LegacyPath()
+	MelnovelLessonManager LegacyPath(bool fresh = true)
 	{
-		Host.Reset();
-		Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", Path.Combine(Path.GetTempPath(), "path-" + Guid.NewGuid().ToString("N")));
+		if (fresh)
+		{
+			Host.Reset();
+			Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", Path.Combine(Path.GetTempPath(), "path-" + Guid.NewGuid().ToString("N")));
+		}
 		var lighter = new GameObject("Highlighter", typeof(RectTransform)).AddComponent<Highlighter>();
 		lighter.highlight = new GameObject("highlight", typeof(RectTransform));
 		lighter.image = lighter.highlight.AddComponent<Image>();
@@ -55,7 +58,8 @@ public class PathTests : IDisposable
 
 		var go = new GameObject("path");
 		go.SetActive(false);
-		var manager = legacy = go.AddComponent<MelnovelLessonManager>();
+		var manager = go.AddComponent<MelnovelLessonManager>();
+		legacy.Add(manager);
 		manager.lessonListElementPrefab = row;
 		manager.lessonListGapPrefab = new GameObject("gap");
 		manager.lessonCompletePrefab = done;
@@ -258,5 +262,20 @@ public class PathTests : IDisposable
 		Assert.Equal("This song will unlock when you complete Stage 1, complete other lessons and learn the E chord on the learning path.", panel.BodyText.text);
 		panel.Step = manager.Steps.Single(x => x.Uid == "2");
 		Assert.Equal(string.Empty, panel.BodyText.text);
+	}
+
+	[Theory]
+	[InlineData(2)]
+	[InlineData(1)]
+	public void LegacyPathKeepsItsLessonsAcrossLaunchesAndCarriesThemIntoANewerList(int savedVersion)
+	{
+		LegacyPath().CompletedVideoPlay("learn_e");
+		PlayerPrefs.SetInt("MELNOVEL_LESSON_PATH_VERSION", savedVersion);
+
+		var relaunched = LegacyPath(fresh: false);
+		Assert.Equal(Lesson.State.Done, relaunched.lessons.Single(l => l.id == 13).CurrentState);
+		Assert.Equal(Lesson.State.Open, relaunched.lessons.Single(l => l.id == 14).CurrentState);
+		Assert.Equal(new[] { "A", "D", "E" }, relaunched.AvailableChords);
+		Assert.Equal(2, PlayerPrefs.GetInt("MELNOVEL_LESSON_PATH_VERSION"));
 	}
 }

@@ -26,7 +26,9 @@ namespace UnityEngine
 		{
 			if (string.IsNullOrEmpty(json)) return null;
 			if (typeof(Object).IsAssignableFrom(type)) throw new ArgumentException("Cannot deserialize JSON to new instances of type '" + type.Name + ".'");
-			object target = Activator.CreateInstance(type, true);
+			// A class with no parameterless constructor is made without one (the app reads such classes back).
+			object target = type.IsValueType || type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
+				? Activator.CreateInstance(type, true) : System.Runtime.Serialization.FormatterServices.GetUninitializedObject(type);
 			return Fill(target, Parse(json));
 		}
 		public static void FromJsonOverwrite(string json, object objectToOverwrite)
