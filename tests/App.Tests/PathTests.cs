@@ -66,6 +66,8 @@ public class PathTests : IDisposable
 		manager.contentRoot = new GameObject("content").transform;
 		manager.onAvailableChordsUpdated = new UnityEngine.Events.UnityEventWithStringList();
 		manager.onLessonCompleted = new UnityEngine.Events.UnityEvent();
+		manager.onVideoLessonSelected = new UnityEngine.Events.UnityEventWithString();
+		manager.onOneMinuteLessonSelected = new UnityEngine.Events.UnityEvent();
 		manager.m_stageElements = Enumerable.Range(1, 9).Select(i => new MelnovelLessonManager.StageElement { stageIndex = i, stageCompletionText = Child<Text>(go, "stage" + i) }).ToList();
 		go.SetActive(true);
 		Host.Frame();
@@ -277,5 +279,18 @@ public class PathTests : IDisposable
 		Assert.Equal(Lesson.State.Open, relaunched.lessons.Single(l => l.id == 14).CurrentState);
 		Assert.Equal(new[] { "A", "D", "E" }, relaunched.AvailableChords);
 		Assert.Equal(2, PlayerPrefs.GetInt("MELNOVEL_LESSON_PATH_VERSION"));
+	}
+
+	[Fact]
+	public void TappedRowsOpenTheirLessons()
+	{
+		var manager = LegacyPath();
+		var opened = new List<string>();
+		manager.onVideoLessonSelected.AddListener(opened.Add);
+		manager.onOneMinuteLessonSelected.AddListener(() => opened.Add("one minute"));
+
+		manager.lessonElements[1].LessonClicked();
+		manager.lessonElements[8].LessonClicked();
+		Assert.Equal(new[] { "how_to_play_A", "one minute" }, opened);
 	}
 }
