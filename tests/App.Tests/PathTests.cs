@@ -127,10 +127,8 @@ public class PathTests : IDisposable
 		return go;
 	}
 
-	[Fact]
-	public void ChordMatrixResultsCompleteTheOneMinuteLessonOnceEveryPairIsFastEnough()
+	static ChordMatrix Matrix(MelnovelLessonManager manager)
 	{
-		var manager = LegacyPath();
 		var go = Prefab("matrix");
 		var facade = go.AddComponent<ChordMatrixFacade>();
 		facade.onCellSelected = new ChordMatrixFacade.CellEvent();
@@ -154,6 +152,14 @@ public class PathTests : IDisposable
 		matrix.m_thresholdExcellent = 40;
 		manager.oneMinuteMatrix = matrix;
 		go.SetActive(true);
+		return matrix;
+	}
+
+	[Fact]
+	public void ChordMatrixResultsCompleteTheOneMinuteLessonOnceEveryPairIsFastEnough()
+	{
+		var manager = LegacyPath();
+		var matrix = Matrix(manager);
 
 		Assert.Equal(new[] { "A,D", "A,E", "D,E" }, matrix.m_matrixCells.Keys.OrderBy(k => k));
 		Assert.False(matrix.m_matrixCells["A,D"].GetComponent<MatrixCellInfo>().Locked);
@@ -292,5 +298,24 @@ public class PathTests : IDisposable
 		manager.lessonElements[1].LessonClicked();
 		manager.lessonElements[8].LessonClicked();
 		Assert.Equal(new[] { "how_to_play_A", "one minute" }, opened);
+	}
+
+	[Fact]
+	public void MigrationCarriesLegacyChordChangeResults()
+	{
+		var manager = LegacyPath();
+		Matrix(manager).UpdateCell(25, "A", "D", "OMC");
+		var catalog = new GameObject("catalog");
+		catalog.SetActive(false);
+		var scheme = new Melnovel.ProgressSchemeDeserializer { SchemeDefinition = SchemeJson.Replace("\"13\"]", "\"13\",\"9\"]").Substring(0, SchemeJson.Length + 2) +
+			@",{""uid"":""9"",""type"":""melnovel.step.OneMinuteChangesExercise"",""title"":""A and D"",""requirementChords"":[""A"",""D""],""optionalChords"":[""A"",""D""],""requiredActivityCount"":1,""dependencies"":[""2"",""3""]}]}" };
+
+		Peldevio.Serializer.ProgressPath path = null;
+		Peldevio.Activity.ActivityResultHistoryManager history = null;
+		Melnovel.ProgressMigration.Process(scheme, catalog.AddComponent<OfflineSongCatalog>(), (p, h) => { path = p; history = h; });
+		Assert.True(Host.RunUntil(() => path != null, 5f));
+		var done = Assert.Single(path.StepForUid("9").CompletedActivities);
+		Assert.Equal("A,D", done.Key);
+		Assert.Equal(25, Assert.IsType<Melnovel.Implementation.ChordChangeExerciseActivityResult>(done.Result).ChordsPerMinute);
 	}
 }
