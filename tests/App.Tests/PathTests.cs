@@ -9,8 +9,14 @@ using Xunit;
 [Collection("Engine")]
 public class PathTests : IDisposable
 {
-	// The managers made here stay subscribed to the static premium event after the engine is reset.
-	public void Dispose() => PlayerProfile.onPremiumStatusChanged = null;
+	readonly List<MelnovelLessonManager> legacy = new List<MelnovelLessonManager>();
+
+	// The manager stays on the app's static premium event for the app's life; a test's ends with the test.
+	public void Dispose()
+	{
+		foreach (var manager in legacy)
+			PlayerProfile.onPremiumStatusChanged -= manager.OnPremiumStatusChanged;
+	}
 
 	static T Child<T>(GameObject parent, string name) where T : Component
 	{
@@ -19,10 +25,13 @@ public class PathTests : IDisposable
 		return go.AddComponent<T>();
 	}
 
-	static MelnovelLessonManager LegacyPath()
+	MelnovelLessonManager LegacyPath(bool fresh = true)
 	{
-		Host.Reset();
-		Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", Path.Combine(Path.GetTempPath(), "path-" + Guid.NewGuid().ToString("N")));
+		if (fresh)
+		{
+			Host.Reset();
+			Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", Path.Combine(Path.GetTempPath(), "path-" + Guid.NewGuid().ToString("N")));
+		}
 		var lighter = new GameObject("Highlighter", typeof(RectTransform)).AddComponent<Highlighter>();
 		lighter.highlight = new GameObject("highlight", typeof(RectTransform));
 		lighter.image = lighter.highlight.AddComponent<Image>();
@@ -50,12 +59,15 @@ public class PathTests : IDisposable
 		var go = new GameObject("path");
 		go.SetActive(false);
 		var manager = go.AddComponent<MelnovelLessonManager>();
+		legacy.Add(manager);
 		manager.lessonListElementPrefab = row;
 		manager.lessonListGapPrefab = new GameObject("gap");
 		manager.lessonCompletePrefab = done;
 		manager.contentRoot = new GameObject("content").transform;
 		manager.onAvailableChordsUpdated = new UnityEngine.Events.UnityEventWithStringList();
 		manager.onLessonCompleted = new UnityEngine.Events.UnityEvent();
+		manager.onVideoLessonSelected = new UnityEngine.Events.UnityEventWithString();
+		manager.onOneMinuteLessonSelected = new UnityEngine.Events.UnityEvent();
 		manager.m_stageElements = Enumerable.Range(1, 9).Select(i => new MelnovelLessonManager.StageElement { stageIndex = i, stageCompletionText = Child<Text>(go, "stage" + i) }).ToList();
 		go.SetActive(true);
 		Host.Frame();
@@ -106,5 +118,204 @@ public class PathTests : IDisposable
 		var again = false;
 		Melnovel.ProgressMigration.Process(scheme, songs, (p, h) => again = p == null);
 		Assert.True(again);
+	}
+
+	static GameObject Prefab(string name, params Type[] components)
+	{
+		var go = new GameObject(name, components.Prepend(typeof(RectTransform)).ToArray());
+		go.SetActive(false);
+		return go;
+	}
+
+	static ChordMatrix Matrix(MelnovelLessonManager manager)
+	{
+		var go = Prefab("matrix");
+		var facade = go.AddComponent<ChordMatrixFacade>();
+		facade.onCellSelected = new ChordMatrixFacade.CellEvent();
+		facade.onResult = new ChordMatrixFacade.ResultEvent();
+		facade.onResult.AddListener(manager.CompletedOneMinuteExercise);
+		var matrix = go.AddComponent<ChordMatrix>();
+		typeof(ChordMatrix).GetField("facade", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(matrix, facade);
+		matrix.m_labelPrefab = Prefab("label", typeof(Text), typeof(LayoutElement));
+		matrix.m_columnPrefab = Prefab("column");
+		var cellPrefab = Prefab("cell", typeof(Image), typeof(Button), typeof(LayoutElement));
+		var info = cellPrefab.AddComponent<MatrixCellInfo>();
+		info.m_cellText = Child<Text>(cellPrefab, "value");
+		info.m_lockImageRef = Child<Image>(cellPrefab, "lock");
+		matrix.m_cellPrefab = cellPrefab;
+		matrix.m_horizontalLabelRef = new GameObject("top", typeof(RectTransform));
+		matrix.m_verticalLabelRef = new GameObject("side", typeof(RectTransform));
+		matrix.m_matrixRows = new GameObject("rows", typeof(RectTransform));
+		matrix.m_horizontalLabels = new List<string> { "A", "D", "E" };
+		matrix.m_thresholdMedium = 10;
+		matrix.m_thresholdGood = 20;
+		matrix.m_thresholdExcellent = 40;
+		manager.oneMinuteMatrix = matrix;
+		go.SetActive(true);
+		return matrix;
+	}
+
+	[Fact]
+	public void ChordMatrixResultsCompleteTheOneMinuteLessonOnceEveryPairIsFastEnough()
+	{
+		var manager = LegacyPath();
+		var matrix = Matrix(manager);
+
+		Assert.Equal(new[] { "A,D", "A,E", "D,E" }, matrix.m_matrixCells.Keys.OrderBy(k => k));
+		Assert.False(matrix.m_matrixCells["A,D"].GetComponent<MatrixCellInfo>().Locked);
+		Assert.True(matrix.m_matrixCells["D,E"].GetComponent<MatrixCellInfo>().Locked);
+		var pair = manager.lessons.Single(l => l.id == 9);
+		var triple = manager.lessons.Single(l => l.id == 16);
+
+		matrix.UpdateCell(15, "A", "D", "OMC");
+		Assert.Equal(Lesson.State.Open, pair.CurrentState);
+		matrix.UpdateCell(25, "D", "A", "OMC");
+		Assert.Equal(25, matrix.GetResultForCell("D", "A"));
+		Assert.Equal("25", matrix.m_matrixCells["A,D"].GetComponent<MatrixCellInfo>().m_cellText.text);
+		Assert.Equal(Lesson.State.Done, pair.CurrentState);
+		Assert.Equal(Lesson.State.Open, triple.CurrentState);
+	}
+
+	[Fact]
+	public void UnlockingEverythingOpensEveryStageAndListsEachChordOnce()
+	{
+		var manager = LegacyPath();
+		manager.UnlockAll();
+		Assert.Equal(9, manager.HighestOpenStage());
+		Assert.DoesNotContain(manager.lessons, l => l.CurrentState == Lesson.State.Locked);
+		Assert.Equal(MelnovelLessonManager.GetAllMelnovelChords().OrderBy(c => c), manager.AvailableChords.OrderBy(c => c));
+		Assert.Equal(string.Join(",", manager.AvailableChords), PlayerPrefs.GetString("available_chords"));
+	}
+
+	[Fact]
+	public void SongTranslationTransposesByFifthsAndKeepsToTheSongsStageChords()
+	{
+		Host.Reset();
+		var translation = new GameObject("translation").AddComponent<MelnovelSongTranslation>();
+		var early = translation.TranslatorForSong(new Song { transpose = 1, originalCategory = "Stage 1" });
+		Assert.Equal(67, early.TranslatePitch(60));
+		Assert.Equal("A", early.TranslateChord("D"));
+		Assert.Equal("D", early.TranslateChord("G"));
+		Assert.Equal("E", early.TranslateChord("A7"));
+		var later = translation.TranslatorForSong(new Song { transpose = 1, originalCategory = "Stage 5" });
+		Assert.Equal("E7", later.TranslateChord("A7"));
+	}
+
+	[Fact]
+	public void SongPoolOffersTheStagesSongsThatUseOnlyItsChordsAndTwoStarsCompleteTheStep()
+	{
+		Host.Reset();
+		var songs = new GameObject("catalog").AddComponent<OfflineSongCatalog>();
+		songs.Categories.AddRange(SongCatalogParser.ParseSongCategoriesXml(@"<catalog>
+  <category name='Stage 1'>
+    <song id='ad'><title>AD</title><chord>A</chord><chord>D</chord></song>
+    <song id='ae'><title>AE</title><chord>A</chord><chord>E</chord></song>
+    <song id='ag'><title>AG</title><chord>A</chord><chord>G</chord></song>
+  </category>
+  <category name='Playground'><song id='de'><title>DE</title><chord>D</chord><chord>E</chord></song></category>
+</catalog>"));
+		var step = new Melnovel.SongPlayExerciseStep
+		{
+			Categories = new List<string> { "Stage 1" },
+			RequirementChords = new List<string> { "E" },
+			OptionalChords = new List<string> { "A", "D", "E" },
+		};
+		var pool = new Melnovel.ActivityPool { HistoryManager = new Peldevio.Activity.ActivityResultHistoryManager() };
+		pool.SongPlayActivityPool.SongCatalog = songs;
+
+		var activity = Assert.Single(pool.ActivitiesForStep(step));
+		Assert.Equal("ae", activity.Key);
+		Assert.False(step.IsCompletingActivityResult(activity, new Melnovel.Implementation.SongPlayActivityResult { Assessment = 1 }));
+		Assert.True(step.IsCompletingActivityResult(activity, new Melnovel.Implementation.SongPlayActivityResult { Assessment = 2 }));
+	}
+
+	[Fact]
+	public void ProgressButtonPressesItselfOnlyOnceItsStageIsOpen()
+	{
+		var manager = LegacyPath();
+		var go = new GameObject("next", typeof(Button));
+		var clicks = 0;
+		go.GetComponent<Button>().onClick.AddListener(() => clicks++);
+		go.AddComponent<MelnovelProgressButton>().requiredMinimumStage = 2;
+		Host.Frame();
+		Assert.Equal(0, clicks);
+
+		manager.UnlockAll();
+		go.SetActive(false);
+		go.SetActive(true);
+		Host.Frame();
+		Assert.Equal(1, clicks);
+	}
+
+	class Access : Peldevio.ProgressManager.IAccess
+	{
+		public Action OnAccessChanged { get; set; }
+		public bool AccessForStep(Peldevio.ProgressManager.IStep step) => true;
+	}
+
+	[Fact]
+	public void LockedPanelTellsWhatUnlocksTheSong()
+	{
+		Host.Reset();
+		Peldevio.IProgressScheme scheme = null;
+		new Melnovel.ProgressSchemeDeserializer { SchemeDefinition = SchemeJson.Substring(0, SchemeJson.Length - 2) +
+			@",{""uid"":""7"",""type"":""melnovel.step.SongPlayExercise"",""title"":""Songs"",""requirementChords"":[""E""],""optionalChords"":[""A"",""D"",""E""],""categories"":[""Stage 2""],""requiredActivityCount"":3,""dependencies"":[""stage_1"",""13"",""22""]}]}" }.Deserialize(x => scheme = x);
+		var manager = new GameObject("progress").AddComponent<Peldevio.ProgressManager>();
+		manager.Access = new Access();
+		manager.Initialize(scheme, new Peldevio.Serializer.ProgressPath());
+		var panel = new GameObject("locked").AddComponent<Melnovel.ActivityLockedPanel>();
+		typeof(Melnovel.ActivityLockedPanel).GetField("bodyText", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(panel, Child<Text>(panel.gameObject, "body"));
+
+		panel.Step = manager.Steps.Single(x => x.Uid == "7");
+		Assert.Equal("This song will unlock when you complete Stage 1, complete other lessons and learn the E chord on the learning path.", panel.BodyText.text);
+		panel.Step = manager.Steps.Single(x => x.Uid == "2");
+		Assert.Equal(string.Empty, panel.BodyText.text);
+	}
+
+	[Theory]
+	[InlineData(2)]
+	[InlineData(1)]
+	public void LegacyPathKeepsItsLessonsAcrossLaunchesAndCarriesThemIntoANewerList(int savedVersion)
+	{
+		LegacyPath().CompletedVideoPlay("learn_e");
+		PlayerPrefs.SetInt("MELNOVEL_LESSON_PATH_VERSION", savedVersion);
+
+		var relaunched = LegacyPath(fresh: false);
+		Assert.Equal(Lesson.State.Done, relaunched.lessons.Single(l => l.id == 13).CurrentState);
+		Assert.Equal(Lesson.State.Open, relaunched.lessons.Single(l => l.id == 14).CurrentState);
+		Assert.Equal(new[] { "A", "D", "E" }, relaunched.AvailableChords);
+		Assert.Equal(2, PlayerPrefs.GetInt("MELNOVEL_LESSON_PATH_VERSION"));
+	}
+
+	[Fact]
+	public void TappedRowsOpenTheirLessons()
+	{
+		var manager = LegacyPath();
+		var opened = new List<string>();
+		manager.onVideoLessonSelected.AddListener(opened.Add);
+		manager.onOneMinuteLessonSelected.AddListener(() => opened.Add("one minute"));
+
+		manager.lessonElements[1].LessonClicked();
+		manager.lessonElements[8].LessonClicked();
+		Assert.Equal(new[] { "how_to_play_A", "one minute" }, opened);
+	}
+
+	[Fact]
+	public void MigrationCarriesLegacyChordChangeResults()
+	{
+		var manager = LegacyPath();
+		Matrix(manager).UpdateCell(25, "A", "D", "OMC");
+		var catalog = new GameObject("catalog");
+		catalog.SetActive(false);
+		var scheme = new Melnovel.ProgressSchemeDeserializer { SchemeDefinition = SchemeJson.Replace("\"13\"]", "\"13\",\"9\"]").Substring(0, SchemeJson.Length + 2) +
+			@",{""uid"":""9"",""type"":""melnovel.step.OneMinuteChangesExercise"",""title"":""A and D"",""requirementChords"":[""A"",""D""],""optionalChords"":[""A"",""D""],""requiredActivityCount"":1,""dependencies"":[""2"",""3""]}]}" };
+
+		Peldevio.Serializer.ProgressPath path = null;
+		Peldevio.Activity.ActivityResultHistoryManager history = null;
+		Melnovel.ProgressMigration.Process(scheme, catalog.AddComponent<OfflineSongCatalog>(), (p, h) => { path = p; history = h; });
+		Assert.True(Host.RunUntil(() => path != null, 5f));
+		var done = Assert.Single(path.StepForUid("9").CompletedActivities);
+		Assert.Equal("A,D", done.Key);
+		Assert.Equal(25, Assert.IsType<Melnovel.Implementation.ChordChangeExerciseActivityResult>(done.Result).ChordsPerMinute);
 	}
 }
