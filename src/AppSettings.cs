@@ -138,11 +138,7 @@ public class AppSettings : MonoBehaviour {
 	public string kiiPassword_;
 	public string guitarDataBackendAppToken;
 	public string guitarDataBackendUrl;
-	/// <summary>
-	/// Static, so it is shared by the whole process rather than owned by the component, and Unity
-	/// does not save it with the scene; it starts empty.
-	/// </summary>
-	public static string guitarDataBackendUserToken = string.Empty;
+	public static string guitarDataBackendUserToken => UserManager.userBackendToken;
 
 	[Header("Content configuration")]
 	public float freeTrialDays = 4f;

@@ -151,4 +151,43 @@ public class StoreTests
         Assert.Equal("$29.99 / year", GameObject.Find("Yearly").GetComponent<Text>().text);
         Assert.Equal("$4.99 / month", GameObject.Find("Monthly").GetComponent<Text>().text);
     }
+
+    [Fact]
+    public void BackendSyncSendsTheSignedInUsersToken()
+    {
+        Fresh();
+        var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        probe.Start();
+        int port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
+        probe.Stop();
+        var server = new System.Net.HttpListener();
+        server.Prefixes.Add("http://127.0.0.1:" + port + "/");
+        server.Start();
+        string query = null;
+        var serving = System.Threading.Tasks.Task.Run(() =>
+        {
+            var context = server.GetContext();
+            query = context.Request.Url.Query;
+            byte[] body = System.Text.Encoding.UTF8.GetBytes("[]");
+            context.Response.OutputStream.Write(body, 0, body.Length);
+            context.Response.Close();
+        });
+        string saved = UserManager.userBackendToken;
+        try
+        {
+            AppSettings.Instance().guitarDataBackendUrl = "http://127.0.0.1:" + port + "/api";
+            UserManager.userBackendToken = "token-7";
+            bool? ok = null;
+            BackendManager.Instance().GetSkillProgresses((success, response, progresses) => ok = success);
+            Assert.True(Host.RunUntil(() => { System.Threading.Thread.Sleep(1); return ok != null; }, 10f));
+            Assert.True(ok);
+            Assert.Equal("?access_token=token-7", query);
+        }
+        finally
+        {
+            UserManager.userBackendToken = saved;
+            server.Stop();
+            serving.Wait(5000);
+        }
+    }
 }
