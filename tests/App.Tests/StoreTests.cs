@@ -190,4 +190,26 @@ public class StoreTests
             serving.Wait(5000);
         }
     }
+
+    [Fact]
+    public void LaunchLoadsTheMonetizationOptionFromTheRemoteConfigDefaults()
+    {
+        Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", System.IO.Path.Combine(System.IO.Path.GetTempPath(), "store-" + Guid.NewGuid().ToString("N")));
+        Fresh();
+        KiiCorp.Cloud.Storage.KiiUser.LogOut();
+        Program.KiiUser = "store-" + Guid.NewGuid().ToString("N");
+        Program.UseAppData();
+        Program.Register();
+        UnityEngine.SceneManagement.SceneManager.LoadScene(Program.LoadingSceneIndex);
+        Assert.True(Host.RunUntil(() => Program.EntryScreen != null && Program.EntryScreen.activeInHierarchy, 60f));
+
+        var option = Modules.Config.AppConfig.MonetizationOption;
+        Assert.Equal(Peldevio.Config.OptionSource.Local, option.Source);
+        Assert.False(option.CTAButtonVisibilityInPlayerScreen);
+        Assert.Equal(IntroModel.IntroScreenVariant.controlGroup, option.IntroScreenConfig.TestGroup);
+        Assert.Equal("default", option.PurchaseScreenConfig.assetBundle);
+        Assert.Equal(Modules.Config.AppConfig.DefaultMonetizationOption.PurchaseScreenConfig.availableProducts, option.PurchaseScreenConfig.availableProducts);
+        Assert.Equal("default", Modules.Config.AppConfig.LaunchOption.Section);
+        Fresh();
+    }
 }
