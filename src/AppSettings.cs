@@ -138,6 +138,9 @@ public class AppSettings : MonoBehaviour {
 	public string kiiPassword_;
 	public string guitarDataBackendAppToken;
 	public string guitarDataBackendUrl;
+	/// <summary>
+	/// The signed-in user's token, as UserManager keeps it.
+	/// </summary>
 	public static string guitarDataBackendUserToken => UserManager.userBackendToken;
 
 	[Header("Content configuration")]
