@@ -55,6 +55,7 @@ public class OverlayController : StateBehaviour {
       if (currentPrefab.GetComponent<IOverlay> () != null) {
         currentPrefab.GetComponent<IOverlay>().Dismiss();
       } else {
+        currentPrefab.transform.SetParent (null);
         Destroy (currentPrefab);
       }
     }
