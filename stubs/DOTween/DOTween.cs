@@ -50,7 +50,7 @@ namespace DG.Tweening
             onComplete?.Invoke();
         }
 
-        public void Kill(bool complete = false)
+        internal void Stop(bool complete)
         {
             if (!active) return;
             if (complete)
@@ -108,7 +108,7 @@ namespace DG.Tweening
         {
             int n = 0;
             foreach (var t in tweens.ToArray())
-                if (t.active && Equals(t.target, target)) { t.Kill(complete); n++; }
+                if (t.active && Equals(t.target, target)) { t.Stop(complete); n++; }
             return n;
         }
 
@@ -124,6 +124,12 @@ namespace DG.Tweening
                 tweens.RemoveAll(t => !t.active);
             }
         }
+    }
+
+    public static class TweenExtensions
+    {
+        // Callers kill a tween field that may not have been set yet.
+        public static void Kill(this Tween t, bool complete = false) { if (t != null) t.Stop(complete); }
     }
 
     public static class TweenSettingsExtensions

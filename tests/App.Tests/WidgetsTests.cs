@@ -162,4 +162,84 @@ public class WidgetsTests
 			Peldevio.Usage.UsageManager.OnBeginSession -= onSession;
 		}
 	}
+	[Fact]
+	public void MenuManagerShowsOneMenuWithItsOverlayAndStepsBackThroughBoth()
+	{
+		Host.Reset();
+		var log = new List<string>();
+		MenuManager.MenuObject Menu(string name, string parent, bool overlay)
+		{
+			var menu = new MenuManager.MenuObject { Name = name, ParentMenu = parent, Overlay = overlay, Menu = new GameObject(name).AddComponent<Canvas>(),
+				OtherElements = new List<GameObject>(), OnEnter = new UnityEngine.Events.UnityEvent(), OnExit = new UnityEngine.Events.UnityEvent() };
+			menu.OnEnter.AddListener(() => log.Add("enter " + name));
+			menu.OnExit.AddListener(() => log.Add("exit " + name));
+			return menu;
+		}
+		var manager = new GameObject("Menus").AddComponent<MenuManager>();
+		manager.m_menus = new List<MenuManager.MenuObject> { Menu("Main", "", false), Menu("Songs", "Main", false), Menu("Settings", "", true) };
+		manager.m_itemsToClose = new List<MenuManager.StepBackItems>();
+		bool[] Shown() => manager.m_menus.ConvertAll(m => m.Menu.gameObject.activeSelf).ToArray();
+
+		Assert.True(Host.RunUntil(() => log.Count > 0, 1f));
+		Assert.Equal(new[] { true, false, false }, Shown());
+		manager.ChangeMenuState("Songs");
+		Assert.Equal(new[] { false, true, false }, Shown());
+		manager.ChangeOrCloseOverlay("Settings");
+		Assert.Equal(new[] { false, true, true }, Shown());
+		Assert.True(MenuManager.SIsOverlayEnabled());
+
+		manager.StepBack();
+		Assert.Equal(new[] { false, true, false }, Shown());
+		Assert.Equal("Songs", MenuManager.SCurrentMenu());
+		manager.StepBack();
+		Assert.Equal(new[] { true, false, false }, Shown());
+		manager.StepBack();
+		Assert.Equal("Main", MenuManager.SCurrentMenu());
+		Assert.Equal(new[] { "enter Main", "exit Main", "enter Songs", "enter Settings", "exit Settings", "exit Songs", "enter Main" }, log);
+	}
+	[Fact]
+	public void PaginationStepsSnapsAndLightsTheIndicatorOfTheNearestPage()
+	{
+		Host.Reset();
+		var pager = new GameObject("Pager").AddComponent<Peldevio.PaginationController>();
+		pager.positionScaler = 1f;
+		pager.animationTime = 0.1f;
+		pager.paginationRect = new GameObject("Content").AddComponent<RectTransform>();
+		pager.paginationRect.sizeDelta = new Vector2(200f, 100f);
+		pager.pages = new RectTransform[3];
+		for (int i = 0; i < 3; i++)
+			pager.pages[i] = new GameObject("Page" + i).AddComponent<RectTransform>();
+		pager.pageIndicator = new GameObject("Indicator");
+		Child(pager.pageIndicator, "Dot");
+		pager.pageIndicatorRoot = new GameObject("Indicators").transform;
+		int Lit()
+		{
+			var lit = new List<int>();
+			for (int i = 0; i < pager.pageIndicatorRoot.childCount; i++)
+				if (pager.pageIndicatorRoot.GetChild(i).GetChild(0).gameObject.activeSelf) lit.Add(i);
+			return Assert.Single(lit);
+		}
+		bool Settled(float position) => Host.RunUntil(() => pager.activePosition == position, 2f);
+
+		pager.Initialize();
+		Assert.Equal(new[] { 0f, 200f, 400f }, Array.ConvertAll(pager.pages, p => p.anchoredPosition.x));
+		Assert.Equal(0, Lit());
+
+		pager.MoveToNext();
+		Assert.True(Settled(1f));
+		Assert.Equal(-200f, pager.paginationRect.anchoredPosition.x);
+		Assert.Equal(1, Lit());
+		pager.MoveToDirection(new Vector2(80f, 10f));
+		Assert.True(Settled(0f));
+
+		pager.SlowMove(new Vector2(-140f, 0f));
+		Assert.Equal(0.7f, pager.activePosition, 3);
+		Assert.Equal(1, Lit());
+		pager.MoveToDirection(new Vector2(-5f, 20f));
+		Assert.True(Settled(1f));
+		pager.MoveToNext();
+		pager.MoveToNext();
+		Assert.True(Settled(2f));
+		Assert.Equal(2, Lit());
+	}
 }
