@@ -242,4 +242,50 @@ public class WidgetsTests
 		Assert.True(Settled(2f));
 		Assert.Equal(2, Lit());
 	}
+	[Fact]
+	public void DefaultSkinDressesSkinnedImagesWithItsSpriteAndColor()
+	{
+		Host.Reset();
+		string assets = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "widgets-skin-" + Guid.NewGuid().ToString("N"));
+		string bundle = "skin_" + Guid.NewGuid().ToString("N");
+		string folder = System.IO.Path.Combine(assets, "AssetBundles", bundle, "Sprites");
+		System.IO.Directory.CreateDirectory(folder);
+		var drawn = new Texture2D(1, 1);
+		drawn.SetPixels(new[] { Color.red });
+		System.IO.File.WriteAllBytes(System.IO.Path.Combine(folder, "PlayButton.png"), drawn.EncodeToPNG());
+		string saved = Environment.GetEnvironmentVariable("UNITY_STREAMING_ASSETS");
+		Environment.SetEnvironmentVariable("UNITY_STREAMING_ASSETS", assets);
+		try
+		{
+			var managers = new GameObject("Managers");
+			var settings = new GameObject("AppSettings").AddComponent<AppSettings>();
+			settings.transform.SetParent(managers.transform);
+			settings.defaultSkin = "night";
+			var skins = new GameObject("SkinManager").AddComponent<SkinManager>();
+			skins.transform.SetParent(managers.transform);
+			skins.availableSkins = new[] { new SkinManager.Skin { name = "day" }, new SkinManager.Skin { name = "night", bundleName = bundle, mainIconColor = Color.yellow } };
+			var button = new GameObject("Play");
+			button.SetActive(false);
+			var image = button.AddComponent<Image>();
+			var skinned = button.AddComponent<SkinnedImageElement>();
+			skinned.elementName = "playbutton";
+			skinned.color = SkinManager.SkinnedColor.MainIcon;
+			button.SetActive(true);
+			Assert.False(image.enabled);
+
+			bool changed = false;
+			skins.onSkinWasChanged += () => changed = true;
+			skins.LoadDefaultSkin();
+			Assert.True(Host.RunUntil(() => changed, 5f));
+			Assert.Equal("night", skins.currentSkin.name);
+			Assert.True(image.enabled);
+			Assert.Equal(new[] { Color.red }, image.sprite.texture.GetPixels());
+			Assert.Equal(Color.yellow, image.color);
+		}
+		finally
+		{
+			Environment.SetEnvironmentVariable("UNITY_STREAMING_ASSETS", saved);
+			System.IO.Directory.Delete(assets, true);
+		}
+	}
 }
