@@ -288,4 +288,39 @@ public class WidgetsTests
 			System.IO.Directory.Delete(assets, true);
 		}
 	}
+	[Fact]
+	public void ProgressPopupShowsItsContentAfterASecondOrOnATapAndHidesOnDismiss()
+	{
+		Host.Reset();
+		var go = new GameObject("ProgressPopup");
+		go.SetActive(false);
+		var popup = go.AddComponent<ProgressPopup>();
+		popup.onDismiss = new UnityEngine.Events.UnityEvent();
+		popup.veil = Child(go, "Veil").AddComponent<Button>();
+		popup.content = Child(go, "Content");
+		popup.infoText = Child(popup.content, "Info").AddComponent<Text>();
+		popup.slider = Child(popup.content, "Bar").AddComponent<Slider>();
+		popup.content.SetActive(false);
+		int dismissed = 0;
+		popup.onDismiss.AddListener(() => dismissed++);
+		go.SetActive(true);
+
+		ProgressPopup.Show("Downloading songs");
+		Assert.True(popup.veil.gameObject.activeSelf);
+		Assert.False(popup.content.activeSelf);
+		Assert.Equal("Downloading songs", popup.infoText.text);
+		Assert.True(Host.RunUntil(() => popup.content.activeSelf, 2f));
+		Assert.False(popup.veil.gameObject.activeSelf);
+		ProgressPopup.SetProgress(0.5f);
+		Assert.Equal(0.5f, popup.slider.value);
+
+		ProgressPopup.Dismiss();
+		Assert.False(popup.content.activeSelf || popup.veil.gameObject.activeSelf);
+		ProgressPopup.Show("Again");
+		Assert.Equal(0f, popup.slider.value);
+		popup.veil.onClick.Invoke();
+		Assert.True(popup.content.activeSelf);
+		ProgressPopup.Dismiss();
+		Assert.Equal(2, dismissed);
+	}
 }
