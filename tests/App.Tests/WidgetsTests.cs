@@ -323,4 +323,64 @@ public class WidgetsTests
 		ProgressPopup.Dismiss();
 		Assert.Equal(2, dismissed);
 	}
+	[Fact]
+	public void SettingRowOpensItsChoicesAndShowsTheOneChosen()
+	{
+		Host.Reset();
+		var managers = new GameObject("Managers");
+		var skins = new GameObject("SkinManager").AddComponent<SkinManager>();
+		skins.transform.SetParent(managers.transform);
+		skins.currentSkin.defaultStyle = new SkinManager.TextStyle { name = "default" };
+		skins.currentSkin.textStyles = new[] { new SkinManager.TextStyle { name = "popupTitle", style = SkinManager.FontStyle.AllCaps } };
+		var mapper = new GameObject("Audio").AddComponent<AudioOptionsMapper>();
+		mapper.audioOptions = new[] { new AudioOptionsMapper.AudioOption("guitar_option", "Guitar", new[] { "Off", "Soft", "Loud" }) };
+
+		var details = new GameObject("Details").AddComponent<DetailOptions>();
+		details.animator = details.gameObject.AddComponent<Animator>();
+		details.onDetailOptionSelected = new DetailOptions.OnDetailOptionSelected();
+		details.onDetailOptionsOpened = new DetailOptions.OnDetailOptionsOpened();
+		details.onDetailOptionsClosed = new DetailOptions.OnDetailOptionsClosed();
+		details.contentRoot = Child(details.gameObject, "Choices");
+		var title = Child(details.gameObject, "Title");
+		details.titleText = title.AddComponent<Text>();
+		var skinned = title;
+		skinned.SetActive(false);
+		skinned.AddComponent<SkinnedTextElement>().elementName = "popupTitle";
+		details.skinnedText = skinned.GetComponent<SkinnedTextElement>();
+		skinned.SetActive(true);
+		details.choicePrefab = new GameObject("Choice");
+		var prefabChoice = details.choicePrefab.AddComponent<DetailOptionsChoice>();
+		prefabChoice.button = details.choicePrefab.AddComponent<Button>();
+		prefabChoice.choiceNameText = Child(details.choicePrefab, "Name").AddComponent<Text>();
+		int opened = 0, closed = 0;
+		details.onDetailOptionsOpened.AddListener(() => opened++);
+		details.onDetailOptionsClosed.AddListener(() => closed++);
+
+		var go = new GameObject("GuitarRow");
+		go.SetActive(false);
+		var row = go.AddComponent<PopupSettingMultipleChoice>();
+		row.audioOptionIdentifier = "guitar_option";
+		row.onSettingSelected = new PopupSettingMultipleChoice.SelectedSetting();
+		row.settingNameText = Child(go, "Name").AddComponent<Text>();
+		row.currentSettingText = Child(go, "Current").AddComponent<Text>();
+		row.detailOptions = details;
+		var chosen = new List<int>();
+		row.onSettingSelected.AddListener(chosen.Add);
+		go.SetActive(true);
+
+		row.SetupSetting("Guitar volume", 1, new[] { 2 });
+		Assert.Equal("Soft", row.currentSettingText.text);
+		row.GoToSelection();
+		Host.Frame();
+		Assert.Equal(1, opened);
+		Assert.Equal("GUITAR VOLUME", details.titleText.text);
+		var choices = details.contentRoot.GetComponentsInChildren<DetailOptionsChoice>();
+		Assert.Equal(new[] { "Off", "Soft", "Loud" }, Array.ConvertAll(choices, c => c.choiceNameText.text));
+		Assert.Equal(new[] { true, true, false }, Array.ConvertAll(choices, c => c.button.interactable));
+
+		choices[0].button.onClick.Invoke();
+		Assert.Equal("Off", row.currentSettingText.text);
+		Assert.Equal(new[] { 0 }, chosen);
+		Assert.Equal(1, closed);
+	}
 }
