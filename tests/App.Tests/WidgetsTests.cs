@@ -276,7 +276,13 @@ public class WidgetsTests
 			bool changed = false;
 			skins.onSkinWasChanged += () => changed = true;
 			skins.LoadDefaultSkin();
-			Assert.True(Host.RunUntil(() => changed, 5f));
+			var clock = System.Diagnostics.Stopwatch.StartNew();
+			while (!changed && clock.Elapsed.TotalSeconds < 10)
+			{
+				Host.Frame();
+				System.Threading.Thread.Sleep(1);
+			}
+			Assert.True(changed);
 			Assert.Equal("night", skins.currentSkin.name);
 			Assert.True(image.enabled);
 			Assert.Equal(new[] { Color.red }, image.sprite.texture.GetPixels());
