@@ -389,4 +389,27 @@ public class WidgetsTests
 		Assert.Equal(new[] { 0 }, chosen);
 		Assert.Equal(1, closed);
 	}
+	[Fact]
+	public void TabLoggerReportsTheOpenTabAsTheCurrentViewAndEachTabSwitch()
+	{
+		Host.Reset();
+		var go = new GameObject("Songbook");
+		go.SetActive(false);
+		var switcher = go.AddComponent<TabSwitcher>();
+		var items = new List<TabSwitcher.TabItem>();
+		foreach (var name in new[] { "all", "favourites" })
+			items.Add(new TabSwitcher.TabItem { TabButton = Child(go, name + "Button").AddComponent<NaviButton>(), Tab = Child(go, name), AnalyticsName = name, RunOnActivate = new UnityEngine.Events.UnityEvent() });
+		SetField(switcher, "m_tabItems", items);
+		SetField(switcher, "analyticsName", "Songs");
+		switcher.m_runOnEnable = new UnityEngine.Events.UnityEvent();
+		switcher.onTabChanged = new UnityEngine.Events.UnityEventWithInt();
+		var logger = go.AddComponent<TabSwitcherAnalyticsLogger>();
+		SetField(logger, "observableTabView", switcher);
+		go.SetActive(true);
+
+		Host.Frame();
+		Assert.Equal(Tuple.Create("Songs_all", "TabSwitcher"), Peldevio.CurrentViewTracker.currentLoggedView);
+		switcher.SwitchToTab(items[1].Tab);
+		Assert.Equal(Tuple.Create("Songs_favourites", "TabSwitcher"), Peldevio.CurrentViewTracker.currentLoggedView);
+	}
 }
