@@ -7,8 +7,11 @@ using UnityEngine.UI;
 using Xunit;
 
 [Collection("Engine")]
-public class PathTests
+public class PathTests : IDisposable
 {
+	// The lesson manager never leaves the premium event: detach it so later tests' premium changes skip it.
+	public void Dispose() => PlayerProfile.onPremiumStatusChanged -= MelnovelLessonManager.Instance().OnPremiumStatusChanged;
+
 	static T Child<T>(GameObject parent, string name) where T : Component
 	{
 		var go = new GameObject(name);
