@@ -15,9 +15,10 @@ public class WidgetsTests
 	static void SetBaseField(Type type, object target, string name, object value) =>
 		type.GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(target, value);
 
-	static Peldevio.View NewView(string name)
+	static Peldevio.View NewView(string name) => NewView(new GameObject(name));
+
+	static Peldevio.View NewView(GameObject go)
 	{
-		var go = new GameObject(name);
 		go.AddComponent<CanvasGroup>();
 		var view = go.AddComponent<Peldevio.View>();
 		view.onWillAppear = new UnityEngine.Events.UnityEvent();
@@ -411,5 +412,40 @@ public class WidgetsTests
 		Assert.Equal(Tuple.Create("Songs_all", "TabSwitcher"), Peldevio.CurrentViewTracker.currentLoggedView);
 		switcher.SwitchToTab(items[1].Tab);
 		Assert.Equal(Tuple.Create("Songs_favourites", "TabSwitcher"), Peldevio.CurrentViewTracker.currentLoggedView);
+	}
+	[Fact]
+	public void PresentedViewSlidesInFromTheRightAndIsDismissedToTheLeft()
+	{
+		Host.Reset();
+		var nav = new GameObject("present").AddComponent<Peldevio.PresentNavigationController>();
+		nav.onBeginTransition = new UnityEventWithView();
+		nav.onEndTransition = new UnityEventWithView();
+		nav.duration = 0.3f;
+		var slide = nav.gameObject.AddComponent<Peldevio.SlideTransition>();
+		slide.direction = Peldevio.SlideTransition.Direction.PresentFromRightDismissToLeft;
+		SetBaseField(typeof(Peldevio.NavigationController), nav, "transitionController", nav.gameObject.AddComponent<Peldevio.TransitionController>());
+		SetBaseField(typeof(Peldevio.PresentNavigationController), nav, "transition", slide);
+		var go = new GameObject("popup");
+		var rect = go.AddComponent<RectTransform>();
+		rect.sizeDelta = new Vector2(300f, 500f);
+		go.SetActive(false);
+		var view = NewView(go);
+		go.SetActive(true);
+		Host.Frame();
+		Assert.False(go.activeSelf);
+
+		nav.PresentViewAnimated(view);
+		Host.Frame();
+		Assert.InRange(rect.anchoredPosition.x, 1f, 299f);
+		Assert.True(Host.RunUntil(() => view.Interactive, 2f));
+		Assert.Equal(Vector2.zero, rect.anchoredPosition);
+		Assert.True(view.Visible);
+
+		nav.DismissViewAnimated(view);
+		Host.Frame();
+		Assert.InRange(rect.anchoredPosition.x, -299f, -1f);
+		Assert.True(Host.RunUntil(() => !go.activeSelf, 2f));
+		Assert.Equal(Vector2.zero, rect.anchoredPosition);
+		Assert.False(view.Visible);
 	}
 }
