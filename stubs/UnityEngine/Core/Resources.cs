@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: resources read from a folder on disk, and text assets.
+// Stand-in for the Unity engine: resources read from a folder on disk (text, images, WAV clips), and text assets.
 using System;
 using System.IO;
 using System.Linq;
@@ -26,6 +26,8 @@ namespace UnityEngine
 		{
 			if (type.IsAssignableFrom(typeof(TextAsset)) && textExtensions.Contains(Path.GetExtension(file).ToLowerInvariant()))
 				return new TextAsset(File.ReadAllBytes(file)) { name = Path.GetFileNameWithoutExtension(file) };
+			if (type == typeof(Texture2D) || type == typeof(Texture) || type == typeof(Sprite) || type == typeof(AudioClip))
+				return AssetFile.Load(Path.GetFileNameWithoutExtension(file), File.ReadAllBytes(file), type);
 			return null;
 		}
 
