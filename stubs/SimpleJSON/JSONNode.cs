@@ -98,28 +98,7 @@ namespace SimpleJSON
 
         internal abstract void Write(StringBuilder sb, int indent, bool pretty);
 
-        internal static void WriteString(StringBuilder sb, string s)
-        {
-            sb.Append('"');
-            foreach (char c in s)
-            {
-                switch (c)
-                {
-                    case '"': sb.Append("\\\""); break;
-                    case '\\': sb.Append("\\\\"); break;
-                    case '\n': sb.Append("\\n"); break;
-                    case '\r': sb.Append("\\r"); break;
-                    case '\t': sb.Append("\\t"); break;
-                    case '\b': sb.Append("\\b"); break;
-                    case '\f': sb.Append("\\f"); break;
-                    default:
-                        if (c < ' ') sb.Append("\\u").Append(((int)c).ToString("x4"));
-                        else sb.Append(c);
-                        break;
-                }
-            }
-            sb.Append('"');
-        }
+        internal static void WriteString(StringBuilder sb, string s) => UnityEngine.JsonUtility.WriteString(sb, s);
 
         public static JSONNode Parse(string aJSON) => new JSONParser(aJSON).ParseRoot();
     }

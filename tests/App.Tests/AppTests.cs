@@ -247,12 +247,9 @@ public class AppTests
     public void BackendLoginPostsEscapedCredentialsAndReadsTheToken()
     {
         EnsureAppSettings();
-        var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-        probe.Start();
-        int port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
-        probe.Stop();
+        string root = Loopback.FreeUrl();
         var server = new System.Net.HttpListener();
-        server.Prefixes.Add("http://127.0.0.1:" + port + "/");
+        server.Prefixes.Add(root);
         server.Start();
         var requests = new List<string>();
         var serving = System.Threading.Tasks.Task.Run(() =>
@@ -270,7 +267,7 @@ public class AppTests
         });
         try
         {
-            AppSettings.Instance().guitarDataBackendUrl = "http://127.0.0.1:" + port + "/api";
+            AppSettings.Instance().guitarDataBackendUrl = root + "api";
             AccessToken token = null;
             BackendController.ServerResponse? first = null, second = null;
             BackendController.Instance().Login("jo\"e@example.com", "secret", (ok, response, result) => { first = response; token = result; });

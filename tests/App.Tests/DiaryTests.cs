@@ -136,12 +136,9 @@ public class DiaryTests : IDisposable
     // A backend on this machine that records each request's path and answers with the given body.
     static System.Net.HttpListener Serve(List<string> urls, Func<string, string> answer)
     {
-        var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-        probe.Start();
-        int port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
-        probe.Stop();
+        string root = Loopback.FreeUrl();
         var server = new System.Net.HttpListener();
-        server.Prefixes.Add("http://127.0.0.1:" + port + "/");
+        server.Prefixes.Add(root);
         server.Start();
         System.Threading.Tasks.Task.Run(() =>
         {
@@ -161,7 +158,7 @@ public class DiaryTests : IDisposable
             }
             catch (Exception) { }
         });
-        AppSettings.Instance().guitarDataBackendUrl = "http://127.0.0.1:" + port + "/api";
+        AppSettings.Instance().guitarDataBackendUrl = root + "api";
         return server;
     }
 

@@ -5,7 +5,6 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
 using UnityEngine;
@@ -40,11 +39,7 @@ public class MediaTests
 
         public LocalServer(int status, byte[] answer, string contentEncoding)
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            Url = "http://127.0.0.1:" + port + "/";
+            Url = Loopback.FreeUrl();
             listener.Prefixes.Add(Url);
             listener.Start();
             Task.Run(async () =>

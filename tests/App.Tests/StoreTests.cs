@@ -156,12 +156,9 @@ public class StoreTests
     public void BackendSyncSendsTheSignedInUsersToken()
     {
         Fresh();
-        var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-        probe.Start();
-        int port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
-        probe.Stop();
+        string root = Loopback.FreeUrl();
         var server = new System.Net.HttpListener();
-        server.Prefixes.Add("http://127.0.0.1:" + port + "/");
+        server.Prefixes.Add(root);
         server.Start();
         string query = null;
         var serving = System.Threading.Tasks.Task.Run(() =>
@@ -175,7 +172,7 @@ public class StoreTests
         string saved = UserManager.userBackendToken;
         try
         {
-            AppSettings.Instance().guitarDataBackendUrl = "http://127.0.0.1:" + port + "/api";
+            AppSettings.Instance().guitarDataBackendUrl = root + "api";
             UserManager.userBackendToken = "token-7";
             bool? ok = null;
             BackendManager.Instance().GetSkillProgresses((success, response, progresses) => ok = success);

@@ -90,7 +90,7 @@ namespace UnityEngine
 			else WriteObject(sb, v, pretty, depth);
 		}
 
-		static void WriteString(StringBuilder sb, string s)
+		internal static void WriteString(StringBuilder sb, string s)
 		{
 			sb.Append('"');
 			foreach (char c in s)
