@@ -70,11 +70,12 @@ public class GuitarDiaryManager
     public void Init() {
         dailyGoalManager = new GuitarDiaryInner.DailyGoalManager();
         userManager.InitUserManager();
+        LoadSkills();
     }
 
     private void LoadSkills()
     {
-        
+        skillManager.LoadSkillsFromJson();
     }
 
     private void AddUncheckedSkillProgress()
@@ -381,6 +382,11 @@ public class GuitarDiaryManager
     public void SetPlayerLevel(int level)
     {
         userManager.SetPlayerLevel(level);
+
+        if (onPlayerLevelChanged != null)
+        {
+            onPlayerLevelChanged(level);
+        }
     }
 
     public double GetCurrentLevelExperience()
@@ -398,6 +404,11 @@ public class GuitarDiaryManager
     public void AdvancePlayerLevelByOne(double newLevelExp)
     {
         userManager.AdvancePlayerLevelByOne(newLevelExp);
+
+        if (onPlayerLevelChanged != null)
+        {
+            onPlayerLevelChanged(GetPlayerLevel());
+        }
     }
 
     public string UserLevel

@@ -2,7 +2,8 @@
  * Turns timed song practice into experience and works out the player's level tier. Other
  * components report song start, pause, resume and end. Update adds frame time only while a song is
  * playing and hasn't been disabled, and RewardXpPointsForPlaytime closes the song, picks a
- * multiplier from the current chord level and raises onExperienceRewarded. Level and experience
+ * multiplier from the current chord level, raises onExperienceRewarded and reports the played
+ * song to GuitarDiaryManager (daily goal, streak, song plays, song skills). Level and experience
  * are read from GuitarDiaryManager, and the tier is cached until that manager reports a level
  * change.
  */
@@ -170,7 +171,30 @@ public class PlayerLevelManager : MonoBehaviour
 
     private void RewardXpPointsForPlaytimeInSeconds(float timeInSeconds, float xpFactor)
     {
-        onExperienceRewarded.Invoke(new LevelAdvancement());
+        var diary = GuitarDiaryManager.Instance();
+        var advancement = GetCurrentLevelAdvancement();
+        advancement.newExp = advancement.currentExp + PlayTimeToExp(timeInSeconds) * xpFactor;
+        diary.SetCurrentLevelExperience(advancement.newExp);
+
+        // Each level's requirement is taken from the experience, which carries over into the next
+        // level; the level change clears the cached tier, so each entry holds the tier worked out
+        // again.
+        var levelsAchieved = new List<LevelAdvancement>();
+        var exp = advancement.newExp;
+        while (exp >= GetExpRequiredToLevel(diary.GetPlayerLevel()))
+        {
+            exp -= GetExpRequiredToLevel(diary.GetPlayerLevel());
+            diary.AdvancePlayerLevelByOne(exp);
+            levelsAchieved.Add(GetCurrentLevelAdvancement());
+        }
+
+        onExperienceRewarded.Invoke(advancement);
+
+        if (levelsAchieved.Count > 0)
+        {
+            onLevelAchieved.Invoke(levelsAchieved);
+            ReportToAnalytics(diary.GetPlayerLevel(), currentTier.tierTitle);
+        }
     }
 
     public LevelAdvancement GetCurrentLevelAdvancement()
@@ -264,11 +288,18 @@ public class PlayerLevelManager : MonoBehaviour
         }
  
         RewardXpPointsForPlaytimeInSeconds(currentSongPlayTime, chordQuality);
+        GuitarDiaryManager.Instance().SongWasJustPlayed(CurrentSong.song, currentSongPlayTime);
+        GuitarDiaryManager.Instance().SkillEventTriggered(SkillEvent.None, CurrentSong.song);
         currentSongPlayTime = 0;
     }
 
     private void ReportToAnalytics(int levelAchieved, string tierAchieved)
     {
-        
+        MellevelAnalytics.Instance().MixpanelLogEvent("Level achieved", new Dictionary<string, object>
+        {
+            { "level", levelAchieved },
+            { "tier", tierAchieved }
+        });
+        MellevelAnalytics.Instance().FlurryLogEvent("Level achieved", new string[] { "level:" + levelAchieved, "tier:" + tierAchieved });
     }
 }
