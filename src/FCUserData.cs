@@ -18,7 +18,7 @@ public class FCUserData : IUserData {
 	public double updatedAtTimestamp;
 	public int playerLevel;
 	public double playerLevelExperience;
-	public string reportedLevel;
+	public string reportedLevel = PianokeUserData.UserLevelBeginner;
 
 	public static FCUserData CreateFromJson(string json) {
 		var returnValue = JsonUtility.FromJson<FCUserData>(json);

@@ -33,9 +33,13 @@ public class GuitarDiary : MonoBehaviour {
 		currentTab = number;
 
 		generalTab.SetActive(false);
+		skillsTab.SetActive(false);
+		goalsTab.SetActive(false);
 		accountTab.SetActive(false);
 
 		generalTabButton.SetPressed(false);
+		skillsTabButton.SetPressed(false);
+		goalsTabButton.SetPressed(false);
 		accountTabButton.SetPressed(false);
 
 		switch(number) {
