@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using UnityEngine;
@@ -192,35 +193,134 @@ public class DiaryTests : IDisposable
     }
 
     [Fact]
-    public void SkillEventsAdvanceTheirSkillsToCompletionAndCountAsUncheckedProgress()
+    public void TheShippedSkillsLoadWithBadgesAndAReportedEventAdvancesItsSkillOnly()
     {
-        string resources = System.IO.Path.Combine(folder, "Resources");
-        System.IO.Directory.CreateDirectory(System.IO.Path.Combine(resources, "Skills"));
-        var skills = new JSONList { jsonList = new List<string> {
-            "{\"skillId\":3,\"relatedEvent\":1,\"increment\":1,\"maxValue\":2}",
-            "{\"skillId\":4,\"relatedEvent\":2,\"increment\":1,\"maxValue\":2}" } };
-        System.IO.File.WriteAllText(System.IO.Path.Combine(resources, "Skills", "SkillsList.json"), JsonUtility.ToJson(skills));
-        string previousResources = Environment.GetEnvironmentVariable("UNITY_RESOURCES");
-        Environment.SetEnvironmentVariable("UNITY_RESOURCES", resources);
-        try
-        {
-            var diary = Restart();
-            var manager = new GuitarDiaryInner.SkillManager();
-            manager.LoadSkillsFromJson();
-            for (int i = 0; i < 3; i++) manager.SkillEventTriggered(SkillEvent.WatchedMelnovelIntro);
-            Assert.True(manager.GetSkillWithId(3).Completed());
-            Assert.False(manager.GetSkillWithId(4).Completed());
-            Assert.Equal(2, diary.GetUncheckedSkillProgress());
+        var diary = Restart();
+        var skills = diary.GetAllSkills();
+        Assert.NotEmpty(skills);
+        Assert.All(skills, skill => Assert.NotNull(skill.GetSkillBadge()));
+        var intro = skills.Find(skill => skill.relatedEvent == SkillEvent.WatchedMelnovelIntro);
+        var video = skills.Find(skill => skill.relatedEvent == SkillEvent.WatchedMelnovelChordVideo);
 
-            var reloaded = new GuitarDiaryInner.SkillManager();
-            reloaded.LoadSkillsFromJson();
-            Assert.True(reloaded.GetSkillWithId(3).Completed());
-            Assert.Equal(0, reloaded.GetSkillWithId(4).GetSkillProgress().progression);
-        }
-        finally
+        var helper = new GameObject("helper").AddComponent<ReportSkillEventHelper>();
+        for (int i = 0; i <= intro.maxValue; i++) helper.ReportEvent(SkillEvent.WatchedMelnovelIntro);
+        Assert.True(intro.Completed());
+        Assert.Equal(0, video.GetSkillProgress().progression);
+        Assert.Equal(intro.maxValue, diary.GetUncheckedSkillProgress());
+
+        diary = Restart();
+        Assert.True(diary.GetSkillWithId(intro.skillId).Completed());
+        Assert.False(diary.GetSkillWithId(video.skillId).Completed());
+    }
+
+    static PlayerLevelManager LevelManager()
+    {
+        var manager = new GameObject("PlayerLevelManager").AddComponent<PlayerLevelManager>();
+        manager.playerTiers = new[] {
+            new PlayerLevelManager.PlayerLevelTier { tierTitle = "Strummer", tier = 1, requiredLevelToAchieve = 1 },
+            new PlayerLevelManager.PlayerLevelTier { tierTitle = "Starter", tier = 0, requiredLevelToAchieve = 0 } };
+        manager.onExperienceRewarded = new PlayerLevelManager.OnExperienceRewarded();
+        manager.onLevelAchieved = new PlayerLevelManager.OnLevelAchieved();
+        Host.Frame();
+        return manager;
+    }
+
+    // As the song player's events reach the manager: a new song, play, and its end.
+    static void PlaySong(PlayerLevelManager manager, float seconds)
+    {
+        manager.StartedNewSong();
+        manager.PlayingResumed();
+        Host.RunUntil(() => false, seconds);
+        manager.RewardXpPointsForPlaytime();
+    }
+
+    [Fact]
+    public void AMinuteOfASongAtFullChordsIsRewardedLevelsUpAndCountsForTheDiary()
+    {
+        var diary = Restart();
+        diary.SetCurrentChordLevel(ChordLevel.Hard, false);
+        diary.SetCurrentLevelExperience(450);
+        CurrentSong.song = new Song { genre = Genre.Rock, chords = new List<List<Chord>> { new List<Chord> { new Chord("G", 1f) } } };
+        var manager = LevelManager();
+        Assert.Equal("Starter", manager.currentTier.tierTitle);
+        var rewarded = new List<PlayerLevelManager.LevelAdvancement>();
+        var achieved = new List<PlayerLevelManager.LevelAdvancement>();
+        manager.onExperienceRewarded.AddListener(rewarded.Add);
+        manager.onLevelAchieved.AddListener(achieved.AddRange);
+
+        PlaySong(manager, 60.1f);
+        // 500 points a minute, times 1.2 at full chords: 1050, of which level 0 takes 1000.
+        Assert.Equal(1050, rewarded.Single().newExp, 1);
+        Assert.Equal(1, achieved.Single().level);
+        Assert.Equal("Strummer", achieved.Single().playerTier.tierTitle);
+        Assert.Equal("Strummer", manager.currentTier.tierTitle);
+        Assert.Equal(1, diary.GetPlaysForDate(DateTime.Now));
+        Assert.Equal(1, diary.GetCurrentStreak());
+        Assert.Equal(1, diary.GetAllSkills().Find(skill => skill.relatedEvent == SkillEvent.None && skill.relatedSongParameter == SongSkillParameter.Genre).GetSkillProgress().progression);
+
+        diary = Restart();
+        Assert.Equal(1, diary.GetPlayerLevel());
+        Assert.Equal(50, diary.GetCurrentLevelExperience(), 1);
+    }
+
+    [Fact]
+    public void ASongUnderEightSecondsEarnsNothing()
+    {
+        var diary = Restart();
+        var manager = LevelManager();
+        int rewards = 0;
+        manager.onExperienceRewarded.AddListener(advancement => rewards++);
+        PlaySong(manager, 7f);
+        Assert.Equal(0, rewards);
+        Assert.Equal(0, diary.GetCurrentLevelExperience());
+        Assert.Equal(0, diary.GetPlaysForDate(DateTime.Now));
+    }
+
+    [Fact]
+    public void TheDiaryShowsOneTabAtATime()
+    {
+        Restart();
+        var go = new GameObject("Diary");
+        go.SetActive(false);
+        var diary = go.AddComponent<GuitarDiary>();
+        diary.generalTab = new GameObject("general");
+        diary.skillsTab = new GameObject("skills");
+        diary.goalsTab = new GameObject("goals");
+        diary.accountTab = new GameObject("account");
+        diary.generalTabButton = new GameObject("b0").AddComponent<NaviButton>();
+        diary.skillsTabButton = new GameObject("b1").AddComponent<NaviButton>();
+        diary.goalsTabButton = new GameObject("b2").AddComponent<NaviButton>();
+        diary.accountTabButton = new GameObject("b3").AddComponent<NaviButton>();
+        go.SetActive(true);
+        Host.Frame();
+        var tabs = new[] { diary.generalTab, diary.skillsTab, diary.goalsTab, diary.accountTab };
+        for (int shown = 0; shown < 4; shown++)
         {
-            Environment.SetEnvironmentVariable("UNITY_RESOURCES", previousResources);
+            diary.SwitchToTab(shown);
+            for (int i = 0; i < 4; i++) Assert.Equal(i == shown, tabs[i].activeSelf);
         }
+        diary.SwitchToTab(0);
+        Assert.Equal(new[] { true, false, false, false }, tabs.Select(tab => tab.activeSelf));
+    }
+
+    [Fact]
+    public void ThePianokeLevelScreenOpensForANewUserAtBeginner()
+    {
+        Restart();
+        var go = new GameObject("PianokeLevel");
+        go.SetActive(false);
+        var controller = go.AddComponent<PianokeLevelController>();
+        var items = new PianokeLevelController.LevelItem[4];
+        for (int i = 0; i < 4; i++)
+            items[i] = new PianokeLevelController.LevelItem {
+                toggle = new GameObject("toggle").AddComponent<UnityEngine.UI.Toggle>(), icon = new GameObject("icon").AddComponent<UnityEngine.UI.Image>(),
+                detail = new GameObject("detail").AddComponent<UnityEngine.UI.Image>(), description = new GameObject("text").AddComponent<UnityEngine.UI.Text>() };
+        foreach (var field in new[] { ("levelItems", (object)items), ("phoneIcons", new Sprite[4]), ("tabletIcons", new Sprite[4]) })
+            typeof(PianokeLevelController).GetField(field.Item1, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(controller, field.Item2);
+        go.SetActive(true);
+        Host.Frame();
+        Assert.True(items[0].toggle.isOn);
+        Assert.Equal(PianokeLevelController.PianokeLevel.SingleFingerWhiteKeys, PianokeLevelController.CurrentLevel);
     }
 
     [Fact]
