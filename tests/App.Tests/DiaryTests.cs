@@ -27,6 +27,7 @@ public class DiaryTests : IDisposable
     public void Dispose()
     {
         SetStatic(typeof(GuitarDiaryManager), "_manager", null);
+        CurrentSong.song = null;
         Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", previous);
         if (System.IO.Directory.Exists(folder)) System.IO.Directory.Delete(folder, true);
     }
