@@ -204,6 +204,29 @@ public class MusicTests
 		Assert.Equal(new[] { "T", "1" }, configuration.notes.Select(n => n.fingering));
 		// A 6/8 measure has 6 divisions here: a quarter is a third of it.
 		Assert.Equal(new[] { 1 / 3f, 2 / 3f }, configuration.notes.Select(n => n.duration));
+
+		// The shipped patterns: one for each pluck id the strums map to, each filling its measure.
+		foreach (var strum in new[] { "strum-4-1", "pluck-4-1", "strum-6-0", "strum-8-0", "strum-8-1", "strum-8-2", "strum-12-0", "strum-12-1" }) {
+			var pattern = new FingerPickingConfigurationDeserializer().Deserialize("Fingerpicking_Patterns.xml", StrumToFingerPickingMapper.Map(strum)[0]);
+			Assert.Equal(1f, pattern.notes.Sum(n => n.duration), 3);
+			Assert.NotEmpty(pattern.chord);
+		}
+	}
+
+	[Fact]
+	public void BeatExerciseSongAlternatesItsChordsFromTheTemplate()
+	{
+		var model = new UnityEngine.GameObject("beat").AddComponent<Melnovel.ChordBeatExerciseActivityPerformerModel>();
+		model.onModelChanged = new UnityEngine.Events.UnityEvent();
+		model.Activity = new Melnovel.ChordBeatExerciseActivityPool().ActivityForKey<Peldevio.IChordBeatExerciseActivity>("A,D,E");
+		model.Configuration = 20;
+		Song song = null;
+		model.LoadSong(s => song = s, null, null);
+		// 20 chords a minute at 40 beats a minute: ten measures of two chords, and the first chord to close.
+		Assert.Equal(11, song.chords.Count);
+		Assert.Equal(new[] { "A", "D", "E", "D", "A", "D" }, song.Chords().Take(6).Select(c => c.id));
+		Assert.Equal("A", song.Chords().Last().id);
+		Assert.Equal(new[] { "1", "1.5" }, song.kicks[1]);
 	}
 
 	[Fact]
