@@ -55,13 +55,6 @@ public class Highlighter : MonoBehaviour
     private Transform baseParent;
     private Color skinnedColor;
 
-    void Start()
-    {
-        _instance = GameObject.Find("Highlighter").GetComponent<Highlighter>();
-        highlightRect = highlight.GetComponent<RectTransform>();
-        baseParent = transform.parent;
-    }
-
     /// <summary>
     /// Returns false without changing anything while a highlight is showing, so a running pulse is
     /// never replaced from here.
@@ -137,6 +130,9 @@ public class Highlighter : MonoBehaviour
 
     void Awake()
     {
+        _instance = GameObject.Find("Highlighter").GetComponent<Highlighter>();
+        highlightRect = highlight.GetComponent<RectTransform>();
+        baseParent = transform.parent;
 
         if (Application.isPlaying)
         {

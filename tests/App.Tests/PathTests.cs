@@ -10,6 +10,7 @@ using Xunit;
 public class PathTests : IDisposable
 {
 	readonly List<MelnovelLessonManager> legacy = new List<MelnovelLessonManager>();
+	Highlighter lighter;
 
 	// The manager stays on the app's static premium event for the app's life; a test's ends with the test.
 	public void Dispose()
@@ -32,11 +33,13 @@ public class PathTests : IDisposable
 			Host.Reset();
 			Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", Path.Combine(Path.GetTempPath(), "path-" + Guid.NewGuid().ToString("N")));
 		}
-		var lighter = new GameObject("Highlighter", typeof(RectTransform)).AddComponent<Highlighter>();
+		var lit = new GameObject("Highlighter", typeof(RectTransform));
+		lit.SetActive(false);
+		lighter = lit.AddComponent<Highlighter>();
 		lighter.highlight = new GameObject("highlight", typeof(RectTransform));
 		lighter.image = lighter.highlight.AddComponent<Image>();
+		lit.SetActive(true);
 		var row = new GameObject("row", typeof(RectTransform));
-		row.SetActive(false);
 		var element = row.AddComponent<LessonListElement>();
 		element.lessonClickedEvent = new LessonListElement.LessonClickedEvent();
 		element.leftPart = new GameObject("left");
@@ -81,6 +84,8 @@ public class PathTests : IDisposable
 		Assert.Equal(new[] { "A", "D" }, manager.AvailableChords);
 		Assert.Equal(1, manager.HighestOpenStage());
 		Assert.Equal(manager.lessons.Count, manager.lessonElements.Count);
+		// The first open lesson is highlighted as the path opens: the highlighter moves in beside its row.
+		Assert.Same(manager.contentRoot, lighter.transform.parent);
 
 		manager.CompletedVideoPlay("learn_e");
 		Assert.Equal(Lesson.State.Done, manager.lessons.Single(l => l.id == 13).CurrentState);
@@ -227,6 +232,40 @@ public class PathTests : IDisposable
 		Assert.Equal("ae", activity.Key);
 		Assert.False(step.IsCompletingActivityResult(activity, new Melnovel.Implementation.SongPlayActivityResult { Assessment = 1 }));
 		Assert.True(step.IsCompletingActivityResult(activity, new Melnovel.Implementation.SongPlayActivityResult { Assessment = 2 }));
+	}
+
+	[Fact]
+	public void ShippedStageSongsCompleteTheStagesSongLessonAndAreOfferedByTheShippedScheme()
+	{
+		var manager = LegacyPath();
+		var catalog = new GameObject("catalog");
+		catalog.SetActive(false);
+		var songs = catalog.AddComponent<OfflineSongCatalog>();
+		songs.onCatalogUpdate = new SongCatalog.SongListEvent();
+		songs.starterBundleFileNames = new[] { "starter" };
+		catalog.SetActive(true);
+		Host.Frame();
+		Song song = null;
+		songs.RequestSong(songs.Categories.Single(c => c.GetName() == "Stage 1").GetAllSongs().Single(), s => song = s);
+		Assert.Subset(new HashSet<string>(MelnovelLessonManager.StageChords[1]), song.usedChords());
+		for (int i = 0; i < 3; i++)
+			manager.CompletedSongPlay(song);
+		Assert.Equal(Lesson.State.Done, manager.lessons.Single(l => l.id == 7).CurrentState);
+
+		// The new path's scheme, set on its controller as the scene sets it.
+		var go = new GameObject("progress");
+		go.SetActive(false);
+		var controller = go.AddComponent<Melnovel.ProgressController>();
+		controller.ProgressManager = go.AddComponent<Peldevio.ProgressManager>();
+		controller.onAccessDeniedForStep = new Peldevio.UnityEventWithProgressStep();
+		typeof(Melnovel.ProgressController).GetField("schemeDefinition", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(controller, Resources.Load<TextAsset>("Melnovel/Scheme"));
+		go.SetActive(true);
+		Peldevio.IProgressScheme scheme = null;
+		controller.SchemeDeserializer.Deserialize(x => scheme = x);
+		var pool = new Melnovel.ActivityPool { HistoryManager = new Peldevio.Activity.ActivityResultHistoryManager() };
+		pool.SongPlayActivityPool.SongCatalog = songs;
+		var offered = scheme.Steps.OfType<Melnovel.SongPlayExerciseStep>().SelectMany(pool.ActivitiesForStep).Select(a => a.Key).Distinct();
+		Assert.Equal(Enumerable.Range(1, 9).Select(i => "stage-" + i), offered.OrderBy(k => k));
 	}
 
 	[Fact]
