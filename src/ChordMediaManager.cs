@@ -131,6 +131,9 @@ public class ChordMediaManager : MonoBehaviour {
         instance = this;
         imageBundle = defaultImageBundle;
         downloadUrl = defaultDownloadUrl;
+        foreach (ChordVideo cv in chordTutorialVideos) {
+            chordToTutorialVideoUrl[cv.name] = cv.url;
+        }
     }
 
     private static readonly Dictionary<ChordLevel, String> chordLevelToSuffix = new Dictionary<ChordLevel, String>()
@@ -218,10 +221,6 @@ public class ChordMediaManager : MonoBehaviour {
         foreach (Sprite sprite in chordMapSprites) {
             string name = sprite.name.Split('_')[1];
             chordMapDict.Add(name, sprite);
-        }
-        
-        foreach (ChordVideo cv in chordTutorialVideos) {
-            chordToTutorialVideoUrl[cv.name] = cv.url;
         }
     }
     

@@ -329,5 +329,134 @@ public class MediaTests
         }
     }
 
+    // Sets a serialized field, as the scene would.
+    static void Set(object target, string field, object value)
+    {
+        for (var type = target.GetType(); ; type = type.BaseType)
+        {
+            var info = type.GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly);
+            if (info != null) { info.SetValue(target, value); return; }
+        }
+    }
+
+    static GameObject UI(string name, Transform parent = null)
+    {
+        var go = new GameObject(name, typeof(RectTransform));
+        if (parent != null) go.transform.SetParent(parent, false);
+        return go;
+    }
+
+    // The white pixels a chord sprite has, cropped, top row first: the label the chord media drew.
+    static string[] Label(Sprite sprite)
+    {
+        Texture2D t = sprite.texture;
+        Color[] p = t.GetPixels();
+        var cells = Enumerable.Range(0, p.Length).Where(i => p[i] == Color.white).Select(i => (x: i % t.width, y: i / t.width)).ToList();
+        int x0 = cells.Min(c => c.x), x1 = cells.Max(c => c.x), y0 = cells.Min(c => c.y), y1 = cells.Max(c => c.y);
+        return Enumerable.Range(y0, y1 - y0 + 1).Reverse()
+            .Select(y => new string(Enumerable.Range(x0, x1 - x0 + 1).Select(x => p[y * t.width + x] == Color.white ? '#' : '.').ToArray())).ToArray();
+    }
+
+    // The launch scene's managers with the default skin, and the chord media set to the shipped art, as the scene sets them.
+    static void ChordMediaScene()
+    {
+        var managers = new GameObject("Managers");
+        UI("AppSettings", managers.transform).AddComponent<AppSettings>().defaultSkin = "default";
+        var skinObject = UI("SkinManager", managers.transform);
+        skinObject.SetActive(false);
+        skinObject.AddComponent<SkinManager>().availableSkins = new[] { new SkinManager.Skin { name = "default", bundleName = "skindefault" } };
+        var media = new GameObject("ChordMediaManager").AddComponent<ChordMediaManager>();
+        media.chordSymbolSprites = Resources.LoadAll<Sprite>("ChordSymbols");
+        media.chordMapSprites = Resources.LoadAll<Sprite>("ChordMaps");
+        media.chordBackgroundImageNames = Enumerable.Repeat("chordbackground", 12).ToArray();
+        var skin = AssetBundle.LoadFromFile(Path.Combine(Application.streamingAssetsPath, "AssetBundles", "skindefault"));
+        media.labelFont = media.smallLabelFont = media.detailFont = skin.LoadAsset<Font>("chordlabel.fnt");
+        media.labelTexture = media.smallLabelTexture = media.detailTexture = skin.LoadAsset<Texture2D>("chordlabel.png");
+        media.detailYOffset = -6;
+        skinObject.SetActive(true);
+    }
+
+    [Fact]
+    public void SongRowShowsItsLyricsAndChordNamesAndTheTransposedChords()
+    {
+        Host.Reset();
+        ChordService.chordLevel = ChordLevel.Hard;
+        new GameObject("AudioRouting").AddComponent<AudioRouting>().OnRoutingChanged = new AudioRouting.UnityEventWithRouting();
+        new GameObject("Main Camera").AddComponent<FourChordsAudioSession>();
+        ChordMediaScene();
+        bool skinned = false;
+        SkinManager.Instance.onSkinWasChanged += () => skinned = true;
+
+        // The bar prefab: a row of chord images over the lyrics.
+        var prefabs = new GameObject("Prefabs");
+        prefabs.SetActive(false);
+        var chord = UI("Chord", prefabs.transform).AddComponent<PlayerChord>();
+        chord.chordImage = UI("Image", chord.transform).AddComponent<UnityEngine.UI.Image>();
+        chord.chordTransform = chord.chordImage.rectTransform;
+        chord.rippleImage = UI("Ripple", chord.transform).AddComponent<UnityEngine.UI.Image>();
+        chord.rippleTransform = chord.rippleImage.rectTransform;
+        var bar = UI("Bar", prefabs.transform);
+        var chords = UI("Chords", bar.transform).AddComponent<PlayerChords>();
+        Set(chords, "chordPrefab", chord);
+        var lyrics = UI("Lyrics", bar.transform).AddComponent<PlayerLyrics>();
+        Set(lyrics, "normalText", UI("Normal", lyrics.transform).AddComponent<TMPro.TextMeshProUGUI>());
+        Set(lyrics, "progressText", UI("Progress", lyrics.transform).AddComponent<TMPro.TextMeshProUGUI>());
+        Set(lyrics, "mask", UI("Mask", lyrics.transform).GetComponent<RectTransform>());
+        var swiper = UI("Swiper", prefabs.transform);
+        swiper.AddComponent<CanvasRenderer>();
+
+        var player = UI("Bars");
+        player.AddComponent<PlaybackAnimator>();
+        var bars = player.AddComponent<BarPlayback>();
+        Set(bars, "barPrefab", bar);
+        Set(bars, "swiperPrefab", swiper);
+        foreach (var place in new[] { "container", "spawnLocation", "nextLocation", "currentLocation", "despawnLocation" })
+            Set(bars, place, UI(place, player.transform).GetComponent<RectTransform>());
+        var controller = player.AddComponent<PlaybackController>();
+        Assert.True(RunUntil(() => skinned));
+
+        var song = new Song();
+        song.Assign(File.ReadAllText(Path.Combine(Application.streamingAssetsPath, "AssetBundles", "starter", "starter-1.xml")));
+        controller.Song = song;
+        bars.Song = song;
+        Transform row = player.transform.Find("container/Bar 0");
+        Assert.Contains("strum", row.GetComponentInChildren<PlayerLyrics>().Text);
+        Assert.Equal(new[] { ".##", "#..", "#..", "#..", ".##" }, Label(row.GetComponentInChildren<PlayerChords>().Chords[0].chordImage.sprite));
+
+        controller.TransposeUp();
+        row = player.transform.Find("container/Bar 0");
+        Assert.Equal(new[] { ".##", "#..", "#.#", "#.#", ".##" }, Label(row.GetComponentInChildren<PlayerChords>().Chords[0].chordImage.sprite));
+    }
+
+    [Fact]
+    public void TutorialsLessonListOpensOnTheChordLessons()
+    {
+        Host.Reset();
+        // The chord media's map of tutorial videos is static: empty, as at a fresh start, until the scene wakes.
+        ((Dictionary<string, string>)typeof(ChordMediaManager).GetField("chordToTutorialVideoUrl", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null)).Clear();
+        ChordMediaScene();
+        var prefabs = new GameObject("Prefabs");
+        prefabs.SetActive(false);
+        var row = UI("Row", prefabs.transform);
+        row.GetComponent<RectTransform>().sizeDelta = new Vector2(300, 100);
+        var element = row.AddComponent<ListElement>();
+        element.rectTransform = row.GetComponent<RectTransform>();
+        element.title = UI("Title", row.transform).AddComponent<UnityEngine.UI.Text>();
+        element.description = UI("Description", row.transform).AddComponent<UnityEngine.UI.Text>();
+        element.assessmentStars = row.AddComponent<AssessmentStars>();
+        element.assessmentStars.m_starImages = new List<UnityEngine.UI.Image>();
+        var tutorials = UI("Tutorials").AddComponent<TutorialsController>();
+        tutorials.categoryScrollList = UI("Categories", tutorials.transform).AddComponent<DynamicScrollList>();
+        tutorials.lessonScrollList = UI("Lessons", tutorials.transform).AddComponent<DynamicScrollList>();
+        tutorials.categoryScrollList.GetComponent<RectTransform>().sizeDelta = tutorials.lessonScrollList.GetComponent<RectTransform>().sizeDelta = new Vector2(300, 400);
+        tutorials.categoryPrefab = tutorials.lessonPrefab = row;
+        tutorials.inAppBrowser = tutorials.gameObject.AddComponent<InAppBrowser>();
+
+        Host.Frame();
+        Host.Frame();
+
+        Assert.Equal(new[] { "Learn A chord", "Learn D chord" }, tutorials.lessonScrollList.content.GetComponentsInChildren<ListElement>().Take(2).Select(e => e.title.text));
+    }
+
     public class MonoBehaviourHost : MonoBehaviour { }
 }

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: an asset bundle is a folder or a zip of one; its files load as textures, sprites, sounds or text.
+// Stand-in for the Unity engine: an asset bundle is a folder or a zip of one; its files load as textures, sprites, sounds, fonts or text.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -99,7 +99,7 @@ namespace UnityEngine
 		}
 	}
 
-	// Makes an asset of the asked type from a file's content: a texture or sprite from an image, a clip from WAV, or text.
+	// Makes an asset of the asked type from a file's content: a texture or sprite from an image, a clip from WAV, a font from BMFont, or text.
 	internal static class AssetFile
 	{
 		public static Object Load(string name, byte[] data, Type type)
@@ -115,6 +115,8 @@ namespace UnityEngine
 			}
 			if (type == typeof(AudioClip))
 				return AudioClip.FromWav(name, new MemoryStream(data));
+			if (type == typeof(Font))
+				return Font.FromBitmapFont(name, data);
 			if (type == typeof(TextAsset) || type == typeof(Object))
 				return new TextAsset(data) { name = name };
 			return null;

@@ -1,5 +1,7 @@
-// Stand-in for the Unity engine: fonts with their glyphs, and materials.
+// Stand-in for the Unity engine: fonts with their glyphs (read from a BMFont file), and materials.
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -18,6 +20,29 @@ namespace UnityEngine
 				}
 			info = default(CharacterInfo);
 			return false;
+		}
+
+		// The glyphs of a BMFont description, placed as a custom font asset has them: y up, from the baseline.
+		internal static Font FromBitmapFont(string name, byte[] data)
+		{
+			var description = new Cyotek.Drawing.BitmapFont.BitmapFont();
+			description.Load(new MemoryStream(data));
+			float width = description.TextureSize.Width, height = description.TextureSize.Height;
+			return new Font
+			{
+				name = name,
+				characterInfo = description.Characters.Values.Select(c => new CharacterInfo
+				{
+					index = c.Char,
+					advance = c.XAdvance,
+					glyphWidth = c.Width,
+					glyphHeight = c.Height,
+					minX = c.XOffset,
+					minY = description.BaseHeight - c.YOffset - c.Height,
+					uvBottomLeft = new Vector2(c.X / width, 1f - (c.Y + c.Height) / height),
+					uvTopRight = new Vector2((c.X + c.Width) / width, 1f - c.Y / height)
+				}).ToArray()
+			};
 		}
 	}
 
