@@ -19,6 +19,7 @@ public class ChordLevelSelector : MonoBehaviour {
 	public void OnValueChanged(float value) {
 		var chordLevel = (ChordLevel)Mathf.RoundToInt(value);
 		GuitarDiaryManager.Instance().SetCurrentChordLevel(chordLevel, logMixpanel: true);
+		ChordService.chordLevel = chordLevel;
 	}
 
 	public void OnChordLevelChanged(ChordLevel chordLevel) {
