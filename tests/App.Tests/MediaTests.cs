@@ -458,5 +458,45 @@ public class MediaTests
         Assert.Equal(new[] { "Learn A chord", "Learn D chord" }, tutorials.lessonScrollList.content.GetComponentsInChildren<ListElement>().Take(2).Select(e => e.title.text));
     }
 
+    [Fact]
+    public void ChordStillsComeByLevelOrAsTheFullChordAndMapsByName()
+    {
+        Host.Reset();
+        ChordMediaScene();
+        bool skinned = false;
+        SkinManager.Instance.onSkinWasChanged += () => skinned = true;
+        var stills = new List<string>();
+
+        ChordMediaManager.ChordStillForChord("Am", ChordLevel.Easy, s => stills.Add(s.name));
+        ChordMediaManager.ChordStillForChord("Am", ChordLevel.Medium, s => stills.Add(s.name));
+        ChordMediaManager.ChordStillForChord("Asus2", ChordLevel.Medium, s => stills.Add(s.name));
+
+        Assert.True(RunUntil(() => stills.Count == 3 && skinned));
+        Assert.Equal(new[] { "a_easy", "am_half", "asus2_full" }, stills.OrderBy(n => n));
+        Assert.Equal("chordmap_Am", ChordMediaManager.ChordMapForChord("Am").name);
+    }
+
+    [Fact]
+    public void ChosenFretboardShowsItsBackgroundAndTunerHeadstock()
+    {
+        Host.Reset();
+        PlayerPrefs.SetInt("selected_fretboard_number", 5);
+        var manager = new GameObject("Fretboards").AddComponent<FretboardCustomizationManager>();
+        manager.fretBoards = Enumerable.Range(0, 6).Select(t => new CustomFretboard { playerTierToUnlock = t, fretboardBackground = "fretboard_tier" + t, tunerHeadstock = "headstock_tier" + t }).ToArray();
+        manager.onBackgroundChanged = new UnityEventWithSprite();
+        manager.onLabelColorChanged = new UnityEventWithColor();
+        Sprite background = null;
+        manager.onBackgroundChanged.AddListener(s => background = s);
+        manager.tunerHeadstockImage = new GameObject("Headstock").AddComponent<UnityEngine.UI.Image>();
+        manager.tunerPegs = manager.tunerHandles = new UnityEngine.UI.Image[0];
+        manager.tunerOnGuides = manager.tunerOffGuides = new UnityEngine.UI.Text[0];
+        manager.tunerHandleTexts = new ToggleHighlightText[0];
+
+        Host.Frame();
+
+        Assert.Equal("fretboard_tier5", background.texture.name);
+        Assert.Equal("headstock_tier5", manager.tunerHeadstockImage.sprite.texture.name);
+    }
+
     public class MonoBehaviourHost : MonoBehaviour { }
 }
