@@ -9,6 +9,7 @@ using UnityEngine.Events;
 public class InternetChecker : StateBehaviour {
 
     private const int interval = 5; //in seconds
+    public static string checkUrl = "http://connectivity-check.example/";
     private float previousCheckTime;
 
     private bool isConnectionAvailable = true;
@@ -68,7 +69,7 @@ public class InternetChecker : StateBehaviour {
         }
 
         void CheckConnection () {
-            var html = GetHtmlFromUri("http://connectivity-check.example/");
+            var html = GetHtmlFromUri(checkUrl);
             if (html == string.Empty) {
                 status = "No connection";
                 isConnectionAvailable = false;

@@ -9,7 +9,7 @@ using UnityEngine;
 // shows that enough time has passed since the last check.
 public class KillSwitch : MonoBehaviour
 {
-    private const string Url = "https://mellevel.net/appversioninfo";
+    public static string Url = "https://mellevel.net/appversioninfo";
     private const string AppVersionPlayerPrefsKey = "KillSwitchAppVersion";
     private const float CheckInterval = 3600;
 
