@@ -22,6 +22,7 @@ public class BackendRequest : MonoBehaviour
         {
             GameObject go = new GameObject();
             _instance = go.AddComponent<BackendRequest>();
+            DontDestroyOnLoad(go);
         }
 
         return _instance;

@@ -27,6 +27,7 @@ public class BackendWebRequest : MonoBehaviour
         {
             var instance = new GameObject("BackendWebRequest");
             _instance = instance.AddComponent<BackendWebRequest>();
+            DontDestroyOnLoad(instance);
         }
 
         return _instance;
