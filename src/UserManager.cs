@@ -50,7 +50,7 @@ public class UserManager
     /// Static, so every caller sees the same token. AutoLogin and the login callbacks set it, and
     /// Logout clears it.
     /// </summary>
-    public static string userBackendToken;
+    public static string userBackendToken = string.Empty;
 
     /// <summary>
     /// Counts as logged in only while the token is longer than one character, so the empty string
@@ -120,16 +120,15 @@ public class UserManager
         int expiration = PlayerPrefs.GetInt(accessTokenExpirationKey, 0);
 
         // In forced-registration mode a stored token is only used for syncing. When there is no
-        // token, nothing is created and the method still overwrites local data from the backend
-        // before returning.
+        // token, nothing is created or fetched.
         if (CheckShowRegistration())
         {
             if (IsLoggedIn)
             {
                 GuitarDiaryManager.Instance().SyncBackend();
+                GuitarDiaryManager.Instance().OverwriteLocalDataFromBackend();
             }
 
-            GuitarDiaryManager.Instance().OverwriteLocalDataFromBackend();
             return;
         }
 
@@ -157,12 +156,10 @@ public class UserManager
         else
         {
             // Token present and not yet expired, so the backend is synced without logging in
-            // again.
+            // again. The other branches sync once their login has given a token.
             GuitarDiaryManager.Instance().SyncBackend();
+            GuitarDiaryManager.Instance().OverwriteLocalDataFromBackend();
         }
-
-        // Runs on every non-forced path, whichever branch above was taken.
-        GuitarDiaryManager.Instance().OverwriteLocalDataFromBackend();
     }
 
     /// <summary>
@@ -233,8 +230,36 @@ public class UserManager
         return false;
     }
 
+    /// <summary>
+    /// Keeps the play with the user's data: it joins the saved song-play list, which the listeners
+    /// are given, and is sent to the backend when the backend is in use.
+    /// </summary>
     public void SongWasJustPlayed(Song song, float playedLength)
     {
+        SongPlay songPlay = new SongPlay();
+        songPlay.SetSongId(song.songId);
+        songPlay.SetSongName(song.title);
+        songPlay.SetArtist(song.artist);
+        songPlay.SetGenre(song.genre.ToString());
+        songPlay.SetLength(song.length);
+        songPlay.SetPlayedLength(playedLength);
+        songPlay.SetTimestamp(TimeUtils.DateTimeToUnixTimeStamp(DateTime.Now));
+        songPlay.SetGuitarCode(_currentUserData.GetGuitarCode());
+        songPlay.SetCodeIssuer(_currentUserData.GetCodeIssuer());
+        songPlay.SetIntrumentMake(_currentUserData.GetInstrumentMake());
+        songPlay.SetInstrumentModel(_currentUserData.GetInstrumentModel());
+        songPlay.SetAgeGroup(_currentUserData.GetAgeGroup());
+        songPlay.SetGender(_currentUserData.GetGender());
+        songPlay.SetChordLevel((int)_currentUserData.GetCurrentChordLevel());
+        songPlay.SetBestStreak(_currentUserData.GetBestStreak());
+
+        _songPlays.Add(songPlay);
+        SaveSongPlays();
+        GuitarDiaryManager.Instance().SongPlaysUpdated(_songPlays);
+        if (AppSettings.Instance().useGuitarDataBackend)
+        {
+            BackendManager.Instance().ReportSongPlay(songPlay);
+        }
     }
 
     /// <summary>
@@ -591,11 +616,12 @@ public class UserManager
     }
 
     /// <summary>
-    /// Takes the server profile unconditionally, without comparing timestamps, and saves it
-    /// locally.
+    /// Takes the server profile and song plays unconditionally, without comparing timestamps, and
+    /// saves the profile locally.
     /// </summary>
     public void GetUserDataFromBackend()
     {
+        SyncSongPlaysFromBackend();
         BackendController.Instance().GetUserData(delegate (bool success, BackendController.ServerResponse response, IUserData returnObject)
         {
 
@@ -689,7 +715,8 @@ public class UserManager
 
     /// <summary>
     /// Without a saved file, a new profile is created and given the current guitar code. The
-    /// listener is always notified with whatever profile results.
+    /// listener is always notified with whatever profile results; the saved song plays are loaded
+    /// with it.
     /// </summary>
     public void LoadLocalUserData()
     {
@@ -716,6 +743,13 @@ public class UserManager
         }
 
         GuitarDiaryManager.Instance().UserDataWasUpdated(_currentUserData);
+
+        _songPlays = new List<ISongPlay>();
+        if (LocalData.FileExists(songPlayFileName))
+        {
+            _songPlays.AddRange(LocalData.ReadJSONListToListObjects<SongPlay>(JSONList.CreateFromJson(LocalData.LoadTextFromFile(songPlayFileName))));
+        }
+        GuitarDiaryManager.Instance().SongPlaysUpdated(_songPlays);
     }
 
     /// <summary>

@@ -58,13 +58,13 @@ public class DiaryTests : IDisposable
     {
         var diary = Restart();
         diary.SetDailyGoal(2);
-        diary.SongWasJustPlayed(null, 30f);
+        diary.SongWasJustPlayed(new Song(), 30f);
         Assert.Equal(1, diary.GetPlaysForDate(DateTime.Now));
         Assert.False(diary.ReachedGoalOnDate(DateTime.Now));
         Assert.Equal(0, diary.GetCurrentStreak());
 
-        diary.SongWasJustPlayed(null, 30f);
-        diary.SongWasJustPlayed(null, 30f);
+        diary.SongWasJustPlayed(new Song(), 30f);
+        diary.SongWasJustPlayed(new Song(), 30f);
         Assert.True(diary.ReachedGoalOnDate(DateTime.Now));
         Assert.Equal(1, diary.GetCurrentStreak());
 
@@ -81,14 +81,14 @@ public class DiaryTests : IDisposable
         EnsureUserData(streak: 4, best: 6);
         WriteDailyProgresses(Day(DateTime.Now.AddDays(-1), 1, true));
         var diary = Restart();
-        diary.SongWasJustPlayed(null, 30f);
+        diary.SongWasJustPlayed(new Song(), 30f);
         Assert.Equal(5, diary.GetCurrentStreak());
         Assert.Equal(6, diary.GetBestStreak());
 
         EnsureUserData(streak: 6, best: 6);
         WriteDailyProgresses(Day(DateTime.Now.AddDays(-2), 1, true), Day(DateTime.Now.AddDays(-1), 0, false));
         diary = Restart();
-        diary.SongWasJustPlayed(null, 30f);
+        diary.SongWasJustPlayed(new Song(), 30f);
         Assert.Equal(1, diary.GetCurrentStreak());
         Assert.Equal(6, diary.GetBestStreak());
     }
@@ -124,7 +124,7 @@ public class DiaryTests : IDisposable
             diary = Restart();
             Assert.Equal(5, diary.GetPlaysForDate(DateTime.Now.AddDays(-1)));
             Assert.True(diary.ReachedGoalOnDate(DateTime.Now));
-            diary.SongWasJustPlayed(null, 30f);
+            diary.SongWasJustPlayed(new Song(), 30f);
             Assert.Equal(2, diary.GetPlaysForDate(DateTime.Now));
         }
         finally
@@ -304,7 +304,7 @@ public class DiaryTests : IDisposable
             Assert.True(loggedIn.activeSelf);
             Assert.False(loginState.activeSelf);
 
-            diary.SongWasJustPlayed(null, 30f);
+            diary.SongWasJustPlayed(new Song(), 30f);
             Assert.Equal(1, diary.GetPlaysForDate(DateTime.Now));
             bool ended = false;
             section.onEndLogout.AddListener(() => ended = true);
