@@ -1,11 +1,16 @@
 // The start: does the host's part of launching the app. It points the engine stand-in at the app's data, builds
 // in code the objects of the scenes that the launch classes use (there are no scene files), runs the frame loop
 // and prints the app's log. It exits 0 once the entry screen is active, or after the seconds given as argument.
+// It runs online: the guitar data backend's replacement (stubs/GuitarDataBackend) runs in this process on a free loopback
+// port, and the launch goes on until remoting operates, the diary has logged in and the free trial is checked.
+// The setting START_OFFLINE=1 runs it offline.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Reflection;
+using System.Threading;
+using Firebase.Functions;
 using FourChords.Remoting;
 using Modules.Config;
 using Peldevio.Remoting;
@@ -18,8 +23,10 @@ using UnityEngine.UI;
 public static class Program
 {
 	public const int LoadingSceneIndex = 0;
-	// The only address the start gives the app's network settings: nothing listens there, so the app runs offline.
+	// The address the start gives the app's other network settings: nothing listens there.
 	const string LocalUrl = "http://127.0.0.1:9/";
+	// The root address of the guitar data backend's replacement when online; LocalUrl when offline.
+	static string serverUrl = LocalUrl;
 
 	public static GameObject EntryScreen { get; private set; }
 	public static string KiiUser = "launch";
@@ -28,10 +35,13 @@ public static class Program
 	{
 		float seconds = args.Length > 0 ? float.Parse(args[0], CultureInfo.InvariantCulture) : 120f;
 		UseAppData();
-		Register();
+		using var backend = Environment.GetEnvironmentVariable("START_OFFLINE") == "1" ? null : new GuitarDataBackend();
+		Register(backend);
 		SceneManager.LoadScene(LoadingSceneIndex);
-		bool done = Host.RunUntil(() => EntryScreen != null && EntryScreen.activeInHierarchy, seconds);
+		bool done = Run(() => EntryScreen != null && EntryScreen.activeInHierarchy && (backend == null || OnlineLaunchDone), seconds);
 		if (done) Host.Frame();
+		if (backend != null)
+			Console.WriteLine("Online at " + backend.Url + ": remoting " + RemotingManager.CurrentState + ", diary logged in: " + UserManager.IsLoggedIn + ".");
 		Console.WriteLine(done ? "Entry screen active." : "Entry screen not reached in " + seconds + " s.");
 		return 0;
 	}
@@ -44,10 +54,32 @@ public static class Program
 		Environment.SetEnvironmentVariable("UNITY_STREAMING_ASSETS", Path.Combine(src, "StreamingAssets"));
 	}
 
-	/// <summary>Registers the scenes: the loading scene, and the tuner and songbook scenes it loads.</summary>
-	public static void Register()
+	/// <summary>True once the online launch's jobs are done: remoting operates, the diary has logged in, the free trial is checked.</summary>
+	public static bool OnlineLaunchDone =>
+		RemotingManager.CurrentState == RemotingManager.State.Operating && UserManager.IsLoggedIn && AccessManager.HasUsedFreeTrial;
+
+	/// <summary>Runs frames until done or the seconds (frame clock) run out, pausing a millisecond after each frame so that
+	/// the replies of servers on this machine come in while frames pass.</summary>
+	public static bool Run(Func<bool> done, float seconds)
+	{
+		float end = Time.time + seconds;
+		while (!done() && Time.time < end) { Host.Frame(); Thread.Sleep(1); }
+		return done();
+	}
+
+	/// <summary>Registers the scenes: the loading scene, and the tuner and songbook scenes it loads. With a backend, the
+	/// app's backend settings, the connectivity and internet checks and the kill switch list point at it, and the sign-in
+	/// function is registered.</summary>
+	public static void Register(GuitarDataBackend backend = null)
 	{
 		EntryScreen = null;
+		serverUrl = backend != null ? backend.Url : LocalUrl;
+		if (backend != null)
+		{
+			InternetChecker.checkUrl = backend.Url;
+			KillSwitch.Url = backend.Url + "appversioninfo";
+			FirebaseFunctions.DefaultInstance.Register(SignIn.GetTokenName, SignIn.GetToken);
+		}
 		SceneManager.Register(LoadingSceneIndex, "Loading", BuildLoadingScene);
 		SceneManager.Register(LaunchSceneChooser.TunerSceneIndex, "Tuner", BuildLaunchScene);
 		SceneManager.Register(LaunchSceneChooser.SongbookSceneIndex, "Songbook", BuildLaunchScene);
@@ -76,7 +108,7 @@ public static class Program
 		prefabs.SetActive(false);
 		var remoting = Child(prefabs, "Remoting", true);
 		var connectivity = remoting.AddComponent<Connectivity>();
-		Set(connectivity, "url", LocalUrl);
+		Set(connectivity, "url", serverUrl);
 		var users = remoting.AddComponent<FourChordsUserModelFactory>();
 		var identity = remoting.AddComponent<UserIdentityConnector>();
 		var firebase = remoting.AddComponent<FirebaseConnector>();
@@ -95,7 +127,8 @@ public static class Program
 		settings.registration = AppSettings.RegistrationType.FreeWithSkip;
 		settings.kiiUsername_ = KiiUser;
 		settings.kiiPassword_ = "launch";
-		settings.apiUrl = settings.guitarDataBackendUrl = settings.baseUrlForBrandingGraphics = LocalUrl;
+		settings.apiUrl = settings.baseUrlForBrandingGraphics = LocalUrl;
+		settings.guitarDataBackendUrl = serverUrl + "api";
 		settings.androidBundleId = Application.identifier;
 		settings.androidVersion = Application.version;
 		Child(managers, "BackendStoreManager", true).AddComponent<BackendStoreManager>();

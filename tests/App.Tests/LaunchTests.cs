@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using KiiCorp.Cloud.Storage;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -9,8 +10,9 @@ using Xunit;
 [Collection("Engine")]
 public class LaunchTests
 {
-    // A fresh device: empty storage, its own Kii account; the start's scenes registered.
-    static void FreshDevice(string kiiUser)
+    // A fresh device: empty storage, its own Kii account, the diary not yet started; the start's scenes registered,
+    // online with a backend.
+    static void FreshDevice(string kiiUser, GuitarDataBackend backend = null)
     {
         Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", Path.Combine(Path.GetTempPath(), "launch-" + Guid.NewGuid().ToString("N")));
         Host.Reset();
@@ -18,8 +20,10 @@ public class LaunchTests
         AccessManager.ClearTrial();
         KiiUser.LogOut();
         Program.KiiUser = kiiUser;
+        typeof(GuitarDiaryManager).GetField("_manager", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+        UserManager.userBackendToken = string.Empty;
         Program.UseAppData();
-        Program.Register();
+        Program.Register(backend);
     }
 
     static void RunLaunch()
@@ -30,10 +34,12 @@ public class LaunchTests
     }
 
     [Fact]
-    public void LaunchReachesTheEntryScreenAndGrantsAFreshDeviceItsTrial()
+    public void LaunchReachesTheEntryScreenOnlineAndGrantsAFreshDeviceItsTrial()
     {
-        FreshDevice("launch-fresh-" + Guid.NewGuid().ToString("N"));
+        using var backend = new GuitarDataBackend();
+        FreshDevice("launch-fresh-" + Guid.NewGuid().ToString("N"), backend);
         RunLaunch();
+        Assert.True(Program.Run(() => Program.OnlineLaunchDone, 30f), "online launch not done: remoting " + Peldevio.Remoting.RemotingManager.CurrentState);
         Assert.True(Time.time > 15f, "launched before the remote config timeout");
         Host.Frame();
         Assert.True(Program.EntryScreen.transform.Find("default").gameObject.activeSelf);
