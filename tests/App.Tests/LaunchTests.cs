@@ -10,8 +10,8 @@ using Xunit;
 [Collection("Engine")]
 public class LaunchTests
 {
-    // A fresh device: empty storage, its own Kii account, the diary not yet started; the start's scenes registered,
-    // online with a backend.
+    // A fresh device: empty storage, its own Kii account, the app's singletons not yet made; the start's scenes
+    // registered, online with a backend.
     static void FreshDevice(string kiiUser, GuitarDataBackend backend = null)
     {
         Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", Path.Combine(Path.GetTempPath(), "launch-" + Guid.NewGuid().ToString("N")));
@@ -20,7 +20,9 @@ public class LaunchTests
         AccessManager.ClearTrial();
         KiiUser.LogOut();
         Program.KiiUser = kiiUser;
-        typeof(GuitarDiaryManager).GetField("_manager", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+        foreach (var (type, field) in new[] { (typeof(GuitarDiaryManager), "_manager"), (typeof(Peldevio.Remoting.RemotingManager), "instance"), (typeof(Peldevio.Remoting.Utility.Connectivity), "instance") })
+            type.GetField(field, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+        Peldevio.Remoting.Utility.Connectivity.onConnectivityChanged = null;
         UserManager.userBackendToken = string.Empty;
         Program.UseAppData();
         Program.Register(backend);
