@@ -84,4 +84,17 @@ public class LaunchTests
         RunLaunch();
         Assert.True(AppSettings.Instance().transform.parent.Find("KilledContent").gameObject.activeSelf);
     }
+
+    [Fact]
+    public void LaunchShowsTheKilledContentForAVersionOnTheServedList()
+    {
+        string folder = Path.Combine(Path.GetTempPath(), "killed-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(folder);
+        File.WriteAllText(Path.Combine(folder, "appversioninfo"), "# bundle platform version\nother.app android 1.0\n" + Application.identifier + "\tandroid\t" + Application.version + "\n");
+        using var backend = new GuitarDataBackend(0, folder);
+        FreshDevice("launch-listed-" + Guid.NewGuid().ToString("N"), backend);
+        RunLaunch();
+        Assert.True(Program.Run(() => AppSettings.Instance().transform.parent.Find("KilledContent").gameObject.activeSelf, 10f));
+        Assert.Equal(Application.version, PlayerPrefs.GetString("KillSwitchAppVersion"));
+    }
 }
