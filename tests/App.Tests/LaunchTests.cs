@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using KiiCorp.Cloud.Storage;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -9,8 +10,9 @@ using Xunit;
 [Collection("Engine")]
 public class LaunchTests
 {
-    // A fresh device: empty storage, its own Kii account; the start's scenes registered.
-    static void FreshDevice(string kiiUser)
+    // A fresh device: empty storage, its own Kii account, the app's singletons not yet made; the start's scenes
+    // registered, online with a backend.
+    static void FreshDevice(string kiiUser, GuitarDataBackend backend = null)
     {
         Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", Path.Combine(Path.GetTempPath(), "launch-" + Guid.NewGuid().ToString("N")));
         Host.Reset();
@@ -18,8 +20,12 @@ public class LaunchTests
         AccessManager.ClearTrial();
         KiiUser.LogOut();
         Program.KiiUser = kiiUser;
+        foreach (var (type, field) in new[] { (typeof(GuitarDiaryManager), "_manager"), (typeof(Peldevio.Remoting.RemotingManager), "instance"), (typeof(Peldevio.Remoting.Utility.Connectivity), "instance") })
+            type.GetField(field, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+        Peldevio.Remoting.Utility.Connectivity.onConnectivityChanged = null;
+        UserManager.userBackendToken = string.Empty;
         Program.UseAppData();
-        Program.Register();
+        Program.Register(backend);
     }
 
     static void RunLaunch()
@@ -30,10 +36,12 @@ public class LaunchTests
     }
 
     [Fact]
-    public void LaunchReachesTheEntryScreenAndGrantsAFreshDeviceItsTrial()
+    public void LaunchReachesTheEntryScreenOnlineAndGrantsAFreshDeviceItsTrial()
     {
-        FreshDevice("launch-fresh-" + Guid.NewGuid().ToString("N"));
+        using var backend = new GuitarDataBackend();
+        FreshDevice("launch-fresh-" + Guid.NewGuid().ToString("N"), backend);
         RunLaunch();
+        Assert.True(Program.Run(() => Program.OnlineLaunchDone, 30f), "online launch not done: remoting " + Peldevio.Remoting.RemotingManager.CurrentState);
         Assert.True(Time.time > 15f, "launched before the remote config timeout");
         Host.Frame();
         Assert.True(Program.EntryScreen.transform.Find("default").gameObject.activeSelf);
@@ -75,5 +83,18 @@ public class LaunchTests
         PlayerPrefs.SetString("KillSwitchAppVersion", Application.version);
         RunLaunch();
         Assert.True(AppSettings.Instance().transform.parent.Find("KilledContent").gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void LaunchShowsTheKilledContentForAVersionOnTheServedList()
+    {
+        string folder = Path.Combine(Path.GetTempPath(), "killed-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(folder);
+        File.WriteAllText(Path.Combine(folder, "appversioninfo"), "# bundle platform version\nother.app android 1.0\n" + Application.identifier + "\tandroid\t" + Application.version + "\n");
+        using var backend = new GuitarDataBackend(0, folder);
+        FreshDevice("launch-listed-" + Guid.NewGuid().ToString("N"), backend);
+        RunLaunch();
+        Assert.True(Program.Run(() => AppSettings.Instance().transform.parent.Find("KilledContent").gameObject.activeSelf, 10f));
+        Assert.Equal(Application.version, PlayerPrefs.GetString("KillSwitchAppVersion"));
     }
 }
