@@ -82,8 +82,10 @@ public static class Program
 		var firebase = remoting.AddComponent<FirebaseConnector>();
 		Set(firebase, "firebaseUrl", LocalUrl);
 		Set(firebase, "profileFactory", users);
+		var purchasing = remoting.AddComponent<PurchasingConnector>();
+		Child(remoting, "PurchasingManager", true).AddComponent<Peldevio.Monetization.PurchasingManager>();
 		var manager = remoting.AddComponent<RemotingManager>();
-		Set(manager, "remotingServices", new List<MonoBehaviour> { identity, firebase });
+		Set(manager, "remotingServices", new List<MonoBehaviour> { identity, firebase, purchasing });
 		Set(manager, "userModelFactory", users);
 		Set(new GameObject("RemotingInitializer").AddComponent<RemotingInitializer>(), "remotingPrefab", remoting);
 	}

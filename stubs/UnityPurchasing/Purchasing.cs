@@ -1,4 +1,6 @@
-// Stand-in for Unity IAP: billing is unavailable here, so initialization always fails and nothing is ever paid for.
+// Stand-in for Unity IAP: billing is unavailable here, so initialization fails and nothing is ever paid for.
+// Only a test may open a paid billing account on a store (UnityPurchasing.PaidStore): that store then sells its products
+// at once, with receipts that only this stand-in's validator accepts.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -46,7 +48,7 @@ namespace UnityEngine.Purchasing
     public class ProductMetadata
     {
         public string localizedPriceString { get; } = "";
-        public string localizedTitle { get; } = "";
+        public string localizedTitle { get; internal set; } = "";
         public string localizedDescription { get; } = "";
         public string isoCurrencyCode { get; } = "";
         public decimal localizedPrice { get; }
@@ -57,10 +59,10 @@ namespace UnityEngine.Purchasing
         internal Product(ProductDefinition definition) { this.definition = definition; }
         public ProductDefinition definition { get; }
         public ProductMetadata metadata { get; } = new ProductMetadata();
-        public bool availableToPurchase => false;
+        public bool availableToPurchase { get; internal set; }
         public bool hasReceipt => receipt != null;
-        public string receipt => null;
-        public string transactionID => null;
+        public string receipt { get; internal set; }
+        public string transactionID { get; internal set; }
     }
 
     public class ProductCollection
@@ -107,7 +109,10 @@ namespace UnityEngine.Purchasing
         void ContinuePromotionalPurchases();
     }
 
-    public interface IGooglePlayStoreExtensions : IStoreExtension { }
+    public interface IGooglePlayStoreExtensions : IStoreExtension
+    {
+        void RestoreTransactions(Action<bool> callback);
+    }
 
     public interface IAppleConfiguration : IStoreConfiguration
     {
@@ -175,11 +180,88 @@ namespace UnityEngine.Purchasing
 
     public static class UnityPurchasing
     {
-        // No store can be reached here: the listener hears that purchasing is unavailable.
+        // The store (GooglePlay.Name or AppleAppStore.Name) where a test opened a paid account; null: none.
+        public static string PaidStore { get; set; }
+
+        // With no paid account no store can be reached: the listener hears that purchasing is unavailable.
         public static void Initialize(IStoreListener listener, ConfigurationBuilder builder)
         {
-            listener.OnInitializeFailed(InitializationFailureReason.PurchasingUnavailable);
+            if (PaidStore == null)
+            {
+                listener.OnInitializeFailed(InitializationFailureReason.PurchasingUnavailable);
+                return;
+            }
+            var store = new PaidStoreController(PaidStore, listener, builder.products);
+            listener.OnInitialized(store, store);
         }
+    }
+
+    // A store with a paid account: it lists the products asked for under their ids, sells them at once and restores
+    // what it sold. Nothing is deferred and no product has an introductory price.
+    class PaidStoreController : IStoreController, IExtensionProvider, IAppleExtensions, IGooglePlayStoreExtensions
+    {
+        // The receipts these stores issued in this process: the only ones the validator accepts.
+        internal static readonly HashSet<string> Issued = new HashSet<string>();
+
+        readonly string store;
+        readonly IStoreListener listener;
+        readonly List<Product> list = new List<Product>();
+
+        internal PaidStoreController(string store, IStoreListener listener, IEnumerable<ProductDefinition> definitions)
+        {
+            this.store = store;
+            this.listener = listener;
+            Add(definitions);
+        }
+
+        void Add(IEnumerable<ProductDefinition> definitions)
+        {
+            foreach (var d in definitions.Where(d => list.All(p => p.definition.id != d.id)))
+                list.Add(new Product(d) { availableToPurchase = true, metadata = { localizedTitle = d.storeSpecificId } });
+        }
+
+        public ProductCollection products => new ProductCollection(list);
+
+        public void InitiatePurchase(string productId) => InitiatePurchase(products.WithID(productId));
+
+        public void InitiatePurchase(Product product)
+        {
+            product.transactionID = (store == GooglePlay.Name ? "GPA." : "") + Guid.NewGuid().ToString("N");
+            var data = new SimpleJSON.JSONObject();
+            data["productId"] = product.definition.storeSpecificId;
+            data["orderId"] = product.transactionID;
+            data["packageName"] = Application.identifier;
+            data["purchaseToken"] = Guid.NewGuid().ToString("N");
+            data["purchaseTime"] = (long)(DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalMilliseconds;
+            data["purchaseState"] = 0;
+            var payload = new SimpleJSON.JSONObject();
+            payload["json"] = data.ToString();
+            var receipt = new SimpleJSON.JSONObject();
+            receipt["Store"] = store;
+            receipt["TransactionID"] = product.transactionID;
+            receipt["Payload"] = payload.ToString();
+            product.receipt = receipt.ToString();
+            Issued.Add(product.receipt);
+            listener.ProcessPurchase(new PurchaseEventArgs(product));
+        }
+
+        public void FetchAdditionalProducts(HashSet<ProductDefinition> products, Action successCallback, Action<InitializationFailureReason> failCallback)
+        {
+            Add(products);
+            successCallback();
+        }
+
+        public T GetExtension<T>() where T : IStoreExtension => (T)(object)this;
+
+        public void RestoreTransactions(Action<bool> callback)
+        {
+            foreach (var product in list.Where(p => p.hasReceipt)) listener.ProcessPurchase(new PurchaseEventArgs(product));
+            callback(true);
+        }
+
+        public void RegisterPurchaseDeferredListener(Action<Product> callback) { }
+        public Dictionary<string, string> GetIntroductoryPriceDictionary() => new Dictionary<string, string>();
+        public void ContinuePromotionalPurchases() { }
     }
 
     public enum Result { True, False, Unsupported }
@@ -258,7 +340,15 @@ namespace UnityEngine.Purchasing.Security
 
     public class GooglePlayReceipt : IPurchaseReceipt
     {
-        GooglePlayReceipt() { }
+        public GooglePlayReceipt(string productID, string transactionID, string packageName, string purchaseToken, DateTime purchaseTime, GooglePurchaseState purchaseState)
+        {
+            this.productID = productID;
+            this.transactionID = transactionID;
+            this.packageName = packageName;
+            this.purchaseToken = purchaseToken;
+            purchaseDate = purchaseTime;
+            this.purchaseState = purchaseState;
+        }
         public string productID { get; }
         public string transactionID { get; }
         public DateTime purchaseDate { get; }
@@ -269,10 +359,9 @@ namespace UnityEngine.Purchasing.Security
 
     public class AppleInAppPurchaseReceipt : IPurchaseReceipt
     {
-        AppleInAppPurchaseReceipt() { }
-        public string productID { get; }
-        public string transactionID { get; }
-        public DateTime purchaseDate { get; }
+        public string productID { get; internal set; }
+        public string transactionID { get; internal set; }
+        public DateTime purchaseDate { get; internal set; }
         public string originalTransactionIdentifier { get; }
         public DateTime originalPurchaseDate { get; }
         public DateTime subscriptionExpirationDate { get; }
@@ -283,14 +372,22 @@ namespace UnityEngine.Purchasing.Security
         public int isIntroductoryPricePeriod { get; }
     }
 
-    // Validation needs the store's signing keys, which can't be had here: every receipt is rejected.
+    // Validation needs the stores' signing keys, which can't be had here: a receipt that the paid store stand-in did not
+    // issue in this process is rejected.
     public class CrossPlatformValidator
     {
         public CrossPlatformValidator(byte[] googlePublicKey, byte[] appleRootCert, string appBundleId) { }
 
         public IPurchaseReceipt[] Validate(string unityIAPReceipt)
         {
-            throw new IAPSecurityException("The receipt can't be validated here.");
+            if (unityIAPReceipt == null || !PaidStoreController.Issued.Contains(unityIAPReceipt))
+                throw new IAPSecurityException("The receipt can't be validated here.");
+            var receipt = SimpleJSON.JSONNode.Parse(unityIAPReceipt);
+            var data = SimpleJSON.JSONNode.Parse(SimpleJSON.JSONNode.Parse(receipt["Payload"])["json"]);
+            var time = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddMilliseconds(data["purchaseTime"].AsLong).ToLocalTime();
+            if (receipt["Store"].Value == GooglePlay.Name)
+                return new IPurchaseReceipt[] { new GooglePlayReceipt(data["productId"], data["orderId"], data["packageName"], data["purchaseToken"], time, GooglePurchaseState.Purchased) };
+            return new IPurchaseReceipt[] { new AppleInAppPurchaseReceipt { productID = data["productId"], transactionID = data["orderId"], purchaseDate = time } };
         }
     }
 

@@ -142,7 +142,7 @@ public class AppTests
         UnityEngine.Object.DestroyImmediate(switcher.gameObject);
     }
     // AccessManager's store keeps its backend bucket name from the scene's AppSettings.
-    private static void EnsureAppSettings()
+    internal static void EnsureAppSettings()
     {
         if (GameObject.Find("/Managers/AppSettings") == null)
         {

@@ -14,8 +14,11 @@ public class LaunchTests
     {
         Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", Path.Combine(Path.GetTempPath(), "launch-" + Guid.NewGuid().ToString("N")));
         Host.Reset();
+        AppTests.EnsureAppSettings();
         AccessManager.ClearPremium();
         AccessManager.ClearTrial();
+        Host.Reset();
+        StoreTests.ForgetBackendQueues();
         KiiUser.LogOut();
         Program.KiiUser = kiiUser;
         Program.UseAppData();

@@ -1,8 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
+using KiiCorp.Cloud.Storage;
 using Peldevio.Monetization;
+using Peldevio.Monetization.Internal;
 using UnityEngine;
+using UnityEngine.Purchasing;
+using UnityEngine.Purchasing.Security;
 using UnityEngine.Events;
 using UnityEngine.UI;
 using Xunit;
@@ -208,5 +212,178 @@ public class StoreTests
         Assert.Equal(Modules.Config.AppConfig.DefaultMonetizationOption.PurchaseScreenConfig.availableProducts, option.PurchaseScreenConfig.availableProducts);
         Assert.Equal("default", Modules.Config.AppConfig.LaunchOption.Section);
         Fresh();
+    }
+
+    const string Yearly = "store.1yearsubscription";
+    static int inventoryVersion;
+
+    // Launches the app as the start does on a device whose free trial is used, with an inventory of one yearly
+    // subscription in cloud storage, then brings the machine online (a local server answers the connectivity check), so
+    // that the remoting manager begins its connectors and the purchasing connector starts the store.
+    static System.Net.HttpListener LaunchOnline(string kiiUser)
+    {
+        string temp = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "store-" + Guid.NewGuid().ToString("N"));
+        string products = System.IO.Path.Combine(temp, "storage", "AppResources", "Products");
+        System.IO.Directory.CreateDirectory(products);
+        string name = (string)typeof(PurchasingInventoryProvider).GetField("FirebaseCodeProductFilename", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+        System.IO.File.WriteAllText(System.IO.Path.Combine(products, name),
+            "{\"version\":" + ++inventoryVersion + ",\"products\":[{\"id\":\"" + Yearly + "\",\"storeId\":\"" + Yearly + "\",\"type\":\"AutoRenewable\"}]}");
+        Environment.SetEnvironmentVariable("FIREBASE_STORAGE_PATH", System.IO.Path.Combine(temp, "storage"));
+        Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", temp);
+        Firebase.Functions.FirebaseFunctions.DefaultInstance.Register("authentication_getToken", data => new Dictionary<object, object> { { "token", "t" } });
+        Relaunch(kiiUser, () =>
+        {
+            var held = KiiUser.CurrentUser.Bucket("NoHassleDevIdsIOS").NewKiiObject();
+            held["devID"] = BackendStoreManager.DeviceID;
+            held.SaveAllFields(true, (o, e) => Assert.Null(e));
+        });
+
+        string root = Loopback.FreeUrl();
+        var server = new System.Net.HttpListener();
+        server.Prefixes.Add(root);
+        server.Start();
+        System.Threading.Tasks.Task.Run(() =>
+        {
+            while (server.IsListening)
+            {
+                var context = server.GetContext();
+                byte[] body = System.Text.Encoding.UTF8.GetBytes("{\"started\":true}");
+                context.Response.OutputStream.Write(body, 0, body.Length);
+                context.Response.Close();
+            }
+        });
+        Set(UnityEngine.Object.FindObjectOfType<Peldevio.Remoting.Utility.Connectivity>(), "url", root);
+        Assert.True(Host.RunUntil(() => { System.Threading.Thread.Sleep(1); return PurchasingManager.Instance.CurrentState != PurchasingState.Initializing; }, 60f), "store not begun");
+        Environment.SetEnvironmentVariable("FIREBASE_STORAGE_PATH", null);
+        Firebase.Functions.FirebaseFunctions.DefaultInstance.Register("authentication_getToken", null);
+        return server;
+    }
+
+    // A new process: the backend store's queued updates and fetches, kept in memory, are gone.
+    internal static void ForgetBackendQueues()
+    {
+        foreach (var name in new[] { "bucketToUpdate", "bucketToFetch" })
+            ((System.Collections.IDictionary)typeof(BackendStoreManager).GetField(name, BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
+    }
+
+    // Launches the app anew on this device (the Kii stand-in keeps its accounts for the process) up to the entry screen.
+    static void Relaunch(string kiiUser, Action onKii = null)
+    {
+        Host.Reset();
+        ForgetBackendQueues();
+        KiiUser.LogOut();
+        KiiUser.LogIn(kiiUser, "launch", (u, e) => onKii?.Invoke());
+        Program.KiiUser = kiiUser;
+        Program.UseAppData();
+        Program.Register();
+        UnityEngine.SceneManagement.SceneManager.LoadScene(Program.LoadingSceneIndex);
+        Assert.True(Host.RunUntil(() => Program.EntryScreen != null && Program.EntryScreen.activeInHierarchy, 60f), "entry screen not reached");
+    }
+
+    [Fact]
+    public void UnpaidStoreReportsUnavailableFailsAPurchaseAndEndsARestore()
+    {
+        var server = LaunchOnline("store-unpaid-" + Guid.NewGuid().ToString("N"));
+        server.Stop();
+        Assert.Equal(PurchasingState.Unavailable, PurchasingManager.Instance.CurrentState);
+        var overlays = new GameObject("Overlays").AddComponent<OverlayController>();
+        Set(overlays, "prefabs", new List<GameObject> { WidgetsTests.StandardOverlayPrefab() });
+        Build<PurchaseScreenController>(c => { }).Open(null, false);
+        Assert.Equal("Waiting for the app store...", overlays.GetComponentInChildren<StandardOverlay>().Title.text);
+
+        PurchasingError? failed = null;
+        bool restoreFailed = false;
+        PurchasingManager.OnPurchaseProcessingFailed.AddListener((product, error) => failed = error);
+        PurchasingManager.OnPurchaseRestoredFailed.AddListener(() => restoreFailed = true);
+        PurchasingManager.Purchase(Yearly);
+        Assert.Equal(PurchasingError.PurchasingUnavailable, failed);
+        Assert.False(PlayerProfile.isPremium);
+        PurchasingManager.RestorePurchases();
+        Assert.True(restoreFailed);
+        Fresh();
+    }
+
+    [Fact]
+    public void PaidStoreSubscriptionUnlocksPremiumForItsDaysAndTheNextLaunchReadsItBackFromKii()
+    {
+        string user = "store-paid-" + Guid.NewGuid().ToString("N");
+        UnityPurchasing.PaidStore = GooglePlay.Name;
+        System.Net.HttpListener server;
+        try { server = LaunchOnline(user); }
+        finally { UnityPurchasing.PaidStore = null; }
+        server.Stop();
+        Assert.Equal(PurchasingState.Online, PurchasingManager.Instance.CurrentState);
+        var banner = Build<GetVipBanner>(b => { b.textBar = b.gameObject.AddComponent<Text>(); b.onScalingRequirementChanged = new UnityEvent(); });
+        Assert.True(banner.gameObject.activeSelf);
+
+        bool restored = false;
+        PurchasingManager.OnRestoreProcessingSucceeded.AddListener(() => restored = true);
+        PurchasingManager.Purchase(Yearly);
+        Assert.True(AccessManager.IsSubscription);
+        Assert.InRange(AccessManager.DaysToExpiration, 364.9f, 365f);
+        Assert.False(banner.gameObject.activeSelf);
+        PurchasingManager.RestorePurchases();
+        Assert.True(restored);
+        string end = (string)AccessManager.Data["premium_end"];
+        var bucket = KiiUser.CurrentUser.Bucket("PremiumData");
+        var byDevice = new KiiQuery(KiiClause.Equals("devID", BackendStoreManager.DeviceID));
+        Assert.True(Host.RunUntil(() =>
+        {
+            string stored = null;
+            bucket.Query(byDevice, (result, e) => stored = result.Count > 0 && result[0].Has("premium_end") ? (string)result[0]["premium_end"] : null);
+            return stored == end;
+        }, 10f), "premium not written to Kii");
+
+        Relaunch(user);
+        Assert.True(Host.RunUntil(() => PlayerProfile.isPremium, 10f), "premium not read back");
+        Assert.InRange(AccessManager.DaysToExpiration, 364.9f, 365f);
+        Fresh();
+    }
+
+    class Listener : IStoreListener
+    {
+        public IStoreController Controller;
+        public IExtensionProvider Extensions;
+        public Product Bought;
+        public void OnInitialized(IStoreController c, IExtensionProvider e) { Controller = c; Extensions = e; }
+        public void OnInitializeFailed(InitializationFailureReason error) { }
+        public PurchaseProcessingResult ProcessPurchase(PurchaseEventArgs e) { Bought = e.purchasedProduct; return PurchaseProcessingResult.Complete; }
+        public void OnPurchaseFailed(Product i, PurchaseFailureReason p) { }
+    }
+
+    // A paid account on the given store (set by this test alone) that lists one product.
+    static Listener PaidStore(string store, string id, ProductType type)
+    {
+        var listener = new Listener();
+        UnityPurchasing.PaidStore = store;
+        UnityPurchasing.Initialize(listener, ConfigurationBuilder.Instance(StandardPurchasingModule.Instance()).AddProduct(id, type));
+        UnityPurchasing.PaidStore = null;
+        return listener;
+    }
+
+    [Fact]
+    public void GoogleSubscriptionReceiptOfAProductWithoutStoreReceiptGivesAStoreBuildPurchaseRunningItsPeriod()
+    {
+        var store = PaidStore(GooglePlay.Name, Yearly, ProductType.Subscription);
+        var handler = new GooglePlayHandler();
+        handler.Begin(store.Controller, store.Extensions);
+        var bought = new DateTime(2026, 3, 1);
+        var purchase = (LegacyGooglePlaySubscriptionPurchase)handler.PurchaseForReceipt(
+            new GooglePlayReceipt(Yearly, "GPA.1", "app", "token", bought, GooglePurchaseState.Purchased));
+        Assert.Equal(bought.AddDays(365), purchase.ExpirationDate);
+        Assert.False(purchase.IsSandbox);
+    }
+
+    [Fact]
+    public void AppleReceiptGivesThePurchaseOfTheProductItNames()
+    {
+        var store = PaidStore(AppleAppStore.Name, "store.songpack", ProductType.NonConsumable);
+        var handler = new AppleAppStoreHandler();
+        handler.Begin(store.Controller, store.Extensions);
+        store.Controller.InitiatePurchase("store.songpack");
+        var receipt = new CrossPlatformValidator(null, null, Application.identifier).Validate(store.Bought.receipt)[0];
+        var purchase = handler.PurchaseForReceipt(receipt);
+        Assert.IsType<NonConsumablePurchase>(purchase);
+        Assert.Equal("store.songpack", purchase.ProductId);
     }
 }

@@ -76,7 +76,7 @@ public class WidgetsTests
 		return go;
 	}
 
-	static GameObject StandardOverlayPrefab()
+	internal static GameObject StandardOverlayPrefab()
 	{
 		var prefab = new GameObject("StandardOverlay");
 		prefab.SetActive(false);

@@ -44,7 +44,8 @@ namespace UnityEngine
 
 	public static class Debug
 	{
-		public static bool isDebugBuild => true;
+		// The store build unless the setting UNITY_DEBUG_BUILD=1 makes it a development build.
+		public static bool isDebugBuild => Environment.GetEnvironmentVariable("UNITY_DEBUG_BUILD") == "1";
 
 		static void Write(LogType type, string message)
 		{

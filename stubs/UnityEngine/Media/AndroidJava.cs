@@ -24,6 +24,8 @@ namespace UnityEngine
 				case "android.provider.Settings$Secure.getString": answer = SystemInfo.deviceUniqueIdentifier; break;
 				case "android.os.Environment.getExternalStorageDirectory": answer = new AndroidJavaObject("java.io.File") { value = Path.Combine(Application.persistentDataPath, "external") }; break;
 				case "java.io.File.getAbsolutePath": answer = value; break;
+				// The device's year class from its core count, as the year-class library ranks cores.
+				case "com.facebook.device.yearclass.YearClass.get": answer = Environment.ProcessorCount <= 1 ? 2008 : Environment.ProcessorCount <= 3 ? 2011 : 2012; break;
 				default: answer = null; break;
 			}
 			return answer is T t ? t : default(T);

@@ -30,6 +30,8 @@ namespace Peldevio.Monetization.Internal
         public IPurchase PurchaseForReceipt(IPurchaseReceipt purchaseReceipt)
         {
             var appleReceipt = purchaseReceipt as AppleInAppPurchaseReceipt;
+            PurchasedProduct = Controller.products.WithStoreSpecificID(appleReceipt.productID);
+            StringReceipt = PurchasedProduct.receipt;
             
                 switch (PurchasedProduct.definition.type)
                 {

@@ -70,13 +70,14 @@ namespace Peldevio.Monetization.Internal
 
         public void RestorePurchases(Action<bool> completed)
         {
+            Extensions.RestoreTransactions(completed);
         }
 
         private bool HasExtendedSubscriptionInformation(string purchaseReceipt)
         {
             var dictionary = MiniJson.JsonDecode(purchaseReceipt) as Dictionary<string, object>;
 
-            if (!dictionary.ContainsKey("Store") || !dictionary.ContainsKey("Payload"))
+            if (dictionary == null || !dictionary.ContainsKey("Store") || !dictionary.ContainsKey("Payload"))
             {
                 Debug.LogWarning("The product receipt does not contain Store or Payload information.");
                 return false;

@@ -10,5 +10,7 @@ namespace Peldevio.Monetization.Internal
         void Begin(IStoreController controller, IExtensionProvider extensions);
 
         IPurchase PurchaseForReceipt(IPurchaseReceipt purchaseReceipt);
+
+        void RestorePurchases(System.Action<bool> completed);
     }
 }

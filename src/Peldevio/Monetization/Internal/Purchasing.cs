@@ -73,12 +73,22 @@ namespace Peldevio.Monetization.Internal
 
         public void Purchase(string id)
         {
+            if (Controller == null)
+            {
+                OnPurchaseProcessingFailed?.Invoke(ProductForIdentifier(id), PurchasingError.PurchasingUnavailable);
+                return;
+            }
             Controller.InitiatePurchase(id);
         }
 
-        // Not yet supported since the Inventory now has non-consumable and subscriptions.
         public void RestorePurchases()
         {
+            if (Controller == null)
+            {
+                OnPurchaseRestored?.Invoke(false);
+                return;
+            }
+            storeHandler.RestorePurchases(completed => OnPurchaseRestored?.Invoke(completed));
         }
 
         // IStoreListener implementation
