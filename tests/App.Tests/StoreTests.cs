@@ -253,7 +253,7 @@ public class StoreTests
             }
         });
         Set(UnityEngine.Object.FindObjectOfType<Peldevio.Remoting.Utility.Connectivity>(), "url", root);
-        Assert.True(Host.RunUntil(() => { System.Threading.Thread.Sleep(1); return PurchasingManager.Instance.CurrentState != PurchasingState.Initializing; }, 60f), "store not begun");
+        Assert.True(Host.RunUntil(() => { System.Threading.Thread.Sleep(5); return PurchasingManager.Instance.CurrentState != PurchasingState.Initializing; }, 60f), "store not begun");
         Environment.SetEnvironmentVariable("FIREBASE_STORAGE_PATH", null);
         Firebase.Functions.FirebaseFunctions.DefaultInstance.Register("authentication_getToken", null);
         return server;
