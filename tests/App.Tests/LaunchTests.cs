@@ -16,8 +16,11 @@ public class LaunchTests
     {
         Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", Path.Combine(Path.GetTempPath(), "launch-" + Guid.NewGuid().ToString("N")));
         Host.Reset();
+        AppTests.EnsureAppSettings();
         AccessManager.ClearPremium();
         AccessManager.ClearTrial();
+        Host.Reset();
+        StoreTests.ForgetBackendQueues();
         KiiUser.LogOut();
         Program.KiiUser = kiiUser;
         foreach (var (type, field) in new[] { (typeof(GuitarDiaryManager), "_manager"), (typeof(Peldevio.Remoting.RemotingManager), "instance"), (typeof(Peldevio.Remoting.Utility.Connectivity), "instance") })
