@@ -41,22 +41,25 @@ public static class Program
 		bool done = Run(() => EntryScreen != null && EntryScreen.activeInHierarchy && (backend == null || OnlineLaunchDone), seconds);
 		if (done) Host.Frame();
 		if (backend != null)
-			Console.WriteLine("Online at " + backend.Url + ": remoting " + RemotingManager.CurrentState + ", diary logged in: " + UserManager.IsLoggedIn + ".");
+			Console.WriteLine("Online at " + backend.Url + ": remoting " + RemotingManager.CurrentState + ", diary logged in: " + UserManager.IsLoggedIn + ", store " + Peldevio.Monetization.PurchasingManager.Instance.CurrentState + ".");
 		Console.WriteLine(done ? "Entry screen active." : "Entry screen not reached in " + seconds + " s.");
 		return 0;
 	}
 
-	/// <summary>Points the engine stand-in at the app's data folders under src/.</summary>
+	/// <summary>Points the engine stand-in and cloud storage (unless a storage folder is set) at the app's data folders under src/.</summary>
 	public static void UseAppData()
 	{
 		string src = FindSource();
 		Environment.SetEnvironmentVariable("UNITY_RESOURCES", Path.Combine(src, "Resources"));
 		Environment.SetEnvironmentVariable("UNITY_STREAMING_ASSETS", Path.Combine(src, "StreamingAssets"));
+		if (Environment.GetEnvironmentVariable("FIREBASE_STORAGE_PATH") == null)
+			Environment.SetEnvironmentVariable("FIREBASE_STORAGE_PATH", Path.Combine(src, "StreamingAssets", "Storage"));
 	}
 
-	/// <summary>True once the online launch's jobs are done: remoting operates, the diary has logged in, the free trial is checked.</summary>
+	/// <summary>True once the online launch's jobs are done: remoting operates, the diary has logged in, the free trial is checked, the store has answered.</summary>
 	public static bool OnlineLaunchDone =>
-		RemotingManager.CurrentState == RemotingManager.State.Operating && UserManager.IsLoggedIn && AccessManager.HasUsedFreeTrial;
+		RemotingManager.CurrentState == RemotingManager.State.Operating && UserManager.IsLoggedIn && AccessManager.HasUsedFreeTrial
+		&& Peldevio.Monetization.PurchasingManager.Instance.CurrentState != Peldevio.Monetization.PurchasingState.Initializing;
 
 	/// <summary>Runs frames until done or the seconds (frame clock) run out, pausing a millisecond after each frame so that
 	/// the replies of servers on this machine come in while frames pass.</summary>
@@ -102,6 +105,8 @@ public static class Program
 		};
 
 		new GameObject("AppConfig").AddComponent<AppConfig>();
+		// The store begins while this scene is loaded, and reads the app's settings.
+		BuildManagers();
 
 		// The remoting prefab: kept under an inactive holder, as a prefab asset is not live in the scene.
 		var prefabs = new GameObject("Prefabs");
@@ -124,15 +129,7 @@ public static class Program
 
 	static void BuildLaunchScene()
 	{
-		var managers = new GameObject("Managers");
-		var settings = Child(managers, "AppSettings", true).AddComponent<AppSettings>();
-		settings.registration = AppSettings.RegistrationType.FreeWithSkip;
-		settings.kiiUsername_ = KiiUser;
-		settings.kiiPassword_ = "launch";
-		settings.apiUrl = settings.baseUrlForBrandingGraphics = LocalUrl;
-		settings.guitarDataBackendUrl = serverUrl + "api";
-		settings.androidBundleId = Application.identifier;
-		settings.androidVersion = Application.version;
+		var managers = BuildManagers();
 		Child(managers, "BackendStoreManager", true).AddComponent<BackendStoreManager>();
 		var killed = Child(managers, "KilledContent", false);
 		Set(Child(managers, "KillSwitch", true).AddComponent<KillSwitch>(), "content", killed);
@@ -162,6 +159,21 @@ public static class Program
 		var catalog = new GameObject("SongCatalog").AddComponent<OfflineSongCatalog>();
 		catalog.starterBundleFileNames = new[] { "starter" };
 		catalog.onCatalogUpdate.AddListener(categories => launch.OnSongCatalogAvailable());
+	}
+
+	/// <summary>The scenes' Managers object with the app's settings, the same in each scene.</summary>
+	static GameObject BuildManagers()
+	{
+		var managers = new GameObject("Managers");
+		var settings = Child(managers, "AppSettings", true).AddComponent<AppSettings>();
+		settings.registration = AppSettings.RegistrationType.FreeWithSkip;
+		settings.kiiUsername_ = KiiUser;
+		settings.kiiPassword_ = "launch";
+		settings.apiUrl = settings.baseUrlForBrandingGraphics = LocalUrl;
+		settings.guitarDataBackendUrl = serverUrl + "api";
+		settings.androidBundleId = Application.identifier;
+		settings.androidVersion = Application.version;
+		return managers;
 	}
 
 	static GameObject Child(GameObject parent, string name, bool active)

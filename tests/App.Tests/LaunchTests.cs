@@ -11,7 +11,7 @@ using Xunit;
 public class LaunchTests
 {
     // A fresh device: empty storage, its own Kii account, the app's singletons not yet made; the start's scenes
-    // registered, online with a backend.
+    // registered, online with a backend; the store knows no inventory yet.
     static void FreshDevice(string kiiUser, GuitarDataBackend backend = null)
     {
         Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", Path.Combine(Path.GetTempPath(), "launch-" + Guid.NewGuid().ToString("N")));
@@ -23,7 +23,7 @@ public class LaunchTests
         StoreTests.ForgetBackendQueues();
         KiiUser.LogOut();
         Program.KiiUser = kiiUser;
-        foreach (var (type, field) in new[] { (typeof(GuitarDiaryManager), "_manager"), (typeof(Peldevio.Remoting.RemotingManager), "instance"), (typeof(Peldevio.Remoting.Utility.Connectivity), "instance") })
+        foreach (var (type, field) in new[] { (typeof(GuitarDiaryManager), "_manager"), (typeof(Peldevio.Remoting.RemotingManager), "instance"), (typeof(Peldevio.Remoting.Utility.Connectivity), "instance"), (typeof(Peldevio.Monetization.PurchasingInventoryProvider), "currentInventory") })
             type.GetField(field, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
         Peldevio.Remoting.Utility.Connectivity.onConnectivityChanged = null;
         UserManager.userBackendToken = string.Empty;
