@@ -50,6 +50,7 @@ public class BLEDevicesListHandler : ListCollection
 		DeviceManager.Instance.onDeviceAdded += OnDeviceAdded;
 		DeviceManager.Instance.onDeviceRemoved += OnDeviceRemoved;
 		SolnetorBinding.deviceBLEFound += OnBLEDeviceFound;
+		SolnetorBinding.deviceBLERemoved += OnBLEDeviceRemoved;
 
 		StartScan();
 	}
@@ -63,6 +64,7 @@ public class BLEDevicesListHandler : ListCollection
 		}
 
 		SolnetorBinding.deviceBLEFound -= OnBLEDeviceFound;
+		SolnetorBinding.deviceBLERemoved -= OnBLEDeviceRemoved;
 
 		StopScan();
 	}

@@ -144,6 +144,8 @@ public class DeviceManager : MonoBehaviour
 
     private void OnDeviceUpdate(GalmeraDevice device, string property, long value)
     {
+        if (property == "internal_IsReady" && device.IsReady && onReady != null)
+            onReady();
     }
 
     //--------------------------------------------------------------------------

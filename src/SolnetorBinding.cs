@@ -12,6 +12,7 @@ public static class SolnetorBinding
     public static event Action<uint, string, long> deviceUpdated;
     public static event Action<uint, long, int> deviceMIDIMessage;
     public static event Action<string, string> deviceBLEFound;
+    public static event Action<string, string> deviceBLERemoved;
 
     public static bool IsCompatiblePlatform { get { return false; } }
 

@@ -95,7 +95,14 @@ public class SolnetorController : PlaybackBehaviour
 
 	public void PlayChord(string chord)
 	{
-
+		for (int stringIndex = ChordService.StringCount - 1; stringIndex >= 0; stringIndex--)
+		{
+			int fretIndex = ChordService.FretIndex(chord, stringIndex, ChordService.chordLevel);
+			if (fretIndex != -1)
+			{
+				AudioSession.TriggerNote(ChordService.CodeForFretOnString(stringIndex, fretIndex));
+			}
+		}
 	}
 
 	protected override void Start()

@@ -159,4 +159,81 @@ public class TunerTests
         Assert.False(CapoTool.IsEnabledAndActive());
         Assert.Equal(new List<int> { 1, 7, 5, 0 }, frets);
     }
+
+    [Fact]
+    public void SmartGuitarStrumInLearnModePlaysItsChord()
+    {
+        Host.Reset();
+        new GameObject("AudioRouting").AddComponent<AudioRouting>().OnRoutingChanged = new AudioRouting.UnityEventWithRouting();
+        new GameObject("Main Camera").AddComponent<FourChordsAudioSession>();
+        var solnetor = new GameObject("Solnetor").AddComponent<SolnetorController>();
+        solnetor.strumDetector = solnetor.gameObject.AddComponent<StrumDetector>();
+        solnetor.strumDetector.onStrumBegan = new UnityEventWithString();
+        solnetor.strumDetector.onStrumCompleted = new UnityEventWithString();
+        solnetor.playLogic = solnetor.gameObject.AddComponent<PlayLogic>();
+        solnetor.scoreDisplay = new GameObject("Score");
+        ChordService.chordLevel = ChordLevel.Hard;
+        var queues = (Queue<int>[])typeof(FourChordsAudioSession).GetField("realtimeNoteOnQueue", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+        foreach (var queue in queues) queue.Clear();
+
+        solnetor.mode = SolnetorController.Mode.Learn;
+        solnetor.strumDetector.onStrumCompleted.Invoke("C");
+
+        // The open C shape strummed down, from the A string (3rd fret) to the high E: each string's block of 128 codes.
+        Assert.Equal(new[] { 4 * 128 + 48, 3 * 128 + 52, 2 * 128 + 55, 1 * 128 + 60, 64 }, System.Linq.Enumerable.SelectMany(queues, q => q));
+    }
+
+    [Fact]
+    public void GuitarThatGoesAwayLeavesTheBluetoothList()
+    {
+        Host.Reset();
+        new GameObject("Devices").AddComponent<DeviceManager>();
+        var go = new GameObject("Guitars");
+        go.SetActive(false);
+        var list = go.AddComponent<BLEDevicesListHandler>();
+        list.noDevicesWarning = new GameObject("None");
+        list.scrollList = new GameObject("List").AddComponent<DynamicScrollList>();
+        go.SetActive(true);
+        // Plays the native library, which raises these events.
+        Action<string, string[]> raise = (name, args) =>
+            ((Delegate)typeof(SolnetorBinding).GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null))?.DynamicInvoke(args);
+
+        raise("deviceBLEFound", new[] { "Guitar A", "00:0a" });
+        raise("deviceBLEFound", new[] { "Guitar B", "00:0b" });
+        raise("deviceBLERemoved", new[] { "Guitar A", "00:0a" });
+        Assert.Equal(1, list.GetNumberOfAllItems());
+        Assert.StartsWith("Entries: Guitar B ", list.ToString());
+        raise("deviceBLERemoved", new[] { "Guitar B", "00:0b" });
+        Assert.Equal(0, list.GetNumberOfAllItems());
+        Assert.True(list.noDevicesWarning.activeSelf);
+    }
+
+    [Fact]
+    public void SwitchingStraightFromAudioToSymbolicDetectionTurnsTheMicrophoneOff()
+    {
+        Host.Reset();
+        new GameObject("AppSettings").AddComponent<AppSettings>().transform.SetParent(new GameObject("Managers").transform);
+        new GameObject("AudioRouting").AddComponent<AudioRouting>().OnRoutingChanged = new AudioRouting.UnityEventWithRouting();
+        PlayerProfile.SetProperty(ChordDetectionMethodController.ChordDetectionPreferenceKey, (int)ChordDetectionMethodController.Method.Audio);
+        new GameObject("Detection").AddComponent<ChordDetectionMethodController>();
+        // The scene switches the microphone with the detection method, through an observer.
+        var microphone = new GameObject("Microphone");
+        var go = new GameObject("Observer");
+        go.SetActive(false);
+        var observer = go.AddComponent<ChordDetectionMethodObserver>();
+        observer.onChordDetectionMethodChanged = new ChordDetectionMethodObserver.ChordDetectionMethodEvent();
+        observer.onAudioChordDetectionEnabled = new UnityEvent();
+        observer.onAudioChordDetectionDisabled = new UnityEvent();
+        observer.onSymbolicChordDetectionEnabled = new UnityEvent();
+        observer.onSymbolicChordDetectionDisabled = new UnityEvent();
+        observer.onAudioChordDetectionEnabled.AddListener(() => microphone.SetActive(true));
+        observer.onAudioChordDetectionDisabled.AddListener(() => microphone.SetActive(false));
+        go.SetActive(true);
+        Assert.True(microphone.activeSelf);
+
+        ChordDetectionMethodController.SetPreferredMethod(ChordDetectionMethodController.Method.Symbolic);
+
+        Assert.False(microphone.activeSelf);
+        Assert.Equal(ChordDetectionMethodController.Method.Symbolic, ChordDetectionMethodController.CurrentMethod);
+    }
 }
