@@ -149,6 +149,8 @@ public class ChordDetectionMethodController : MonoBehaviour {
 				fsm.CurrentState = suspended;
 			} else if(method == Method.None) {
 				fsm.CurrentState = disabled;
+			} else {
+				CurrentMethod = method;
 			}
 		};
 
