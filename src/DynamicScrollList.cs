@@ -158,8 +158,6 @@ public class DynamicScrollList : ScrollRect
     {
         base.Awake();
         
-        AlphabetSearch = new SortedList<char, int>();
-
         lastValidSelectedElement = null;
         rectTransform = gameObject.GetComponent<RectTransform>();
 
@@ -592,7 +590,10 @@ public class DynamicScrollList : ScrollRect
         selectedPosition = element != null && element.IsSelected ? element.GetListPosition() : -1;
     }
 
-    private SortedList<char, int> AlphabetSearch;
+    private SortedList<char, int> AlphabetSearch
+    {
+        get { return listCollection.GetInitials(); }
+    }
 
     /// <summary>
     /// Sets the first selectable ListElement as the selected one. Used when list is in virtual mode.

@@ -338,4 +338,53 @@ public class SongsTests
 			CurrentSong.song = null;
 		}
 	}
+
+	static GameObject Labelled(string name)
+	{
+		var button = new GameObject(name);
+		new GameObject("Label").AddComponent<Text>().transform.SetParent(button.transform);
+		return button;
+	}
+
+	[Fact]
+	public void QuickSearchScrollsTheSongListToTheNextInitial()
+	{
+		Host.Reset();
+		var managers = new GameObject("Managers");
+		var settings = new GameObject("AppSettings");
+		settings.transform.SetParent(managers.transform);
+		settings.AddComponent<AppSettings>();
+		new GameObject("SkinManager").AddComponent<SkinManager>().transform.SetParent(managers.transform);
+		var list = new GameObject("List").AddComponent<DynamicScrollList>();
+		var songs = list.gameObject.AddComponent<SongListCollection>();
+		list.listCollection = songs;
+		songs.scrollList = list;
+		var row = new GameObject("Row").AddComponent<ListElement>();
+		row.rectTransform = row.GetComponent<RectTransform>();
+		row.title = new GameObject("Title").AddComponent<Text>();
+		row.description = new GameObject("Artist").AddComponent<Text>();
+		songs.elementPrefab = row.gameObject;
+		songs.ShouldDimSong = song => false;
+		songs.Songs = new[] { "Abba", "Angie", "Blue", "Bolero", "Cake" }.Select(t => NewSong(t, t)).ToList();
+		var go = new GameObject("QuickSearch");
+		go.SetActive(false);
+		go.AddComponent<SwipeDetector>();
+		var search = go.AddComponent<QuickSearchList>();
+		search.m_UpButton = Labelled("Up");
+		search.m_CenterButton = Labelled("Center");
+		search.m_DownButton = Labelled("Down");
+		search.m_upArrow = new GameObject("UpArrow");
+		search.m_downArrow = new GameObject("DownArrow");
+		search.m_dynamicScrollListReference = list;
+		go.SetActive(true);
+		Host.RunUntil(() => false, 0.5f);
+
+		// A touch on the quick search holds its position checks while the swipe moves it a letter down.
+		search.ListenTouches(true);
+		search.MoveList(1);
+		Host.RunUntil(() => false, 1f);
+
+		Assert.Equal(2f, list.ScrollPosition, 2);
+		Assert.Equal("B", search.m_CenterButton.GetComponentInChildren<Text>().text);
+	}
 }
