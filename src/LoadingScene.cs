@@ -112,7 +112,7 @@ public class LoadingScene : MonoBehaviour
 
         yield return null;
 
-        if (!PlayerProfile.HasProperty ("default_loading_scene") || PlayerProfile.GetProperty ("default_loading_scene", 0) > 1) {
+        if (!PlayerProfile.HasProperty ("default_loading_scene") || PlayerProfile.GetProperty ("default_loading_scene", 0) < 1) {
             var begin = Time.realtimeSinceStartup;
             var wait = new WaitForSeconds (1f);
             while (RemotingManager.CurrentState != RemotingManager.State.Operating || AppConfig.LaunchOption.Source != Peldevio.Config.OptionSource.Remote) {

@@ -19,6 +19,7 @@ public class LaunchTests
         KiiUser.LogOut();
         Program.KiiUser = kiiUser;
         Program.UseAppData();
+        // The next start: the loading scene again, on the same device.
         Program.Register();
     }
 
@@ -75,5 +76,20 @@ public class LaunchTests
         PlayerPrefs.SetString("KillSwitchAppVersion", Application.version);
         RunLaunch();
         Assert.True(AppSettings.Instance().transform.parent.Find("KilledContent").gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void SongbookChosenAsTheLaunchSceneOpensAtTheNextStart()
+    {
+        FreshDevice("launch-songbook-" + Guid.NewGuid().ToString("N"));
+        RunLaunch();
+        new GameObject("LaunchSongbook", typeof(UnityEngine.UI.Toggle)).AddComponent<LaunchSceneChooser>().SettingChanged(true);
+        float restart = Time.time;
+
+        // The next start: the loading scene again, on the same device.
+        Program.Register();
+        RunLaunch();
+        Assert.True(Host.RunUntil(() => SceneManager.GetActiveScene().buildIndex == LaunchSceneChooser.SongbookSceneIndex, 5f), "songbook not opened");
+        Assert.True(Time.time - restart < 15f, "waited for the remote config");
     }
 }
