@@ -128,20 +128,26 @@ Gmaj7 320002 210003
 		set
 		{
 			var shapes = new Dictionary<string, Fingering>();
-			foreach (var line in (value ?? DefaultChordDefinition).Split('\n')) {
+			foreach (var line in (value ?? DefaultChordDefinition).Split('\n'))
+			{
 				var fields = line.Split(new[] { ' ', '\t', '\r' }, StringSplitOptions.RemoveEmptyEntries);
-				if (fields.Length > 1 && fields[0] == "tuning") {
+				if (fields.Length > 1 && fields[0] == "tuning")
+				{
 					tuning = new int[fields.Length - 1];
-					for (int i = 1; i < fields.Length; i++) {
+					for (int i = 1; i < fields.Length; i++)
+					{
 						tuning[fields.Length - 1 - i] = int.Parse(fields[i]);
 					}
-				} else if (fields.Length == 3) {
+				}
+				else if (fields.Length == 3)
+				{
 					shapes[StandardizedChord(fields[0])] = new Fingering { frets = ParseShape(fields[1], -1), fingers = ParseShape(fields[2], 0) };
 				}
 			}
 			chordToFingering = shapes;
 			movedShapes = new Dictionary<string, Fingering>();
-			if (onChordDefinitionChanged != null) {
+			if (onChordDefinitionChanged != null)
+			{
 				onChordDefinitionChanged();
 			}
 		}
@@ -150,7 +156,8 @@ Gmaj7 320002 210003
 	private static int[] ParseShape(string shape, int muted)
 	{
 		var values = new int[shape.Length];
-		for (int i = 0; i < shape.Length; i++) {
+		for (int i = 0; i < shape.Length; i++)
+		{
 			char c = shape[shape.Length - 1 - i];
 			values[i] = c == 'x' ? muted : char.IsDigit(c) ? c - '0' : c - 'a' + 10;
 		}
@@ -178,11 +185,13 @@ Gmaj7 320002 210003
 	private static bool Split(string chord, out string root, out string type)
 	{
 		root = type = null;
-		if (string.IsNullOrEmpty(chord)) {
+		if (string.IsNullOrEmpty(chord))
+		{
 			return false;
 		}
 		int length = chord.Length > 1 && (chord[1] == '#' || chord[1] == 'b') ? 2 : 1;
-		if (!NoteToIndex.ContainsKey(chord.Substring(0, length))) {
+		if (!NoteToIndex.ContainsKey(chord.Substring(0, length)))
+		{
 			return false;
 		}
 		root = chord.Substring(0, length);
@@ -207,7 +216,8 @@ Gmaj7 320002 210003
 	public static string TypeForChord(string chord)
 	{
 		string root, type;
-		if (!Split(chord, out root, out type)) {
+		if (!Split(chord, out root, out type))
+		{
 			return string.Empty;
 		}
 		int slash = type.IndexOf('/');
@@ -234,7 +244,8 @@ Gmaj7 320002 210003
 	public static string SimplifiedChord(string chord)
 	{
 		string baseNote = BaseNoteForChord(chord);
-		if (baseNote == null) {
+		if (baseNote == null)
+		{
 			return chord;
 		}
 		return baseNote + (IsMinor(chord) || TypeForChord(chord).StartsWith("dim") ? "m" : string.Empty);
@@ -277,12 +288,14 @@ Gmaj7 320002 210003
 	private static string Transpose(string chord, int semitones)
 	{
 		int index = RootIndex(chord);
-		if (index < 0) {
+		if (index < 0)
+		{
 			return null;
 		}
 		string type = TypeForChord(chord);
 		int slash = type.IndexOf('/');
-		if (slash >= 0 && RootIndex(type.Substring(slash + 1)) >= 0) {
+		if (slash >= 0 && RootIndex(type.Substring(slash + 1)) >= 0)
+		{
 			type = type.Substring(0, slash + 1) + BaseNotes[(RootIndex(type.Substring(slash + 1)) + semitones) % 12];
 		}
 		return BaseNotes[(index + semitones) % 12] + type;
@@ -332,19 +345,23 @@ Gmaj7 320002 210003
 	{
 		var pitches = new List<int>();
 		int index = RootIndex(chord);
-		if (index < 0) {
+		if (index < 0)
+		{
 			return pitches;
 		}
 		Range range = NoteRanges[rangeIndex];
 		string type = TypeForChord(chord);
 		int[] intervals;
-		if (!TypeToIntervals.TryGetValue(type, out intervals)) {
+		if (!TypeToIntervals.TryGetValue(type, out intervals))
+		{
 			intervals = TypeToIntervals[IsMinor(chord) ? "m" : string.Empty];
 		}
 		int root = range.Min + ((index - range.Min) % 12 + 12) % 12;
-		for (int i = 0; i < intervals.Length && i < fingerCount; i++) {
+		for (int i = 0; i < intervals.Length && i < fingerCount; i++)
+		{
 			int pitch = root + intervals[i];
-			while (pitch > range.Max) {
+			while (pitch > range.Max)
+			{
 				pitch -= 12;
 			}
 			pitches.Add(pitch);
@@ -377,17 +394,20 @@ Gmaj7 320002 210003
 	private static Fingering FingeringForLevel(string chord, ChordLevel level)
 	{
 		Fingering fingering = null;
-		if (level == ChordLevel.Advanced) {
+		if (level == ChordLevel.Advanced)
+		{
 			string name = StandardizedChord(chord);
 			fingering = FingeringForChord(name) ?? (name.IndexOf('/') > 0 ? FingeringForChord(name.Substring(0, name.IndexOf('/'))) : null);
 		}
 		fingering = fingering ?? FingeringForChord(SimplifiedChord(chord));
-		if (fingering == null || level >= ChordLevel.Hard) {
+		if (fingering == null || level >= ChordLevel.Hard)
+		{
 			return fingering;
 		}
 		int kept = StringCount - (level == ChordLevel.Medium ? 2 : 3);
 		var reduced = new Fingering { frets = (int[])fingering.frets.Clone(), fingers = (int[])fingering.fingers.Clone() };
-		for (int i = kept; i < StringCount; i++) {
+		for (int i = kept; i < StringCount; i++)
+		{
 			reduced.frets[i] = -1;
 			reduced.fingers[i] = 0;
 		}
@@ -401,28 +421,33 @@ Gmaj7 320002 210003
 	private static Fingering FingeringForChord(string chord)
 	{
 		Fingering fingering = null;
-		if (chord == null || chordToFingering.TryGetValue(chord, out fingering) || movedShapes.TryGetValue(chord, out fingering)) {
+		if (chord == null || chordToFingering.TryGetValue(chord, out fingering) || movedShapes.TryGetValue(chord, out fingering))
+		{
 			return fingering;
 		}
 		int index = RootIndex(chord);
 		string type = TypeForChord(chord);
 		Fingering best = null;
 		int bestShift = 12;
-		foreach (var pair in chordToFingering) {
+		foreach (var pair in chordToFingering)
+		{
 			int shift = (index - RootIndex(pair.Key) + 12) % 12;
-			if (index < 0 || TypeForChord(pair.Key) != type || shift == 0 || shift >= bestShift) {
+			if (index < 0 || TypeForChord(pair.Key) != type || shift == 0 || shift >= bestShift)
+			{
 				continue;
 			}
 			bool barre = Array.IndexOf(pair.Value.frets, 0) >= 0;
 			var moved = new Fingering { frets = new int[StringCount], fingers = new int[StringCount] };
 			bool playable = true;
-			for (int i = 0; i < StringCount; i++) {
+			for (int i = 0; i < StringCount; i++)
+			{
 				int fret = pair.Value.frets[i];
 				moved.frets[i] = fret < 0 ? -1 : fret + shift;
 				moved.fingers[i] = fret < 0 ? 0 : fret == 0 ? 1 : pair.Value.fingers[i] + (barre ? 1 : 0);
 				playable &= moved.fingers[i] <= 4;
 			}
-			if (playable) {
+			if (playable)
+			{
 				best = moved;
 				bestShift = shift;
 			}
