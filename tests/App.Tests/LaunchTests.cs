@@ -100,4 +100,19 @@ public class LaunchTests
         Assert.True(Program.Run(() => AppSettings.Instance().transform.parent.Find("KilledContent").gameObject.activeSelf, 10f));
         Assert.Equal(Application.version, PlayerPrefs.GetString("KillSwitchAppVersion"));
     }
+
+    [Fact]
+    public void SongbookChosenAsTheLaunchSceneOpensAtTheNextStart()
+    {
+        FreshDevice("launch-songbook-" + Guid.NewGuid().ToString("N"));
+        RunLaunch();
+        new GameObject("LaunchSongbook", typeof(UnityEngine.UI.Toggle)).AddComponent<LaunchSceneChooser>().SettingChanged(true);
+        float restart = Time.time;
+
+        // The next start: the loading scene again, on the same device.
+        Program.Register();
+        RunLaunch();
+        Assert.True(Host.RunUntil(() => SceneManager.GetActiveScene().buildIndex == LaunchSceneChooser.SongbookSceneIndex, 5f), "songbook not opened");
+        Assert.True(Time.time - restart < 15f, "waited for the remote config");
+    }
 }
