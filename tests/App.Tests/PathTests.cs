@@ -357,4 +357,21 @@ public class PathTests : IDisposable
 		Assert.Equal("A,D", done.Key);
 		Assert.Equal(25, Assert.IsType<Melnovel.Implementation.ChordChangeExerciseActivityResult>(done.Result).ChordsPerMinute);
 	}
+
+	[Fact]
+	public void JammingExercisesLoadTheirShippedBluesSongs()
+	{
+		Host.Reset();
+		Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", Path.Combine(Path.GetTempPath(), "path-" + Guid.NewGuid().ToString("N")));
+		var pool = new Melnovel.ActivityPool { HistoryManager = new Peldevio.Activity.ActivityResultHistoryManager() };
+		var model = new GameObject("jam").AddComponent<Melnovel.CustomSongActivityPerformerModel>();
+		foreach (var chords in new[] { "A7 D7 E7", "D7 G7 A7", "E7 A7 B7" })
+		{
+			model.Activity = pool.CustomSongActivityPool.ActivityForKey<Peldevio.ICustomSongActivity>("12_bar_blues_in_" + chords.Substring(0, 1).ToLower() + "_major");
+			Song song = null;
+			model.LoadSong(s => song = s, null, null);
+			Assert.Equal(12, song.length);
+			Assert.Equal(chords.Split(' ').OrderBy(c => c), song.usedChords().OrderBy(c => c));
+		}
+	}
 }
