@@ -2,6 +2,7 @@
 using System;
 using System.IO;
 using NAudio.Wave;
+using NAudio.Wave.SampleProviders;
 
 namespace UnityEngine
 {
@@ -42,13 +43,18 @@ namespace UnityEngine
 			return true;
 		}
 
+		// The app reads clips as interleaved stereo at 44.1 kHz, the form its sample banks were built in: a plain
+		// mono or low-rate WAV is imported in that form, upmixed and resampled.
 		internal static AudioClip FromWav(string name, Stream stream)
 		{
+			const int Rate = 44100;
 			using (var reader = new WaveFileReader(stream))
 			{
 				ISampleProvider provider = reader.ToSampleProvider();
-				var frames = (int)(reader.Length / reader.WaveFormat.BlockAlign);
-				AudioClip clip = Create(name, frames, reader.WaveFormat.Channels, reader.WaveFormat.SampleRate, false);
+				if (provider.WaveFormat.Channels == 1) provider = new MonoToStereoSampleProvider(provider);
+				if (provider.WaveFormat.SampleRate != Rate) provider = new WdlResamplingSampleProvider(provider, Rate);
+				var frames = (int)(reader.Length / reader.WaveFormat.BlockAlign * Rate / reader.WaveFormat.SampleRate);
+				AudioClip clip = Create(name, frames, provider.WaveFormat.Channels, Rate, false);
 				int read = 0, n;
 				while (read < clip.data.Length && (n = provider.Read(clip.data, read, clip.data.Length - read)) > 0) read += n;
 				return clip;
