@@ -315,6 +315,8 @@ public class FCAudioSession : MonoBehaviour, IParameterObserver
                         chunk[j] = 0;
                     }
                     Render(chunk, channels);
+                    // 2. Apply dynamics to the rendered chunk
+                    dynamics.Process(chunk);
                     head = 0;
                 }
                 for (int ch = 0; ch < channels; ++ch)

@@ -18,6 +18,9 @@ public class FourChordsAudioSession : FCAudioSession, IParameterObserver, IAudio
 	private static Queue<int>[] realtimeNoteOnQueue = new Queue<int>[]{new Queue<int>(100),new Queue<int>(100)}; 
 	private static Queue<int>[] realtimeNoteOffQueue = new Queue<int>[]{new Queue<int>(100),new Queue<int>(100)}; 
 	private static int currentRealtimeNoteQueueIndex = 0;
+	// plays the queued notes with the piano lead; a note is held until released, for at most this many seconds
+	private const float RealtimeNoteDuration = 10.0f;
+	private readonly SynthProcessor realtimeSynth = new SynthProcessor();
 
 	
 	public enum AudioChannels
@@ -273,6 +276,7 @@ public class FourChordsAudioSession : FCAudioSession, IParameterObserver, IAudio
 		cymbalGenerator = new PolySynth(new SingleShotSoundSheetVoiceFactory(hihatInstrument.sheet));
 		clapGenerator = new PolySynth(new SingleShotSoundSheetVoiceFactory(clapInstrument.sheet));
 		metroGenerator = new PolySynth(new SingleShotSoundSheetVoiceFactory(metroSheet));
+		realtimeSynth.Sheet = leadInstruments[3].sheet;
 		
 		melodyFilter = new FilterProcessor<HighpassFilter>();
 		bassFilter = new FilterProcessor<BandstopFilter>();
@@ -396,6 +400,21 @@ public class FourChordsAudioSession : FCAudioSession, IParameterObserver, IAudio
 	protected override void Render(float[] data, int channels)
 	{
 		base.Render(data,channels);
+
+		int queueIndex = currentRealtimeNoteQueueIndex;
+		currentRealtimeNoteQueueIndex = 1 - queueIndex;
+
+		while ( realtimeNoteOnQueue[queueIndex].Count > 0 )
+		{
+			realtimeSynth.Trigger(realtimeNoteOnQueue[queueIndex].Dequeue(), RealtimeNoteDuration, 1.0f);
+		}
+
+		while ( realtimeNoteOffQueue[queueIndex].Count > 0 )
+		{
+			realtimeSynth.Release(realtimeNoteOffQueue[queueIndex].Dequeue());
+		}
+
+		realtimeSynth.Process(data, channels);
 	}
 
 	protected override void OnAudioPerformanceChanged(AudioPerformance performance)

@@ -354,12 +354,49 @@ public class AudioTests
         Assert.InRange(offset, 0f, 0.05f);
     }
 
+    static readonly System.Reflection.MethodInfo FilterRead = typeof(FCAudioSession).GetMethod("OnAudioFilterRead", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+
+    // A session on the main camera, as the scene has it; a FourChordsAudioSession loads the shipped sample bundles on waking.
+    // The diary it reads the chord level from is kept in a folder of its own, with no backend.
+    static T NewSession<T>() where T : FCAudioSession
+    {
+        Host.Reset();
+        Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", Path.Combine(Path.GetTempPath(), "audio-" + Guid.NewGuid().ToString("N")));
+        var flags = System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic;
+        typeof(AppSettings).GetField("_instance", flags).SetValue(null, null);
+        typeof(GuitarDiaryManager).GetField("_manager", flags).SetValue(null, null);
+        var settings = new GameObject("AppSettings");
+        settings.AddComponent<AppSettings>().useGuitarDataBackend = false;
+        settings.transform.SetParent(new GameObject("Managers").transform);
+        new GameObject("AudioRouting").AddComponent<AudioRouting>().OnRoutingChanged = new AudioRouting.UnityEventWithRouting();
+        return new GameObject("Main Camera").AddComponent<T>();
+    }
+
+    // The device asks for stereo at its own rate, a callback of 1024 frames at a time.
+    static float[] Play(FCAudioSession session, float seconds)
+    {
+        var output = new float[2 * (int)(seconds * AudioSettings.outputSampleRate)];
+        for (int i = 0; i < output.Length; i += 2048)
+        {
+            var data = new float[2048];
+            FilterRead.Invoke(session, new object[] { data, 2 });
+            Array.Copy(data, 0, output, i, Math.Min(2048, output.Length - i));
+        }
+        return output;
+    }
+
+    static int Crossings(float[] output, float from, float to)
+    {
+        int crossings = 0, rate = AudioSettings.outputSampleRate;
+        for (int i = (int)(from * rate); i < (int)(to * rate); i++)
+            if (output[2 * i] <= 0 && output[2 * i + 2] > 0) crossings++;
+        return crossings;
+    }
+
     [Fact]
     public void AudioSessionResamplesTheEngineToTheOutputRate()
     {
-        Host.Reset();
-        new GameObject("AudioRouting").AddComponent<AudioRouting>().OnRoutingChanged = new AudioRouting.UnityEventWithRouting();
-        var session = new GameObject("Main Camera").AddComponent<FCAudioSession>();
+        var session = NewSession<FCAudioSession>();
         var engine = session.Engine;
         engine.processors.Clear();
         engine.bpm = 120f;
@@ -374,24 +411,12 @@ public class AudioTests
         session.OnSongStart.AddListener(() => started = true);
 
         session.StartSong(true);
-        // The device asks for a second of stereo at its own rate, a callback at a time.
-        int rate = AudioSettings.outputSampleRate;
-        var filterRead = typeof(FCAudioSession).GetMethod("OnAudioFilterRead", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
-        var output = new float[2 * rate];
-        for (int i = 0; i < output.Length; i += 2048)
-        {
-            var data = new float[2048];
-            filterRead.Invoke(session, new object[] { data, 2 });
-            Array.Copy(data, 0, output, i, Math.Min(2048, output.Length - i));
-        }
+        var output = Play(session, 1f);
         session.StopSong();
 
         Assert.True(started);
         Assert.True(session.IsPaused());
-        int crossings = 0;
-        for (int i = rate / 10; i < rate / 5; i++)
-            if (output[2 * i] <= 0 && output[2 * i + 2] > 0) crossings++;
-        Assert.InRange(crossings, 43, 45); // 440 Hz over a tenth of a second
+        Assert.InRange(Crossings(output, 0.1f, 0.2f), 43, 45); // 440 Hz over a tenth of a second
         Assert.InRange(engine.barPosition, 0.5f, 0.52f); // a second is half a bar at 120 bpm, rendered a block ahead
     }
 
@@ -456,127 +481,127 @@ public class AudioTests
         Assert.All(best, chord => Assert.Equal("G", chord));
     }
 
-    static void WriteWav(string path, float frequency, float seconds)
-    {
-        Directory.CreateDirectory(Path.GetDirectoryName(path));
-        using var writer = new NAudio.Wave.WaveFileWriter(path, NAudio.Wave.WaveFormat.CreateIeeeFloatWaveFormat(Rate, 2));
-        var samples = Sine(frequency, 0.5f, (int)(seconds * Rate), 2);
-        writer.WriteSamples(samples, 0, samples.Length);
-    }
-
-    // The sound banks the session loads on waking: every instrument a short sine.
-    static string WriteSoundBanks()
-    {
-        string assets = Path.Combine(Path.GetTempPath(), "audio-tests-" + Guid.NewGuid().ToString("N"));
-        string bundles = Path.Combine(assets, "AssetBundles");
-        foreach (var name in new[] { "Metronome1", "Metronome2" })
-            WriteWav(Path.Combine(bundles, "audiosamples", name + ".wav"), 1000f, 0.05f);
-        foreach (var lead in new[] { "Organ", "Synth", "ElPiano" })
-            foreach (var note in new[] { "C2", "E2", "G#2", "C3", "E3", "G#3", "C4", "E4", "G#4", "C5", "E5", "G#5", "C6", "E6", "G#6" })
-                WriteWav(Path.Combine(bundles, "audioleads", lead + "_" + note + ".wav"), 440f, 0.05f);
-        WriteWav(Path.Combine(bundles, "audioleads", "Piano_G#4.wav"), 415.3f, 0.05f);
-        foreach (var bass in new[] { "E1", "F1", "G1", "A1", "B1", "C2", "D2" })
-            WriteWav(Path.Combine(bundles, "audiocombopop", "Bass_" + bass + ".wav"), 55f, 0.05f);
-        foreach (var drum in new[] { "Bd", "Sr", "Hh", "Cp" })
-            for (int i = 1; i <= 3; i++)
-                WriteWav(Path.Combine(bundles, "audiocombopop", drum + i + ".wav"), 100f, 0.05f);
-        WriteWav(Path.Combine(bundles, "audioguitar", "acgtr_str_1_pch_45.wav"), 220f, 1f);
-        return assets;
-    }
-
     [Fact]
     public void SongSessionPlaysAStrummingLoopWithItsGuitarSamples()
     {
-        string saved = Environment.GetEnvironmentVariable("UNITY_STREAMING_ASSETS");
-        string assets = WriteSoundBanks();
-        Environment.SetEnvironmentVariable("UNITY_STREAMING_ASSETS", assets);
-        try
-        {
-            Host.Reset();
-            new GameObject("AudioRouting").AddComponent<AudioRouting>().OnRoutingChanged = new AudioRouting.UnityEventWithRouting();
-            var session = new GameObject("Main Camera").AddComponent<FourChordsAudioSession>();
-            int processed = 0;
-            session.onProcessOutput = (data, channels, frames) => processed += frames;
+        var session = NewSession<FourChordsAudioSession>();
+        int processed = 0;
+        session.onProcessOutput = (data, channels, frames) => processed += frames;
 
-            var loop = new TimeEventContainer();
-            loop.Push(new TimeEventNote { note = ChordService.CodeForPitchOnString(0, 45), velocity = 1f, barPosition = 0.25f, barDuration = 0.25f });
-            session.createStrummingLoop(loop, 120f, 4f);
-            session.StartSong();
+        // The A string at its twelfth fret: the shipped A3 sample, 220 Hz.
+        var loop = new TimeEventContainer();
+        loop.Push(new TimeEventNote { note = ChordService.CodeForFretOnString(4, 12), velocity = 1f, barPosition = 0.25f, barDuration = 0.25f });
+        session.createStrummingLoop(loop, 120f, 4f);
+        session.StartSong();
+        var output = Play(session, 1f);
 
-            int rate = AudioSettings.outputSampleRate;
-            var filterRead = typeof(FCAudioSession).GetMethod("OnAudioFilterRead", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
-            var output = new float[2 * rate];
-            int requested = 0;
-            for (int i = 0; i < output.Length; i += 2048, requested += 1024)
-            {
-                var data = new float[2048];
-                filterRead.Invoke(session, new object[] { data, 2 });
-                Array.Copy(data, 0, output, i, Math.Min(2048, output.Length - i));
-            }
+        Assert.Equal(47 * 1024, processed); // 47 callbacks
+        // A quarter bar at 120 bpm is half a second: silence until then, the string after.
+        int rate = AudioSettings.outputSampleRate;
+        Assert.True(Rms(output, 0, rate - 200) < 1e-6f);
+        Assert.InRange(Crossings(output, 0.6f, 0.7f), 21, 23);
 
-            Assert.Equal(requested, processed);
-            // A quarter bar at 120 bpm is half a second: silence until then, the 220 Hz string after.
-            Assert.True(Rms(output, 0, rate - 200) < 1e-6f);
-            int crossings = 0;
-            for (int i = rate * 6 / 10; i < rate * 7 / 10; i++)
-                if (output[2 * i] <= 0 && output[2 * i + 2] > 0) crossings++;
-            Assert.InRange(crossings, 21, 23);
+        session.FadeOut(0.1f);
+        Assert.True(session.IsFading);
+    }
 
-            session.FadeOut(0.1f);
-            Assert.True(session.IsFading);
-        }
-        finally
-        {
-            Environment.SetEnvironmentVariable("UNITY_STREAMING_ASSETS", saved);
-            Directory.Delete(assets, true);
-        }
+    static Song StarterSong()
+    {
+        var song = new Song();
+        song.Assign(File.ReadAllText(Path.Combine(Application.streamingAssetsPath, "AssetBundles", "starter", "starter-1.xml")));
+        return song;
+    }
+
+    // The song from its start; the device pulls audio before the song starts, too.
+    static float[] PlaySong(FourChordsAudioSession session, float bpm, float seconds)
+    {
+        session.ChangeTime(0f);
+        session.SetBPM(bpm);
+        Play(session, 0.5f);
+        session.StartSong();
+        return Play(session, seconds);
+    }
+
+    [Fact]
+    public void SongPlaysItsSamplesLouderWhenFasterAndQuieterWithTheGuitarMuted()
+    {
+        var session = NewSession<FourChordsAudioSession>();
+        session.createSong(StarterSong());
+        session.ToggleChords(true);
+        session.ToggleBassGuitar(true);
+        session.ToggleDrums(true);
+
+        // A bar at 90 bpm lasts 2.7 s: one chord and kick at 90, two at 180.
+        var normal = PlaySong(session, 90f, 2.6f);
+        var faster = PlaySong(session, 180f, 2.6f);
+        session.ToggleChords(false);
+        var muted = PlaySong(session, 90f, 2.6f);
+
+        float level = Rms(normal, 0, normal.Length);
+        Assert.True(level > 0.01f);
+        Assert.InRange(Rms(faster, 0, faster.Length) / level, 1.2f, 2.2f);
+        Assert.InRange(Rms(muted, 0, muted.Length) / level, 0.2f, 0.8f);
+    }
+
+    [Fact]
+    public void LoudSongIsLimitedBelowFullScale()
+    {
+        var session = NewSession<FourChordsAudioSession>();
+        session.createSong(StarterSong());
+        foreach (var toggle in new Action<bool>[] { session.ToggleChords, session.ToggleBassGuitar, session.ToggleDrums, session.ToggleMetronome })
+            toggle(true);
+
+        // Guitar, kick and click start together: summed they would pass full scale.
+        var output = PlaySong(session, 90f, 1f);
+        Assert.InRange(System.Linq.Enumerable.Max(output, Math.Abs), 0.8f, 1f);
+    }
+
+    [Fact]
+    public void SmartPianoNotesAreHeardUntilReleased()
+    {
+        var session = NewSession<FourChordsAudioSession>();
+        var piano = new GameObject("Piano").AddComponent<PianokeSmartPiano>();
+
+        // No song runs: the piano lead plays the key, C4 at 262 Hz, from the next callback on.
+        piano.TriggerNote(60);
+        var output = Play(session, 0.25f);
+        Assert.InRange(Crossings(output, 0.1f, 0.2f), 25, 27);
+        piano.ReleaseNote(60);
+        output = Play(session, 0.5f);
+        Assert.True(Rms(output, 2 * (int)(0.3f * AudioSettings.outputSampleRate), output.Length) < 1e-6f);
     }
 
     [Fact]
     public void DynamicChordDetectorCountsChordsStrummedInTimeAndMissesTheRest()
     {
-        string saved = Environment.GetEnvironmentVariable("UNITY_STREAMING_ASSETS");
-        string assets = WriteSoundBanks();
-        Environment.SetEnvironmentVariable("UNITY_STREAMING_ASSETS", assets);
-        try
+        var session = NewSession<FourChordsAudioSession>();
+        var detector = new GameObject("Detector").AddComponent<AudioChordDynamicDetector>();
+        detector.onDetectedChord = new AudioChordDynamicDetector.ChordDetectionEvent();
+        detector.onMissedChord = new AudioChordDynamicDetector.ChordDetectionEvent();
+        detector.onCorrectChordAt = new UnityEngine.Events.UnityEventWithFloat();
+        var detected = new List<(string, float)>();
+        var missed = new List<(string, float)>();
+        detector.onDetectedChord.AddListener((chord, position, length) => detected.Add((chord, position)));
+        detector.onMissedChord.AddListener((chord, position, length) => missed.Add((chord, position)));
+
+        session.createStrummingLoop(new TimeEventContainer(), 120f, 4f);
+        detector.ExpectChord("G", 0.5f, 0.5f);
+        detector.ExpectChord("C", 1f, 0.5f);
+        session.StartSong();
+
+        // The device pulls audio every frame; a G is heard early, then again just after its time.
+        int perFrame = AudioSettings.outputSampleRate / 60;
+        for (int frame = 0; frame < 240; frame++)
         {
-            Host.Reset();
-            new GameObject("AudioRouting").AddComponent<AudioRouting>().OnRoutingChanged = new AudioRouting.UnityEventWithRouting();
-            var session = new GameObject("Main Camera").AddComponent<FourChordsAudioSession>();
-            var detector = new GameObject("Detector").AddComponent<AudioChordDynamicDetector>();
-            detector.onDetectedChord = new AudioChordDynamicDetector.ChordDetectionEvent();
-            detector.onMissedChord = new AudioChordDynamicDetector.ChordDetectionEvent();
-            detector.onCorrectChordAt = new UnityEngine.Events.UnityEventWithFloat();
-            var detected = new List<(string, float)>();
-            var missed = new List<(string, float)>();
-            detector.onDetectedChord.AddListener((chord, position, length) => detected.Add((chord, position)));
-            detector.onMissedChord.AddListener((chord, position, length) => missed.Add((chord, position)));
-
-            session.createStrummingLoop(new TimeEventContainer(), 120f, 4f);
-            detector.ExpectChord("G", 0.5f, 0.5f);
-            detector.ExpectChord("C", 1f, 0.5f);
-            session.StartSong();
-
-            // The device pulls audio every frame; a G is heard early, then again just after its time.
-            var filterRead = typeof(FCAudioSession).GetMethod("OnAudioFilterRead", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
-            int perFrame = AudioSettings.outputSampleRate / 60;
-            for (int frame = 0; frame < 240; frame++)
-            {
-                filterRead.Invoke(session, new object[] { new float[2 * perFrame], 2 });
-                Host.Frame();
-                if (frame == 30 || frame == 66)
-                    detector.UpdateWithChordScores(new List<string> { "G", "C" }, new List<float> { 1f, -2f });
-                if (frame == 30)
-                    Assert.Empty(detected); // half a second early is too early
-            }
-
-            Assert.Equal(new List<(string, float)> { ("G", 0.5f) }, detected);
-            Assert.Equal(new List<(string, float)> { ("C", 1f) }, missed);
+            FilterRead.Invoke(session, new object[] { new float[2 * perFrame], 2 });
+            Host.Frame();
+            if (frame == 30 || frame == 66)
+                detector.UpdateWithChordScores(new List<string> { "G", "C" }, new List<float> { 1f, -2f });
+            if (frame == 30)
+                Assert.Empty(detected); // half a second early is too early
         }
-        finally
-        {
-            Environment.SetEnvironmentVariable("UNITY_STREAMING_ASSETS", saved);
-            Directory.Delete(assets, true);
-        }
+
+        Assert.Equal(new List<(string, float)> { ("G", 0.5f) }, detected);
+        Assert.Equal(new List<(string, float)> { ("C", 1f) }, missed);
     }
 }
