@@ -1011,7 +1011,7 @@ public class MelnovelLessonManager : MonoBehaviour {
                     break;
                 case "melnovel.step.CustomSongExercise":
                     lessonStateJSON["steps"][stepIndex]["requiredActivityCount"] = @"1";
-                    lessonStateJSON["steps"][stepIndex]["songId"] = (lesson as CustomSongLesson).xmlName;
+                    lessonStateJSON["steps"][stepIndex]["songId"] = (lesson as CustomSongLesson).xmlName.ToLower();
                     break;
                 case "melnovel.step.VideoLesson":
                     if (lesson is VideoLesson) {

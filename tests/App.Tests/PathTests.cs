@@ -365,9 +365,13 @@ public class PathTests : IDisposable
 		Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", Path.Combine(Path.GetTempPath(), "path-" + Guid.NewGuid().ToString("N")));
 		var pool = new Melnovel.ActivityPool { HistoryManager = new Peldevio.Activity.ActivityResultHistoryManager() };
 		var model = new GameObject("jam").AddComponent<Melnovel.CustomSongActivityPerformerModel>();
-		foreach (var chords in new[] { "A7 D7 E7", "D7 G7 A7", "E7 A7 B7" })
+		// The jamming steps' song ids, as the shipped scheme gives them.
+		Program.UseAppData();
+		var keys = System.Text.RegularExpressions.Regex.Matches(Resources.Load<TextAsset>("Melnovel/Scheme").text, "\"songId\":\"(12_[^\"]*)\"");
+		Assert.Equal(3, keys.Count);
+		foreach (var (chords, key) in new[] { "A7 D7 E7", "D7 G7 A7", "E7 A7 B7" }.Zip(keys.Cast<System.Text.RegularExpressions.Match>()))
 		{
-			model.Activity = pool.CustomSongActivityPool.ActivityForKey<Peldevio.ICustomSongActivity>("12_bar_blues_in_" + chords.Substring(0, 1).ToLower() + "_major");
+			model.Activity = pool.CustomSongActivityPool.ActivityForKey<Peldevio.ICustomSongActivity>(key.Groups[1].Value);
 			Song song = null;
 			model.LoadSong(s => song = s, null, null);
 			Assert.Equal(12, song.length);
