@@ -331,10 +331,13 @@ Gmaj7 320002 210003
 		return CodeForPitchOnString(stringIndex, PitchForFretOnString(stringIndex, fretIndex));
 	}
 
-	/// <summary>The bass pitch of the chord's root, from E1 (28) up to D#2 (39).</summary>
+	/// <summary>
+	/// The bass note of the chord's root, from 64 up to 75: the bass sheet (BackingSoundSheet) keys its
+	/// samples, E1 to D2, as 64 to 74.
+	/// </summary>
 	public static int BaseNotePitchForChord(string chord)
 	{
-		return 28 + (RootIndex(chord) + 8) % 12;
+		return 64 + (RootIndex(chord) + 8) % 12;
 	}
 
 	/// <summary>

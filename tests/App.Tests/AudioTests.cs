@@ -523,7 +523,7 @@ public class AudioTests
     }
 
     [Fact]
-    public void SongPlaysItsSamplesLouderWhenFasterAndQuieterWithTheGuitarMuted()
+    public void SongPlaysItsSamplesLouderWhenFasterAndQuieterWithTheGuitarMutedAndItsBassAlone()
     {
         var session = NewSession<FourChordsAudioSession>();
         session.createSong(StarterSong());
@@ -541,6 +541,14 @@ public class AudioTests
         Assert.True(level > 0.01f);
         Assert.InRange(Rms(faster, 0, faster.Length) / level, 1.2f, 2.2f);
         Assert.InRange(Rms(muted, 0, muted.Length) / level, 0.2f, 0.8f);
+
+        // The bass alone is heard, in the beat exercise's song (A D E): its notes are keyed where the bass sheet keys its samples.
+        var exercise = new Song();
+        exercise.Assign(Resources.Load<TextAsset>("Melnovel/PlayerExerciseSongTemplate").text.Replace("step>X<", "step>A<").Replace("step>Y<", "step>D<").Replace("step>Z<", "step>E<"));
+        session.createSong(exercise);
+        session.ToggleDrums(false);
+        var bass = PlaySong(session, 90f, 2.6f);
+        Assert.InRange(Rms(bass, 0, bass.Length) / level, 0.5f, 4f);
     }
 
     [Fact]
