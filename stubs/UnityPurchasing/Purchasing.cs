@@ -1,11 +1,13 @@
 // Stand-in for Unity IAP: billing is unavailable here, so initialization fails and nothing is ever paid for.
-// Only a test may open a paid billing account on a store (UnityPurchasing.PaidStore): that store then sells its products
-// at once, with receipts that only this stand-in's validator accepts.
+// Only the tests (the one assembly that sees this stand-in's internals) may open a paid billing account, with a store of
+// their own (UnityPurchasing.PaidStore) and the validator of its receipts (CrossPlatformValidator.PaidReceipts).
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine.Purchasing.Extension;
+
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("App.Tests")]
 
 namespace UnityEngine.Purchasing.Extension
 {
@@ -180,8 +182,8 @@ namespace UnityEngine.Purchasing
 
     public static class UnityPurchasing
     {
-        // The store (GooglePlay.Name or AppleAppStore.Name) where a test opened a paid account; null: none.
-        public static string PaidStore { get; set; }
+        // The paid account a test opened: it initializes the listener with the test's store; null: none.
+        internal static Action<IStoreListener, ConfigurationBuilder> PaidStore;
 
         // With no paid account no store can be reached: the listener hears that purchasing is unavailable.
         public static void Initialize(IStoreListener listener, ConfigurationBuilder builder)
@@ -191,77 +193,8 @@ namespace UnityEngine.Purchasing
                 listener.OnInitializeFailed(InitializationFailureReason.PurchasingUnavailable);
                 return;
             }
-            var store = new PaidStoreController(PaidStore, listener, builder.products);
-            listener.OnInitialized(store, store);
+            PaidStore(listener, builder);
         }
-    }
-
-    // A store with a paid account: it lists the products asked for under their ids, sells them at once and restores
-    // what it sold. Nothing is deferred and no product has an introductory price.
-    class PaidStoreController : IStoreController, IExtensionProvider, IAppleExtensions, IGooglePlayStoreExtensions
-    {
-        // The receipts these stores issued in this process: the only ones the validator accepts.
-        internal static readonly HashSet<string> Issued = new HashSet<string>();
-
-        readonly string store;
-        readonly IStoreListener listener;
-        readonly List<Product> list = new List<Product>();
-
-        internal PaidStoreController(string store, IStoreListener listener, IEnumerable<ProductDefinition> definitions)
-        {
-            this.store = store;
-            this.listener = listener;
-            Add(definitions);
-        }
-
-        void Add(IEnumerable<ProductDefinition> definitions)
-        {
-            foreach (var d in definitions.Where(d => list.All(p => p.definition.id != d.id)))
-                list.Add(new Product(d) { availableToPurchase = true, metadata = { localizedTitle = d.storeSpecificId } });
-        }
-
-        public ProductCollection products => new ProductCollection(list);
-
-        public void InitiatePurchase(string productId) => InitiatePurchase(products.WithID(productId));
-
-        public void InitiatePurchase(Product product)
-        {
-            product.transactionID = (store == GooglePlay.Name ? "GPA." : "") + Guid.NewGuid().ToString("N");
-            var data = new SimpleJSON.JSONObject();
-            data["productId"] = product.definition.storeSpecificId;
-            data["orderId"] = product.transactionID;
-            data["packageName"] = Application.identifier;
-            data["purchaseToken"] = Guid.NewGuid().ToString("N");
-            data["purchaseTime"] = (long)(DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalMilliseconds;
-            data["purchaseState"] = 0;
-            var payload = new SimpleJSON.JSONObject();
-            payload["json"] = data.ToString();
-            var receipt = new SimpleJSON.JSONObject();
-            receipt["Store"] = store;
-            receipt["TransactionID"] = product.transactionID;
-            receipt["Payload"] = payload.ToString();
-            product.receipt = receipt.ToString();
-            Issued.Add(product.receipt);
-            listener.ProcessPurchase(new PurchaseEventArgs(product));
-        }
-
-        public void FetchAdditionalProducts(HashSet<ProductDefinition> products, Action successCallback, Action<InitializationFailureReason> failCallback)
-        {
-            Add(products);
-            successCallback();
-        }
-
-        public T GetExtension<T>() where T : IStoreExtension => (T)(object)this;
-
-        public void RestoreTransactions(Action<bool> callback)
-        {
-            foreach (var product in list.Where(p => p.hasReceipt)) listener.ProcessPurchase(new PurchaseEventArgs(product));
-            callback(true);
-        }
-
-        public void RegisterPurchaseDeferredListener(Action<Product> callback) { }
-        public Dictionary<string, string> GetIntroductoryPriceDictionary() => new Dictionary<string, string>();
-        public void ContinuePromotionalPurchases() { }
     }
 
     public enum Result { True, False, Unsupported }
@@ -372,22 +305,20 @@ namespace UnityEngine.Purchasing.Security
         public int isIntroductoryPricePeriod { get; }
     }
 
-    // Validation needs the stores' signing keys, which can't be had here: a receipt that the paid store stand-in did not
-    // issue in this process is rejected.
+    // Validation needs the stores' signing keys, which can't be had here: every receipt is rejected, but those of a
+    // test's paid store, which the test validates.
     public class CrossPlatformValidator
     {
         public CrossPlatformValidator(byte[] googlePublicKey, byte[] appleRootCert, string appBundleId) { }
 
+        // The receipts of a test's paid store: null, none.
+        internal static Func<string, IPurchaseReceipt[]> PaidReceipts;
+
         public IPurchaseReceipt[] Validate(string unityIAPReceipt)
         {
-            if (unityIAPReceipt == null || !PaidStoreController.Issued.Contains(unityIAPReceipt))
+            if (PaidReceipts == null)
                 throw new IAPSecurityException("The receipt can't be validated here.");
-            var receipt = SimpleJSON.JSONNode.Parse(unityIAPReceipt);
-            var data = SimpleJSON.JSONNode.Parse(SimpleJSON.JSONNode.Parse(receipt["Payload"])["json"]);
-            var time = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddMilliseconds(data["purchaseTime"].AsLong).ToLocalTime();
-            if (receipt["Store"].Value == GooglePlay.Name)
-                return new IPurchaseReceipt[] { new GooglePlayReceipt(data["productId"], data["orderId"], data["packageName"], data["purchaseToken"], time, GooglePurchaseState.Purchased) };
-            return new IPurchaseReceipt[] { new AppleInAppPurchaseReceipt { productID = data["productId"], transactionID = data["orderId"], purchaseDate = time } };
+            return PaidReceipts(unityIAPReceipt);
         }
     }
 

@@ -307,10 +307,10 @@ public class StoreTests
     public void PaidStoreSubscriptionUnlocksPremiumForItsDaysAndTheNextLaunchReadsItBackFromKii()
     {
         string user = "store-paid-" + Guid.NewGuid().ToString("N");
-        UnityPurchasing.PaidStore = GooglePlay.Name;
+        PaidStoreController.Open(GooglePlay.Name);
         System.Net.HttpListener server;
         try { server = LaunchOnline(user); }
-        finally { UnityPurchasing.PaidStore = null; }
+        finally { PaidStoreController.Close(); }
         server.Stop();
         Assert.Equal(PurchasingState.Online, PurchasingManager.Instance.CurrentState);
         var banner = Build<GetVipBanner>(b => { b.textBar = b.gameObject.AddComponent<Text>(); b.onScalingRequirementChanged = new UnityEvent(); });
@@ -355,9 +355,9 @@ public class StoreTests
     static Listener PaidStore(string store, string id, ProductType type)
     {
         var listener = new Listener();
-        UnityPurchasing.PaidStore = store;
+        PaidStoreController.Open(store);
         UnityPurchasing.Initialize(listener, ConfigurationBuilder.Instance(StandardPurchasingModule.Instance()).AddProduct(id, type));
-        UnityPurchasing.PaidStore = null;
+        PaidStoreController.Close();
         return listener;
     }
 
