@@ -100,7 +100,7 @@ public class SolnetorController : PlaybackBehaviour
 			int fretIndex = ChordService.FretIndex(chord, stringIndex, ChordService.chordLevel);
 			if (fretIndex != -1)
 			{
-				AudioSession.TriggerNote(ChordService.CodeForFretOnString(stringIndex, fretIndex));
+				AudioSession.TriggerNote(ChordService.PitchForFretOnString(stringIndex, fretIndex));
 			}
 		}
 	}

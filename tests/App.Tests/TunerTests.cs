@@ -179,8 +179,8 @@ public class TunerTests
         solnetor.mode = SolnetorController.Mode.Learn;
         solnetor.strumDetector.onStrumCompleted.Invoke("C");
 
-        // The open C shape strummed down, from the A string (3rd fret) to the high E: each string's block of 128 codes.
-        Assert.Equal(new[] { 4 * 128 + 48, 3 * 128 + 52, 2 * 128 + 55, 1 * 128 + 60, 64 }, System.Linq.Enumerable.SelectMany(queues, q => q));
+        // The open C shape strummed down, from the A string (3rd fret) to the high E, as the notes the real-time synth plays.
+        Assert.Equal(new[] { 48, 52, 55, 60, 64 }, System.Linq.Enumerable.SelectMany(queues, q => q));
     }
 
     [Fact]
