@@ -273,7 +273,7 @@ namespace UnityEngine.Purchasing.Security
 
     public class GooglePlayReceipt : IPurchaseReceipt
     {
-        public GooglePlayReceipt(string productID, string transactionID, string packageName, string purchaseToken, DateTime purchaseTime, GooglePurchaseState purchaseState)
+        internal GooglePlayReceipt(string productID, string transactionID, string packageName, string purchaseToken, DateTime purchaseTime, GooglePurchaseState purchaseState)
         {
             this.productID = productID;
             this.transactionID = transactionID;
