@@ -237,7 +237,7 @@ public class UserManager
     public void SongWasJustPlayed(Song song, float playedLength)
     {
         SongPlay songPlay = new SongPlay();
-        songPlay.SetSongId(song.songId);
+        songPlay.SetSongId(song.songIdInList ?? song.songId);
         songPlay.SetSongName(song.title);
         songPlay.SetArtist(song.artist);
         songPlay.SetGenre(song.genre.ToString());

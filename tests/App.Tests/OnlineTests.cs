@@ -98,10 +98,11 @@ public class OnlineTests : IDisposable
         bool? registered = null;
         diary.RegisterUser("fan@example.com", "secret1", "18-24", "n/a", (success, code) => registered = success);
         Assert.True(Wait(() => registered != null) && registered.Value);
-        diary.SongWasJustPlayed(new Song { songId = "s1", title = "First Song", artist = "A Band" }, 90f);
+        diary.SongWasJustPlayed(new Song { songIdInList = "starter-1", title = "First Steps", artist = "A Band" }, 90f);
+        diary.SongWasJustPlayed(new Song { songIdInList = "stage-1", title = "Open Road", artist = "A Band" }, 90f);
         string plays = backend.Url + "api/FCUsers/me/fCUserData/songPlays?access_token=" + UserManager.userBackendToken;
         using var client = new System.Net.Http.HttpClient();
-        Assert.True(Wait(() => client.GetStringAsync(plays).Result.Contains("\"songId\":\"s1\"")), "the play did not reach the server");
+        Assert.True(Wait(() => client.GetStringAsync(plays).Result.Contains("\"songId\":\"stage-1\"")), "the play did not reach the server");
 
         diary = FreshDevice();
         var tab = ProgressTab();
@@ -110,8 +111,12 @@ public class OnlineTests : IDisposable
         diary.LoginUserWithEmail("fan@example.com", "secret1", (success, code) => loggedIn = success);
         Assert.True(Wait(() => !tab.m_songPlayHintBox.activeSelf), "the progress tab shows no plays");
         Assert.True(loggedIn);
-        Assert.Equal("First Song", Assert.Single(diary.GetSongPlays()).GetSongName());
+        Assert.Equal(new[] { "starter-1", "stage-1" }, diary.GetSongPlays().ConvertAll(play => play.GetSongId()));
         Assert.True(tab.m_buttonToDisable.gameObject.activeSelf);
+        tab.m_detailsPane = View<DetailsPane>();
+        tab.GetComponentInChildren<DataPoint>().GetComponent<Button>().onClick.Invoke();
+        Assert.Contains("First Steps", tab.m_detailsPane.m_description.text);
+        Assert.Contains("Open Road", tab.m_detailsPane.m_description.text);
     }
 
     // The progress tab with the diagram it draws on: the axes, the line, a mark prefab and the grade sprites.
