@@ -134,8 +134,7 @@ public class ChordRollController : MonoBehaviour
         }
         else if (m_beatExerciser != null)
         {
-            m_beatExerciser.Chord1 = m_rollBases[0].activeChord;
-            m_beatExerciser.Chord2 = m_rollBases[1].activeChord;
+            m_beatExerciser.SetChords(m_rollBases[0].activeChord, m_rollBases[1].activeChord);
 
             if (m_rollBases[2].activeChord != EMPTY_CHORD_NAME)
             {

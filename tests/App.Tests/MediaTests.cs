@@ -358,7 +358,7 @@ public class MediaTests
     }
 
     // The launch scene's managers with the default skin, and the chord media set to the shipped art, as the scene sets them.
-    static void ChordMediaScene()
+    internal static void ChordMediaScene()
     {
         // The bundles an earlier test's torn-down scene was loading stay listed as loading: a fresh start has none.
         ((System.Collections.IDictionary)typeof(AssetBundleManager).GetField("nameToReference", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null)).Clear();

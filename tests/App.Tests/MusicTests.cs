@@ -230,6 +230,43 @@ public class MusicTests
 	}
 
 	[Fact]
+	public void EachBeatExerciseFromTheChordRollsReportsItsOwnSpeed()
+	{
+		UnityEngine.Host.Reset();
+		MediaTests.ChordMediaScene();
+		bool skinned = false;
+		SkinManager.Instance.onSkinWasChanged += () => skinned = true;
+		Assert.True(UnityEngine.Host.RunUntil(() => skinned, 10f));
+		UnityEngine.GameObject Holder() => new UnityEngine.GameObject();
+		var exercise = Holder().AddComponent<PlayerExerciseController>();
+		exercise.pages = new[] { Holder(), Holder(), Holder(), Holder() };
+		exercise.firstChordImage = exercise.secondChordImage = exercise.firstChordChart = exercise.secondChordChart = Holder().AddComponent<UnityEngine.UI.Image>();
+		exercise.OnStartExercise = new UnityEngine.Events.UnityEvent();
+		exercise.OnPlayerExerciseFinished = new PlayerExerciseController.PlayerExcerciseFinished();
+		exercise.OnPlayerExerciseFinishedFirstTime = new PlayerExerciseController.PlayerExcerciseFinishedFirstTime();
+		var reports = new List<string>();
+		exercise.OnPlayerExerciseFinished.AddListener((speed, a, b, c) => reports.Add(a + b + c + speed));
+		exercise.OnPlayerExerciseFinishedFirstTime.AddListener((speed, a, b, c) => reports.Add(a + b + c + speed));
+		var rolls = Holder().AddComponent<ChordRollController>();
+		rolls.m_beatExerciser = exercise;
+		rolls.m_rollBases = new List<ChordRoll> { Holder().AddComponent<ChordRoll>(), Holder().AddComponent<ChordRoll>(), Holder().AddComponent<ChordRoll>() };
+		void Exercise(int speed, params string[] chords)
+		{
+			for (int i = 0; i < 3; i++) rolls.m_rollBases[i].activeChord = chords[i];
+			rolls.OnClick(speed);
+			exercise.UserRespondedComfortable();
+		}
+
+		Exercise(40, "A", "E", "Am");
+		exercise.DismissExercise();
+		Exercise(20, "Am", "Em", ChordRollController.EMPTY_CHORD_NAME);
+		exercise.StartFasterExercise();
+		exercise.UserRespondedUncomfortable();
+		exercise.DismissExercise();
+		Assert.Equal(new[] { "AEAm40", "AmEm20" }, reports);
+	}
+
+	[Fact]
 	public void SongPlayResultCountsOnlyChordsTheTrajectoryReached()
 	{
 		var chords = new List<SongPlayResult.Chord> { new SongPlayResult.Chord("A", 0, 1), new SongPlayResult.Chord("D", 1, 1), new SongPlayResult.Chord("E", 2, 1) };
