@@ -26,6 +26,9 @@ namespace UnityEngine
 				case "java.io.File.getAbsolutePath": answer = value; break;
 				// The device's year class from its core count, as the year-class library ranks cores.
 				case "com.facebook.device.yearclass.YearClass.get": answer = Environment.ProcessorCount <= 1 ? 2008 : Environment.ProcessorCount <= 3 ? 2011 : 2012; break;
+				// The audio routing plugin: one instance, and the speakers as the route.
+				case "net.mellevel.audio.routing.Routing.instance": answer = new AndroidJavaObject("net.mellevel.audio.routing.Routing"); break;
+				case "net.mellevel.audio.routing.Routing.getRoute": answer = "Speakers"; break;
 				default: answer = null; break;
 			}
 			return answer is T t ? t : default(T);
