@@ -267,7 +267,7 @@ namespace Melnovel
 					parameters["song_id"] = (activity as ISongPlayActivity).Id;
 					parameters["song_title"] = song.title;
 					parameters["song_artist"] = song.artist;
-					parameters["song_duration"] = song.songLength * song.tempo.bpm / FourChordsAudioSession.Instance.GetBPM();
+					parameters["song_duration"] = song.tempo != null ? song.songLength * song.tempo.bpm / FourChordsAudioSession.Instance.GetBPM() : 0f;
 					parameters["song_access"] = (song.isGift ? "gift" : (song.isFree ? "free" : (song.ShouldPreview ? "preview" : "full")));
 					parameters["is_cached_song_play"] = song.isCached;
 					break;
