@@ -947,15 +947,16 @@ public class MelnovelLessonManager : MonoBehaviour {
             }
             var uid = lesson.id.ToString();
             var type = UnifiedTypeForLesson(lesson);
+            var unlockedChord = (lesson as VideoLesson)?.unlockedChord;
             currentStageChords.Add(uid);
             switch (uid) {
                 case "2":
                     type = "melnovel.step.ChordVideoLesson";
-                    stepForChord["A"] = uid;
+                    unlockedChord = "A";
                     break;
                 case "3":
                     type = "melnovel.step.ChordVideoLesson";
-                    stepForChord["D"] = uid;
+                    unlockedChord = "D";
                     break;
             }
             lessonStateJSON["steps"][stepIndex]["uid"] = uid;
@@ -970,7 +971,7 @@ public class MelnovelLessonManager : MonoBehaviour {
                     lessonStateJSON["steps"][stepIndex]["requiredActivityCount"] = @"1";
                     break;
                 case "melnovel.step.ChordVideoLesson":
-                    var newChords = Trimmed((lesson as VideoLesson).unlockedChord.Split(","));
+                    var newChords = Trimmed(unlockedChord.Split(","));
                     foreach (var chord in newChords) {
                         stepForChord[chord] = uid;
                         learnedChords.Add(chord);
@@ -1112,7 +1113,7 @@ public class MelnovelLessonManager : MonoBehaviour {
         if (lesson.GetType () == typeof(VideoLesson)) {
             var videoLesson = lesson as VideoLesson;
             var unlockedChords = videoLesson.unlockedChord.Split (",");
-            if (unlockedChords.Count == 0) {
+            if (videoLesson.unlockedChord == String.Empty) {
                 return "melnovel.step.VideoLesson";
             }
             if (unlockedChords.First() == "CAPO") {
