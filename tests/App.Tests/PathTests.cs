@@ -234,10 +234,15 @@ public class PathTests : IDisposable
 		Assert.True(step.IsCompletingActivityResult(activity, new Melnovel.Implementation.SongPlayActivityResult { Assessment = 2 }));
 	}
 
-	[Fact]
-	public void ShippedStageSongsCompleteTheStagesSongLessonAndAreOfferedByTheShippedScheme()
+	// The starter pack's catalog, as the start reads it.
+	static OfflineSongCatalog StarterCatalog(bool fresh = true)
 	{
-		var manager = LegacyPath();
+		if (fresh)
+		{
+			Host.Reset();
+			Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", Path.Combine(Path.GetTempPath(), "path-" + Guid.NewGuid().ToString("N")));
+			Program.UseAppData();
+		}
 		var catalog = new GameObject("catalog");
 		catalog.SetActive(false);
 		var songs = catalog.AddComponent<OfflineSongCatalog>();
@@ -245,8 +250,16 @@ public class PathTests : IDisposable
 		songs.starterBundleFileNames = new[] { "starter" };
 		catalog.SetActive(true);
 		Host.Frame();
+		return songs;
+	}
+
+	[Fact]
+	public void ShippedStageSongsCompleteTheStagesSongLessonAndAreOfferedByTheShippedScheme()
+	{
+		var manager = LegacyPath();
+		var songs = StarterCatalog(fresh: false);
 		Song song = null;
-		songs.RequestSong(songs.Categories.Single(c => c.GetName() == "Stage 1").GetAllSongs().Single(), s => song = s);
+		songs.RequestSong(songs.Categories.Single(c => c.GetName() == "Stage 1").GetAllSongs().First(), s => song = s);
 		Assert.Subset(new HashSet<string>(MelnovelLessonManager.StageChords[1]), song.usedChords());
 		for (int i = 0; i < 3; i++)
 			manager.CompletedSongPlay(song);
@@ -264,8 +277,83 @@ public class PathTests : IDisposable
 		controller.SchemeDeserializer.Deserialize(x => scheme = x);
 		var pool = new Melnovel.ActivityPool { HistoryManager = new Peldevio.Activity.ActivityResultHistoryManager() };
 		pool.SongPlayActivityPool.SongCatalog = songs;
-		var offered = scheme.Steps.OfType<Melnovel.SongPlayExerciseStep>().SelectMany(pool.ActivitiesForStep).Select(a => a.Key).Distinct();
-		Assert.Equal(Enumerable.Range(1, 9).Select(i => "stage-" + i), offered.OrderBy(k => k));
+		// Every step offers activities, each song step as many different songs as it counts, and no chord change with no chord.
+		Assert.All(scheme.Steps.Where(s => !(s is Melnovel.StageStep)), s =>
+		{
+			var keys = pool.ActivitiesForStep(s).Select(a => a.Key).Distinct().ToList();
+			Assert.True(keys.Count >= Math.Max(1, s.RequiredActivityCount), s.Title);
+			Assert.DoesNotContain(keys, k => k.StartsWith(","));
+		});
+	}
+
+	static void Set(object target, string field, object value) =>
+		target.GetType().GetField(field, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(target, value);
+
+	// Stage 1 of the shipped scheme as a subscriber takes it on the scene's controller: each step selected, its activities
+	// taken from the app's pool and reported (videos watched, exercises at 20 changes a minute, songs played and rated 2 stars).
+	[Fact]
+	public void FirstStageOfTheShippedSchemeCompletesWithTheShippedSongsAndOpensStageTwoToASubscriber()
+	{
+		var songs = StarterCatalog();
+		AppTests.EnsureAppSettings();
+		AccessManager.IsOnFreeTrial = false;
+		AccessManager.EnablePremium(30f, true);
+		// The app's analytics, which follows each selection, and the audio session, on the main camera as in the scene.
+		var remoting = new GameObject("Remoting");
+		remoting.SetActive(false);
+		var analytics = remoting.AddComponent<Peldevio.Remoting.RemotingManager>();
+		Set(analytics, "analytics", new Peldevio.Remoting.Analytics.AnalyticsService());
+		var instance = typeof(Peldevio.Remoting.RemotingManager).GetField("instance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+		var launched = instance.GetValue(null);
+		instance.SetValue(null, analytics);
+		new GameObject("AudioRouting").AddComponent<AudioRouting>().OnRoutingChanged = new AudioRouting.UnityEventWithRouting();
+		new GameObject("Main Camera").AddComponent<FourChordsAudioSession>();
+		var pool = new GameObject("pool");
+		pool.SetActive(false);
+		Set(pool.AddComponent<Melnovel.ActivityPoolBehaviour>(), "songCatalog", songs);
+		var model = pool.AddComponent<Melnovel.SongPlayActivityPerformerModel>();
+		Set(model, "catalog", songs);
+		pool.SetActive(true);
+		var go = new GameObject("progress");
+		go.SetActive(false);
+		var controller = go.AddComponent<Melnovel.ProgressController>();
+		controller.ProgressManager = go.AddComponent<Peldevio.ProgressManager>();
+		controller.ActivityPool = pool.GetComponent<Melnovel.ActivityPoolBehaviour>();
+		Set(controller, "schemeDefinition", Resources.Load<TextAsset>("Melnovel/Scheme"));
+		go.SetActive(true);
+		controller.ActivityPool.HistoryManager = new Peldevio.Activity.ActivityResultHistoryManager();
+		controller.SchemeDeserializer.Deserialize(scheme => controller.ProgressManager.Initialize(scheme, new Peldevio.Serializer.ProgressPath()));
+		var stageTwo = controller.ProgressManager.Steps.Single(s => s.Uid == "22");
+		Assert.False(stageTwo.Unlocked);
+
+		foreach (var step in controller.ProgressManager.Steps.TakeWhile(s => s.Uid != "stage_1"))
+		{
+			controller.OnSelectedStep(step);
+			foreach (dynamic activity in controller.ActivityPool.ActivitiesForStep(step.Scheme).Take(step.Scheme.RequiredActivityCount))
+			{
+				controller.ProgressManager.OnSelectedActivity(activity);
+				activity.IsActive = true;
+				activity.Perform();
+				if (activity is Melnovel.Implementation.SongPlayActivity)
+				{
+					Song played = null;
+					model.Activity = activity;
+					model.LoadSong(s => played = s, null, null);
+					Assert.Equal(4, played.length);
+					activity.Result = new Melnovel.Implementation.SongPlayActivityResult { Assessment = 2 };
+				}
+				else if (activity is Melnovel.Implementation.ChordChangeExerciseActivity)
+					activity.Result = new Melnovel.Implementation.ChordChangeExerciseActivityResult { ChordsPerMinute = 20 };
+				else
+					activity.Result = new Melnovel.DurationActivityResult { Duration = 60f };
+				activity.Complete();
+				activity.IsActive = false;
+			}
+			Assert.True(step.IsComplete, step.Scheme.Title);
+		}
+		Assert.True(stageTwo.Unlocked && stageTwo.Access);
+		instance.SetValue(null, launched);
+		AccessManager.ClearPremium();
 	}
 
 	[Fact]
