@@ -348,8 +348,9 @@ public class AppSettings : MonoBehaviour {
 
 	void Awake() {
 		// Fills the cache when the component wakes, which the two lookup methods below rely on
-		// because they read _instance directly instead of calling Instance().
-		Instance();
+		// because they read _instance directly instead of calling Instance(). The settings of the
+		// scene loaded last take it over, so what is set on them outlives the scene they replace.
+		_instance = this;
 	}
 
 	public static AppSettings Instance() {

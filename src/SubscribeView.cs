@@ -3,6 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Purchasing;
 using Peldevio.Remoting;
+using Peldevio.Monetization;
 
 using Peldevio.Remoting.Analytics;
 using Debug = UnityEngine.Debug;
@@ -65,8 +66,17 @@ public class SubscribeView : MonoBehaviour
         this.gameObject.SetActive(true);
     }
 
+    private void OnEnable()
+    {
+        PurchasingManager.OnPurchaseProcessingSucceeded.AddListener(OnPurchaseSucceeded);
+        PurchasingManager.OnPurchaseProcessingFailed.AddListener(OnPurchaseFailed);
+    }
+
     private void OnDisable()
     {
+            PurchasingManager.OnPurchaseProcessingSucceeded.RemoveListener(OnPurchaseSucceeded);
+            PurchasingManager.OnPurchaseProcessingFailed.RemoveListener(OnPurchaseFailed);
+
             brandedLogo.GetComponent<Image>().sprite = null;
             brandedLogo.SetActive(false);
 
@@ -145,6 +155,18 @@ public class SubscribeView : MonoBehaviour
             { "partner_id", GuitarCodeManager.GuitarCodeIssuer },
             { "partner_code", GuitarCodeManager.GuitarCodeCode }
         });
+
+        PurchasingManager.Purchase(AppSettings.GetCodeProductForCode(GuitarCodeManager.GuitarCodeCode).productIdGoogle);
+    }
+
+    private void OnPurchaseSucceeded(Peldevio.Monetization.Internal.IPurchase purchase, IProduct product)
+    {
+        PurchaseSucceeded();
+    }
+
+    private void OnPurchaseFailed(IProduct product, PurchasingError error)
+    {
+        PurchaseFailed((PurchaseFailureReason)error);
     }
 
     public void PurchaseSucceeded()

@@ -133,6 +133,7 @@ public static class Program
 		Child(managers, "BackendStoreManager", true).AddComponent<BackendStoreManager>();
 		var killed = Child(managers, "KilledContent", false);
 		Set(Child(managers, "KillSwitch", true).AddComponent<KillSwitch>(), "content", killed);
+		Set(Child(managers, "CodeProductManager", true).AddComponent<CodeProductManager>(), "FirebaseCodeProductFilename", "fourchordsdemo_android_codeproducts.json");
 
 		var root = new GameObject("Launch");
 		var launch = root.AddComponent<Launch>();
