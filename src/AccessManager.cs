@@ -133,6 +133,12 @@ public class AccessManager : PersistentStoreManager
         PremiumEnd = DateTime.Now.AddDays(days);
         IsSubscription = isSubscription;
         UpdatePremiumStatus();
+        // A subscription ends the free trial; premium stays on, so its listeners are told of the change of access.
+        if (isSubscription && IsOnFreeTrial)
+        {
+            IsOnFreeTrial = false;
+            if (PlayerProfile.onPremiumStatusChanged != null) PlayerProfile.onPremiumStatusChanged(PlayerProfile.isPremium);
+        }
     }
 
     public static void UpdatePremiumStatus()
