@@ -7,6 +7,18 @@ public class RestorePurchasesTab : MonoBehaviour
 	public Button restorePurchasesButton;
 	public Text restorePurchasesText;
 
+	void Start()
+	{
+		PurchasingManager.OnRestoreProcessingSucceeded.AddListener(EnableRestoreButton);
+		PurchasingManager.OnPurchaseRestoredFailed.AddListener(EnableRestoreButton);
+	}
+
+	void OnDestroy()
+	{
+		PurchasingManager.OnRestoreProcessingSucceeded.RemoveListener(EnableRestoreButton);
+		PurchasingManager.OnPurchaseRestoredFailed.RemoveListener(EnableRestoreButton);
+	}
+
 	public void RestorePurchasesPressed()
 	{
 		PurchasingManager.RestorePurchases();
