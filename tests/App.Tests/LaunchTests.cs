@@ -12,7 +12,7 @@ public class LaunchTests
 {
     // A fresh device: empty storage, its own Kii account, the app's singletons not yet made; the start's scenes
     // registered, online with a backend; the store knows no inventory yet.
-    static void FreshDevice(string kiiUser, GuitarDataBackend backend = null)
+    internal static void FreshDevice(string kiiUser, GuitarDataBackend backend = null)
     {
         Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", Path.Combine(Path.GetTempPath(), "launch-" + Guid.NewGuid().ToString("N")));
         Host.Reset();

@@ -30,10 +30,12 @@ public class StoreTests
         public SubscriptionPeriod Period { get; set; }
     }
 
-    // A fresh engine with the scene's AppSettings, no premium, no trial and no guitar code.
+    // A fresh engine with the scene's AppSettings, no premium, no trial and no guitar code; the start's sign-in function
+    // no longer registered.
     static void Fresh()
     {
         Host.Reset();
+        Firebase.Functions.FirebaseFunctions.DefaultInstance.Register(Firebase.Functions.SignIn.GetTokenName, null);
         var settings = new GameObject("AppSettings");
         settings.AddComponent<AppSettings>();
         settings.transform.SetParent(new GameObject("Managers").transform);
@@ -195,14 +197,7 @@ public class StoreTests
     [Fact]
     public void LaunchLoadsTheMonetizationOptionFromTheRemoteConfigDefaults()
     {
-        Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", System.IO.Path.Combine(System.IO.Path.GetTempPath(), "store-" + Guid.NewGuid().ToString("N")));
-        Fresh();
-        KiiCorp.Cloud.Storage.KiiUser.LogOut();
-        Program.KiiUser = "store-" + Guid.NewGuid().ToString("N");
-        Program.UseAppData();
-        Program.Register();
-        UnityEngine.SceneManagement.SceneManager.LoadScene(Program.LoadingSceneIndex);
-        Assert.True(Host.RunUntil(() => Program.EntryScreen != null && Program.EntryScreen.activeInHierarchy, 60f));
+        Relaunch("store-" + Guid.NewGuid().ToString("N"));
 
         var option = Modules.Config.AppConfig.MonetizationOption;
         Assert.Equal(Peldevio.Config.OptionSource.Local, option.Source);
@@ -229,7 +224,6 @@ public class StoreTests
         System.IO.File.WriteAllText(System.IO.Path.Combine(products, name),
             "{\"version\":" + ++inventoryVersion + ",\"products\":[{\"id\":\"" + Yearly + "\",\"storeId\":\"" + Yearly + "\",\"type\":\"AutoRenewable\"}]}");
         Environment.SetEnvironmentVariable("FIREBASE_STORAGE_PATH", System.IO.Path.Combine(temp, "storage"));
-        Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", temp);
         Firebase.Functions.FirebaseFunctions.DefaultInstance.Register("authentication_getToken", data => new Dictionary<object, object> { { "token", "t" } });
         Relaunch(kiiUser, () =>
         {
@@ -266,16 +260,11 @@ public class StoreTests
             ((System.Collections.IDictionary)typeof(BackendStoreManager).GetField(name, BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
     }
 
-    // Launches the app anew on this device (the Kii stand-in keeps its accounts for the process) up to the entry screen.
-    static void Relaunch(string kiiUser, Action onKii = null)
+    // Launches the app anew as on a fresh device (the Kii stand-in keeps its accounts for the process) up to the entry screen.
+    static void Relaunch(string kiiUser, Action onKii = null, GuitarDataBackend backend = null)
     {
-        Host.Reset();
-        ForgetBackendQueues();
-        KiiUser.LogOut();
+        LaunchTests.FreshDevice(kiiUser, backend);
         KiiUser.LogIn(kiiUser, "launch", (u, e) => onKii?.Invoke());
-        Program.KiiUser = kiiUser;
-        Program.UseAppData();
-        Program.Register();
         UnityEngine.SceneManagement.SceneManager.LoadScene(Program.LoadingSceneIndex);
         Assert.True(Host.RunUntil(() => Program.EntryScreen != null && Program.EntryScreen.activeInHierarchy, 60f), "entry screen not reached");
     }
@@ -337,6 +326,74 @@ public class StoreTests
         Relaunch(user);
         Assert.True(Host.RunUntil(() => PlayerProfile.isPremium, 10f), "premium not read back");
         Assert.InRange(AccessManager.DaysToExpiration, 364.9f, 365f);
+        Fresh();
+    }
+
+    // Launches the start online on a fresh device (granted its free trial), with a paid store account or the unpaid store,
+    // until the launch is done and the code products are read from the shipped cloud storage.
+    static GuitarDataBackend LaunchStart(string kiiUser, bool paid)
+    {
+        var backend = new GuitarDataBackend();
+        if (paid) PaidStoreController.Open(GooglePlay.Name);
+        try
+        {
+            Relaunch(kiiUser, null, backend);
+            Assert.True(Program.Run(() => Program.OnlineLaunchDone && AppSettings.Instance().codeProducts?.Length > 0, 60f), "online launch not done");
+        }
+        finally { PaidStoreController.Close(); }
+        return backend;
+    }
+
+    [Fact]
+    public void PartnerOfferOkBuysTheCodesProductFailingOnTheUnpaidStoreAndCongratulatingOnAPaidOne()
+    {
+        foreach (bool paid in new[] { false, true })
+        {
+            using var backend = LaunchStart("store-offer-" + Guid.NewGuid().ToString("N"), paid);
+            GuitarCodeManager.GuitarCodeCode = "PARTNER-1";
+            var congrats = new GameObject("Congratulations");
+            congrats.SetActive(false);
+            var view = Build<SubscribeView>(v =>
+            {
+                v.content = new GameObject("Content");
+                v.processingText = new GameObject("Processing");
+                v.guitarCodePopup = new GameObject("Popup");
+                v.brandedLogo = new GameObject("Logo", typeof(Image));
+                v.brandedBackground = new GameObject("Background", typeof(Image));
+                v.congratulationsView = congrats.AddComponent<Congratulations>();
+                v.congratulationsView.congratzLabelTitle = congrats.AddComponent<Text>();
+                v.congratulationsView.congratzLabelBody = congrats.AddComponent<Text>();
+                v.congratulationsView.brandedLogo = v.brandedLogo;
+                v.congratulationsView.brandedBackground = v.brandedBackground;
+            });
+            view.OkPressed();
+            Assert.Equal(!paid, view.gameObject.activeSelf && view.content.activeSelf && !view.processingText.activeSelf);
+            Assert.Equal(paid, congrats.activeSelf && view.congratulationsView.congratzLabelBody.text.Contains("30 days"));
+        }
+        Fresh();
+    }
+
+    [Fact]
+    public void SubscriptionDeliveredDuringTheFreeTrialEndsItAndHidesTheBannersDays()
+    {
+        using var backend = LaunchStart("store-trial-" + Guid.NewGuid().ToString("N"), true);
+        var banner = Build<GetVipBanner>(b => { b.textBar = b.gameObject.AddComponent<Text>(); b.onScalingRequirementChanged = new UnityEvent(); });
+        Assert.EndsWith("Days Left", banner.textBar.text);
+        PurchasingManager.Purchase(AppSettings.iOS.productIdYearly);
+        Assert.False(AccessManager.IsOnFreeTrial);
+        Assert.False(banner.gameObject.activeSelf);
+        Fresh();
+    }
+
+    [Fact]
+    public void RestoreButtonComesBackWhenTheRestoreEnds()
+    {
+        using var backend = LaunchStart("store-restore-" + Guid.NewGuid().ToString("N"), false);
+        var tab = Build<RestorePurchasesTab>(t => { t.restorePurchasesButton = t.gameObject.AddComponent<Button>(); t.restorePurchasesText = t.gameObject.AddComponent<Text>(); });
+        tab.IndicateWorkingOnRestore();
+        tab.RestorePurchasesPressed();
+        Assert.True(tab.restorePurchasesButton.interactable);
+        Assert.Equal("RESTORE PURCHASES", tab.restorePurchasesText.text);
         Fresh();
     }
 
