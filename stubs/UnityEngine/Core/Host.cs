@@ -168,7 +168,8 @@ namespace UnityEngine
 			var c = new Coroutine { owner = owner, method = method, Root = routine };
 			c.stack.Push(routine);
 			lock (coroutines) coroutines.Add(c);
-			Step(c);
+			// A coroutine started on another thread is listed before its first step: one thread steps it at a time.
+			lock (c) Step(c);
 			return c;
 		}
 
@@ -218,7 +219,7 @@ namespace UnityEngine
 				if (c.waitFor is Coroutine w && !w.done) continue;
 				if (c.waitFor is AsyncOperation op && !op.isDone) continue;
 				if ((c.realtime ? Time.realtimeAsDouble : Time.timeAsDouble) < c.resumeAt) continue;
-				Step(c);
+				lock (c) Step(c);
 			}
 		}
 
