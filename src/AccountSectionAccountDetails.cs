@@ -19,14 +19,24 @@ public class AccountSectionAccountDetails : MonoBehaviour
 
     private void Start()
     {
-        GuitarDiaryManager.Instance().onAgeGroupChanged += delegate(string ageGroup)
-        {
-            ageText.text = ageGroup;
-        };
+        GuitarDiaryManager.Instance().onAgeGroupChanged += HandleAgeGroupChanged;
 
-        GuitarDiaryManager.Instance().onGenderChanged += delegate(string gender)
-        {
-            genderText.text = LocalizationFromScriptUtil.TryGetLocalizationForTerm("Account_Gender" + GuitarDiaryManager.Instance().GetGender(), GuitarDiaryManager.Instance().GetGender());
-        };
+        GuitarDiaryManager.Instance().onGenderChanged += HandleGenderChanged;
+    }
+
+    private void OnDestroy()
+    {
+        GuitarDiaryManager.Instance().onAgeGroupChanged -= HandleAgeGroupChanged;
+        GuitarDiaryManager.Instance().onGenderChanged -= HandleGenderChanged;
+    }
+
+    private void HandleAgeGroupChanged(string ageGroup)
+    {
+        ageText.text = ageGroup;
+    }
+
+    private void HandleGenderChanged(string gender)
+    {
+        genderText.text = LocalizationFromScriptUtil.TryGetLocalizationForTerm("Account_Gender" + GuitarDiaryManager.Instance().GetGender(), GuitarDiaryManager.Instance().GetGender());
     }
 }

@@ -85,6 +85,11 @@ public class AccountTab : MonoBehaviour {
 		GuitarDiaryManager.Instance().onGenderChanged += SetGenderAccountView;
     }
 
+	private void OnDestroy() {
+		GuitarDiaryManager.Instance().onAgeGroupChanged -= SetAgeGroupAccountView;
+		GuitarDiaryManager.Instance().onGenderChanged -= SetGenderAccountView;
+	}
+
     private void OnEnable() {
         if(GuitarDiaryManager.Instance().IsLoggedInWithEmail())
         {

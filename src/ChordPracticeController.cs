@@ -57,16 +57,23 @@ public class ChordPracticeController : MonoBehaviour
 	}
 	void Awake()
 	{
-		GuitarDiaryManager.Instance ().onChordLevelChanged += (ChordLevel level) =>
-		{
-			if (EnableChordVideos)
-				onShouldDisplayChordVideoChanged.Invoke (level != ChordLevel.Advanced);
-			if (EnableChordTutorial)
-				onShouldDisplayChordTutorialChanged.Invoke (level == ChordLevel.Hard);
-		};
+		GuitarDiaryManager.Instance ().onChordLevelChanged += OnChordLevelChanged;
 			
 		onShouldDisplayChordVideoChanged.Invoke (ShouldDisplayChordVideo);
 		onShouldDisplayChordTutorialChanged.Invoke (ShouldDisplayChordTutorial);
+	}
+
+	void OnDestroy()
+	{
+		GuitarDiaryManager.Instance ().onChordLevelChanged -= OnChordLevelChanged;
+	}
+
+	private void OnChordLevelChanged(ChordLevel level)
+	{
+		if (EnableChordVideos)
+			onShouldDisplayChordVideoChanged.Invoke (level != ChordLevel.Advanced);
+		if (EnableChordTutorial)
+			onShouldDisplayChordTutorialChanged.Invoke (level == ChordLevel.Hard);
 	}
 
 	public void PlayChordVideo()

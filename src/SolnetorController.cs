@@ -179,6 +179,11 @@ public class SolnetorController : PlaybackBehaviour
 		strumDetector.detectSingleStringChords = chordLevel == ChordLevel.Easy;
 	}
 
+	private void OnDestroy()
+	{
+		GuitarDiaryManager.Instance().onChordLevelChanged -= OnChordLevelChanged;
+	}
+
 	public override void Enter()
 	{
 		Debug.Log("Enter Solnetor\n");
