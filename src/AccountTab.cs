@@ -207,7 +207,7 @@ public class AccountTab : MonoBehaviour {
 				break;
 
 		}
-		ageGroupEditDropdown.value++;
+		ageGroupEditDropdown.RefreshShownValue();
 		currentState = AccountState.EDIT_ACCOUNT;
 
 	}

@@ -92,6 +92,19 @@ public class OnlineTests : IDisposable
     }
 
     [Fact]
+    public void TheEditAccountViewShowsTheStoredAgeGroup()
+    {
+        var diary = FreshDevice();
+        var tab = View<AccountTab>();
+        tab.ageGroupEditDropdown.captionText = new GameObject("Caption").AddComponent<Text>();
+        tab.ageGroupEditDropdown.AddOptions(new List<string> { "n/a", "13-17", "18-24", "25-34", "35-54", "55+" });
+        diary.SetGender("Male");
+        diary.SetAgeGroup("25-34");
+        tab.TransitionToEditAccountStateUI();
+        Assert.Equal("25-34", tab.ageGroupEditDropdown.captionText.text);
+    }
+
+    [Fact]
     public void PlaysReachTheServerAndComeBackToTheProgressTabAfterALoginOnAFreshDevice()
     {
         var diary = FreshDevice();

@@ -55,7 +55,7 @@ namespace UnityEngine.UI
             }
         }
 
-        private void RefreshShownValue()
+        public void RefreshShownValue()
         {
             if (m_CaptionText != null)
                 m_CaptionText.text = m_Options.Count > 0 ? m_Options[Mathf.Clamp(m_Value, 0, m_Options.Count - 1)].text : "";
