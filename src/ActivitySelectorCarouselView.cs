@@ -94,7 +94,7 @@ using System.Collections.Generic;
             //this is done by subtracting a 2*PI amount from the actual phase.
             if (phase > 2*Mathf.PI || phase <= 0)
             {
-                phase = (phase < 0) ? phase + 2 * Mathf.PI : phase - 2*Mathf.PI;
+                phase = (phase <= 0) ? phase + 2 * Mathf.PI : phase - 2*Mathf.PI;
             }
             //updates the drawing order according to the phase.
             _rect.SetSiblingIndex((int)((phase/(2*Mathf.PI))*(_rect.parent.childCount)));
