@@ -48,7 +48,7 @@ public class ActivitySelectorModel : Peldevio.BasicModelBehaviour
                 onUpdateActivities(activities);
             }
 
-            if (activities != null)
+            if (activities.Count > 0)
             {
                 CurrentActivity = activities[0];
             }
