@@ -35,13 +35,15 @@ public class ActivitySelectorTouchHandler : EventTrigger
 
     private List<PointerEventData> pointerEvents;
     private List<int> pointersThatHaveMoved;
-    private float threshold = Screen.height / 30f;
-    private float translationMax = Screen.height / 3f;
+    private float threshold;
+    private float translationMax;
 
 
 
     public void Initialize(ActivitySelectorCarouselView v, RectTransform targetRect, float sensitivity){
         this.sensitivity = sensitivity * Screen.height;
+        threshold = Screen.height / 30f;
+        translationMax = Screen.height / 3f;
         view = v;
         pointerEvents = new List<PointerEventData>();
         pointersThatHaveMoved = new List<int>();
@@ -82,6 +84,7 @@ public class ActivitySelectorTouchHandler : EventTrigger
     }
 
 	public override void OnPointerUp (PointerEventData data){
+        pointerEvents.RemoveAll(x => x.pointerId == data.pointerId);
         
 		if (pointersThatHaveMoved.IndexOf(data.pointerId) >= 0){
             float translation = data.pressPosition.y - data.position.y;
