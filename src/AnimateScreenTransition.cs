@@ -36,6 +36,10 @@ public class AnimateScreenTransition : MonoBehaviour
     /// reversed direction instead of toRect and direction, and records no history.
     /// </summary>
     private bool backTransition;
+    /// <summary>
+    /// True while the transition in progress was started by this instance.
+    /// </summary>
+    private bool ownsTransition;
     private float startParamToRect;
     private float endParamFromRect;
     private Vector2 fromRectStartPos;
@@ -76,6 +80,7 @@ public class AnimateScreenTransition : MonoBehaviour
         {
             TooltipViewer.DismissTooltips();
             transitioning = true;
+            ownsTransition = true;
 
             if (!backTransition)
             {
@@ -114,7 +119,8 @@ public class AnimateScreenTransition : MonoBehaviour
     {
         // Disabling stops the coroutine, so the animation is finished here; otherwise the static
         // flag would stay set and block all later transitions.
-        SnapAnimationToEnd();
+        if (ownsTransition)
+            SnapAnimationToEnd();
     }
 
     public static bool IsTransitioning()
@@ -308,6 +314,7 @@ public class AnimateScreenTransition : MonoBehaviour
     {
         // fromRect's position is restored before it is hidden, and the flag is cleared before
         // onAnimationFinished is invoked so listeners can start a new transition.
+        ownsTransition = false;
         fromRect.anchoredPosition = fromRectStartPos;
         fromRect.gameObject.SetActive(false);
         transitioning = false;
