@@ -3,6 +3,7 @@ using System;
 using System.IO;
 using System.Collections;
 using System.Collections.Generic;
+using System.Threading;
 using Peldevio.Remoting;
 
 public class AssetBundleManager : MonoBehaviour
@@ -72,12 +73,12 @@ public class AssetBundleManager : MonoBehaviour
 
         public void IncreaseReferenceCount()
         {
-            referenceCount++;
+            Interlocked.Increment(ref referenceCount);
         }
 
         public void DecreaseReferenceCount()
         {
-            referenceCount--;
+            Interlocked.Decrement(ref referenceCount);
         }
 
         public AssetBundle assetBundle;
@@ -186,6 +187,9 @@ public class AssetBundleManager : MonoBehaviour
                 var uriIenum = new TaskToIEnumerator<Uri>(RemotingManager.Storage.GetDownloadUrl(path));
                 yield return uriIenum;
 
+                if (uriIenum.task.IsFaulted || uriIenum.task.IsCanceled)
+                    Debug.LogError("Fetching asset bundle " + url + "/" + name + " failed: " + uriIenum.task.Exception);
+                else
                 using (WWW www = WWW.LoadFromCacheOrDownload(uriIenum.task.Result.ToString(), version))
                 {
                     Debug.Log("Fetching asset bundle " + uriIenum.task.Result + "...\n");
