@@ -228,7 +228,9 @@ public class AudioChordRecognizer : MonoBehaviour {
 		}
 	}
 	private void OnDisable() {
-		analyzeCoroutine = null;
+		if (!gameObject.activeInHierarchy) {
+			analyzeCoroutine = null;
+		}
 	}
 
 	#endregion
