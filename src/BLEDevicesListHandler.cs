@@ -194,7 +194,7 @@ public class BLEDevicesListHandler : ListCollection
 
 		foreach (ListEntry entry in devices)
 		{
-			if (device.Name == entry.name)
+			if (device.BLEAddress == entry.address)
 			{
 				devices.Remove(entry);
 				break;
