@@ -304,9 +304,10 @@ public class BackendController {
         }
 
         double timeStamp = TimeUtils.DateTimeToUnixTimeStamp(DateTime.Now);
+        string timeStampText = timeStamp.ToString(System.Globalization.CultureInfo.InvariantCulture);
         
         BackendWebRequest.Instance().GET(AppSettings.Instance().guitarDataBackendUrl + "/InAppEngagementMessageFCs?filter[where][and][0][startTimestamp][lt]=" + 
-                                        timeStamp + "&filter[where][and][0][endTimestamp][gt]=" + timeStamp + "&access_token=" + UserManager.userBackendToken, null, 
+                                        timeStampText + "&filter[where][and][0][endTimestamp][gt]=" + timeStampText + "&access_token=" + UserManager.userBackendToken, null, 
 			( UnityWebRequest webReq ) => 
 			{
                 ServerResponse response = GetResponseCode(webReq);
