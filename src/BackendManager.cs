@@ -313,7 +313,7 @@ public class BackendManager
 	public void GetDailyProgressesAfterTimestamp( double timestamp, OnRequestComplete<DailyProgress[]> onGetComplete )
 	{
         BackendRequest.Instance().GET( AppSettings.Instance().guitarDataBackendUrl + "/FCUsers/me/fCUserData/dailyProgresses?filter[where][timestamp][gt]=" 
-                                       + timestamp + "&access_token=" + AppSettings.guitarDataBackendUserToken, null,
+                                       + timestamp.ToString(System.Globalization.CultureInfo.InvariantCulture) + "&access_token=" + AppSettings.guitarDataBackendUserToken, null,
 			( WWW www ) => 
 			{
                 ServerResponse response = GetResponseCode(www);
