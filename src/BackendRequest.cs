@@ -37,7 +37,7 @@ public class BackendRequest : MonoBehaviour
 
         headers.Add(overrideHeaderName, "GET");
         headers.Add(contentTypeHeaderName, contentType);
-        WWW www = new WWW(requestUrl);
+        WWW www = new WWW(requestUrl, null, headers);
         StartCoroutine(Request(www, requestComplete));
     }
 
