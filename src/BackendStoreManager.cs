@@ -21,6 +21,7 @@ public class BackendStoreManager : MonoBehaviour
 
     private static Dictionary<string, Dictionary<string, object>> bucketToUpdate = new Dictionary<string, Dictionary<string, object>>();
     private static Dictionary<string, List<FetchCallback>> bucketToFetch = new Dictionary<string, List<FetchCallback>>();
+    private static HashSet<string> bucketsStoring = new HashSet<string>();
 
 
     public static bool HasUpdates { get { return bucketToUpdate.Count > 0; } }
@@ -149,6 +150,10 @@ public class BackendStoreManager : MonoBehaviour
         {
             Login(() => { PerformStoreValues(data, bucket, success, failure); });
         }
+        else if (failure != null)
+        {
+            failure(new InvalidOperationException("Login is in progress"));
+        }
     }
 
     public static void Clear(string bucket, Action success = null, Action<Exception> failure = null)
@@ -207,11 +212,15 @@ public class BackendStoreManager : MonoBehaviour
 
         foreach (var bucket in toProcess)
         {
+            if (bucketsStoring.Contains(bucket))
+                continue;
+            bucketsStoring.Add(bucket);
             try
             {
                 PerformStoreValues(bucketToUpdate[bucket], bucket,
                     () =>
                     {
+                        bucketsStoring.Remove(bucket);
                         if (bucketToUpdate.ContainsKey(bucket))
                         {
                             bucketToUpdate.Remove(bucket);
@@ -219,10 +228,12 @@ public class BackendStoreManager : MonoBehaviour
                     },
                     (e) =>
                     {
+                        bucketsStoring.Remove(bucket);
                         Utility.Log.Error("Could not store data due to error " + e.ToString() + "\n");
                     }
                 );
             } catch (Exception e) {
+                bucketsStoring.Remove(bucket);
                 Utility.Log.Error("Could not store data due to error " + e.ToString() + "\n");
             }
         }
@@ -244,10 +255,11 @@ public class BackendStoreManager : MonoBehaviour
                     {
                         foreach(var action in actions)
                         { 
-                            action(data);
-                            bucketToFetch[bucket].Remove(action);
+                            if (bucketToFetch[bucket].Remove(action))
+                                action(data);
                         }
-                        bucketToFetch.Remove(bucket);
+                        if (bucketToFetch[bucket].Count == 0)
+                            bucketToFetch.Remove(bucket);
                     }
                 }
             );
@@ -317,6 +329,10 @@ public class BackendStoreManager : MonoBehaviour
                                 if (failure != null) failure(e1);
                             }
                         });
+                    }
+                    else
+                    {
+                        if (success != null) success();
                     }
                 }
                 else
