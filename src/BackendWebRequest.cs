@@ -84,9 +84,8 @@ public class BackendWebRequest : MonoBehaviour
             headers = new Dictionary<string, string>();
         }
 
-        headers.Add(contentTypeHeaderName, contentType);
-
         UnityWebRequest webReq = UnityWebRequest.Delete(requestUrl);
+        webReq.SetRequestHeader(contentTypeHeaderName, contentType);
 
         foreach (string headerKey in headers.Keys)
         {
