@@ -58,6 +58,7 @@ public class BeatScheduler : MonoBehaviour
         this.currentBar = 0;
         this.lastBar = 0;
         this.lastBeat = 0f;
+        this.firstBeat = false;
     }
 
     private void Update()
@@ -89,10 +90,11 @@ public class BeatScheduler : MonoBehaviour
                             float num2 = (float)i / (float)list.Count;
                             if (num >= num2)
                             {
-                                if (num2 > this.lastBeat)
+                                if (num2 > this.lastBeat || !this.firstBeat)
                                 {
                                     this.lastBeat = num2;
                                     this.onClap.Invoke();
+                                    this.firstBeat = true;
                                     break;
                                 }
                             }
