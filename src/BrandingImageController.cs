@@ -33,7 +33,7 @@ public class BrandingImageController : StateBehaviour
         {
             issuer = GuitarCodeManager.GuitarCodeIssuer;
             brandingImage.sprite = LoadFromCache(filename);
-            brandingLayer.SetActive(true);
+            brandingLayer.SetActive(brandingImage.sprite != null);
         }
         else
         {
@@ -127,6 +127,7 @@ public class BrandingImageController : StateBehaviour
             Debug.Log("Could't load branding graphics " + filename + " due to error: " + www.error + "\n");
             failure(www.error);
         }
+        www.Dispose();
         www = null;
     }
 
