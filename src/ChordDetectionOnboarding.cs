@@ -66,14 +66,7 @@ public class ChordDetectionOnboarding : StateBehaviour {
 			}
 		}
 
-		GuitarDiaryManager.Instance().onChordLevelChanged += delegate(ChordLevel chordLevel) {
-			CheckChordConfig(
-				LocalizationFromScriptUtil.TryGetLocalizationForTerm(
-					"AudioMethodOnBoarding_ChangeBackRecommendedSettings",
-					"Would you like to change back to recommended chord settings now?"
-				)
-			);
-		};
+		GuitarDiaryManager.Instance().onChordLevelChanged += OnChordLevelChanged;
 
 		CheckChordConfig(
 			LocalizationFromScriptUtil.TryGetLocalizationForTerm(
@@ -85,6 +78,24 @@ public class ChordDetectionOnboarding : StateBehaviour {
 		CurrentSong.OnSongChanged += OnSongChanged;
 
 		isInitialized = true;
+	}
+
+	private void OnChordLevelChanged(ChordLevel chordLevel) {
+		CheckChordConfig(
+			LocalizationFromScriptUtil.TryGetLocalizationForTerm(
+				"AudioMethodOnBoarding_ChangeBackRecommendedSettings",
+				"Would you like to change back to recommended chord settings now?"
+			)
+		);
+	}
+
+	private void OnDestroy() {
+		if(!isInitialized) {
+			return;
+		}
+
+		GuitarDiaryManager.Instance().onChordLevelChanged -= OnChordLevelChanged;
+		CurrentSong.OnSongChanged -= OnSongChanged;
 	}
 
 	private void CheckChordConfig(string question, System.Action complete = null) {
