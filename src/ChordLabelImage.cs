@@ -20,6 +20,12 @@ public class ChordLabelImage : MonoBehaviour
         OnSkinWasChanged();
     }
 
+    void OnDestroy()
+    {
+        if (SkinManager.Instance != null)
+            SkinManager.Instance.onSkinWasChanged -= OnSkinWasChanged;
+    }
+
     public void OnSkinWasChanged()
     {
         _image.sprite = ChordMediaManager.ChordSymbolForChord(chord);
