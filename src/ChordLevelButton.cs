@@ -11,10 +11,18 @@ public class ChordLevelButton : ChoicePopupButton {
     }
     
     void Start () {
-        GuitarDiaryManager.Instance().onChordLevelChanged += (chordLevel)=>{
-            currentChoice.text = "<color=#" + UnityEngine.ColorUtility.ToHtmlStringRGBA(SkinManager.Instance.GetTextStyle("option_title").fontColor) + ">" + LocalizationFromScriptUtil.TryGetLocalizationForTerm("PracticeController_Chords", "Chords") + ": </color>" + choices[(int)chordLevel];
-        };
+        GuitarDiaryManager.Instance().onChordLevelChanged += OnChordLevelChanged;
 	}
+
+    private void OnChordLevelChanged(ChordLevel chordLevel)
+    {
+            currentChoice.text = "<color=#" + UnityEngine.ColorUtility.ToHtmlStringRGBA(SkinManager.Instance.GetTextStyle("option_title").fontColor) + ">" + LocalizationFromScriptUtil.TryGetLocalizationForTerm("PracticeController_Chords", "Chords") + ": </color>" + choices[(int)chordLevel];
+    }
+
+    private void OnDestroy()
+    {
+        GuitarDiaryManager.Instance().onChordLevelChanged -= OnChordLevelChanged;
+    }
 	
     public override void ChangeChoice()
     {
