@@ -16,6 +16,10 @@ public class ChordLevelSelector : MonoBehaviour {
 		UpdateDisplay(chordLevel);
 	}
 
+	void OnDestroy () {
+		GuitarDiaryManager.Instance().onChordLevelChanged -= OnChordLevelChanged;
+	}
+
 	public void OnValueChanged(float value) {
 		var chordLevel = (ChordLevel)Mathf.RoundToInt(value);
 		GuitarDiaryManager.Instance().SetCurrentChordLevel(chordLevel, logMixpanel: true);
