@@ -189,6 +189,7 @@ public class ChordMediaManager : MonoBehaviour {
                 }
 
                 File.WriteAllBytes(filepath, f.bytes);
+                f.Dispose();
             }
         }
         
@@ -202,7 +203,7 @@ public class ChordMediaManager : MonoBehaviour {
 
     /* Cache the pairing of base notes to background images and chords to action symbols. */
     private void CreateMappingDictionaries() {
-        chordToSprite.Clear();
+        PurgeChordSymbols();
         baseNoteToBackground = new Dictionary<String, Sprite>();
         for (int i = 0; i < chordBackgroundImageNames.Length; ++i) {
             baseNoteToBackground[ChordService.BaseNotes[i]] = SkinManager.Instance.GetSpriteForElement(chordBackgroundImageNames[i]);
