@@ -29,6 +29,7 @@ public class ChordVideoDisplay : StateBehaviour
 
 	private VideoPlayerState videoPlayerState;
 	private string currentChord;
+	private Coroutine playCoroutine;
 
 	private float videoPlaybackBeginTime;
 	private Vector2 videoRelPos = new Vector2();
@@ -134,7 +135,10 @@ public class ChordVideoDisplay : StateBehaviour
 	public override void Exit()
 	{
 		videoPlayerState = VideoPlayerState.Idle;
-		this.StopCoroutine ("PlayCoroutine");
+		if (playCoroutine != null) {
+			this.StopCoroutine (playCoroutine);
+			playCoroutine = null;
+		}
 		this.HideVideo ();
 	}
 
@@ -173,6 +177,6 @@ public class ChordVideoDisplay : StateBehaviour
 	public void Play()
 	{
 		videoPlayerState = VideoPlayerState.Starting;
-		this.StartCoroutine (PlayCoroutine ());
+		playCoroutine = this.StartCoroutine (PlayCoroutine ());
 	}
 }
