@@ -59,8 +59,8 @@ public class ChromaticTunerDisplay : MonoBehaviour
 	/// </summary>
 	private void Awake()
 	{
-		// This reads octave even though it is marked CanBeNull, so the field must be assigned.
-		octave.gameObject.SetActive(enableOctaveDisplay);
+		// octave is marked CanBeNull, so it may be left unassigned.
+		if (octave != null) octave.gameObject.SetActive(enableOctaveDisplay);
 	}
 
 	/// <summary>
@@ -74,7 +74,7 @@ public class ChromaticTunerDisplay : MonoBehaviour
 		// Only the first character is shown as the note letter; the sharp is shown by the separate
 		// text.
 		note.text = noteName.Substring(0, 1);
-		octave.text = $"{OctaveForPitch(targetPitch)}";
+		if (octave != null) octave.text = $"{OctaveForPitch(targetPitch)}";
 		sharp.gameObject.SetActive(noteName.EndsWith("#"));
 	}
 
@@ -99,10 +99,10 @@ public class ChromaticTunerDisplay : MonoBehaviour
 		else
 		{
 			// Offset × 100 gives cents, and the step is 3 cents to 4.5°. For example, 0.1 gives
-			// (10 + 1.5) / 3 = 3.83, truncated to 3, then ×3 = 9, then ×1.5 = 13.5, so z = −13.5.
+			// (10 + 1.5) / 3 = 3.83, floored to 3, then ×3 = 9, then ×1.5 = 13.5, so z = −13.5.
 			// Sharp notes turn the needle negatively. Offsets beyond ±0.5, float.MaxValue
 			// included, pin it at ±75° and dim it.
-			needle.transform.eulerAngles = new Vector3(localEulerAngles.x, localEulerAngles.y, -((int) ((offset * 100 + 1.5f) / 3) * 3)*1.5f);
+			needle.transform.eulerAngles = new Vector3(localEulerAngles.x, localEulerAngles.y, -(Mathf.FloorToInt((offset * 100 + 1.5f) / 3) * 3)*1.5f);
 			needle.color = Color.white;
 		}
 
@@ -111,13 +111,13 @@ public class ChromaticTunerDisplay : MonoBehaviour
 		{
 			note.color = inTuneColor;
 			sharp.color = inTuneColor;
-			octave.color = inTuneColor;
+			if (octave != null) octave.color = inTuneColor;
 		}
 		else
 		{
 			note.color = outTuneColor;
 			sharp.color = outTuneColor;
-			octave.color = outTuneColor;
+			if (octave != null) octave.color = outTuneColor;
 		}
 	}
 

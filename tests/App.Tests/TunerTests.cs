@@ -236,4 +236,21 @@ public class TunerTests
         Assert.False(microphone.activeSelf);
         Assert.Equal(ChordDetectionMethodController.Method.Symbolic, ChordDetectionMethodController.CurrentMethod);
     }
+
+    [Fact]
+    public void ChromaticTunerDisplayWithoutAnOctaveTextTurnsTheNeedleForAFlatOffset()
+    {
+        Host.Reset();
+        var go = new GameObject("Display");
+        go.SetActive(false);
+        var display = go.AddComponent<ChromaticTunerDisplay>();
+        foreach (var (name, type) in new[] { ("needle", typeof(UnityEngine.UI.Image)), ("note", typeof(UnityEngine.UI.Text)), ("sharp", typeof(UnityEngine.UI.Text)) })
+            typeof(ChromaticTunerDisplay).GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(display, new GameObject(name).AddComponent(type));
+        go.SetActive(true);
+        display.OnTargetPitchChanged(61);
+        // Four cents flat rounds to the 3-cent step below pitch: the needle turns 4.5 degrees.
+        display.OnTuneOffsetChanged(-0.04f);
+        var needle = (UnityEngine.UI.Image)typeof(ChromaticTunerDisplay).GetField("needle", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(display);
+        Assert.Equal(4.5f, needle.transform.eulerAngles.z, 3);
+    }
 }
