@@ -6,6 +6,7 @@
  * list, and AppSettings is overwritten only when that list is non-empty.
  */
 using System.Collections.Generic;
+using System.Threading.Tasks;
 using UnityEngine;
 using Peldevio.Remoting;
 using SimpleJSON;
@@ -33,6 +34,10 @@ public class CodeProductManager : MonoBehaviour
             return;
         }
         RemotingManager.OnStateChanged.AddListener(OnRemotingStateChanged);
+    }
+    private void OnDestroy()
+    {
+        RemotingManager.OnStateChanged.RemoveListener(OnRemotingStateChanged);
     }
     private void OnRemotingStateChanged(RemotingManager.State state)
     {
@@ -68,7 +73,7 @@ public class CodeProductManager : MonoBehaviour
             // that case nothing is parsed, and AppSettings keeps its current products.
             codeProductsJSON = task.Result;
             ParseGuitarCodeProducts(codeProductsJSON);
-        });
+        }, TaskScheduler.FromCurrentSynchronizationContext());
     }
     /// <summary>
     /// Parse the CodeProduct from a JSON file downloaded from Firebase 

@@ -4,6 +4,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using UnityEngine.SceneManagement;
 
 namespace UnityEngine
@@ -20,7 +21,18 @@ namespace UnityEngine
 
 		public static bool QuitRequested { get; internal set; }
 
+		// Scripts run under the main thread's SynchronizationContext, which posts work to the next frame.
+		static readonly SynchronizationContext mainThread = new UnitySynchronizationContext();
+
 		public static void Frame()
+		{
+			var outer = SynchronizationContext.Current;
+			SynchronizationContext.SetSynchronizationContext(mainThread);
+			try { RunFrame(); }
+			finally { SynchronizationContext.SetSynchronizationContext(outer); }
+		}
+
+		static void RunFrame()
 		{
 			Time.Advance(FrameTime);
 			foreach (var mb in Live()) Begin(mb);
@@ -243,6 +255,11 @@ namespace UnityEngine
 				if (inv.mb) Messages.Send(inv.mb, inv.method);
 			}
 		}
+	}
+
+	sealed class UnitySynchronizationContext : SynchronizationContext
+	{
+		public override void Post(SendOrPostCallback d, object state) => Host.Post(() => d(state));
 	}
 
 	static class Messages
