@@ -34,7 +34,7 @@ public class ColorKeyFrameController : MonoBehaviour
         key = (int)paginationController.activePosition;
         // For example, activePosition 2.5 gives key 2 and a colour halfway between keyFrames[2]
         // and keyFrames[3]. keyFrames must hold one more entry than the last page index.
-        var value = Color.Lerp(keyFrames[key], keyFrames[key + 1], paginationController.activePosition - key);
+        var value = Color.Lerp(keyFrames[key], keyFrames[Mathf.Min(key + 1, keyFrames.Length - 1)], paginationController.activePosition - key);
 
         //colorController
         targetColor.color = value;

@@ -448,4 +448,17 @@ public class WidgetsTests
 		Assert.Equal(Vector2.zero, rect.anchoredPosition);
 		Assert.False(view.Visible);
 	}
+	[Fact]
+	public void ColorKeyFramesHoldTheLastColourOnTheLastPage()
+	{
+		Host.Reset();
+		var go = new GameObject("Background");
+		var controller = go.AddComponent<ColorKeyFrameController>();
+		controller.targetColor = go.AddComponent<Image>();
+		controller.keyFrames = new[] { Color.red, Color.green, Color.blue };
+		controller.paginationController = new GameObject("Pager").AddComponent<Peldevio.PaginationController>();
+		controller.paginationController.activePosition = 2f;
+		Host.Frame();
+		Assert.Equal(Color.blue, controller.targetColor.color);
+	}
 }
