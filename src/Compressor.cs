@@ -84,13 +84,13 @@ public class Compressor
     public float SampleRate
     {
         get { return sampleRate; }
-        // The attack and release coefficients are not recomputed here; they update on the next
-        // AttackTime or ReleaseTime set.
+        // The attack and release coefficients are recomputed here for the new rate.
         set
         {
             sampleRate = value;
             detector.SampleRate = value;
             delay.SampleRate = value;
+            UpdateCoeffs();
         }
     }
 
