@@ -62,17 +62,17 @@ public class Congratulations : MonoBehaviour
                 {
                     int min = (int)(premiumDays * 24.0 * 60.0 + 0.5); // +0.5 for rounding
 
-                    days = "" + min + ((min == 1) ? LocalizationFromScriptUtil.TryGetLocalizationForTerm("Time_Minute", "minute") : LocalizationFromScriptUtil.TryGetLocalizationForTerm("Time_Minute_Plural", "minutes"));
+                    days = "" + min + " " + ((min == 1) ? LocalizationFromScriptUtil.TryGetLocalizationForTerm("Time_Minute", "minute") : LocalizationFromScriptUtil.TryGetLocalizationForTerm("Time_Minute_Plural", "minutes"));
                 }
                 else if (premiumDays < 29.99)
                 {
                     int day = (int)(premiumDays + 0.5); // +0.5 for rounding
-                    days = "" + day + ((day == 1) ? LocalizationFromScriptUtil.TryGetLocalizationForTerm("Time_Day", "day") : LocalizationFromScriptUtil.TryGetLocalizationForTerm("Time_Day_Plural", "days"));
+                    days = "" + day + " " + ((day == 1) ? LocalizationFromScriptUtil.TryGetLocalizationForTerm("Time_Day", "day") : LocalizationFromScriptUtil.TryGetLocalizationForTerm("Time_Day_Plural", "days"));
                 }
                 else
                 {
     				int month = (int)(premiumDays / 30.0 + 0.5); // +0.5 for rounding
-                    days = "" + month + ((month == 1) ? LocalizationFromScriptUtil.TryGetLocalizationForTerm("Time_Month", "month") : LocalizationFromScriptUtil.TryGetLocalizationForTerm("Time_Month_Plural", "months"));
+                    days = "" + month + " " + ((month == 1) ? LocalizationFromScriptUtil.TryGetLocalizationForTerm("Time_Month", "month") : LocalizationFromScriptUtil.TryGetLocalizationForTerm("Time_Month_Plural", "months"));
                 }
 
                 congratzLabelTitle.text = LocalizationFromScriptUtil.TryGetLocalizationForTerm("GuitarCode_Congratulations_Title", "Congratulations on your complimentary subscription!");
