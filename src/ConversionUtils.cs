@@ -23,12 +23,12 @@ public static class ConversionUtils
     // converts a linear scalar value to decibels
     public static float lin2db(float lin)
     {
-        if (lin < float.MinValue)
+        if (lin < float.Epsilon)
         {
-            return 20f * (float)(Math.Log(float.MinValue) / Math.Log(10));
+            return 20f * (float)(Math.Log(float.Epsilon) / Math.Log(10));
         }
-        // 20·log10(lin): a gain of 10 gives 20 dB and 0.5 gives about -6 dB, while zero gives
-        // negative infinity and negative input gives NaN.
+        // 20·log10(lin): a gain of 10 gives 20 dB and 0.5 gives about -6 dB, while zero and
+        // negative input are clamped to the value for float.Epsilon.
         return 20f * (float)(Math.Log(lin) / Math.Log(10));
     }
 
