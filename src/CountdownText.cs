@@ -20,6 +20,7 @@ public class CountdownText : MonoBehaviour {
     public void StopCountdown() {
         if (countingDown) {
             StopAllCoroutines();
+            countingDown = false;
             onCountdownCancelled.Invoke();
         }
     }
