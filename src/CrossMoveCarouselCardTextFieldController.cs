@@ -35,7 +35,7 @@ public class CrossMoveCarouselCardTextFieldController : MonoBehaviour {
 		offsetOrigin = songTop.GetComponent<RectTransform>();
 		songTop.GetComponent<TextFieldFitter>().Initialize(songName.Split('\n')[0],1, GetComponent<RectTransform>());
 		songBottom = Instantiate(fittedTextPrefab, transform);
-		songBottom.GetComponent<TextFieldFitter>().Initialize(songName.Split('\n')[1], 0, GetComponent<RectTransform>());
+		songBottom.GetComponent<TextFieldFitter>().Initialize(songName.IndexOf('\n') >= 0 ? songName.Split('\n')[1] : string.Empty, 0, GetComponent<RectTransform>());
     }
 
 	public void UpdatePosition(){
