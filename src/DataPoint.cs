@@ -157,7 +157,7 @@ public class DataPoint : MonoBehaviour
 		r.sizeDelta = Vector2.one * _givenSize;
 
 		_text.enabled = !string.IsNullOrEmpty(label);
-		_text.text = enabled ? label : string.Empty;
+		_text.text = _text.enabled ? label : string.Empty;
 	}
 
 	public Vector2 Location
