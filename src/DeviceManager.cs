@@ -235,12 +235,13 @@ public class DeviceManager : MonoBehaviour
         }
 
         m_AudioPerformance = (AudioPerformance)(int)SolnetorBinding.InitializeAudio(lAudioProfilesToLoad.ToArray());
-        if (onInitialized != null)
-            onInitialized();
 
         SolnetorBinding.Initialize(786434);
 
         m_IsInitialized = true;
+
+        if (onInitialized != null)
+            onInitialized();
     }
 
     void Update()
@@ -332,9 +333,17 @@ public class DeviceManager : MonoBehaviour
                     Debug.LogError("WWW.LoadFromCacheOrDownload: Error downloading file " + www.url);
                 } else
                 {
-                    var f = File.Create(dstPath);
-                    f.Write(www.bytes, 0, www.bytes.Length);
-                    f.Close();
+                    try
+                    {
+                        using (var f = File.Create(dstPath))
+                        {
+                            f.Write(www.bytes, 0, www.bytes.Length);
+                        }
+                    }
+                    catch (Exception e)
+                    {
+                        Debug.LogError("Error writing file " + dstPath + ": " + e.Message);
+                    }
                 }
             }
         }
