@@ -164,7 +164,7 @@ public class DiagramInstantiator : MonoBehaviour
 		{
 			case PositioningStyle.index:
 				// An empty axis would make the step size divide by zero, so one blank label per
-				// axis stands in.
+				// empty axis stands in.
 				if (_xParent.childCount == 0 || _yParent.childCount == 0)
 				{
 					CreateDummyLabels();
@@ -251,15 +251,15 @@ public class DiagramInstantiator : MonoBehaviour
 
 	void CreateDummyLabels()
 	{
-		ClearLabels();
-
 		List<string> x = new List<string>();
 		x.Add(string.Empty);
-		SetLabels(x, true);
+		if (_xParent.childCount == 0)
+			SetupDiagram(x, _xParent);
 
 		x = new List<string>();
 		x.Add(string.Empty);
-		SetLabels(x, false);
+		if (_yParent.childCount == 0)
+			SetupDiagram(x, _yParent);
 	}
 
 	void ClearLabels()

@@ -461,4 +461,32 @@ public class WidgetsTests
 		Host.Frame();
 		Assert.Equal(Color.blue, controller.targetColor.color);
 	}
+	[Fact]
+	public void IndexDiagramKeepsTheLabelsOfOneAxisWhileTheOtherIsEmpty()
+	{
+		Host.Reset();
+		var diagram = new GameObject("Diagram", typeof(RectTransform), typeof(UnityEngine.UI.Extensions.UILineRenderer));
+		diagram.GetComponent<RectTransform>().sizeDelta = new Vector2(600f, 400f);
+		var instantiator = diagram.AddComponent<DiagramInstantiator>();
+		var x = new GameObject("x").transform;
+		var y = new GameObject("y").transform;
+		SetField(instantiator, "_xParent", x);
+		SetField(instantiator, "_yParent", y);
+		instantiator.m_stringPrefab = new GameObject("Label").AddComponent<Text>();
+		var mark = new GameObject("Mark", typeof(RectTransform), typeof(Image));
+		new GameObject("Count").AddComponent<Text>().transform.SetParent(mark.transform);
+		mark.AddComponent<DataPoint>();
+		instantiator.m_markPrefab = mark;
+		instantiator.MarkPositioningStyle = PositioningStyle.index;
+		instantiator.GraphEnabled = true;
+
+		instantiator.SetLabels(new List<string> { "Mon", "Tue", "Wed" });
+		instantiator.CreateMark(new Vector3(2f, 1f, 20f), Color.white);
+		Assert.Equal(3, x.childCount);
+		Assert.Equal("Mon", x.GetChild(0).GetComponent<Text>().text);
+		Assert.Equal(1, y.childCount);
+		instantiator.SetLabels(new List<string>(), false);
+		Assert.Equal(1, y.childCount);
+		Assert.Equal(new Vector3(400f, 400f, 0f), diagram.GetComponentInChildren<DataPoint>().transform.localPosition);
+	}
 }
