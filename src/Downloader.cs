@@ -131,6 +131,7 @@ public class Downloader : MonoBehaviour
 		if (www.isDone == false || string.IsNullOrEmpty(www.error) == false)
 		{
 			Utility.Log.Message(string.Concat("Can't connect to url: ", www.error));
+			www.Dispose();
 			if (failure != null)
 			{
 				failure();
