@@ -52,6 +52,7 @@ public class FilterParallel : Filter
     {
         float result = 0;
         for (int i = 0; i < filters.Count; ++i) result += filters[i].Process(value);
+        UpdateCoeffs();
         return postGain * result;
     }
 
@@ -139,7 +140,7 @@ public class Limiter
     public float SampleRate
     {
         get { return sampleRate; }
-        set { sampleRate = value; detector.SampleRate = value; delay.SampleRate = value; }
+        set { sampleRate = value; detector.SampleRate = value; delay.SampleRate = value; UpdateCoeffs(); }
     }
 
     public void Process(float[] chunk)
@@ -542,7 +543,7 @@ public class TransientDetector : MonoBehaviour
         // Fill the buffer
         for (int i = 0; i < frames; ++i)
         {
-            buffer[head] = data[i];
+            buffer[head] = data[i * channels];
             if (++head == buffer.Length)
                 head = 0;
         }
@@ -553,12 +554,14 @@ public class TransientDetector : MonoBehaviour
             distance += buffer.Length;
         for (int p = 0; p < distance - WindowSize; p += HopSize)
         {
+            int t = tail;
             for (int i = 0; i < WindowSize; ++i)
             {
-                chunk[i] = buffer[tail];
-                if (++tail == buffer.Length)
-                    tail = 0;
+                chunk[i] = buffer[t];
+                if (++t == buffer.Length)
+                    t = 0;
             }
+            tail = (tail + HopSize) % buffer.Length;
 
             fft.Compute(chunk, magnitudes, null);
 
