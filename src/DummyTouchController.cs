@@ -40,7 +40,7 @@ public class DummyTouchController : EventTrigger
             paginationController.MoveToNext();
         }
 
-        if (endPos.x >= startPos.x)
+        if (endPos.x > startPos.x)
         {
             Debug.Log("OnEndDrag MoveToNext_startPos.x: " + startPos.x + "  endPos.x" + endPos.x);
             paginationController.MoveToPrevious();
