@@ -38,6 +38,9 @@ public class DynamicNavigationOnEnable : MonoBehaviour {
     {
         yield return new WaitForEndOfFrame();
 
+        if (_alreadyUnset || !isActiveAndEnabled)
+            yield break;
+
         for (int i = 0; i < m_navigationElements.Count; i++)
         {
             SetObjectForDirection(m_navigationElements[i], GetComponent<Selectable>());
