@@ -99,6 +99,7 @@ public class DynamicTextureUpdater : MonoBehaviour
         if (www.error == null)
         {
             downloadedImage = www.texture;
+            www.Dispose();
 
             string cacheDirectory = Path.Combine(Application.persistentDataPath, "textureCache");
 
@@ -114,6 +115,7 @@ public class DynamicTextureUpdater : MonoBehaviour
         }
         else
         {
+            www.Dispose();
             downloadedImage = null;
 
             report(false);
@@ -128,7 +130,7 @@ public class DynamicTextureUpdater : MonoBehaviour
             {
                 // Each target must already hold a sprite, since that sprite's pivot is reused for
                 // the new one.
-                updateImage.sprite = Sprite.Create(downloadedImage, new Rect(0, 0, downloadedImage.width, downloadedImage.height), updateImage.sprite.pivot);
+                updateImage.sprite = Sprite.Create(downloadedImage, new Rect(0, 0, downloadedImage.width, downloadedImage.height), NormalizedPivot(updateImage.sprite));
             }
         }
         else
@@ -137,8 +139,13 @@ public class DynamicTextureUpdater : MonoBehaviour
 
             foreach (Image updateImage in targetGraphics)
             {
-                updateImage.sprite = Sprite.Create(defaultTexture, new Rect(0, 0, defaultTexture.width, defaultTexture.height), updateImage.sprite.pivot);
+                updateImage.sprite = Sprite.Create(defaultTexture, new Rect(0, 0, defaultTexture.width, defaultTexture.height), NormalizedPivot(updateImage.sprite));
             }
         }
+    }
+
+    private static Vector2 NormalizedPivot(Sprite sprite)
+    {
+        return new Vector2(sprite.pivot.x / sprite.rect.width, sprite.pivot.y / sprite.rect.height);
     }
 }
