@@ -13,7 +13,7 @@ public class EbonyKeyboardButton : KeyboardButton
 		base.OnKeyPressed();
 		
 		shine.sizeDelta = new Vector2(shine.sizeDelta.x, -60.0f);
-		tip.sizeDelta = new Vector2(shine.sizeDelta.x, 35.0f);
+		tip.sizeDelta = new Vector2(tip.sizeDelta.x, 35.0f);
 	}
 	
 	protected override void OnKeyReleased()
@@ -21,6 +21,6 @@ public class EbonyKeyboardButton : KeyboardButton
 		base.OnKeyReleased();
 		
 		shine.sizeDelta = new Vector2(shine.sizeDelta.x, 00.0f);
-		tip.sizeDelta = new Vector2(shine.sizeDelta.x, 55.0f);
+		tip.sizeDelta = new Vector2(tip.sizeDelta.x, 55.0f);
 	}
 }
