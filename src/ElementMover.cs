@@ -50,9 +50,9 @@ public class ElementMover : MonoBehaviour
     // Use this for initialization
     void Start()
     {
-        // distance starts at zero and keeps the largest edge for up or left and the smallest for
+        // distance starts at the lowest or highest float and keeps the largest edge for up or left and the smallest for
         // down or right; index follows the last object whose edge equals that running value.
-        float distance = 0;
+        float distance = (directionToMove == Direction.up || directionToMove == Direction.left) ? float.MinValue : float.MaxValue;
         int index = 0;
 
         originalPositions = new List<float>();
@@ -159,7 +159,14 @@ public class ElementMover : MonoBehaviour
             moving = true;
             StopCoroutine(MoveOverTime());
             moveForward = true;
-            StartCoroutine(MoveOverTime());
+            if (gameObject.activeInHierarchy)
+            {
+                StartCoroutine(MoveOverTime());
+            }
+            else
+            {
+                MoveImmediate();
+            }
         }
     }
 
