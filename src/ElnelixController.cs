@@ -21,6 +21,7 @@ public class ElnelixController : MonoBehaviour
     {
         yield return new WaitForSeconds(0.25f);
         var isLoading = true;
+        var loadFailed = false;
         catalog.RequestSong(song,
             playbackSong =>
             {
@@ -34,7 +35,11 @@ public class ElnelixController : MonoBehaviour
                         FourChordsAudioSession.Instance.createSong(CurrentSong.song, false);
                     }
                 }
-                catch (System.Exception) { }
+                catch (System.Exception e)
+                {
+                    Debug.LogException(e);
+                    loadFailed = true;
+                }
                 finally
                 {
                     isLoading = false;
@@ -47,6 +52,10 @@ public class ElnelixController : MonoBehaviour
             null);
 
         yield return new WaitWhile(() => isLoading);
+        if (loadFailed)
+        {
+            yield break;
+        }
         onInitialized.Invoke();
     }
 }
