@@ -91,8 +91,8 @@ public class EnvelopeTracker
 	/// </summary>
 	public EnvelopeTracker()
 	{
-		// The coefficients a and r stay zero until one of Attack, Release, SampleRate, Interval or
-		// Resolution is set. Until then the envelope does not move.
+		// The coefficients a and r start from the default time constants and sample rate.
+		UpdateCoeffs();
 		Reset();
 	}
 
