@@ -339,9 +339,10 @@ public class FCAudioSession : MonoBehaviour, IParameterObserver
 			}
 
 			// 4. Store into recording buffer
-			if (recBuffer != null && (recHead * channels < (recBuffer.Length - data.Length)))
+			var buffer = recBuffer;
+			if (buffer != null && (recHead * channels < (buffer.Length - data.Length)))
 			{
-				Array.Copy(data, 0, recBuffer, recHead * channels, data.Length);
+				Array.Copy(data, 0, buffer, recHead * channels, data.Length);
 				recHead += data.Length / channels;
 			}
 		}
