@@ -60,7 +60,7 @@ public class FadeableUIWidget : MonoBehaviour, IAnimatedUIComponent
 		{
 			base.gameObject.SetActive(false);
 		}
-		this.onAnimationFinished.Invoke(this.hidden);
+		this.onAnimationFinished.Invoke(!this.hidden);
 	}
 
 	public bool IsHidden()
@@ -194,7 +194,7 @@ public class FadeableUIWidget : MonoBehaviour, IAnimatedUIComponent
 				this.SnapToAnimationEnd();
 			}
 			this.hidden = false;
-			this.cGroup.alpha = 1f;
+			this.cGroup.alpha = this.visibleAlpha;
 			this.animationPlaying = false;
 			this.onAnimationFinished.Invoke(!this.hidden);
 			if (this.disableGameObjectWhenHidden)
