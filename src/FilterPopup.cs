@@ -54,6 +54,7 @@ public class FilterPopup : MonoBehaviour {
             filterButton.SetPressed(popupOn);
         }
 
+        StopAllCoroutines();
         StartCoroutine(FadeBackground(popupOn));
         StartCoroutine(AnimatePopup(popupOn));
 
