@@ -205,7 +205,6 @@ public class FingerPickingTab : StateBehaviour
 					if (currentNote != lastNote)
 					{
 							StartCoroutine("PickEffect", barRepresentation[currentIndex].strings[i].transform.parent.Find("highlight").GetComponent<Image>());
-							lastNote = currentNote;
 					}
 				}
 				else
@@ -213,6 +212,7 @@ public class FingerPickingTab : StateBehaviour
 					stringRepresentation[i].color = Color.grey;
 				}
 			}
+			lastNote = currentNote;
 		}
 	}
 
@@ -406,6 +406,7 @@ public class FingerPickingTab : StateBehaviour
         }
         else
         {
+            StopPlaying();
             chordSymbolText.text = "This song has no fingerpicking pattern yet.";
             bpmText.text = string.Empty;
             patternNameText.text = string.Empty;
