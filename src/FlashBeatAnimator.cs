@@ -51,7 +51,7 @@ public class FlashBeatAnimator : MonoBehaviour
 		// zero, and the rise rate is set so inValue is reached after t seconds.
 		float num = this.BarsToSeconds(position + this.positionOffset - AudioSession.GetSongPosInBeats());
 		float t = Mathf.Max(0f, num + this.BeatsToSeconds(this.fadeInBeats));
-		float num2 = Mathf.Max(0f, t + this.BeatsToSeconds(this.fadeOutBeats));
+		float num2 = Mathf.Max(0f, num + this.BeatsToSeconds(this.fadeInBeats) + this.BeatsToSeconds(this.fadeOutBeats));
 		if (t > 0f)
 		{
 			this.state = FlashBeatAnimator.State.Rise;
@@ -129,8 +129,8 @@ public class FlashBeatAnimator : MonoBehaviour
 
 	private float BeatsToSeconds(float beats)
 	{
-		// Four beats count as one bar here, so 2 beats become 0.5 bars before BarsToSeconds.
-		float bars = 0.25f * beats;
+		// Beats are divided by the song's beats per measure to give bars before BarsToSeconds.
+		float bars = (float)(beats / CurrentSong.song.timeSignature.BeatsPerMeasure);
 		return this.BarsToSeconds(bars);
 	}
 
