@@ -30,9 +30,10 @@ public class FocusLossAction : MonoBehaviour {
         }
 
         _currentFocus = EventSystem.current.currentSelectedGameObject.GetComponent<Selectable>();
-        if (m_monitoredObjects.Count > 0 && !m_monitoredObjects.Contains(_currentFocus))
+        if (_enabled && m_monitoredObjects.Count > 0 && !m_monitoredObjects.Contains(_currentFocus))
         {
             m_OnFocusLossAction.Invoke();
+            _enabled = false;
         }
     }
 }
