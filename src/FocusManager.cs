@@ -37,7 +37,11 @@ public class FocusManager : MonoBehaviour
             if (m_focusPriorityList[index].ParentItem.gameObject.activeInHierarchy)
             {
                 Selectable nextSelectable = m_focusPriorityList[index].ParentItem.GetComponentInChildren<Selectable>();
-                EventSystem.current.SetSelectedGameObject(nextSelectable.gameObject);
+                if (nextSelectable != null)
+                {
+                    EventSystem.current.SetSelectedGameObject(nextSelectable.gameObject);
+                    break;
+                }
             }
         }
     }
