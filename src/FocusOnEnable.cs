@@ -11,10 +11,12 @@ public class FocusOnEnable : MonoBehaviour {
 
     private GameObject prevFocused;
     private bool selectGameObject = false;
+    private int remainingWaitCycles = 0;
 
     void OnEnable()
     {
         selectGameObject = true;
+        remainingWaitCycles = waitCycles;
     }
 
     void OnDisable()
@@ -33,7 +35,7 @@ public class FocusOnEnable : MonoBehaviour {
             return;
         }
 
-        if (selectGameObject && waitCycles == 0)
+        if (selectGameObject && remainingWaitCycles == 0)
         {
             if (restorePrevSelectOnDisable)
             {
@@ -42,9 +44,9 @@ public class FocusOnEnable : MonoBehaviour {
             defaultSelectable.Select();
             selectGameObject = false;
         }
-        if (waitCycles > 0)
+        if (remainingWaitCycles > 0)
         {
-            waitCycles--;
+            remainingWaitCycles--;
         }
         
     }
