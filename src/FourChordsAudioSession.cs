@@ -125,6 +125,9 @@ public class FourChordsAudioSession : FCAudioSession, IParameterObserver, IAudio
 
 	private MixingUnit mixingUnit;
 
+	private Coroutine faderCoroutine;
+	private Coroutine resetGeneratorsCoroutine;
+
 	public Action<float[], int, int> onProcessOutput;
 
 	public int PitchOffset { get; set; }
@@ -357,6 +360,11 @@ public class FourChordsAudioSession : FCAudioSession, IParameterObserver, IAudio
 		clapFilter.Bypass = !enabled;
 		metroFilter.Bypass = !enabled;
 
+		if ( mixingUnit == null )
+		{
+			return;
+		}
+
 		if ( enabled )
 		{
 			mixingUnit.setGainAt(iOSAudio.GetProperty ( "melodyLevel" ), (int)AudioChannels.Channel_Melody);
@@ -513,8 +521,8 @@ public class FourChordsAudioSession : FCAudioSession, IParameterObserver, IAudio
 
 	public override void StartSong(bool reset = false)
 	{
-		StopCoroutine("ResetGeneratorsCoroutine");
-		StopCoroutine("FaderCoroutine");
+		if (resetGeneratorsCoroutine != null) StopCoroutine(resetGeneratorsCoroutine);
+		if (faderCoroutine != null) StopCoroutine(faderCoroutine);
 
 		if (!UseExternalMixer)
 		{
@@ -528,20 +536,20 @@ public class FourChordsAudioSession : FCAudioSession, IParameterObserver, IAudio
 
 	public override void StopSong()
 	{
-		StopCoroutine("FaderCoroutine");
+		if (faderCoroutine != null) StopCoroutine(faderCoroutine);
 		StopSongInternal();
 	}
 
 	public void StopSong(float fade)
 	{
-		StopCoroutine("FaderCoroutine");
-		StartCoroutine(FaderCoroutine(0.0f, fade, () => { StopSongInternal(); } ));
+		if (faderCoroutine != null) StopCoroutine(faderCoroutine);
+		faderCoroutine = StartCoroutine(FaderCoroutine(0.0f, fade, () => { StopSongInternal(); } ));
 	}
 
 	private void StopSongInternal()
 	{
 		base.StopSong();
-		StartCoroutine(ResetGeneratorsCoroutine());
+		resetGeneratorsCoroutine = StartCoroutine(ResetGeneratorsCoroutine());
 	}
 
 	private void ResetGenerators()

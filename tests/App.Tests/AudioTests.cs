@@ -505,6 +505,21 @@ public class AudioTests
         Assert.True(session.IsFading);
     }
 
+    [Fact]
+    public void SongStartedWhileAStopFadesOutKeepsPlaying()
+    {
+        var session = NewSession<FourChordsAudioSession>();
+        session.createStrummingLoop(new TimeEventContainer(), 120f, 4f);
+        session.StartSong();
+        session.StopSong(0.25f);
+        Host.Frame();
+        session.StartSong();
+
+        // The stop's fade is cancelled: it does not stop the song started meanwhile.
+        Host.RunUntil(() => false, 0.5f);
+        Assert.False(session.IsPaused());
+    }
+
     static Song StarterSong()
     {
         var song = new Song();
