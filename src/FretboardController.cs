@@ -11,11 +11,18 @@ public class FretboardController : MonoBehaviour
 	{
 		fretboardContainer.SetActive((bool)PlayerProfile.GetBool("fretboard_enabled", true));
 		fretboardEnabled = (bool)PlayerProfile.GetBool("fretboard_enabled", true);
-		PlayerProfile.nameToUpdateEvent["fretboard_enabled"] += delegate(string name, int value)
-		{
-			fretboardContainer.SetActive(value == 1);
-			fretboardEnabled = value == 1;
-		};
+		PlayerProfile.nameToUpdateEvent["fretboard_enabled"] += OnFretboardEnabledChanged;
+	}
+
+	private void OnFretboardEnabledChanged(string name, int value)
+	{
+		fretboardContainer.SetActive(value == 1);
+		fretboardEnabled = value == 1;
+	}
+
+	void OnDestroy()
+	{
+		PlayerProfile.nameToUpdateEvent["fretboard_enabled"] -= OnFretboardEnabledChanged;
 	}
 	
 	public bool useChordOverlay;

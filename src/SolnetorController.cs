@@ -121,10 +121,7 @@ public class SolnetorController : PlaybackBehaviour
 		GuitarDiaryManager.Instance().onChordLevelChanged += OnChordLevelChanged;
 		OnChordLevelChanged(GuitarDiaryManager.Instance().GetCurrentChordLevel());
 
-		PlayerProfile.nameToUpdateEvent["fretboard_enabled"] += (name, value) => 
-		{
-			scoreDisplay.SetActive(mode == Mode.Play && value == 1 && fretboard.gameObject.activeSelf);
-		};
+		PlayerProfile.nameToUpdateEvent["fretboard_enabled"] += OnFretboardEnabledChanged;
 
 		connectHandler.onShowMidiDeviceManager.AddListener(()=> 
 		{
@@ -182,6 +179,12 @@ public class SolnetorController : PlaybackBehaviour
 	private void OnDestroy()
 	{
 		GuitarDiaryManager.Instance().onChordLevelChanged -= OnChordLevelChanged;
+		PlayerProfile.nameToUpdateEvent["fretboard_enabled"] -= OnFretboardEnabledChanged;
+	}
+
+	private void OnFretboardEnabledChanged(string name, int value)
+	{
+		scoreDisplay.SetActive(mode == Mode.Play && value == 1 && fretboard.gameObject.activeSelf);
 	}
 
 	public override void Enter()
