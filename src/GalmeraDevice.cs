@@ -3,6 +3,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using System.Globalization;
 
 public class GalmeraDevice
 {
@@ -117,7 +118,7 @@ public class GalmeraDevice
         get
         {
             float version = 0.0f;
-            float.TryParse(string.Format("{0}.{1:D3}", (int)GetDeviceProperty("FWREVMAJ"), (int)GetDeviceProperty("FWREVMIN")), out version);
+            float.TryParse(string.Format(CultureInfo.InvariantCulture, "{0}.{1:D3}", (int)GetDeviceProperty("FWREVMAJ"), (int)GetDeviceProperty("FWREVMIN")), NumberStyles.Float, CultureInfo.InvariantCulture, out version);
             return version;
         }
     }
