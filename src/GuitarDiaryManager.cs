@@ -116,22 +116,22 @@ public class GuitarDiaryManager
 
     public void RegisterUser(String email, String password, string ageGroup, string gender, OnActionComplete onComplete)
     {
-        userManager.RegisterUser(email.ToLower(), password, ageGroup, gender, onComplete);
+        userManager.RegisterUser(email.ToLowerInvariant(), password, ageGroup, gender, onComplete);
     }
 
     public void RegisterUser(String email, String password, string ageGroup, string gender, string skillLevel, OnActionComplete onComplete)
     {
-        userManager.RegisterUser(email.ToLower(), password, ageGroup, gender, skillLevel, onComplete);
+        userManager.RegisterUser(email.ToLowerInvariant(), password, ageGroup, gender, skillLevel, onComplete);
     }
 
     public void UpdateUser(String email, string ageGroup, string gender, OnActionComplete onComplete)
     {
-        userManager.UpdateUserInfo(email.ToLower(), ageGroup, gender, onComplete);
+        userManager.UpdateUserInfo(email.ToLowerInvariant(), ageGroup, gender, onComplete);
     }
 
     public void LoginUserWithEmail(string email, string password, OnActionComplete onComplete)
     {
-        userManager.LoginWithEmailAndPassword(email.ToLower(), password, onComplete, true);
+        userManager.LoginWithEmailAndPassword(email.ToLowerInvariant(), password, onComplete, true);
     }
 
     public bool IsLoggedInWithEmail()
