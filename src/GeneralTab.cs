@@ -15,27 +15,39 @@ public class GeneralTab : StateBehaviour {
 	// Use this for initialization
 	void Start () {
 		guitarText.text = FormatGuitarText(GuitarDiaryManager.Instance().GetGuitarMake(), GuitarDiaryManager.Instance().GetGuitarModel());
-		GuitarDiaryManager.Instance().onGuitarMakeChanged += (make) => {
-			guitarText.text = FormatGuitarText(make, GuitarDiaryManager.Instance().GetGuitarModel());
-		};
-		GuitarDiaryManager.Instance().onGuitarModelChanged += (model) => {
-			guitarText.text = FormatGuitarText(GuitarDiaryManager.Instance().GetGuitarMake(), model);
-		};
+		GuitarDiaryManager.Instance().onGuitarMakeChanged += OnGuitarMakeChanged;
+		GuitarDiaryManager.Instance().onGuitarModelChanged += OnGuitarModelChanged;
 		var guitarImageTexture = GuitarDiaryManager.Instance().GetGuitarImage();
 		if (guitarImageTexture != null) {
 			guitarImage.texture = guitarImageTexture;
 			takePicText.SetActive(false);
 		}
-		GuitarDiaryManager.Instance().onGuitarImageChanged += (img) => {
-			if (img != null) {
-				guitarImage.texture = img;
-				takePicText.SetActive(false);
-			} 
-			else {
-				guitarImage.texture = defaultGuitarImage;
-				takePicText.SetActive(true);
-			}
-		};
+		GuitarDiaryManager.Instance().onGuitarImageChanged += OnGuitarImageChanged;
+	}
+
+	void OnDestroy() {
+		GuitarDiaryManager.Instance().onGuitarMakeChanged -= OnGuitarMakeChanged;
+		GuitarDiaryManager.Instance().onGuitarModelChanged -= OnGuitarModelChanged;
+		GuitarDiaryManager.Instance().onGuitarImageChanged -= OnGuitarImageChanged;
+	}
+
+	void OnGuitarMakeChanged(string make) {
+		guitarText.text = FormatGuitarText(make, GuitarDiaryManager.Instance().GetGuitarModel());
+	}
+
+	void OnGuitarModelChanged(string model) {
+		guitarText.text = FormatGuitarText(GuitarDiaryManager.Instance().GetGuitarMake(), model);
+	}
+
+	void OnGuitarImageChanged(Texture2D img) {
+		if (img != null) {
+			guitarImage.texture = img;
+			takePicText.SetActive(false);
+		} 
+		else {
+			guitarImage.texture = defaultGuitarImage;
+			takePicText.SetActive(true);
+		}
 	}
 
 	public override void Enter() {

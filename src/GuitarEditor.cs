@@ -111,31 +111,44 @@ public class GuitarEditor : MonoBehaviour
         {
         });
 
-        GuitarDiaryManager.Instance().onGuitarMakeChanged += delegate (string make)
-        {
-            makeDropdown.value = IndexOf(make, makeDropdown);
-            PopulateModelDropdown(make);
-        };
+        GuitarDiaryManager.Instance().onGuitarMakeChanged += OnGuitarMakeChanged;
 
-        GuitarDiaryManager.Instance().onGuitarModelChanged += delegate (string model)
-        {
-            modelDropdown.value = IndexOf(model, modelDropdown);
-        };
+        GuitarDiaryManager.Instance().onGuitarModelChanged += OnGuitarModelChanged;
 
-        GuitarDiaryManager.Instance().onGuitarImageChanged += delegate (Texture2D img)
+        GuitarDiaryManager.Instance().onGuitarImageChanged += OnGuitarImageChanged;
+    }
+
+    void OnDestroy()
+    {
+        GuitarDiaryManager.Instance().onGuitarMakeChanged -= OnGuitarMakeChanged;
+        GuitarDiaryManager.Instance().onGuitarModelChanged -= OnGuitarModelChanged;
+        GuitarDiaryManager.Instance().onGuitarImageChanged -= OnGuitarImageChanged;
+    }
+
+    private void OnGuitarMakeChanged(string make)
+    {
+        makeDropdown.value = IndexOf(make, makeDropdown);
+        PopulateModelDropdown(make);
+    }
+
+    private void OnGuitarModelChanged(string model)
+    {
+        modelDropdown.value = IndexOf(model, modelDropdown);
+    }
+
+    private void OnGuitarImageChanged(Texture2D img)
+    {
+        // This also SHOULD update the image when it gets updated elsewhere.
+        if (img != null)
         {
-            // This also SHOULD update the image when it gets updated elsewhere.
-            if (img != null)
-            {
-                guitarImage.texture = img;
-                this.takePicText.SetActive(false);
-            }
-            else
-            {
-                guitarImage.texture = defaultGuitarImage;
-                this.takePicText.SetActive(true);
-            }
-        };
+            guitarImage.texture = img;
+            this.takePicText.SetActive(false);
+        }
+        else
+        {
+            guitarImage.texture = defaultGuitarImage;
+            this.takePicText.SetActive(true);
+        }
     }
 
     // Set up the fields with the user or default values
@@ -163,8 +176,8 @@ public class GuitarEditor : MonoBehaviour
         else
         {
             guitarImage.texture = defaultGuitarImage;
-            // don't set takePicText visible here. If img has not been taken
-            // then it is already visible, if it is then we don't want it visible.
+            // No saved image, so show the prompt to take one.
+            this.takePicText.SetActive(true);
         }
 
         // We don't keep track of the photo taken for this instrument after we
