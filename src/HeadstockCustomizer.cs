@@ -1,6 +1,7 @@
 using Peldevio.Remoting;
 using SimpleJSON;
 using System.Collections;
+using System.Threading.Tasks;
 using UnityEngine;
 using UnityEngine.UI.Extensions;
 
@@ -61,7 +62,7 @@ public class HeadstockCustomizer : MonoBehaviour {
                 brandName = "default";
             }
         }
-        else if (brandName != "default") {
+        else if (!BrandingManager.IsOnBrandedGuitarCodePeriod && brandName != "default") {
             Debug.Log("Defaulting to default");
             brandName = "default";
         }
@@ -111,6 +112,8 @@ public class HeadstockCustomizer : MonoBehaviour {
             headstock.GetComponent<RectTransform>().SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, headstockLayout.GetHeadstockRect().height);
             transform.localPosition = headstockLayout.GetRootPosition();
             transform.localRotation = headstockLayout.GetRootRotation();
+            tunerArea.localPosition = headstockLayout.GetTunerPosition();
+            tunerArea.localRotation = headstockLayout.GetTunerRotation();
             tunerHelper.localPosition = headstockLayout.GetTunerHelperPosition();
             tunerHelper.localRotation = headstockLayout.GetTunerHelperRotation();
             UpdateHeadstock();
@@ -153,7 +156,7 @@ public class HeadstockCustomizer : MonoBehaviour {
             else {
                 LoadDefaultPositioning();
             }
-        });
+        }, TaskScheduler.FromCurrentSynchronizationContext());
     }
 
     public void OpenLoadedBrandingBundle(AssetBundleManager.AssetLoader loader) {
