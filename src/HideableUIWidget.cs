@@ -74,6 +74,7 @@ public class HideableUIWidget : MonoBehaviour, IAnimatedUIComponent {
 	public List<Selectable> ignoreDisableList;
 
 	private void Start() {
+		dragItemInitialPositions = new List<Vector2>();
 		if (startHidden)
 		{
 			// HideFast runs Animate synchronously up to its first yield, which records the start
@@ -84,7 +85,7 @@ public class HideableUIWidget : MonoBehaviour, IAnimatedUIComponent {
 		}
 
 		preDisabled = new List<Selectable>();
-		Selectable[] sel = GetComponentsInChildren<Selectable>();
+		Selectable[] sel = GetComponentsInChildren<Selectable>(true);
 		
 		for (int k = 0; k < sel.Length; k++)
 		{
@@ -94,7 +95,6 @@ public class HideableUIWidget : MonoBehaviour, IAnimatedUIComponent {
 			}
 		}
 		
-		dragItemInitialPositions = new List<Vector2>();
 	}
 
 	private void OnEnable()
@@ -115,6 +115,9 @@ public class HideableUIWidget : MonoBehaviour, IAnimatedUIComponent {
 
 	void OnDisable()
 	{
+	    if (selObserver != null) {
+	        selObserver.onSelectedGameObjectChanged.RemoveListener(SelectedGameObjectChanged);
+	    }
 	    // Deactivating the GameObject stops its coroutines, so an animation cut off here is jumped
 	    // to its end instead of being left half-way.
 	    if (animationPlaying) {
@@ -318,7 +321,7 @@ public class HideableUIWidget : MonoBehaviour, IAnimatedUIComponent {
             hidden = true;
 
             // Sets the final alpha, position and events directly with no coroutine; the position
-            // is offset from the start of the most recent animation.
+            // is offset from the current position.
             if (canvasGroup != null) {
                 canvasGroup.alpha = 0;
             }
@@ -326,7 +329,8 @@ public class HideableUIWidget : MonoBehaviour, IAnimatedUIComponent {
             animationPlaying = false;
 			
 			
-			onAnimationFinished.Invoke(!hidden);
+			onAnimationFinished.Invoke(hidden);
+			if( !interactableWhenHidden ) { CheckInteractability(); }
 			
 			
             if (disableGameObjectWhenHidden) {
@@ -334,6 +338,8 @@ public class HideableUIWidget : MonoBehaviour, IAnimatedUIComponent {
             }
 
             Vector2 distVector = GetTransitionDistance();
+            animationInitialPos = rectTransform.anchoredPosition;
+            ResetInitialPositionForDraggedItems();
 
             rectTransform.anchoredPosition = animationInitialPos + distVector;
 
@@ -367,13 +373,16 @@ public class HideableUIWidget : MonoBehaviour, IAnimatedUIComponent {
 
             animationPlaying = false;
 			
-			onAnimationFinished.Invoke(!hidden);
+			onAnimationFinished.Invoke(hidden);
+			if( !interactableWhenHidden ) { CheckInteractability(); }
 			
 			if (disableGameObjectWhenHidden) {
                 gameObject.SetActive(true);
             }
 
             Vector2 distVector = -GetTransitionDistance();
+            animationInitialPos = rectTransform.anchoredPosition;
+            ResetInitialPositionForDraggedItems();
 
             rectTransform.anchoredPosition = animationInitialPos + distVector;
 

@@ -89,6 +89,32 @@ public class WidgetsTests
 	}
 
 	[Fact]
+	public void WidgetStartingHiddenMovesItsDragItemsAndKeepsDisabledChildrenDisabled()
+	{
+		Host.Reset();
+		var go = new GameObject("panel", typeof(RectTransform));
+		go.GetComponent<RectTransform>().sizeDelta = new Vector2(100f, 200f);
+		var item = new GameObject("item", typeof(RectTransform)).GetComponent<RectTransform>();
+		var disabled = Child(go, "disabled").AddComponent<Button>();
+		disabled.interactable = false;
+		var widget = go.AddComponent<HideableUIWidget>();
+		widget.direction = HideableUIWidget.HideDirection.DOWN;
+		widget.startHidden = true;
+		widget.dragItemsList = new List<RectTransform> { item };
+		widget.ignoreDisableList = new List<Selectable>();
+		widget.onAnimationFinished = new OnAnimationFinised();
+
+		Host.Frame();
+		Assert.False(go.activeSelf);
+		Assert.Equal(new Vector2(0f, -200f), item.anchoredPosition);
+
+		widget.Show();
+		Assert.True(Host.RunUntil(() => item.anchoredPosition == Vector2.zero, 2f));
+		Host.Frame();
+		Assert.False(disabled.interactable);
+	}
+
+	[Fact]
 	public void OverlaysStackAndEachDismissUncoversTheOneBelow()
 	{
 		Host.Reset();
