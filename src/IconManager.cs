@@ -48,6 +48,7 @@ public class IconManager : MonoBehaviour {
 	/// </summary>
 	public void Init(Sprite[] icons)
 	{
+		StopAllCoroutines();
 		foreach (GameObject go in iconList)
 		{
 			Destroy(go);
@@ -55,6 +56,8 @@ public class IconManager : MonoBehaviour {
 
 		iconList = new List<GameObject>();
 		index = 0;
+		ready = true;
+		visible = false;
 
 		foreach (Sprite sp in icons)
 		{
@@ -131,8 +134,12 @@ public class IconManager : MonoBehaviour {
 					// Scale follows alpha, so each icon grows from nothing as it appears.
 					iconList[i].GetComponent<RectTransform>().localScale = new Vector3(alpha, alpha, alpha);
 					yield return null;
-					alpha                                            +=              fadeInDuration;
+					alpha                                            +=              fadeInDuration > 0f ? fadeInDuration : MaxAlpha;
 				}
+				var endColor = iconList[i].GetComponent<Image>().color;
+				endColor.a = MaxAlpha;
+				iconList[i].GetComponent<Image>().color = endColor;
+				iconList[i].GetComponent<RectTransform>().localScale = new Vector3(MaxAlpha, MaxAlpha, MaxAlpha);
 
 				// After the last icon, index stays at Count minus 1, which is where the next
 				// fade-out begins.
@@ -163,8 +170,12 @@ public class IconManager : MonoBehaviour {
 					iconList[i].GetComponent<Image>().color           =                        tempColor;
                     iconList[i].GetComponent<RectTransform>().localScale =      new Vector3(alpha, alpha, alpha);
 					yield return null;
-					alpha                                            -=              fadeInDuration;
+					alpha                                            -=              fadeInDuration > 0f ? fadeInDuration : MaxAlpha;
 				}
+				var endColor = iconList[i].GetComponent<Image>().color;
+				endColor.a = MinAlpha;
+				iconList[i].GetComponent<Image>().color = endColor;
+				iconList[i].GetComponent<RectTransform>().localScale = new Vector3(MinAlpha, MinAlpha, MinAlpha);
 				
 				// Works back down to index 0, which is where the next fade-in starts again.
 				if (index > 0)
