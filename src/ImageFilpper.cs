@@ -18,6 +18,10 @@ public class ImageFilpper : MonoBehaviour {
 
     private void Start()
     {
+        if (rTrans != null)
+        {
+            return;
+        }
         GetRectTrans();
         switch (direction)
         {
@@ -39,10 +43,10 @@ public class ImageFilpper : MonoBehaviour {
 
     public void SetImageFlipped(bool flipped)
     {
-        // The transform is fetched lazily here, but startingValue is only set in Start.
+        // The transform and startingValue are recorded lazily here if Start has not run yet.
         if (rTrans == null)
         {
-            rTrans = GetComponent<RectTransform>();
+            Start();
         }
 
         switch ( direction )
