@@ -35,9 +35,8 @@ public class ImageSwitcher : MonoBehaviour
 
     private Sprite GetSpriteByName(string name)
     {
-        // Uses the first entry whose name matches exactly; with no match Find returns null and
-        // reading ImageReference throws.
-        return m_namedImageList.Find(p => p.ImageName == name).ImageReference;
+        // Uses the first entry whose name matches exactly; with no match it returns null.
+        return m_namedImageList.Find(p => p.ImageName == name)?.ImageReference;
     }
 
     public void SetAspectEnforcement(bool newValue)
