@@ -51,6 +51,8 @@ public class InAppBrowser : MonoBehaviour {
     public void OnApplicationPause (bool paused) {
         if (paused == true && IsOpen == true) {
             WebView.Hide();
+            webView.OnShouldClose -= OnShouldClose;
+            Destroy(webView);
             webView = null;
         }
     }
