@@ -51,8 +51,8 @@ public class InternetChecker : StateBehaviour {
                 var job = new InternetCheckerJob();
                 job.Start();
                 yield return StartCoroutine(job.WaitFor());
-                IsConnectionAvailable = job.isConnectionAvailable;
                 status = job.status;
+                IsConnectionAvailable = job.isConnectionAvailable;
                 previousCheckTime = Time.time;
             }
             yield return new WaitForSeconds(interval);
@@ -94,7 +94,10 @@ public class InternetChecker : StateBehaviour {
                     if (isSuccess) {
                         using (StreamReader reader = new StreamReader(resp.GetResponseStream())) {
                             char[] cs = new char[80];
-                            reader.Read(cs, 0, cs.Length);
+                            int total = 0, n;
+                            while (total < cs.Length && (n = reader.Read(cs, total, cs.Length - total)) > 0) {
+                                total += n;
+                            }
                             htmlBuilder.Append(cs);
                         }
                     }
