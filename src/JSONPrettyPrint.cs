@@ -10,6 +10,9 @@ public static class JSONPrettyPrint {
 			if (charArray[i] == '"') { 
 				while (i < charArray.Length) {
 					returnStr += charArray[i++];
+					if (charArray[i - 1] == '\\' && i < charArray.Length) {
+						returnStr += charArray[i++];
+					}
 					if (charArray[i] == '"') {
 						break;
 					}
