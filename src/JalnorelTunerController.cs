@@ -21,6 +21,7 @@ public class JalnorelTunerController : MonoBehaviour {
 	public UnityEvent onBeginLandscape;
 	public UnityEvent onBeginPortrait;
 	ScreenOrientation orientation;
+	UnityAction<bool> loadSceneListener;
 
 	void Awake() {
 		if (PlayerProfile.HasProperty (HasSeenJalnorelTunerTutorialLegacyKey) &&
@@ -68,13 +69,15 @@ public class JalnorelTunerController : MonoBehaviour {
 		Peldevio.Remoting.RemotingManager.Analytics.Track("launch_songbook");
 		if (Screen.orientation == ScreenOrientation.Portrait) {
 			Peldevio.Utility.Log.Attention("Loading in portrait");
-			loadingFader.onAnimationFinished.AddListener((bool isVisible) => {
+			SetLoadSceneListener((bool isVisible) => {
+				SetLoadSceneListener(null);
 				StartCoroutine(LoadSceneCoroutine(sceneId));
 			});
 			loadingFader.ShowFast();
 		}
 		else {
-			loadingFader.onAnimationFinished.AddListener((bool isVisible) => {
+			SetLoadSceneListener((bool isVisible) => {
+				SetLoadSceneListener(null);
 				Screen.autorotateToLandscapeLeft = true;
 				Screen.autorotateToLandscapeRight = true;
 				Screen.autorotateToPortrait = false;
@@ -87,6 +90,20 @@ public class JalnorelTunerController : MonoBehaviour {
 
 	public void SceneUnloaded(Scene unloadedScene) {
 		Debug.Log("Scene unloaded\n");
+	}
+
+	void OnDestroy() {
+		SceneManager.sceneUnloaded -= SceneUnloaded;
+	}
+
+	private void SetLoadSceneListener(UnityAction<bool> action) {
+		if (loadSceneListener != null) {
+			loadingFader.onAnimationFinished.RemoveListener(loadSceneListener);
+		}
+		loadSceneListener = action;
+		if (action != null) {
+			loadingFader.onAnimationFinished.AddListener(action);
+		}
 	}
 
 	private IEnumerator LoadSceneCoroutine(int sceneId) {
