@@ -117,6 +117,7 @@ public class JalnorelTunerOnboarding : MonoBehaviour
                 display.OnTargetPitchChanged(67);
                 display.OnTuneOffsetChanged(0);
 
+                note.color = ActiveColor;
                 sharp.color = InactiveColor;
                 octave.color = InactiveColor;
                 meter.color = InactiveColor;
