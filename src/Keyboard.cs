@@ -39,6 +39,8 @@ public class Keyboard : MonoBehaviour
 	
 	private RectTransform[] ivories;
 
+	private List<RectTransform> edgeEbonies = new List<RectTransform>();
+
 	public int PitchMin
 	{
 		get
@@ -164,12 +166,12 @@ public class Keyboard : MonoBehaviour
 
 		if(IsEbony(PitchMin - 1))
 		{
-			CreateEbony(-1, 0, ivoryIndex);
+			edgeEbonies.Add(CreateEbony(-1, 0, ivoryIndex));
 		}
 
 		if(IsEbony(PitchMax + 1))
 		{
-			CreateEbony(ebonyIndex, ivoryIndex, ivoryIndex);
+			edgeEbonies.Add(CreateEbony(ebonyIndex, ivoryIndex, ivoryIndex));
 		}
 	}
 
@@ -185,6 +187,12 @@ public class Keyboard : MonoBehaviour
 			DestroyImmediate(ebonies[i].gameObject);
 		}
 		
+		for(var i = 0; i < edgeEbonies.Count; i++)
+		{
+			DestroyImmediate(edgeEbonies[i].gameObject);
+		}
+
+		edgeEbonies.Clear();
 		pitchToButton = null;
 		ebonies = null;
 		ivories = null;
@@ -217,7 +225,7 @@ public class Keyboard : MonoBehaviour
 		ebony.SetParent(container, false);
 		ebony.sizeDelta = new Vector2(EbonyWidth * width / ivoryCount, EbonyHeight * height);
 		ebony.pivot = new Vector2(0.5f, 1.0f);
-		ebony.localPosition = new Vector2((ivoryIndex - 1 + ebonyPositions[ebonyIndex % ebonyPositions.Length] + EbonyWidth / 2f) * (ivoryWidth) + 1f, 0.0f);
+		ebony.localPosition = new Vector2((ivoryIndex - 1 + ebonyPositions[((ebonyIndex % ebonyPositions.Length) + ebonyPositions.Length) % ebonyPositions.Length] + EbonyWidth / 2f) * (ivoryWidth) + 1f, 0.0f);
 		
 		return ebony;
 	}

@@ -474,6 +474,7 @@ public class WidgetsTests
 		Assert.Equal(Vector2.zero, rect.anchoredPosition);
 		Assert.False(view.Visible);
 	}
+
 	[Fact]
 	public void ColorKeyFramesHoldTheLastColourOnTheLastPage()
 	{
@@ -487,6 +488,7 @@ public class WidgetsTests
 		Host.Frame();
 		Assert.Equal(Color.blue, controller.targetColor.color);
 	}
+
 	[Fact]
 	public void IndexDiagramKeepsTheLabelsOfOneAxisWhileTheOtherIsEmpty()
 	{
@@ -514,5 +516,34 @@ public class WidgetsTests
 		instantiator.SetLabels(new List<string>(), false);
 		Assert.Equal(1, y.childCount);
 		Assert.Equal(new Vector3(400f, 400f, 0f), diagram.GetComponentInChildren<DataPoint>().transform.localPosition);
+	}
+
+	[Fact]
+	public void KeyboardStartingOnDBuildsItsKeysOnceWithBothEdgeBlackKeys()
+	{
+		Host.Reset();
+		GameObject Key<T>(string name) where T : KeyboardButton
+		{
+			var key = new GameObject(name, typeof(RectTransform));
+			key.AddComponent<T>().label = key.AddComponent<Text>();
+			return key;
+		}
+		var go = new GameObject("Keyboard", typeof(RectTransform));
+		go.SetActive(false);
+		var keyboard = go.AddComponent<Keyboard>();
+		var container = go.GetComponent<RectTransform>();
+		container.sizeDelta = new Vector2(800f, 200f);
+		SetField(keyboard, "container", container);
+		SetField(keyboard, "ebonyPrefab", Key<EbonyKeyboardButton>("Ebony"));
+		SetField(keyboard, "ivoryPrefabs", new[] { Key<IvoryKeyboardButton>("Ivory") });
+		keyboard.onTriggerNote = new UnityEngine.Events.UnityEventWithInt();
+		keyboard.onReleaseNote = new UnityEngine.Events.UnityEventWithInt();
+		go.SetActive(true);
+
+		// D4 to D5: 8 white keys, 5 black ones, and the C# and D# at the edges.
+		keyboard.SetPitchRange(62, 74);
+		Assert.Equal(15, container.childCount);
+		keyboard.SetPitchRange(62, 74);
+		Assert.Equal(15, container.childCount);
 	}
 }
