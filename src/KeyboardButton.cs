@@ -171,7 +171,7 @@ public abstract class KeyboardButton : Selectable, IPointerDownHandler, IPointer
 	{
 		base.OnPointerEnter(eventData);
 
-		if(!isPressed && eventData.button == PointerEventData.InputButton.Left && IsActive() && IsInteractable())
+		if(!isPressed && eventData.button == PointerEventData.InputButton.Left && (eventData.pointerId >= 0 || Input.GetMouseButton(0)) && IsActive() && IsInteractable())
 		{
 			isPressed = true;
 
