@@ -16,6 +16,9 @@ public class ChordPlayback : ScrollingPlayback<ScrollingPlaybackChord> {
 
   // overridden for player-specific behavior
   protected override IEnumerable<PlaybackAnimator.State> States(Song song) {
+    if (song == null) {
+      return scroller.States(0, null);
+    }
     List<Chord> chords = new List<Chord>(song.Chords());
 
     scroller.CreateItem = () => {

@@ -71,6 +71,9 @@ public class KeyboardPlayback : PlaybackBehaviour {
 
   private IEnumerable<PlaybackAnimator.State> States(Song song) {
     // create a listing of chords for this song, and use it to drive animation
+    if (song == null) {
+      yield break;
+    }
     List<Chord> chords = new List<Chord>(song.Chords());
     for (int i = 0; i < chords.Count + 1; ++i) {
       int chordIndex = i;

@@ -67,6 +67,10 @@ public class LyricsPlayback : ScrollingPlayback<ScrollingPlaybackLyrics>
 
   protected override System.Collections.Generic.IEnumerable<PlaybackAnimator.State> States(Song song)
   {
+    if (song == null)
+    {
+      return scroller.States(0, null);
+    }
     System.Collections.Generic.List<SongRow> rows = new System.Collections.Generic.List<SongRow>(song.songRows);
     scroller.CreateItem = () =>
     {
