@@ -26,4 +26,11 @@ public class LegendItem : MonoBehaviour {
     void SetImageForController() {
         legendImage.sprite = InputManager.GetSpriteForAction(action);
     }
+
+    /// <summary>
+    /// Removes the listener for detecting controller changes.
+    /// </summary>
+    void OnDestroy() {
+        InputManager.ControllerChanged -= SetImageForController;
+    }
 }
