@@ -174,7 +174,7 @@ public class ListElement : DynamicScrollListElement, IPointerEnterHandler
 
             if (IsInteractable && IsSelected)
             {
-                SetStyle(ElementStyle.Normal);
+                SetStyle(ElementStyle.Selected);
             }
             else if (IsInteractable)
             {
@@ -234,6 +234,12 @@ public class ListElement : DynamicScrollListElement, IPointerEnterHandler
         }
         SkinManager.Instance.onSkinWasChanged += OnSkinWasChanged;
         OnSkinWasChanged();
+    }
+
+    void OnDestroy()
+    {
+        if (SkinManager.Instance != null)
+            SkinManager.Instance.onSkinWasChanged -= OnSkinWasChanged;
     }
 
     void OnSkinWasChanged()
