@@ -163,6 +163,8 @@ public class LoadingScene : MonoBehaviour
             yield return new WaitWhile (() => Screen.orientation != targetOrientation);
             ApplyRestrictions (sceneToOrientation[sceneId]);
             yield return new WaitForSeconds (0.25f);
+        } else if (sceneToOrientation.ContainsKey (sceneId)) {
+            ApplyRestrictions (sceneToOrientation[sceneId]);
         }
 
         yield return null;
