@@ -88,7 +88,7 @@ public static class LocalData {
 
 	public static string RemoveParametersFromJson(string[] parameters, string json) {
 		foreach (string parameter in parameters) {
-			Regex regex = new Regex("\"" + parameter + "\":(.*?)(?:.\")");
+			Regex regex = new Regex("\"" + parameter + "\":(\".*?\"|[^,}]*)");
 			json = regex.Replace(json, string.Empty);
 			json = json.Replace("{,", "{");
             json = json.Replace(",}", "}");
