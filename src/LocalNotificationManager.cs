@@ -145,6 +145,11 @@ public class LocalNotificationManager : MonoBehaviour
         {
             shouldSetUpFirstTimeNotifications = false;
             PlayerPrefs.SetInt("first_time_notifications_set", 1);
+            DateTime firstTimeAt7PM = DateTime.Now.Date.AddHours(19f);
+            ScheduleNotification(firstTimeAt7PM.AddDays(1), _instance.firstTimeDay1Notifications, NotificationType.FIRST_TIME);
+            ScheduleNotification(firstTimeAt7PM.AddDays(2), _instance.firstTimeDay2Notifications, NotificationType.FIRST_TIME);
+            ScheduleNotification(firstTimeAt7PM.AddDays(6), _instance.firstTimeDay6Notifications, NotificationType.FIRST_TIME);
+            ScheduleNotification(firstTimeAt7PM.AddDays(7), _instance.firstTimeDay7Notifications, NotificationType.FIRST_TIME);
         }
         else if (ABTestUtils.Instance.CurrentTestGroup == ABTestUtils.TestGroup.B
         && shouldSetUpFirstTimeNotifications 
