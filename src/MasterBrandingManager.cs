@@ -1,5 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
+using System.Threading.Tasks;
 using UnityEngine;
 using UnityEngine.UI;
 using SimpleJSON;
@@ -56,10 +57,14 @@ public class MasterBrandingManager : MonoBehaviour {
         }
         
         RemotingManager.Storage.DownloadText (path).ContinueWith ((task) => {
+            if (task.IsFaulted || task.IsCanceled) {
+                Debug.LogError("Failed to download branding specifications: " + task.Exception);
+                return;
+            }
             brandingSpecifications = task.Result;
             PlayerPrefs.SetString ("brandingSpecifications", brandingSpecifications);
             ApplyBranding ();
-        });
+        }, TaskScheduler.FromCurrentSynchronizationContext());
     }
 
     private void ApplyBranding() {
