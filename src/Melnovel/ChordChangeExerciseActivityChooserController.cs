@@ -205,6 +205,9 @@ namespace Melnovel
 
         private static bool IsCompletedChordChangeExerciseActivity(IActivity activity)
         {
+            if (activity == null)
+                return false;
+
             foreach (var result in activity.History)
                 if ((result as Melnovel.Implementation.ChordChangeExerciseActivityResult).ChordsPerMinute >= 20)
                     return true;
