@@ -24,6 +24,7 @@ namespace Melnovel
 
         List<ChordChangeActivityCellRenderer> cells;
         List<Text> verticalLabels;
+        readonly Dictionary<ChordChangeActivityCellRenderer, IActivity> cellActivities = new Dictionary<ChordChangeActivityCellRenderer, IActivity>();
 
         readonly float helperTextVisibleDuration = 4f;
         IList<string> availableChords;
@@ -137,10 +138,19 @@ namespace Melnovel
         {
             IActivity activity = getActivityForKey(string.Join(",", cell.Chords.Sorted().ToArray()));
             cell.RenderActivity(activity);
+            IActivity previous;
+            if (cellActivities.TryGetValue(cell, out previous) && previous == activity)
+            {
+                return;
+            }
+            cellActivities[cell] = activity;
             // Listen to the activity for updating the colors
             activity.OnDidPerformActivity += (IActivity a) =>
             {
-                cell.RenderActivity(activity);
+                if (cellActivities[cell] == activity)
+                {
+                    cell.RenderActivity(activity);
+                }
             };
         }
 
