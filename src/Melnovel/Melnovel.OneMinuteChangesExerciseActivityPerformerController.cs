@@ -166,6 +166,9 @@ namespace Melnovel
         private void OnCountdownCancelled()
         {
             Log.Message("Cancelled countdown for " + Activity.Title);
+
+	        // Revert state.
+            Screen.sleepTimeout = (int) SleepTimeout.SystemSetting;
         }
 
         private void OnTimerFinished()
