@@ -158,11 +158,13 @@ namespace Melnovel
 					catch (Exception exception)
 					{
 						Debug.LogError(exception);
+						Loading = false;
 						onCancelLoadSong.Invoke();
 					}
 				},
 				() =>
 				{
+					Loading = false;
 					onCancelLoadSong.Invoke();
 				},
 				progress =>
