@@ -30,8 +30,8 @@ namespace Melnovel {
 			string convertedString = Convert.ToBase64String(Encoding.UTF8.GetBytes(originalData));
 
 			string dataString = "{ 'type': '" + (isStart ? "started" : "finished") + "', " +
-				"'id':'" + id + "', " + 
-				"'info':'" + info + "', " +
+				"'id':'" + EscapeJson(id) + "', " + 
+				"'info':'" + EscapeJson(info) + "', " +
 				"'originalData': '"  + convertedString + "', "+
 				"'success': " + boolToJsonBool(success) + " }";
 			
@@ -58,6 +58,27 @@ namespace Melnovel {
 			} else {
 				Success();
 			}
+			www.Dispose();
+		}
+
+
+		private static string EscapeJson(string s) {
+			if (s == null) {
+				return "";
+			}
+			var sb = new StringBuilder();
+			foreach (char c in s) {
+				if (c == '\\') {
+					sb.Append("\\\\");
+				} else if (c == '"') {
+					sb.Append("\\\"");
+				} else if (c == '\'' || c < ' ') {
+					sb.Append("\\u").Append(((int)c).ToString("x4"));
+				} else {
+					sb.Append(c);
+				}
+			}
+			return sb.ToString();
 		}
 
 
