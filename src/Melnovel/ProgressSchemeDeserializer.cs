@@ -45,6 +45,9 @@ namespace Melnovel
 			// Index of steps all over the scheme
 			Dictionary<string, BasicStep> uidToStep = new Dictionary<string, BasicStep>();
 
+			try
+			{
+
 			// Iterate steps
 			foreach (JSONNode stepNode in scheme["steps"].AsArray)
 			{
@@ -61,6 +64,16 @@ namespace Melnovel
 			{
 				// Assign dependencies for step
 				uidToStep[stepNode["uid"]].Dependencies = ParseDependencies(stepNode, uidToStep);
+			}
+			}
+			catch (Exception e)
+			{
+				if (failure == null)
+				{
+					throw;
+				}
+				failure(e);
+				return;
 			}
 
 			// The full scheme

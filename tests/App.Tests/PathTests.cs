@@ -125,6 +125,18 @@ public class PathTests : IDisposable
 		Assert.True(again);
 	}
 
+	[Fact]
+	public void SchemeNamingAnUnknownDependencyReportsTheFailure()
+	{
+		var scheme = new Melnovel.ProgressSchemeDeserializer { SchemeDefinition =
+			@"{""steps"":[{""uid"":""1"",""type"":""melnovel.step.Stage"",""title"":""Stage 1"",""requiredActivityCount"":0,""dependencies"":[""9""]}]}" };
+		Exception failure = null;
+		var succeeded = false;
+		scheme.Deserialize(s => succeeded = true, e => failure = e);
+		Assert.False(succeeded);
+		Assert.IsType<KeyNotFoundException>(failure);
+	}
+
 	static GameObject Prefab(string name, params Type[] components)
 	{
 		var go = new GameObject(name, components.Prepend(typeof(RectTransform)).ToArray());
