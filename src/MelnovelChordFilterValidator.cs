@@ -39,7 +39,9 @@ public static class MelnovelChordFilterValidator
             string[] categorySplitted = category.Split(new char[] { ' ' });
             if (categorySplitted.Length > 1)
             {
-                int.TryParse(category.Split(' ')[1], out stage);
+                int parsedStage;
+                if (int.TryParse(category.Split(' ')[1], out parsedStage))
+                    stage = parsedStage;
             }
         }
         
@@ -98,7 +100,9 @@ public static class MelnovelChordFilterValidator
             string[] categorySplitted = category.Split(new char[] { ' ' });
             if(categorySplitted.Length > 1)
             {
-                int.TryParse(category.Split(' ')[1], out stage);
+                int parsedStage;
+                if (int.TryParse(category.Split(' ')[1], out parsedStage))
+                    stage = parsedStage;
             }
         }
 
@@ -147,7 +151,7 @@ public static class MelnovelChordFilterValidator
                 {
                     return TransposeToOriginalKey(chordsUpToStage[i], transpose);
                 }
-                else if(!chord.Contains("m") && !chordsUpToStage[i].Contains("m"))
+                else if(!copyChord.Contains("m") && !chordsUpToStage[i].Contains("m"))
                 {
                     return TransposeToOriginalKey(chordsUpToStage[i], transpose);
                 }

@@ -139,7 +139,9 @@ public class MelnovelLessonManager : MonoBehaviour {
         int stage = StageChords.Count+1;
         if (song.originalCategory != null && song.originalCategory.StartsWith("Stage", StringComparison.InvariantCultureIgnoreCase)) {
             try {
-                int.TryParse(song.originalCategory.Split(' ').Last(), out stage);
+                int parsedStage;
+                if (int.TryParse(song.originalCategory.Split(' ').Last(), out parsedStage))
+                    stage = parsedStage;
             } catch {
                 Log.Warning("Ignoring category stage " + song.originalCategory + " in chord set limiting.");
             }
