@@ -312,11 +312,11 @@ public class MenuManager : MonoBehaviour
                 {
                     if (_currentOverlay != null)
                     {
-                        if (_currentMenu.Flipped)
+                        if (_currentOverlay.Flipped)
                         {
-                            _currentMenu.Flipped = false;
+                            _currentOverlay.Flipped = false;
                             //Correct the flip on a previous flipped menu thats set to an overlay
-                            Transform menuParent = _currentMenu.Menu.transform.Find("ParentElement");
+                            Transform menuParent = _currentOverlay.Menu.transform.Find("ParentElement");
                             menuParent.localRotation *= Quaternion.Euler(0, 0, 180);
                         }
 
