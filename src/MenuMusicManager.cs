@@ -30,12 +30,20 @@ public class MenuMusicManager : MonoBehaviour {
     /// Duration of menu music fade out.
     /// </summary>
     public float fadeOutDuration = 1f;
+    /// <summary>
+    /// Whether a fade out is currently running.
+    /// </summary>
+    private bool isFadingOut;
 
     /// <summary>
     /// Start is called before the first frame update
     /// </summary>
     private void Start() {
         MenuStateManager.OnStateChanged += MenuStateChanged;
+    }
+
+    private void OnDestroy() {
+        MenuStateManager.OnStateChanged -= MenuStateChanged;
     }
 
     /// <summary>
@@ -63,8 +71,9 @@ public class MenuMusicManager : MonoBehaviour {
     /// Starts the corotine to fade the menu music in.
     /// </summary>
     public void FadeInMenuMusic() {
-        if (menuMusicSource.isPlaying || !FourchordsSystemSettings.menuMusicEnabled || MenuStateManager.CurrentMenuState == "SongPlayer")
+        if ((menuMusicSource.isPlaying && !isFadingOut) || !FourchordsSystemSettings.menuMusicEnabled || MenuStateManager.CurrentMenuState == "SongPlayer")
             return;
+        StopAllCoroutines();
         StartCoroutine(Fade(true));
     }
     /// <summary>
@@ -83,6 +92,7 @@ public class MenuMusicManager : MonoBehaviour {
         float duration;
         float fromVol;
         float volDiff;
+        isFadingOut = !fadeIn;
         if (fadeIn) {
             duration = fadeInDuration;
             fromVol = 0f;
@@ -98,11 +108,12 @@ public class MenuMusicManager : MonoBehaviour {
         var elapsed = 0f;
         while (elapsed < duration) {
             elapsed += Time.deltaTime;
-            menuMusicSource.volume = fromVol + (elapsed / duration) * volDiff;
+            menuMusicSource.volume = fromVol + Mathf.Clamp01(elapsed / duration) * volDiff;
             yield return null;
         }
         if (!fadeIn) {
             menuMusicSource.Stop();
+            isFadingOut = false;
         }
     }
 }

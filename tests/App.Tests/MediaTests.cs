@@ -501,4 +501,23 @@ public class MediaTests
     }
 
     public class MonoBehaviourHost : MonoBehaviour { }
+
+    [Fact]
+    public void MenuMusicFadedBackInDuringAFadeOutKeepsPlaying()
+    {
+        Host.Reset();
+        var music = new GameObject("MenuMusic").AddComponent<MenuMusicManager>();
+        music.menuMusicSource = music.gameObject.AddComponent<AudioSource>();
+        music.menuMusicSource.clip = AudioClip.Create("menu", 10 * 44100, 1, 44100, false);
+        music.menuMusicSource.loop = true;
+        music.FadeInMenuMusic();
+        Host.RunUntil(() => false, 1f);
+
+        music.FadeOutMenuMusic();
+        Host.RunUntil(() => false, 0.5f);
+        music.FadeInMenuMusic();
+        Host.RunUntil(() => false, 2f);
+        Assert.True(music.menuMusicSource.isPlaying);
+        Assert.Equal(music.menuMusicVolume, music.menuMusicSource.volume);
+    }
 }
