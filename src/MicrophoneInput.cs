@@ -164,7 +164,7 @@ public class MicrophoneInput : StateBehaviour
 
     public override void Exit()
     {
-        if (IsMicrophonePlaying)
+        if (IsMicrophonePlaying || IsMicrophoneStarted)
         {
             StopMicrophone();
         }
@@ -230,6 +230,8 @@ public class MicrophoneInput : StateBehaviour
         if (device != null)
         {
             isPlaying = false;
+            head = 0;
+            tail = 0;
             inputAudioSource.Stop();
             // Clearing the clip makes IsMicrophoneStarted false, so any later Update goes back to
             // StartMicrophone.
@@ -264,7 +266,7 @@ public class MicrophoneInput : StateBehaviour
         {
             int channelCount = inputAudioSource.clip.channels;
             float[] buffer = new float[length * channelCount];
-            inputAudioSource.clip.GetData(buffer, tail * channelCount);
+            inputAudioSource.clip.GetData(buffer, tail);
             // Marks these frames as read, so the next call gets only what was recorded after this
             // point.
             tail = head;

@@ -144,7 +144,7 @@ public class MicrophoneListener : StateBehaviour
 
     public override void Exit()
     {
-        if (IsMicrophonePlaying)
+        if (IsMicrophonePlaying || IsMicrophoneStarted)
         {
             StopMicrophone();
         }
@@ -244,7 +244,7 @@ public class MicrophoneListener : StateBehaviour
         {
             int channelCount = inputAudioSource.clip.channels;
             float[] buffer = new float[length * channelCount];
-            inputAudioSource.clip.GetData(buffer, tail * channelCount);
+            inputAudioSource.clip.GetData(buffer, tail);
             // Moving tail to head marks these frames as read.
             tail = head;
             OnMicrophoneProcessInput(buffer, channelCount, length);

@@ -88,6 +88,21 @@ public class MediaTests
     }
 
     [Fact]
+    public void MicrophoneInputLeftBeforePlaybackBeganStopsRecording()
+    {
+        Host.Reset();
+        var mic = new GameObject("Microphone").AddComponent<MicrophoneInput>();
+        mic.onSampleRateChanged = new UnityEventWithInt();
+        mic.onMicrophoneInputEnded = new UnityEvent();
+        Host.Frame();
+        Assert.NotNull(mic.GetComponent<AudioSource>().clip);
+
+        mic.enabled = false;
+        Host.RunUntil(() => false, 0.5f);
+        Assert.Equal(0, Microphone.GetPosition(mic.device));
+    }
+
+    [Fact]
     public void TextureScalerStretchesTheTextureTheRightWayUp()
     {
         var texture = new Texture2D(2, 2);

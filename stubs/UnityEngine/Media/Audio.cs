@@ -24,12 +24,12 @@ namespace UnityEngine
 			return new AudioClip { name = name, samples = lengthSamples, channels = channels, frequency = frequency, data = new float[lengthSamples * channels] };
 		}
 
-		// Interleaved samples from offsetSamples on, wrapping round at the end as a looping clip does.
+		// Interleaved samples from frame offsetSamples on, wrapping round at the end as a looping clip does.
 		public bool GetData(float[] data, int offsetSamples)
 		{
 			if (this.data.Length == 0) return false;
 			for (int i = 0; i < data.Length; i++)
-				data[i] = this.data[(offsetSamples + i) % this.data.Length];
+				data[i] = this.data[(offsetSamples * channels + i) % this.data.Length];
 			return true;
 		}
 
