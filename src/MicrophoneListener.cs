@@ -210,6 +210,8 @@ public class MicrophoneListener : StateBehaviour
         if (device != null)
         {
             isPlaying = false;
+            head = 0;
+            tail = 0;
             inputAudioSource.Stop();
             // With the clip gone, IsMicrophoneStarted is false and a later Update starts recording
             // again.
