@@ -178,7 +178,7 @@ namespace Modules.VideoPlayer
 
         private void UpdateSlider(){
 
-            if (mediaPlayer.Control.IsSeeking () || mediaPlayer.Control.IsBuffering ()) {
+            if (mediaPlayer != null && mediaPlayer.Control != null && (mediaPlayer.Control.IsSeeking () || mediaPlayer.Control.IsBuffering ())) {
                 return;
             }
 
@@ -186,7 +186,8 @@ namespace Modules.VideoPlayer
                 var currentTimeMs = mediaPlayer.Control.GetCurrentTimeMs ();
 
                 if (timelineSlider != null) {
-                    float sliderPos = currentTimeMs / mediaPlayer.Info.GetDurationMs ();
+                    var durationMs = mediaPlayer.Info.GetDurationMs ();
+                    float sliderPos = durationMs > 0 ? currentTimeMs / durationMs : 0f;
                     SetSliderPosition (sliderPos);
                 }
             } else {
@@ -316,7 +317,9 @@ namespace Modules.VideoPlayer
 
             mediaPlayer.Events.AddListener(OnMediaPlayerVideoEvent);
 
-            controlsOverlayCanvasGroup.alpha = 0f;
+            if (controlsOverlayCanvasGroup != null) {
+                controlsOverlayCanvasGroup.alpha = 0f;
+            }
 
             mediaPlayer.gameObject.SetActive(true);
 
@@ -345,6 +348,8 @@ namespace Modules.VideoPlayer
                         }
                     });
                 }
+            } else if (callback != null) {
+                callback ();
             }
         }
 
@@ -440,12 +445,12 @@ namespace Modules.VideoPlayer
                     }
                 }
             } else if (newState == VideoPlayerState.Closed || newState == VideoPlayerState.Finished) {
-                if (autoClose) {
+                if (autoClose && closeButtonOverlayCanvasGroup != null) {
                     closeButtonOverlayCanvasGroup.alpha = 0.0f;
                     closeButtonOverlayCanvasGroup.blocksRaycasts = false;
                 }
                
-            } else {
+            } else if (closeButtonOverlayCanvasGroup != null) {
                 closeButtonOverlayCanvasGroup.alpha = 1.0f;
                 closeButtonOverlayCanvasGroup.blocksRaycasts = true;
             }
