@@ -31,6 +31,11 @@ public class NetworkManager : StateBehaviour {
     Peldevio.Remoting.Utility.Connectivity.onConnectivityChanged += ToggleInteractivity;
   }
 
+  private void OnDestroy() {
+    Peldevio.Remoting.Utility.Connectivity.onConnectivityChanged -= ToggleVisibility;
+    Peldevio.Remoting.Utility.Connectivity.onConnectivityChanged -= ToggleInteractivity;
+  }
+
   private void ToggleVisibility(bool hasConnectivity) {
     int VisibilityAffectableObjectsLength = VisibilityAffectableObjects.Length;
     if (hasConnectivity) {
