@@ -13,8 +13,18 @@ public class NoteRangeObserver : MonoBehaviour
 	
 	private void Start()
 	{
-    	PlayerProfile.nameToUpdateEvent["enabled_note_ranges"] += delegate(string name, int value) { OnNoteRangeChanged(); };
+    	PlayerProfile.nameToUpdateEvent["enabled_note_ranges"] += OnNoteRangeSettingUpdated;
     	OnNoteRangeChanged();
+	}
+
+	private void OnDestroy()
+	{
+		PlayerProfile.nameToUpdateEvent["enabled_note_ranges"] -= OnNoteRangeSettingUpdated;
+	}
+
+	private void OnNoteRangeSettingUpdated(string name, int value)
+	{
+		OnNoteRangeChanged();
 	}
 
 	private void OnNoteRangeChanged()
