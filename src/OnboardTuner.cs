@@ -141,6 +141,7 @@ public class OnboardTuner : MonoBehaviour
     {
         Debug.Log("Start onboarding tuner\n");
         isOnboarding = true;
+        isStringInTune = false;
         foreach (GameObject obj in enabledWhileOnboarding)
         {
             if (obj != null)
