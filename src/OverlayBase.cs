@@ -170,6 +170,8 @@ public abstract class OverlayBase : Peldevio.BasicUIComponent, IOverlay {
 
 		// The text is always written, even when empty. The confirm button is never hidden here.
 		ConfirmButton.GetComponentInChildren<Text> ().text = confirmButtonText;
+		ConfirmButton.onClick.RemoveAllListeners ();
+		CloseButton.onClick.RemoveAllListeners ();
 		if (onConfirmButtonPressed != null) {
 			ConfirmButton.onClick.AddListener (() => {
 				onConfirmButtonPressed ();

@@ -41,11 +41,11 @@ public class StandardOverlay : OverlayBase {
 		Show (name, title, description, backgroundColor, backgroundImage, confirmButtonText, showCloseButton, onConfirmButtonPressed,
 			onCloseButtonPressed);
       
+		SubButton.onClick.RemoveAllListeners ();
 		if (!string.IsNullOrEmpty(subButtonText)) {
 			SubButton.gameObject.SetActive(true);
 			SubButton.GetComponentInChildren<Text>().text = subButtonText;
 			if (onSubButtonPressed != null) {
-				// Listeners pile up with each call and are removed only in Dismiss.
 				SubButton.onClick.AddListener (() => {
 					onSubButtonPressed();
 				});
