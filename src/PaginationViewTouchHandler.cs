@@ -67,6 +67,7 @@ public class PaginationViewTouchHandler : EventTrigger {
 	public override void OnPointerUp (PointerEventData data)
 	{
 		Debug.Log ("Pointer Up");
+		pointerEvents.RemoveAll (e => e.pointerId == data.pointerId);
 		if (pointersThatHaveMoved.IndexOf (data.pointerId) < 0) {
 			Debug.Log ("Tap");
 			onTap ();
