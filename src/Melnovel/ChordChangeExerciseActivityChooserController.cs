@@ -64,7 +64,7 @@ namespace Melnovel
             {
                 base.Step = value;
 
-                ChordChangeExerciseStep chordChangeExerciseStep = value.Scheme as ChordChangeExerciseStep;
+                ChordChangeExerciseStep chordChangeExerciseStep = (value != null) ? value.Scheme as ChordChangeExerciseStep : null;
 
                 IList<string> requirementChords = (chordChangeExerciseStep != null) ? chordChangeExerciseStep.RequirementChords : new List<string>();
                 IList<string> optionalChords = (chordChangeExerciseStep != null) ? chordChangeExerciseStep.OptionalChords : new List<string>();

@@ -41,6 +41,10 @@ namespace Peldevio
 					OnAccessChangedForStep(step);
 					OnLockChangedForStep(step);
 				}
+				else
+				{
+					Activities = null;
+				}
 				PrepareNavigationConfiguration();
 			}
 			get
@@ -89,7 +93,7 @@ namespace Peldevio
 
 		private void PrepareNavigationConfiguration()
 		{
-			if (navigationConfiguration != null)
+			if (navigationConfiguration != null && step != null)
 			{
 				navigationConfiguration.Title = step.Scheme.Title;
 			}
