@@ -16,7 +16,7 @@ namespace Peldevio
 
 	public class IncompatibleActivityTypeException<T> : Exception where T : IActivity
 	{
-		public Type type = typeof (T).GetType ();
+		public Type type = typeof (T);
 	}
 
 	public class IncompatibleActivityTypeIdException : Exception
