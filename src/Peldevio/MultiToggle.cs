@@ -41,7 +41,9 @@ namespace Peldevio {
       if (toggleGroup == null) {
         toggleGroup = this.gameObject.AddComponent<ToggleGroup>();
       }
-      toggleGroup.transform.SetParent(this.transform);
+      if (toggleGroup.transform != this.transform) {
+        toggleGroup.transform.SetParent(this.transform);
+      }
       toggleGroup.allowSwitchOff = false;
 
       foreach(var t in this.Toggles) {
