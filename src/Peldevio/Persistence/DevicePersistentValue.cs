@@ -35,6 +35,8 @@ namespace Peldevio.Persistence
 					}
 					#elif UNITY_IOS
 					hasPermission = new Holder<bool>(true);
+					#else
+					hasPermission = new Holder<bool>(true);
 					#endif
 				}
 				return hasPermission.value;
