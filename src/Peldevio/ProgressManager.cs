@@ -113,6 +113,12 @@ namespace Peldevio
 
         public void Initialize(IProgressScheme scheme, IProgressPath path)
         {
+            if (this.steps != null)
+            {
+                foreach (var step in this.steps)
+                    (step as StepImplementation).Release();
+            }
+
             this.steps = null;
             this.currentStep = null;
             this.completedUids.Clear();
@@ -268,6 +274,11 @@ namespace Peldevio
             }
 
             ~StepImplementation()
+            {
+                this.accessManager.OnAccessChanged -= this.OnAccessChanged;
+            }
+
+            public void Release()
             {
                 this.accessManager.OnAccessChanged -= this.OnAccessChanged;
             }
