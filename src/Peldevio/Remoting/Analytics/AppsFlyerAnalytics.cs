@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 
 using Peldevio.Monetization;
 using Peldevio.Monetization.Internal;
@@ -42,7 +43,7 @@ namespace Peldevio.Remoting.Analytics
 
 				var eventValues = new Dictionary<string, string>
 				{
-				    { "af_revenue", string.Format("{0}", subscription.Proceeds) },
+				    { "af_revenue", string.Format(CultureInfo.InvariantCulture, "{0}", subscription.Proceeds) },
 				    { "af_content_id", subscription.ProductId },
 				    { "af_currency", "USD" }
 				};
