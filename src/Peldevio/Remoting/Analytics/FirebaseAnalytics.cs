@@ -31,7 +31,7 @@ namespace Peldevio.Remoting.Analytics
 		public void OnUserModelChanged(IUserModel user)
 		{
 			Peldevio.Utility.Log.Message("FirebaseAnalytics.OnUserChanged(" + (user == null ? "null" : user.ToString()) + ")");
-			CommonUserId = user.Identity.CommonUserId;
+			CommonUserId = user?.Identity.CommonUserId;
 		}
 
 		public void LogEvent(string name, Dictionary<string, object> parameters)
