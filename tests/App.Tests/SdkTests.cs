@@ -68,7 +68,14 @@ public class SdkTests
 		var done = new ManualResetEventSlim();
 		AggregateException error = null;
 		source.GenerateAuthToken("u1", t => done.Set(), e => { error = e; done.Set(); });
-		Assert.True(done.Wait(5000));
+		Assert.True(Program.Run(() => done.IsSet, 60f));
+		Assert.NotNull(error);
+
+		FirebaseFunctions.DefaultInstance.Register("authentication_getToken", data => "no token");
+		done.Reset();
+		error = null;
+		source.GenerateAuthToken("u1", t => done.Set(), e => { error = e; done.Set(); });
+		Assert.True(Program.Run(() => done.IsSet, 60f));
 		Assert.NotNull(error);
 
 		FirebaseFunctions.DefaultInstance.Register("authentication_getToken",
@@ -76,7 +83,7 @@ public class SdkTests
 		done.Reset();
 		string token = null;
 		source.GenerateAuthToken("u2", t => { token = t; done.Set(); }, e => done.Set());
-		Assert.True(done.Wait(5000));
+		Assert.True(Program.Run(() => done.IsSet, 60f));
 		Assert.Equal("token-for-u2", token);
 	}
 

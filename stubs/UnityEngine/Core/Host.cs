@@ -16,6 +16,7 @@ namespace UnityEngine
 		static readonly List<Coroutine> coroutines = new List<Coroutine>();
 		static readonly List<(MonoBehaviour mb, string method, double due, float rate)> invokes = new List<(MonoBehaviour, string, double, float)>();
 		static readonly List<(Object obj, double due)> doomed = new List<(Object, double)>();
+		static readonly List<Action> posted = new List<Action>();
 
 		static float fixedDue;
 
@@ -40,6 +41,7 @@ namespace UnityEngine
 				foreach (var mb in Live()) if (mb.started && mb.isActiveAndEnabled) Messages.Send(mb, "FixedUpdate");
 			foreach (var mb in Live()) { Begin(mb); if (mb.isActiveAndEnabled) Messages.Send(mb, "Update"); }
 			RunInvokes();
+			RunPosted();
 			ResumeCoroutines(false);
 			foreach (var mb in Live()) if (mb.started && mb.isActiveAndEnabled) Messages.Send(mb, "LateUpdate");
 			ResumeCoroutines(true);
@@ -67,6 +69,7 @@ namespace UnityEngine
 			lock (coroutines) coroutines.Clear();
 			lock (invokes) invokes.Clear();
 			lock (doomed) doomed.Clear();
+			lock (posted) posted.Clear();
 			PlayerPrefs.DeleteAll();
 			Time.Reset();
 			SceneManager.Reset();
@@ -233,6 +236,15 @@ namespace UnityEngine
 				if ((c.realtime ? Time.realtimeAsDouble : Time.timeAsDouble) < c.resumeAt) continue;
 				lock (c) Step(c);
 			}
+		}
+
+		// Work handed to the main thread from other threads runs in the next frame, in the order it came.
+		internal static void Post(Action action) { lock (posted) posted.Add(action); }
+		static void RunPosted()
+		{
+			List<Action> run;
+			lock (posted) { run = posted.ToList(); posted.Clear(); }
+			foreach (var action in run) action();
 		}
 
 		internal static void AddInvoke(MonoBehaviour mb, string method, float time, float rate) { lock (invokes) invokes.Add((mb, method, Time.timeAsDouble + time, rate)); }

@@ -9,6 +9,8 @@ using UnityEngine;
 
 using System.Threading.Tasks;
 
+using Firebase.Extensions;
+
 namespace Peldevio.Remoting.Authentication
 {
     /// <summary>
@@ -37,8 +39,17 @@ namespace Peldevio.Remoting.Authentication
             functions
                 .GetHttpsCallable("authentication_getToken")
                 .CallAsync(json)
-                .ContinueWith((Task<HttpsCallableResult> task) =>
+                .ContinueWithOnMainThread((Task<HttpsCallableResult> task) =>
                 {
+                    if (task.IsCanceled)
+                    {
+                        Debug.LogError("FirebaseCloudFunctions.GenerateAuthToken: Cancelled");
+                        if (onError != null)
+                        {
+                            onError(new AggregateException(new TaskCanceledException(task)));
+                        }
+                        return;
+                    }
                     if (task.IsFaulted)
                     {
                         string justification = "";
@@ -59,8 +70,21 @@ namespace Peldevio.Remoting.Authentication
                         return;
                     }
 
-                    Dictionary<object, object> resultData = task.Result.Data as Dictionary<object, object>;
-                    String token = (String)resultData["token"];
+                    String token;
+                    try
+                    {
+                        Dictionary<object, object> resultData = task.Result.Data as Dictionary<object, object>;
+                        token = (String)resultData["token"];
+                    }
+                    catch (Exception readException)
+                    {
+                        Debug.LogError("FirebaseCloudFunctions.GenerateAuthToken: Invalid result = " + readException.Message);
+                        if (onError != null)
+                        {
+                            onError(new AggregateException(readException));
+                        }
+                        return;
+                    }
 
                     //  Notify the delegate.
                     if (onComplete != null)
