@@ -125,6 +125,7 @@ namespace Peldevio.Remoting.Authentication
             this.authProvider.SignOut(
                 () =>
                 {
+                    this.authProvider.OnAuthStateChanged += OnAuthStateChanged;
                     this.Authenticate(null,
                         () =>
                         {
@@ -134,14 +135,12 @@ namespace Peldevio.Remoting.Authentication
                             {
                                 onComplete();
                             }
-                            this.authProvider.OnAuthStateChanged += OnAuthStateChanged;
                         }, (System.AggregateException exception) =>
                         {
                             if (onError != null)
                             {
                                 onError(exception);
                             }
-                            this.authProvider.OnAuthStateChanged += OnAuthStateChanged;
                         });
                 }, (System.AggregateException exception) =>
                 {
