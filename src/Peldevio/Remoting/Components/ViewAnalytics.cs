@@ -69,6 +69,11 @@ namespace Peldevio.Remoting.Components
 			return;
 		}
 
+		private void OnDestroy ()
+		{
+			RemotingManager.OnStateChanged.RemoveListener(OnRemotingStateChanged);
+		}
+
 		private void OnRemotingStateChanged ( RemotingManager.State state )
 		{
 			if ( state == RemotingManager.State.Operating )
