@@ -260,6 +260,7 @@ namespace Peldevio.Remoting.Core
                             catch (Exception e)
                             {
                                 Debug.LogError("Initialization failed on error: " + e + "\n");
+                                initializationState.Fail(new AggregateException(e));
                             }
                         },
                         initializationState.Fail);
@@ -294,6 +295,9 @@ namespace Peldevio.Remoting.Core
                 {
                     Firebase.Authentication.OnUserIdentityChanged += OnFirebaseUserIdentityChanged;
                     Firebase.ProfileStorage.OnUserModelChanged += OnFirebaseUserProfileChanged;
+
+                    if (authenticationState.Perform == null)
+                        authenticationState.Perform = Authenticator(UserIdentity.Identity, UserIdentity.Password, UserIdentity.Identity.IsRegistered);
 
                     authenticationState.Perform();
                 }
