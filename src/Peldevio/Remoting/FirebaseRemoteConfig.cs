@@ -137,6 +137,12 @@ namespace Peldevio.Remoting
 		{
 			Firebase.RemoteConfig.FirebaseRemoteConfig.FetchAsync(TimeSpan.FromSeconds(expiration)).ContinueWith(task =>
 			{
+				if ( task.IsFaulted || task.IsCanceled )
+				{
+					Log.Attention("Remote config fetch did not complete");
+					return;
+				}
+
 				Firebase.RemoteConfig.FirebaseRemoteConfig.ActivateFetched();
 
 				Log.Message("Fetched and activated remote config");
