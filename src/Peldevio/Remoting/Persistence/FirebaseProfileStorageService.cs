@@ -59,7 +59,9 @@ namespace Peldevio.Remoting.Persistence
 
             public void IncrementUserProfile(string key, object value, Action onComplete, ErrorCallback onError)
             {
+                Exception transactionError = null;
                 DatabaseReference.Child(key).RunTransaction((MutableData mutableData) => {
+                    transactionError = null;
                     try {
                         Debug.Log("Increment value: " + mutableData.Value + " of type " + (mutableData.Value != null ? mutableData.Value.GetType().ToString() : "NULL") + " by " + value.GetType().ToString() + "\n");
                         if (value is string) {
@@ -71,17 +73,17 @@ namespace Peldevio.Remoting.Persistence
                         }
                     } catch (Exception e) {
                         Debug.LogError(e);
-                        if (onError != null) {
-                            onError(FirebaseConnector.GenerateException("FirebaseRealtimeDatabase.UserRepresentation.RunTransaction.Func encountered an error: " + e));
-                        }
+                        transactionError = e;
                         return TransactionResult.Abort();
                     }
                     return TransactionResult.Success(mutableData);
                 }).ContinueWith(UnityThread.Action<Task>((task) => {
-                    if (task.IsFaulted) {
+                    if (task.IsFaulted || transactionError != null) {
                         Debug.LogError("FirebaseRealtimeDatabase.UserRepresentation.IncrementUserProfile(): failed to update profile data: " + task.Exception);
                         if (onError != null) {
-                            onError(FirebaseConnector.GenerateException("FirebaseRealtimeDatabase.UserRepresentation.RunTransaction encountered an error: " + task.Exception));
+                            onError(transactionError != null
+                                ? FirebaseConnector.GenerateException("FirebaseRealtimeDatabase.UserRepresentation.RunTransaction.Func encountered an error: " + transactionError)
+                                : FirebaseConnector.GenerateException("FirebaseRealtimeDatabase.UserRepresentation.RunTransaction encountered an error: " + task.Exception));
                         }
                     } else if (task.IsCompleted) {
                         if (onComplete != null) {
