@@ -228,6 +228,7 @@ namespace Peldevio.Remoting
 					catch(Exception exception)
 					{
 						Peldevio.Utility.Log.Error("Initialization failed on error: " + exception);
+						fsm.CurrentState = failureState;
 					}
 				}, initializationState.Fail);
 			};
@@ -261,6 +262,9 @@ namespace Peldevio.Remoting
 					{
 						connector.ProfileStorage.OnUserModelChanged += OnUserProfileChanged;
 					}
+
+					if(authenticationState.Perform == null)
+						authenticationState.Perform = Authenticator(UserIdentity.Identity, UserIdentity.Password, UserIdentity.Identity.IsRegistered);
 
 					authenticationState.Perform();
 				}
