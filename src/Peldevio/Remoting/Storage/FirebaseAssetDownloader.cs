@@ -17,7 +17,7 @@ namespace Peldevio.Remoting.Storage
 				Texture2D tex = new Texture2D(2, 2);
 				tex.LoadImage(task.Result);
 				return tex;
-			});
+			}, TaskScheduler.FromCurrentSynchronizationContext());
 		}
 
 		public Task<string> DownloadText(string path)
@@ -39,6 +39,10 @@ namespace Peldevio.Remoting.Storage
 		{
 			return FirebaseStorage.DefaultInstance.GetReference(path).GetBytesAsync(10485760L).ContinueWith<byte[]>((Task<byte[]> task) =>
 			{
+				if (task.IsCanceled)
+				{
+					throw new TaskCanceledException(task);
+				}
 				if (task.IsFaulted || task.IsCanceled)
 				{
 					foreach (var exception in task.Exception.Flatten().InnerExceptions)
@@ -56,6 +60,10 @@ namespace Peldevio.Remoting.Storage
 		{
 			return FirebaseStorage.DefaultInstance.GetReference(path).GetDownloadUrlAsync().ContinueWith<Uri>((Task<Uri> task) =>
 			{
+				if (task.IsCanceled)
+				{
+					throw new TaskCanceledException(task);
+				}
 				if (task.IsFaulted || task.IsCanceled)
 				{
 					foreach (var exception in task.Exception.Flatten().InnerExceptions)
