@@ -189,7 +189,7 @@ namespace Peldevio.Remoting
 			UnityEngine.Debug.Log("UserIdentityConnector.OnUserAuthenticationChanged (" + userIdentity + ", password = '" + ( password == null ? "NULL" : "***" ) + "')\n");
 
 			if ( !identity.Equals(userIdentity) ||
-				( string.IsNullOrEmpty(password) != string.IsNullOrEmpty(Password) && password != Password ) )
+				( string.IsNullOrEmpty(password) ? !string.IsNullOrEmpty(Password) : password != Password ) )
 			{
 				UnityEngine.Debug.Log("...identity has changed.\nIdentity was: " + identity + ", password = '" + ( Password == null ? "NULL" : "***" ) + "'\n");
 
