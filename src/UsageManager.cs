@@ -76,6 +76,7 @@ public class UsageManager : MonoBehaviour
             PlayerPrefs.SetString(PlayerPrefsKeyUsageInstalledVersion, AppSettings.version);
 
             UpgradeDate = DateTime.Now;
+            PlayerPrefs.SetInt(PlayerPrefsKeyUsageSessionCountSinceInstall, SessionCountTotal + 1);
             PlayerPrefs.SetInt(PlayerPrefsKeyUsageSessionCountSinceUpgrade, 1);
 
             if (OnUpgrade != null)
@@ -83,6 +84,7 @@ public class UsageManager : MonoBehaviour
                 OnUpgrade();
             }
 
+            OnPropertyChanged(Property.SessionCountSinceInstall);
             OnPropertyChanged(Property.SessionCountSinceUpgrade);
         }
         else

@@ -179,7 +179,7 @@ public class WidgetsTests
 			Assert.Equal((2, 2), (Peldevio.Usage.UsageManager.SessionCountTotal, Peldevio.Usage.UsageManager.SessionCountSinceUpgrade));
 			PlayerPrefs.SetString("PlayerPrefsKeyInstalledVersion", "0.0.1");
 			Launch();
-			Assert.Equal((2, 1), (Peldevio.Usage.UsageManager.SessionCountTotal, Peldevio.Usage.UsageManager.SessionCountSinceUpgrade));
+			Assert.Equal((3, 1), (Peldevio.Usage.UsageManager.SessionCountTotal, Peldevio.Usage.UsageManager.SessionCountSinceUpgrade));
 			Assert.Equal((1, 1, 3), (installs, upgrades, sessions));
 		}
 		finally

@@ -92,10 +92,12 @@ namespace Peldevio.Usage
                 UpgradeDate = DateTime.Now;
 
                 // remember how many sessions there were
+                UnityEngine.PlayerPrefs.SetInt(PlayerPrefsKeyUsageSessionCountSinceInstall, SessionCountTotal + 1);
                 UnityEngine.PlayerPrefs.SetInt(PlayerPrefsKeyUsageSessionCountSinceUpgrade, 1);
 
                 if (OnUpgrade != null) OnUpgrade();
 
+                OnPropertyChanged(Property.SessionCountSinceInstall);
                 OnPropertyChanged(Property.SessionCountSinceUpgrade);
             }
             else
