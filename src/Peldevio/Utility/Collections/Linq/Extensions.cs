@@ -14,7 +14,7 @@ namespace Peldevio.Utility.Collections.Linq
 		public static bool Contains<T>(this IEnumerable<T> items, T item)
 		{
 			foreach (var v in items) {
-				if (item.Equals (v)) {
+				if (item == null ? v == null : item.Equals (v)) {
 					return true;
 				}
 			}
