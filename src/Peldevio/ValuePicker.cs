@@ -83,6 +83,8 @@ namespace Peldevio
 
 		private void OnScrollPositionChanged (float position)
 		{
+			if (collection.Data.Count == 0)
+				return;
 			int selectedPosition = Mathf.RoundToInt (position.Clamp (0, collection.Data.Count - 1));
 			scrollList.SelectedPosition = selectedPosition;
 			CurrentValueItem = collection.Data [selectedPosition];
