@@ -8,8 +8,12 @@ public static class PersistentString {
     {
         get
         {
-            AndroidJavaClass environment = new AndroidJavaClass("android.os.Environment");
-            string sdcardPath = environment.CallStatic<AndroidJavaObject>("getExternalStorageDirectory").Call<string>("getAbsolutePath");
+            string sdcardPath;
+            using (AndroidJavaClass environment = new AndroidJavaClass("android.os.Environment"))
+            using (AndroidJavaObject storageDirectory = environment.CallStatic<AndroidJavaObject>("getExternalStorageDirectory"))
+            {
+                sdcardPath = storageDirectory.Call<string>("getAbsolutePath");
+            }
             string cachePath = Path.Combine(sdcardPath, Application.identifier + ".persistent");
             Directory.CreateDirectory(cachePath);
             return cachePath;

@@ -158,8 +158,12 @@ namespace Peldevio.Persistence
 			get
 			{
 				#if UNITY_ANDROID
-				var environmentClass = new AndroidJavaClass("android.os.Environment");
-				var directoryPath = environmentClass.CallStatic<AndroidJavaObject>("getExternalStorageDirectory").Call<string>("getAbsolutePath");
+				string directoryPath;
+				using (var environmentClass = new AndroidJavaClass("android.os.Environment"))
+				using (var storageDirectory = environmentClass.CallStatic<AndroidJavaObject>("getExternalStorageDirectory"))
+				{
+					directoryPath = storageDirectory.Call<string>("getAbsolutePath");
+				}
 				var path         = Path.Combine(directoryPath, Application.identifier + ".persistent");
 				Directory.CreateDirectory(path);
 				return path;
