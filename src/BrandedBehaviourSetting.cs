@@ -16,8 +16,19 @@ public class BrandedBehaviourSetting : MonoBehaviour
   private void Start()
   {
     UpdateLabel();
-    PlayerProfile.nameToUpdateEvent["branded_behaviour_enabled"] += (name, value) => UpdateLabel();
+    PlayerProfile.nameToUpdateEvent["branded_behaviour_enabled"] += OnBrandedBehaviourEnabledChanged;
     GuitarCodeManager.onIssuerChanged += UpdateLabel;
+  }
+
+  private void OnDestroy()
+  {
+    PlayerProfile.nameToUpdateEvent["branded_behaviour_enabled"] -= OnBrandedBehaviourEnabledChanged;
+    GuitarCodeManager.onIssuerChanged -= UpdateLabel;
+  }
+
+  private void OnBrandedBehaviourEnabledChanged(string name, int value)
+  {
+    UpdateLabel();
   }
 
   public void OnSettingChanged(bool isEnabled)

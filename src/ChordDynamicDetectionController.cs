@@ -165,6 +165,10 @@ public class ChordDynamicDetectionController : StateBehaviour {
         Reset();
     }
 
+    private void OnDestroy() {
+        CurrentSong.OnSongChanged -= OnSongChanged;
+    }
+
     bool ShouldDisplayFeedbackHelp {
         get {
             return ChordDetectionMethodController.IsChordDetectionEnabled && 

@@ -14,6 +14,10 @@ public class ChordSequenceDisplay : PlaybackBehaviour {
     CurrentSong.OnSongChanged += OnSongChanged;
   }
 
+  private void OnDestroy() {
+    CurrentSong.OnSongChanged -= OnSongChanged;
+  }
+
   protected override void Start() {
     base.Start();
   }

@@ -14,13 +14,27 @@ public class PianokeLevelObserver : UnityEngine.MonoBehaviour
     public UnityEvent onEnableBothHandsWhiteKeys;
     public UnityEvent onEnableBothHandsAllKeys;
 
+    private System.Action removeLevelHandler;
+
     private void Start()
     {
         UpdateChords((PianokeLevelController.PianokeLevel)PlayerProfile.GetProperty("pianoke_level", (int)PianokeLevelController.PianokeLevel.SingleFingerWhiteKeys));
+        var previousHandlers = PlayerProfile.nameToUpdateEvent["pianoke_level"];
         PlayerProfile.nameToUpdateEvent["pianoke_level"] += (name, value) =>
         {
             UpdateChords((PianokeLevelController.PianokeLevel)value);
         };
+        var levelHandler = PlayerProfile.nameToUpdateEvent["pianoke_level"] - previousHandlers;
+        removeLevelHandler = () => PlayerProfile.nameToUpdateEvent["pianoke_level"] -= levelHandler;
+    }
+
+    private void OnDestroy()
+    {
+        if (removeLevelHandler != null)
+        {
+            removeLevelHandler();
+            removeLevelHandler = null;
+        }
     }
 
     private void UpdateChords(PianokeLevelController.PianokeLevel level)

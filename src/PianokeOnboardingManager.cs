@@ -291,6 +291,16 @@ public class PianokeOnboardingManager : MonoBehaviour
         animateScreenTransition.onAnimationFinished.RemoveListener(OnTransitionToPlayerFinished);
     }
 
+    private void OnSongChanged(Song song)
+    {
+        perfectPlayingStart = Time.realtimeSinceStartup;
+    }
+
+    private void OnDestroy()
+    {
+        CurrentSong.OnSongChanged -= OnSongChanged;
+    }
+
     private void OnFirstSongListEnter()
     {
         songListController.SetSelectedCategoryIndex(BeginnerSongListCategoryIndex);
@@ -338,10 +348,7 @@ public class PianokeOnboardingManager : MonoBehaviour
                 HasSeenLevelTip = true;
             }
         });
-        CurrentSong.OnSongChanged += (song) =>
-        {
-            perfectPlayingStart = Time.realtimeSinceStartup;
-        };
+        CurrentSong.OnSongChanged += OnSongChanged;
         chordDetectionState.onIncorrectChordCountChanged.AddListener((count) =>
         {
             perfectPlayingStart = Time.realtimeSinceStartup;

@@ -34,6 +34,11 @@ public class SongChordsObserver : PlaybackBehaviour
         }
     }
 
+    private void OnDestroy()
+    {
+        CurrentSong.OnSongChanged -= OnSongChanged;
+    }
+
     protected override void OnSongTranspose(TransposeType transpose)
     {
         if (CurrentSong.song != null)

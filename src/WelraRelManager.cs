@@ -34,20 +34,31 @@ public class WelraRelManager : OnlineSongCatalogDelegate
     {
         // Listens for profile-flag changes, issuer changes and branding changes, then applies the
         // current state once at startup.
-        PlayerProfile.nameToUpdateEvent["branded_behaviour_enabled"] += (string name, int value) =>
-        {
-            var flag = value == 1;
-            UpdateBehaviour(GuitarCodeManager.GuitarCodeIssuer, flag);
-        };
+        PlayerProfile.nameToUpdateEvent["branded_behaviour_enabled"] += OnBrandedBehaviourEnabledChanged;
 
-        GuitarCodeManager.onIssuerChanged += (string issuer) =>
-        {
-            OnBrandingStatusChanged();
-        };
+        GuitarCodeManager.onIssuerChanged += OnIssuerChanged;
 
         BrandingManager.onBrandingChanged += OnBrandingStatusChanged;
 
         UpdateBehaviour(GuitarCodeManager.GuitarCodeIssuer, PlayerProfile.GetBool("branded_behaviour_enabled", false));
+    }
+
+    void OnDestroy()
+    {
+        PlayerProfile.nameToUpdateEvent["branded_behaviour_enabled"] -= OnBrandedBehaviourEnabledChanged;
+        GuitarCodeManager.onIssuerChanged -= OnIssuerChanged;
+        BrandingManager.onBrandingChanged -= OnBrandingStatusChanged;
+    }
+
+    void OnBrandedBehaviourEnabledChanged(string name, int value)
+    {
+        var flag = value == 1;
+        UpdateBehaviour(GuitarCodeManager.GuitarCodeIssuer, flag);
+    }
+
+    void OnIssuerChanged(string issuer)
+    {
+        OnBrandingStatusChanged();
     }
 
     void OnBrandingStatusChanged()
