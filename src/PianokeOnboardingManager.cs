@@ -251,6 +251,7 @@ public class PianokeOnboardingManager : MonoBehaviour
     public void OnSkillLevelQuestionAnswer(string skillLevel)
     {
         pianokeLevelController.SetSkillLevel(skillLevel);
+        HasAnsweredQuestions = true;
         skillQuestion.Hide();
         questionBackground.Hide();
         var text = "<size=32>WELCOME TO PIANOKE!</size>\n\n";
@@ -323,7 +324,6 @@ public class PianokeOnboardingManager : MonoBehaviour
             skillQuestion.gameObject.SetActive(false);
             questionBackground.gameObject.SetActive(true);
             instrumentQuestion.Show();
-            HasAnsweredQuestions = true;
         }
 
         if (onboardingVersion == 3 && SongPlayerCount == 0)
@@ -404,8 +404,8 @@ public class PianokeOnboardingManager : MonoBehaviour
                                 {
                                     MellevelAnalytics.Instance().MixpanelLogEvent("Suggested level up", new Dictionary<string, object>
                                         {
-                                            { "From level", GuitarDiaryManager.PianokeLevelBeginner.ToString() },
-                                            { "To level", PianokeLevelController.PianokeLevelBeginnerPlus.ToString() },
+                                            { "From level", GuitarDiaryManager.PianokeLevelBeginnerPlus.ToString() },
+                                            { "To level", GuitarDiaryManager.PianokeLevelIntermediate.ToString() },
                                             { "Response", "true" },
                                         });
                                     pianokeLevelController.SetSkillLevel(GuitarDiaryManager.PianokeLevelIntermediate);
