@@ -20,8 +20,15 @@ public class PlatformText : MonoBehaviour
     private void Awake()
     {
         text = GetComponent<Text>();
+#if UNITY_IOS
+        text.text = iOSText;
+#elif UNITY_ANDROID
         text.text = AndroidText;
-        LocalizationKey += "_ANDROID";
+        if (LocalizationKey == null || !LocalizationKey.EndsWith("_ANDROID"))
+            LocalizationKey += "_ANDROID";
+#else
+        text.text = StandaloneText;
+#endif
     }
     private void OnEnable()
 	{
