@@ -48,6 +48,7 @@ public class PlayerExperienceViewer : MonoBehaviour
             // Moves the self-assessment panel back to horizontal 0, keeping its height, before
             // each showing.
             selfAssessment.anchoredPosition = new Vector2(0, selfAssessment.anchoredPosition.y);
+            gameObject.SetActive(true);
             StartCoroutine(Fade(true));
         }
     }
@@ -93,7 +94,7 @@ public class PlayerExperienceViewer : MonoBehaviour
             yield return null;
         }
 
-        onScreen = false;
+        onScreen = fadeIn;
         mainCanvasGroup.alpha = fadeIn ? 1f : 0f;
         
         // Raised after either direction; deactivating after a fade-out also ends any coroutine
