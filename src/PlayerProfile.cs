@@ -626,7 +626,7 @@ public static class PlayerProfile
 
     public static void AddPlaylistSong(string songId)
     {
-        if (!_songPlayList.Contains(songId))
+        if (!PlaylistSongs.Contains(songId))
         {
             _songPlayList.Add(songId);
             SavePlaylistSongs();

@@ -170,6 +170,17 @@ public class SongsTests
 		}
 	}
 
+	[Fact]
+	public void AddingAPlaylistSongKeepsTheStoredPlaylist()
+	{
+		Host.Reset();
+		foreach (var id in PlayerProfile.PlaylistSongs.ToList()) PlayerProfile.RemovePlaylistSong(id);
+		PlayerPrefs.SetString(PlayerProfile.MYPLAYLIST_SONGS, "r1,p2");
+		PlayerProfile.AddPlaylistSong("p1");
+		Assert.Equal("r1,p2,p1", PlayerPrefs.GetString(PlayerProfile.MYPLAYLIST_SONGS));
+		foreach (var id in PlayerProfile.PlaylistSongs.ToList()) PlayerProfile.RemovePlaylistSong(id);
+	}
+
 	static SongListController NewSongList(SongCatalog catalog)
 	{
 		var list = new GameObject("SongList");
