@@ -36,6 +36,7 @@ public class ProgressOverlay : OverlayBase {
       this.Slider.onValueChanged.AddListener(delegate { onProgressChanged(this.Slider.value); });
     }
 
+    this.onProgressCompleted = null;
     if (onProgressCompleted != null) {
       this.onProgressCompleted = onProgressCompleted;
     }
