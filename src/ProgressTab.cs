@@ -280,10 +280,11 @@ public class ProgressTab : MonoBehaviour
 				}
 				else if (_timeScale == 1)
 				{
-					// Weeks compare by ISO week number and months by year and then month, so plays
-					// in the same period as currentDate give zero and join the current bucket.
+					// Weeks compare by ISO week number (by week-starting Monday across years) and
+					// months by year and then month, so plays in the same period as currentDate
+					// give zero and join the current bucket.
 					if (playDate.Year != currentDate.Year) {
-						dateDifference = GetIso8601WeekOfYear(currentDate).CompareTo( GetIso8601WeekOfYear(playDate) );						
+						dateDifference = playDate.AddDays(-(((int)playDate.DayOfWeek + 6) % 7)).CompareTo( currentDate.AddDays(-(((int)currentDate.DayOfWeek + 6) % 7)) );
 					}
 					else {
 						dateDifference = GetIso8601WeekOfYear(playDate).CompareTo( GetIso8601WeekOfYear(currentDate) );
@@ -554,8 +555,8 @@ public class ProgressTab : MonoBehaviour
 		}
 		else if (_timeScale == 1)
 		{
-			// First moves back to that week's Sunday, then counts whole weeks to today.
-			int weeksAgo = (int)(DateTime.Today.Subtract(date.AddDays(-(int)date.DayOfWeek)).TotalDays) / 7;
+			// Moves both dates back to their week's Monday, then counts whole weeks between them.
+			int weeksAgo = (int)(DateTime.Today.AddDays(-(((int)DateTime.Today.DayOfWeek + 6) % 7)).Subtract(date.AddDays(-(((int)date.DayOfWeek + 6) % 7))).TotalDays) / 7;
 			position = new Vector3((5f - weeksAgo) / 6f + (1f / 6f / 2f),
 			averageScore,
 			GetSize(relatedPlays.Count));
@@ -651,11 +652,11 @@ public class ProgressTab : MonoBehaviour
 		}
 		else if (_timeScale == 1)
 		{
-			return DateTime.Today.AddDays(-6*7);
+			return DateTime.Today.AddDays(-5*7);
 		}
 		else if (_timeScale == 2)
 		{
-			return DateTime.Today.AddMonths(-6);
+			return DateTime.Today.AddMonths(-5);
 		}
 		else
 		{
