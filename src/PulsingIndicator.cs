@@ -6,13 +6,14 @@ public class PulsingIndicator : MonoBehaviour {
    public bool enabledAtStart;
 
    private bool pulsing = false;
+   private bool requested = false;
    private Color cacheColor;
 
    private float elapsed = 0;
 
    void Awake() {
       cacheColor = indicator.color;
-      EnableIndicator(enabledAtStart);
+      if (!requested) EnableIndicator(enabledAtStart);
    }
 
    void LateUpdate() {
@@ -25,6 +26,7 @@ public class PulsingIndicator : MonoBehaviour {
 
    public void EnableIndicator(bool enabled) {
       elapsed = 0;
+      requested = true;
       this.gameObject.SetActive(enabled);
       pulsing = enabled;
    }
