@@ -20,6 +20,7 @@ public class ScreenBlur : MonoBehaviour
     CanvasGroup cGroup;
     TextureBlur texBlur;
     Texture2D tex;
+    Sprite blurSprite;
 
     RectTransform rt;
     WaitForEndOfFrame waitEndFrame;
@@ -42,6 +43,11 @@ public class ScreenBlur : MonoBehaviour
         ClearBlur();
     }
 
+    void OnDestroy()
+    {
+        if (tex != null) Destroy(tex);
+    }
+
     public void Show()
     {
         StartCoroutine(BlurScreen(fadeIn, numberOfFramesToWait));
@@ -62,7 +68,7 @@ public class ScreenBlur : MonoBehaviour
         
         
         transitionJustStopped = false;
-        if (AnimateScreenTransition.IsTransitioning())
+        while (AnimateScreenTransition.IsTransitioning())
         {
             transitionJustStopped = true;
             yield return null;
@@ -81,7 +87,7 @@ public class ScreenBlur : MonoBehaviour
         rt.GetWorldCorners(worldCorners);
         Rect rect = new Rect(worldCorners[0].x, worldCorners[0].y, worldCorners[2].x - worldCorners[0].x, worldCorners[2].y - worldCorners[0].y);
 
-        if (tex == null || tex.width != rect.width && tex.height != rect.height)
+        if (tex == null || tex.width != rect.width || tex.height != rect.height)
         {
             if (rect.width + rect.x > Screen.width)
             {
@@ -92,6 +98,7 @@ public class ScreenBlur : MonoBehaviour
             {
                 rect.height = Screen.height - rect.y;
             }
+            if (tex != null && image.sprite == null) Destroy(tex);
             tex = new Texture2D((int)rect.width, (int)rect.height, TextureFormat.RGB24, false);
         }
 
@@ -115,7 +122,13 @@ public class ScreenBlur : MonoBehaviour
 
         yield return null;
 
-        image.sprite = Sprite.Create(tex, new Rect(0, 0, tex.width, tex.height), new Vector2(0.5f, 0.5f));
+        if (blurSprite != null)
+        {
+            if (blurSprite.texture != tex) Destroy(blurSprite.texture);
+            Destroy(blurSprite);
+        }
+        blurSprite = Sprite.Create(tex, new Rect(0, 0, tex.width, tex.height), new Vector2(0.5f, 0.5f));
+        image.sprite = blurSprite;
         image.color = Color.white;
 
         if (fade)
@@ -150,6 +163,7 @@ public class ScreenBlur : MonoBehaviour
     void ClearBlur()
     {
         image.sprite = null;
+        if (blurSprite != null) Destroy(blurSprite);
         Color c = Color.white;
         c.a = 0;
         image.color = c;
