@@ -124,7 +124,7 @@ public class ScrollingPlaybackAnimation<T> where T : ScrollingPlaybackItem
               previous.canvasGroup.alpha = 1.0f - progress;
           }
 
-          if (index - 1 < count)
+          if (index > 0 && index - 1 < count)
           {
             T current = pool.Get(index - 1);
             current.transform.localPosition = new Vector2(
@@ -159,7 +159,7 @@ public class ScrollingPlaybackAnimation<T> where T : ScrollingPlaybackItem
           }
           if (!isPlaying)
           {
-            if (index - 1 < count)
+            if (index > 0 && index - 1 < count)
               pool.Remove(index - 1);
 
             if (index < count)
