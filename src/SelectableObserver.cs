@@ -1,7 +1,8 @@
 /*
  * Polls the EventSystem selection every 0.05 seconds while enabled and raises
  * onSelectedGameObjectChanged on each change. It restores the previous selection when the new one
- * is null, or when its position, converted by the canvas camera's ScreenToViewportPoint, has a y
+ * is null, or when its position, converted to viewport space by the canvas camera (or by the screen
+ * size when the canvas has no camera), has a y
  * above 1.05 or below -0.05, so navigation cannot leave focus off screen.
  */
 using UnityEngine;
@@ -30,12 +31,11 @@ public class SelectableObserver : MonoBehaviour
 
     void CheckSelectedGameObject()
     {
-        // Loaded from the cache at the start of every poll, so it always names the selection seen
-        // on the previous poll, which is what both restore paths select again.
-        previousSelectedGameObject = previousSelectedCache;
-
-        if (previousSelectedGameObject != EventSystem.current.currentSelectedGameObject)
+        if (previousSelectedCache != EventSystem.current.currentSelectedGameObject)
         {
+            // Loaded from the cache only when the selection changes, so it names the selection held
+            // before the latest change, which is what both restore paths select again.
+            previousSelectedGameObject = previousSelectedCache;
             // Listeners hear every change, including one that is undone just below.
             onSelectedGameObjectChanged.Invoke(EventSystem.current.currentSelectedGameObject);
             previousSelectedCache = EventSystem.current.currentSelectedGameObject;
@@ -45,7 +45,10 @@ public class SelectableObserver : MonoBehaviour
             //Don Allow selecting gameobject outside the screen position
             if (EventSystem.current.currentSelectedGameObject != null)
             {
-                elementPosition = referenceCanvas.worldCamera.ScreenToViewportPoint(EventSystem.current.currentSelectedGameObject.transform.position);
+                Vector3 position = EventSystem.current.currentSelectedGameObject.transform.position;
+                elementPosition = referenceCanvas.worldCamera != null
+                    ? referenceCanvas.worldCamera.WorldToViewportPoint(position)
+                    : new Vector3(position.x / Screen.width, position.y / Screen.height, position.z);
             }
 
             if (elementPosition.y > 1.05 || elementPosition.y < -0.05 || EventSystem.current.currentSelectedGameObject == null)

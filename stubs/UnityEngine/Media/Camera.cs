@@ -23,5 +23,8 @@ namespace UnityEngine
 		{
 			return new Vector3(position.x / Screen.width, position.y / Screen.height, position.z);
 		}
+
+		// The stand-in draws no 3D view: its world units are screen pixels.
+		public Vector3 WorldToViewportPoint(Vector3 position) => ScreenToViewportPoint(position);
 	}
 }
