@@ -142,7 +142,7 @@ public class SettingsPopup : MonoBehaviour {
 
     public void BackPressed()
     {
-        if(!editingVolumeSlider && !editingResolutionSlider)
+        if(!editingVolumeSlider && !editingResolutionSlider && !editingAudioQualitySlider)
         {
             HideSettings();
         }
@@ -155,6 +155,10 @@ public class SettingsPopup : MonoBehaviour {
             else if (editingResolutionSlider)
             {
                 resolutionSelector.Select();
+            }
+            else if (editingAudioQualitySlider)
+            {
+                audioQualitySelector.Select();
             }
         }
         editingVolumeSlider = false;
