@@ -70,6 +70,22 @@ namespace SimpleJSON
             }
 
 
+            if (type.IsArray)
+            {
+                Type elementType = type.GetElementType();
+                var items = new List<object>();
+                foreach (KeyValuePair<string, JSONNode> e in node)
+                {
+                    items.Add(Parse(e, elementType));
+                }
+                Array array = Array.CreateInstance(elementType, items.Count);
+                for (int i = 0; i < items.Count; i++)
+                {
+                    array.SetValue(items[i], i);
+                }
+                return array;
+            }
+
             object target = Activator.CreateInstance(type, true);
             Type collectionType = null;
 
