@@ -38,13 +38,14 @@ public class Skill
     public bool ReportProgress()
     {
         // Example: with increment 2 and maxValue 10, progression 8 becomes 10, completed is set,
-        // and the method returns before the timestamp line runs.
+        // and the timestamp is updated before the method returns.
         if(!skillProgression.completed && skillProgression.progression < maxValue)
         {
             skillProgression.progression += increment;
             if(skillProgression.progression >= maxValue)
             {
                 skillProgression.completed = true;
+                skillProgression.updatedAtTimestamp = TimeUtils.DateTimeToUnixTimeStamp(DateTime.UtcNow);
                 return true;
             }
             skillProgression.updatedAtTimestamp = TimeUtils.DateTimeToUnixTimeStamp(DateTime.UtcNow);
