@@ -88,6 +88,8 @@ public class SolnetorController : PlaybackBehaviour
 	
 	private int deviceTutorMode;
 
+	private bool solnetorSoundListening;
+
 	private float normalFretboardVerticalPosition;
 	private Sprite normalFretboardImage;
 	private Color normalFretboardLabelColor = Color.white;
@@ -394,9 +396,13 @@ public class SolnetorController : PlaybackBehaviour
 	{
 		SolnetorBinding.PauseAudio(PlayerProfile.GetProperty("solnetor_sound", (int)Sound.Free) != (int)Sound.Free);
 
-        PlayerProfile.nameToUpdateEvent["solnetor_sound"] += (name, value) =>
+        if (!solnetorSoundListening)
         {
-            SolnetorBinding.PauseAudio(value != (int)Sound.Free);
-        };
+            solnetorSoundListening = true;
+            PlayerProfile.nameToUpdateEvent["solnetor_sound"] += (name, value) =>
+            {
+                SolnetorBinding.PauseAudio(value != (int)Sound.Free);
+            };
+        }
     }
 }
