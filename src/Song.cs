@@ -209,6 +209,7 @@ public class Song {
 
   public bool isProChordXml;
   private bool limitedLyricsCreated;
+  private bool rowsPerLyricLine;
 
   #region coding
   public void Assign(string xml) {
@@ -269,6 +270,11 @@ public class Song {
     }
 
     // claps are taken from the snares
+    if (snares == null) {
+      kicks = Enumerable.Range(0, length).Select(i => new List<string>()).ToList();
+      snares = Enumerable.Range(0, length).Select(i => new List<string>()).ToList();
+      hihats = Enumerable.Range(0, length).Select(i => new List<string>()).ToList();
+    }
     claps = snares;
 
     selectedTranspose = TransposeType.Normal;
@@ -523,6 +529,8 @@ public class Song {
             start -= backup.Duration;
             break;
           case MeasureElementType.Forward:
+            Domain.Forward forward = measureElement.Element as Domain.Forward;
+            start += forward.Duration;
             break;
           case MeasureElementType.Harmony:
             break;
@@ -538,6 +546,7 @@ public class Song {
 
   private void ComposeSongRows() {
     songRows = new List<SongRow>();
+    rowsPerLyricLine = false;
 
     for (int i = 0; i < chords.Count; i++) {
       SongRow row = new SongRow();
@@ -1007,8 +1016,13 @@ public class Song {
         break;
     }
 
-    for (int i = 0; i < chords.Count; ++i) {
-      songRows[i].chords = chords[i];
+    if (rowsPerLyricLine) {
+      createSongRows();
+      createLimitedLyrics();
+    } else {
+      for (int i = 0; i < chords.Count; ++i) {
+        songRows[i].chords = chords[i];
+      }
     }
 
     strums = createStrums();
@@ -1404,6 +1418,7 @@ public class Song {
     }
 
     songRows = newRows;
+    rowsPerLyricLine = true;
     limitedLyricsCreated = false;
   }
 

@@ -567,6 +567,20 @@ public class AudioTests
     }
 
     [Fact]
+    public void SongWithoutADrumsPartLoadsAndPlaysItsChords()
+    {
+        var session = NewSession<FourChordsAudioSession>();
+        var song = new Song();
+        song.Assign(File.ReadAllText(Path.Combine(Application.streamingAssetsPath, "AssetBundles", "starter", "starter-1.xml")).Replace("<part-name>Drums<", "<part-name>Percussion<"));
+        Assert.Equal(song.length, song.metronome.Count);
+        session.createSong(song);
+        session.ToggleChords(true);
+        session.ToggleDrums(true);
+        var output = PlaySong(session, 90f, 1f);
+        Assert.True(Rms(output, 0, output.Length) > 0.01f);
+    }
+
+    [Fact]
     public void LoudSongIsLimitedBelowFullScale()
     {
         var session = NewSession<FourChordsAudioSession>();
