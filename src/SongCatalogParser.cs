@@ -100,7 +100,7 @@ public class SongCatalogParser
                     s.chordNames = new List<string>();
                     foreach(var t in l)
                     {
-                        s.chordNames.Add(s.translator.TranslateChord(t));
+                        s.chordNames.Add(s.translator != null ? s.translator.TranslateChord(t) : t);
                     }
                 }
                 cat.AddSong(s);
@@ -122,6 +122,7 @@ public class SongCatalogParser
                 }
                 SongCategory category = new SongCategory();
                 category.SetName(catName);
+                category.IsAvailableOffline = (reader["type"] == "offline");
 
                 XmlReader songlist = reader.ReadSubtree();
                 while (songlist.ReadToFollowing("song")) {
