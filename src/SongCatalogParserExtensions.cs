@@ -3,6 +3,7 @@ using SimpleJSON;
 using System.Collections.Generic;
 using System.Xml;
 using System.IO;
+using System.Globalization;
 
 public static class SongCatalogParserExtensions
 {
@@ -41,7 +42,7 @@ public static class SongCatalogParserExtensions
                                                 switch (tempoReader.Name) {
                                                     case "bpm": {
                                                             tempoReader.Read();
-                                                            bpm = float.Parse(tempoReader.Value);
+                                                            bpm = float.Parse(tempoReader.Value, CultureInfo.InvariantCulture);
                                                             break;
                                                         }
                                                     case "beats": {
@@ -92,7 +93,7 @@ public static class SongCatalogParserExtensions
                                     mixerReader.ReadToFollowing("automation");
                                     while (mixerReader.Read()) {
                                         if (mixerReader.Name == "preset") {
-                                            float bar = float.Parse(mixerReader.GetAttribute("bar"));
+                                            float bar = float.Parse(mixerReader.GetAttribute("bar"), CultureInfo.InvariantCulture);
                                             string name = mixerReader.GetAttribute("name");
                                             song.mixerPresets.Add(new Song.Automation() { bar = bar, value = name });
                                         }
@@ -226,7 +227,7 @@ public static class SongCatalogParserExtensions
                 lyricLine = str.Substring(index, nextindex - index);
                 lyricLine = lyricLine.Replace("\n", string.Empty);
                 int d = lyricLine.IndexOf("|");
-                if (d > 0)
+                if (d > 0 && lyricLine.Substring(0, d).Trim().Length == 0)
                 {
                     lyricLine = lyricLine.Substring(d);
                 }
@@ -417,7 +418,8 @@ public static class SongCatalogParserExtensions
                     else if (singleChord == "_")
                     {
                         chord = prev;
-                        chord.length += 1.0f / singleMeasureChords.Length;
+                        if (chord != null)
+                            chord.length += 1.0f / singleMeasureChords.Length;
                     }
                     else
                     {
@@ -476,7 +478,8 @@ public static class SongCatalogParserExtensions
                     }
                     else if (r.StartsWith("_"))
                     {
-                        previous.addLength(len);
+                        if (previous != null)
+                            previous.addLength(len);
                         line.Add(null);
                     }
                     else
