@@ -64,10 +64,17 @@ public class SongListCollection : ListCollection {
 
         if (SelfAssessmentManager.Instance != null)
         {
-            SelfAssessmentManager.Instance.onAssessmentsChanged.AddListener(() =>
-            {
-                scrollList.UpdateElements();
-            });
+            SelfAssessmentManager.Instance.onAssessmentsChanged.AddListener(OnAssessmentsChanged);
+        }
+    }
+
+    private void OnAssessmentsChanged () {
+        scrollList.UpdateElements();
+    }
+
+    private void OnDestroy () {
+        if (SelfAssessmentManager.Instance != null) {
+            SelfAssessmentManager.Instance.onAssessmentsChanged.RemoveListener(OnAssessmentsChanged);
         }
     }
 
@@ -79,7 +86,11 @@ public class SongListCollection : ListCollection {
                 for (int i = 0; i < songs.Count; i++) {
                     string title = songs[i].title.Trim().ToUpper();
 
-                    char firstChar = title[title.IndexOfAny(allowedCharacters.ToCharArray())];
+                    int firstIndex = title.IndexOfAny(allowedCharacters.ToCharArray());
+                    if (firstIndex < 0)
+                        continue;
+
+                    char firstChar = title[firstIndex];
 
                     if (allowedCharacters.IndexOf(firstChar) < 10) {
                         firstChar = '#';
@@ -112,7 +123,7 @@ public class SongListCollection : ListCollection {
 
         element.IsInteractable = ShouldLockSong != null ? !ShouldLockSong(song) : true;
 
-        if (element.IsInteractable && ShouldDimSong(song)) {
+        if (element.IsInteractable && ShouldDimSong != null && ShouldDimSong(song)) {
             element.SetStyle(ListElement.ElementStyle.Dimmed);
         }
 
