@@ -158,7 +158,7 @@ public class SongListController : StateBehaviour
             if (this.category != null && horizontalSongListCollections.Count > 0)
             {
                 for (int j = 0; j < horizontalSongListCollections.Count; j++)
-                    this.categoryNameToSongScrollPosition[this.category.GetName()] = horizontalSongListCollections[j].horizontalScrollList.ScrollPosition;
+                    this.categoryNameToSongScrollPosition[this.category.GetName() + "/" + j] = horizontalSongListCollections[j].horizontalScrollList.ScrollPosition;
             }
             this.category = value;
             bool isUsingMySongbookCategory = this.category == catalog.MySongbookCategory && catalog.MySongbookCategory != null;
@@ -198,7 +198,7 @@ public class SongListController : StateBehaviour
                     horizontalSongListCollections[i].Songs = ((category != null) ? category.GetSongs() : new List<Song>());
                     if (category != null)
                     {
-                        horizontalSongListCollections[i].horizontalScrollList.ScrollPosition = this.categoryNameToSongScrollPosition.GetOrDefault(this.category.GetName(), 0);
+                        horizontalSongListCollections[i].horizontalScrollList.ScrollPosition = this.categoryNameToSongScrollPosition.GetOrDefault(this.category.GetName() + "/" + i, 0);
                     }
                 }
             }
@@ -556,6 +556,7 @@ public class SongListController : StateBehaviour
     {
         yield return null;
 
+        bool loadFailed = false;
         try
         {
             bool hasAudioSession = (bool)this.AudioSession;
@@ -567,12 +568,17 @@ public class SongListController : StateBehaviour
         catch (Exception ex)
         {
             Utility.Log.Warning(ex.Message + "\n\n" + ex.StackTrace + "\n");
+            loadFailed = true;
+            OverlayController.Instance.Dismiss();
             OverlayController.Instance.ShowOverlay(OverlayType.Standard, "songbook_song_list_error_popup", string.Empty, LocalizationFromScriptUtil.TryGetLocalizationForTerm("SongList_Unable to load song._Please try again later.", "Unable to load song. Please try again later."), string.Empty, "OK", string.Empty, false, null, null, null, () => { OverlayController.Instance.Dismiss(); });
             yield break;
         }
         finally
         {
-            OverlayController.Instance.Dismiss();
+            if (!loadFailed)
+            {
+                OverlayController.Instance.Dismiss();
+            }
         }
 
         this.onSongSelected.Invoke(CurrentSong.song);
