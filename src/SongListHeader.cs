@@ -60,6 +60,7 @@ public class SongListHeader : DynamicScrollListElement
                 editButtonImageHighlight.sprite = editSpriteHighlight;
             }
             editButton.SetActive(true);
+            editButton.GetComponent<NaviButton>().onClick.RemoveAllListeners();
             editButton.GetComponent<NaviButton>().onClick.AddListener(() =>
             {
             });
