@@ -83,7 +83,7 @@ public class SongListPC : MonoBehaviour
         }
         else
         {
-            if (gameObject.activeInHierarchy && raycastBlocker.activeInHierarchy)
+            if (gameObject.activeInHierarchy && !AnimateScreenTransition.IsTransitioning() && raycastBlocker.activeInHierarchy)
             {
                 raycastBlocker.SetActive(false);
             }
