@@ -169,7 +169,10 @@ public abstract class SongListPolicy : MonoBehaviour
             }
         }
         controller.Category = ((categories.Count > 0) ? categories[this.currentCategoryIndex] : null);
-        controller.filterPopup.SetFoundSongs(controller.SongCount);
+        if (controller.filterPopup != null)
+        {
+            controller.filterPopup.SetFoundSongs(controller.SongCount);
+        }
     }
 
     protected static List<SongCategory> AlphabetCategories(IEnumerable<Song> songs)
