@@ -159,7 +159,7 @@ public class SongPlayerController : PlaybackBehaviour, IChordPolicy
 
 	protected void OnSongChanged(Song song)
 	{
-		if (song != null && songNameLabel != null)
+		if (songNameLabel != null)
 			songNameLabel.text = song != null ? song.title : string.Empty;
 
 		if (song != null && assessmentWidget != null && SelfAssessmentManager.Instance != null)
