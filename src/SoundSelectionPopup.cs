@@ -10,14 +10,21 @@ public class SoundSelectionPopup : StateBehaviour
 
 	void Start()
 	{
-		PlayerProfile.nameToUpdateEvent["solnetor_sound"] += (name, value) =>
-		{
-			for (int i = 0; i < solnetorToggles.Length; ++i)
-			{
-				solnetorToggles[i].Set(i == value, false);
-			}
-		};
+		PlayerProfile.nameToUpdateEvent["solnetor_sound"] += OnSolnetorSoundChanged;
     }
+
+	void OnDestroy()
+	{
+		PlayerProfile.nameToUpdateEvent["solnetor_sound"] -= OnSolnetorSoundChanged;
+	}
+
+	void OnSolnetorSoundChanged(string name, int value)
+	{
+		for (int i = 0; i < solnetorToggles.Length; ++i)
+		{
+			solnetorToggles[i].Set(i == value, false);
+		}
+	}
 
 	public override void Enter()
 	{
@@ -27,14 +34,6 @@ public class SoundSelectionPopup : StateBehaviour
 		{
 			solnetorToggles[i].Set(i == index, false);
 		}
-
-		PlayerProfile.nameToUpdateEvent["solnetor_sound"] += (name, value) =>
-		{
-			for (int i = 0; i < solnetorToggles.Length; ++i)
-			{
-				solnetorToggles[i].Set(i == value, false);
-			}
-		};
 	}
 
 	public void SetSolnetorSound(int index)
