@@ -43,6 +43,10 @@ public class StackNavigationController : NavigationController
 
 	public void PopView (bool animated)
 	{
+		if (CurrentView == null)
+		{
+			return;
+		}
 		Debug.Log ("Pop view " + CurrentView.gameObject.name + "\n");
 
 		var src = CurrentView;
