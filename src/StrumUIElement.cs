@@ -58,7 +58,7 @@ public class StrumUIElement : MonoBehaviour {
         }
 
         while (elapsed < scaleEffectDuration) {
-            toScale.rectTransform.localScale = new Vector2(1.5f - (.5f * elapsed / scaleEffectDuration), 1.5f - (.5f * elapsed / scaleEffectDuration));
+            toScale.rectTransform.localScale = new Vector2(1.5f - (.5f * (elapsed - scaleUpTime) / (scaleEffectDuration - scaleUpTime)), 1.5f - (.5f * (elapsed - scaleUpTime) / (scaleEffectDuration - scaleUpTime)));
             elapsed += Time.deltaTime;
             yield return null;
         }
