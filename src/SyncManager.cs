@@ -7,6 +7,9 @@ public class SyncManager: MonoBehaviour
     public SyncManager () {}
 
     void Start () {
+    }
+
+    void OnEnable() {
         InvokeRepeating("SyncBackend", 600f, 900f);
     }
 

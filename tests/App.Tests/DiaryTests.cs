@@ -194,6 +194,36 @@ public class DiaryTests : IDisposable
     }
 
     [Fact]
+    public void TheBackendIsSyncedAgainAfterTheSyncManagerIsDisabledAndEnabled()
+    {
+        Restart();
+        var urls = new List<string>();
+        var server = Serve(urls, url => "[]");
+        try
+        {
+            AppSettings.Instance().useGuitarDataBackend = true;
+            UserManager.userBackendToken = "token-9";
+            var sync = new GameObject("SyncManager").AddComponent<SyncManager>();
+            Host.Frame();
+            sync.enabled = false;
+            sync.enabled = true;
+            Host.RunUntil(() => false, 601f);
+            var watch = System.Diagnostics.Stopwatch.StartNew();
+            while (watch.Elapsed.TotalSeconds < 10)
+            {
+                lock (urls) if (urls.Exists(u => u.Contains("/dailyProgresses?"))) break;
+                Host.Frame();
+                Thread.Sleep(5);
+            }
+            lock (urls) Assert.Contains(urls, u => u.Contains("/dailyProgresses?"));
+        }
+        finally
+        {
+            server.Stop();
+        }
+    }
+
+    [Fact]
     public void TheShippedSkillsLoadWithBadgesAndAReportedEventAdvancesItsSkillOnly()
     {
         var diary = Restart();
