@@ -77,15 +77,15 @@ public class TabSwitcher : MonoBehaviour, IObservableTabView
 			// switcher name gives Gems, and an empty tab name gives Shop.
 			if (string.IsNullOrEmpty(analyticsName))
 			{
-				return m_tabItems[m_currentTab].AnalyticsName;
+				return m_tabItems[CurrentTab].AnalyticsName;
 			}
 
-			if (string.IsNullOrEmpty(m_tabItems[m_currentTab].AnalyticsName))
+			if (string.IsNullOrEmpty(m_tabItems[CurrentTab].AnalyticsName))
 			{
 				return analyticsName;
 			}
 
-			return analyticsName + "_" + m_tabItems[m_currentTab].AnalyticsName;
+			return analyticsName + "_" + m_tabItems[CurrentTab].AnalyticsName;
 		}
 	}
 
@@ -140,6 +140,10 @@ public class TabSwitcher : MonoBehaviour, IObservableTabView
 	/// </summary>
 	public void BackToPreviousTab()
 	{
+		if (m_previousTab == UnitializedTabIndex)
+		{
+			return;
+		}
 		SwitchToTab(m_previousTab);
 	}
 
