@@ -22,6 +22,7 @@ public class TapButton : MonoBehaviour {
     {
         original = targetGraphic[0].color;
         darkened = original - (darkeningPercent * Color.gray);
+        darkened.a = original.a;
     }
 
     //called when a touch event begins
