@@ -5,9 +5,18 @@ public class TempoObserver : MonoBehaviour {
 
     public UnityEventWithFloat onTempoChanged;
 
+    private UnityAction<float> tempoListener;
+
     void Start () {
-        FourChordsAudioSession.Instance.OnSongTempo.AddListener(delegate(float tempo) {
+        tempoListener = delegate(float tempo) {
             onTempoChanged.Invoke(tempo);
-        });
+        };
+        FourChordsAudioSession.Instance.OnSongTempo.AddListener(tempoListener);
 	}
+
+    void OnDestroy () {
+        if (tempoListener != null) {
+            FourChordsAudioSession.Instance.OnSongTempo.RemoveListener(tempoListener);
+        }
+    }
 }
