@@ -28,6 +28,7 @@ public class TextFieldFitter : MonoBehaviour {
     public void Initialize(string content, int offset, RectTransform field)
     {
         stabile = false;
+        frameHack = 0;
         this.offset = offset;
         text.text = content;
         rectToFit = field;
