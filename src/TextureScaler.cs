@@ -17,6 +17,8 @@ public class TextureScaler {
 		Texture2D result = new Texture2D(width, height, TextureFormat.ARGB32, true);
 		result.Resize(width, height);
 		result.ReadPixels(texR,0,0,true);
+		_release_active();
+		result.Apply(true);
 		return result;
 	}
 
@@ -28,6 +30,7 @@ public class TextureScaler {
         	//Update new texture
 		tex.Resize(width, height);
 		tex.ReadPixels(texR,0,0,true);
+		_release_active();
 		// Uploads the copied pixels and rebuilds the mipmaps.
 		tex.Apply(true);	
 	}
@@ -54,5 +57,12 @@ public class TextureScaler {
 		// The unit rectangle matches the 0 to 1 pixel matrix set above, so the source fills the
 		// whole render texture whatever the target size.
 		Graphics.DrawTexture(new Rect(0,0,1,1),src);
+	}
+
+	private static void _release_active()
+	{
+		RenderTexture rt = RenderTexture.active;
+		RenderTexture.active = null;
+		if (rt != null) rt.Release();
 	}
 }

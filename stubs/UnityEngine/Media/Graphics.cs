@@ -10,7 +10,10 @@ namespace UnityEngine
 			Allocate(width, height);
 		}
 
-		internal static RenderTexture active { get; set; }
+		public static RenderTexture active { get; set; }
+
+		// The stand-in holds no GPU memory: the pixels stay with the object until it is collected.
+		public void Release() { }
 	}
 
 	public static class Graphics
