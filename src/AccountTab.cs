@@ -85,6 +85,11 @@ public class AccountTab : MonoBehaviour {
 		GuitarDiaryManager.Instance().onGenderChanged += SetGenderAccountView;
     }
 
+	private void OnDestroy() {
+		GuitarDiaryManager.Instance().onAgeGroupChanged -= SetAgeGroupAccountView;
+		GuitarDiaryManager.Instance().onGenderChanged -= SetGenderAccountView;
+	}
+
     private void OnEnable() {
         if(GuitarDiaryManager.Instance().IsLoggedInWithEmail())
         {
@@ -202,7 +207,7 @@ public class AccountTab : MonoBehaviour {
 				break;
 
 		}
-		ageGroupEditDropdown.value++;
+		ageGroupEditDropdown.RefreshShownValue();
 		currentState = AccountState.EDIT_ACCOUNT;
 
 	}

@@ -144,7 +144,7 @@ public class MicrophoneListener : StateBehaviour
 
     public override void Exit()
     {
-        if (IsMicrophonePlaying)
+        if (IsMicrophonePlaying || IsMicrophoneStarted)
         {
             StopMicrophone();
         }
@@ -210,6 +210,8 @@ public class MicrophoneListener : StateBehaviour
         if (device != null)
         {
             isPlaying = false;
+            head = 0;
+            tail = 0;
             inputAudioSource.Stop();
             // With the clip gone, IsMicrophoneStarted is false and a later Update starts recording
             // again.
@@ -244,7 +246,7 @@ public class MicrophoneListener : StateBehaviour
         {
             int channelCount = inputAudioSource.clip.channels;
             float[] buffer = new float[length * channelCount];
-            inputAudioSource.clip.GetData(buffer, tail * channelCount);
+            inputAudioSource.clip.GetData(buffer, tail);
             // Moving tail to head marks these frames as read.
             tail = head;
             OnMicrophoneProcessInput(buffer, channelCount, length);

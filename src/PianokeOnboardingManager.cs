@@ -251,6 +251,7 @@ public class PianokeOnboardingManager : MonoBehaviour
     public void OnSkillLevelQuestionAnswer(string skillLevel)
     {
         pianokeLevelController.SetSkillLevel(skillLevel);
+        HasAnsweredQuestions = true;
         skillQuestion.Hide();
         questionBackground.Hide();
         var text = "<size=32>WELCOME TO PIANOKE!</size>\n\n";
@@ -291,6 +292,16 @@ public class PianokeOnboardingManager : MonoBehaviour
         animateScreenTransition.onAnimationFinished.RemoveListener(OnTransitionToPlayerFinished);
     }
 
+    private void OnSongChanged(Song song)
+    {
+        perfectPlayingStart = Time.realtimeSinceStartup;
+    }
+
+    private void OnDestroy()
+    {
+        CurrentSong.OnSongChanged -= OnSongChanged;
+    }
+
     private void OnFirstSongListEnter()
     {
         songListController.SetSelectedCategoryIndex(BeginnerSongListCategoryIndex);
@@ -313,7 +324,6 @@ public class PianokeOnboardingManager : MonoBehaviour
             skillQuestion.gameObject.SetActive(false);
             questionBackground.gameObject.SetActive(true);
             instrumentQuestion.Show();
-            HasAnsweredQuestions = true;
         }
 
         if (onboardingVersion == 3 && SongPlayerCount == 0)
@@ -338,10 +348,7 @@ public class PianokeOnboardingManager : MonoBehaviour
                 HasSeenLevelTip = true;
             }
         });
-        CurrentSong.OnSongChanged += (song) =>
-        {
-            perfectPlayingStart = Time.realtimeSinceStartup;
-        };
+        CurrentSong.OnSongChanged += OnSongChanged;
         chordDetectionState.onIncorrectChordCountChanged.AddListener((count) =>
         {
             perfectPlayingStart = Time.realtimeSinceStartup;
@@ -397,8 +404,8 @@ public class PianokeOnboardingManager : MonoBehaviour
                                 {
                                     MellevelAnalytics.Instance().MixpanelLogEvent("Suggested level up", new Dictionary<string, object>
                                         {
-                                            { "From level", GuitarDiaryManager.PianokeLevelBeginner.ToString() },
-                                            { "To level", PianokeLevelController.PianokeLevelBeginnerPlus.ToString() },
+                                            { "From level", GuitarDiaryManager.PianokeLevelBeginnerPlus.ToString() },
+                                            { "To level", GuitarDiaryManager.PianokeLevelIntermediate.ToString() },
                                             { "Response", "true" },
                                         });
                                     pianokeLevelController.SetSkillLevel(GuitarDiaryManager.PianokeLevelIntermediate);

@@ -88,6 +88,8 @@ public class SolnetorController : PlaybackBehaviour
 	
 	private int deviceTutorMode;
 
+	private bool solnetorSoundListening;
+
 	private float normalFretboardVerticalPosition;
 	private Sprite normalFretboardImage;
 	private Color normalFretboardLabelColor = Color.white;
@@ -121,10 +123,7 @@ public class SolnetorController : PlaybackBehaviour
 		GuitarDiaryManager.Instance().onChordLevelChanged += OnChordLevelChanged;
 		OnChordLevelChanged(GuitarDiaryManager.Instance().GetCurrentChordLevel());
 
-		PlayerProfile.nameToUpdateEvent["fretboard_enabled"] += (name, value) => 
-		{
-			scoreDisplay.SetActive(mode == Mode.Play && value == 1 && fretboard.gameObject.activeSelf);
-		};
+		PlayerProfile.nameToUpdateEvent["fretboard_enabled"] += OnFretboardEnabledChanged;
 
 		connectHandler.onShowMidiDeviceManager.AddListener(()=> 
 		{
@@ -177,6 +176,17 @@ public class SolnetorController : PlaybackBehaviour
 	private void OnChordLevelChanged(ChordLevel chordLevel)
 	{
 		strumDetector.detectSingleStringChords = chordLevel == ChordLevel.Easy;
+	}
+
+	private void OnDestroy()
+	{
+		GuitarDiaryManager.Instance().onChordLevelChanged -= OnChordLevelChanged;
+		PlayerProfile.nameToUpdateEvent["fretboard_enabled"] -= OnFretboardEnabledChanged;
+	}
+
+	private void OnFretboardEnabledChanged(string name, int value)
+	{
+		scoreDisplay.SetActive(mode == Mode.Play && value == 1 && fretboard.gameObject.activeSelf);
 	}
 
 	public override void Enter()
@@ -386,9 +396,13 @@ public class SolnetorController : PlaybackBehaviour
 	{
 		SolnetorBinding.PauseAudio(PlayerProfile.GetProperty("solnetor_sound", (int)Sound.Free) != (int)Sound.Free);
 
-        PlayerProfile.nameToUpdateEvent["solnetor_sound"] += (name, value) =>
+        if (!solnetorSoundListening)
         {
-            SolnetorBinding.PauseAudio(value != (int)Sound.Free);
-        };
+            solnetorSoundListening = true;
+            PlayerProfile.nameToUpdateEvent["solnetor_sound"] += (name, value) =>
+            {
+                SolnetorBinding.PauseAudio(value != (int)Sound.Free);
+            };
+        }
     }
 }

@@ -505,6 +505,21 @@ public class AudioTests
         Assert.True(session.IsFading);
     }
 
+    [Fact]
+    public void SongStartedWhileAStopFadesOutKeepsPlaying()
+    {
+        var session = NewSession<FourChordsAudioSession>();
+        session.createStrummingLoop(new TimeEventContainer(), 120f, 4f);
+        session.StartSong();
+        session.StopSong(0.25f);
+        Host.Frame();
+        session.StartSong();
+
+        // The stop's fade is cancelled: it does not stop the song started meanwhile.
+        Host.RunUntil(() => false, 0.5f);
+        Assert.False(session.IsPaused());
+    }
+
     static Song StarterSong()
     {
         var song = new Song();
@@ -549,6 +564,20 @@ public class AudioTests
         session.ToggleDrums(false);
         var bass = PlaySong(session, 90f, 2.6f);
         Assert.InRange(Rms(bass, 0, bass.Length) / level, 0.5f, 4f);
+    }
+
+    [Fact]
+    public void SongWithoutADrumsPartLoadsAndPlaysItsChords()
+    {
+        var session = NewSession<FourChordsAudioSession>();
+        var song = new Song();
+        song.Assign(File.ReadAllText(Path.Combine(Application.streamingAssetsPath, "AssetBundles", "starter", "starter-1.xml")).Replace("<part-name>Drums<", "<part-name>Percussion<"));
+        Assert.Equal(song.length, song.metronome.Count);
+        session.createSong(song);
+        session.ToggleChords(true);
+        session.ToggleDrums(true);
+        var output = PlaySong(session, 90f, 1f);
+        Assert.True(Rms(output, 0, output.Length) > 0.01f);
     }
 
     [Fact]

@@ -88,6 +88,21 @@ public class MediaTests
     }
 
     [Fact]
+    public void MicrophoneInputLeftBeforePlaybackBeganStopsRecording()
+    {
+        Host.Reset();
+        var mic = new GameObject("Microphone").AddComponent<MicrophoneInput>();
+        mic.onSampleRateChanged = new UnityEventWithInt();
+        mic.onMicrophoneInputEnded = new UnityEvent();
+        Host.Frame();
+        Assert.NotNull(mic.GetComponent<AudioSource>().clip);
+
+        mic.enabled = false;
+        Host.RunUntil(() => false, 0.5f);
+        Assert.Equal(0, Microphone.GetPosition(mic.device));
+    }
+
+    [Fact]
     public void TextureScalerStretchesTheTextureTheRightWayUp()
     {
         var texture = new Texture2D(2, 2);
@@ -501,4 +516,23 @@ public class MediaTests
     }
 
     public class MonoBehaviourHost : MonoBehaviour { }
+
+    [Fact]
+    public void MenuMusicFadedBackInDuringAFadeOutKeepsPlaying()
+    {
+        Host.Reset();
+        var music = new GameObject("MenuMusic").AddComponent<MenuMusicManager>();
+        music.menuMusicSource = music.gameObject.AddComponent<AudioSource>();
+        music.menuMusicSource.clip = AudioClip.Create("menu", 10 * 44100, 1, 44100, false);
+        music.menuMusicSource.loop = true;
+        music.FadeInMenuMusic();
+        Host.RunUntil(() => false, 1f);
+
+        music.FadeOutMenuMusic();
+        Host.RunUntil(() => false, 0.5f);
+        music.FadeInMenuMusic();
+        Host.RunUntil(() => false, 2f);
+        Assert.True(music.menuMusicSource.isPlaying);
+        Assert.Equal(music.menuMusicVolume, music.menuMusicSource.volume);
+    }
 }

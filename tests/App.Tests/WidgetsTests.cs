@@ -89,6 +89,32 @@ public class WidgetsTests
 	}
 
 	[Fact]
+	public void WidgetStartingHiddenMovesItsDragItemsAndKeepsDisabledChildrenDisabled()
+	{
+		Host.Reset();
+		var go = new GameObject("panel", typeof(RectTransform));
+		go.GetComponent<RectTransform>().sizeDelta = new Vector2(100f, 200f);
+		var item = new GameObject("item", typeof(RectTransform)).GetComponent<RectTransform>();
+		var disabled = Child(go, "disabled").AddComponent<Button>();
+		disabled.interactable = false;
+		var widget = go.AddComponent<HideableUIWidget>();
+		widget.direction = HideableUIWidget.HideDirection.DOWN;
+		widget.startHidden = true;
+		widget.dragItemsList = new List<RectTransform> { item };
+		widget.ignoreDisableList = new List<Selectable>();
+		widget.onAnimationFinished = new OnAnimationFinised();
+
+		Host.Frame();
+		Assert.False(go.activeSelf);
+		Assert.Equal(new Vector2(0f, -200f), item.anchoredPosition);
+
+		widget.Show();
+		Assert.True(Host.RunUntil(() => item.anchoredPosition == Vector2.zero, 2f));
+		Host.Frame();
+		Assert.False(disabled.interactable);
+	}
+
+	[Fact]
 	public void OverlaysStackAndEachDismissUncoversTheOneBelow()
 	{
 		Host.Reset();
@@ -153,7 +179,7 @@ public class WidgetsTests
 			Assert.Equal((2, 2), (Peldevio.Usage.UsageManager.SessionCountTotal, Peldevio.Usage.UsageManager.SessionCountSinceUpgrade));
 			PlayerPrefs.SetString("PlayerPrefsKeyInstalledVersion", "0.0.1");
 			Launch();
-			Assert.Equal((2, 1), (Peldevio.Usage.UsageManager.SessionCountTotal, Peldevio.Usage.UsageManager.SessionCountSinceUpgrade));
+			Assert.Equal((3, 1), (Peldevio.Usage.UsageManager.SessionCountTotal, Peldevio.Usage.UsageManager.SessionCountSinceUpgrade));
 			Assert.Equal((1, 1, 3), (installs, upgrades, sessions));
 		}
 		finally
@@ -447,5 +473,77 @@ public class WidgetsTests
 		Assert.True(Host.RunUntil(() => !go.activeSelf, 2f));
 		Assert.Equal(Vector2.zero, rect.anchoredPosition);
 		Assert.False(view.Visible);
+	}
+
+	[Fact]
+	public void ColorKeyFramesHoldTheLastColourOnTheLastPage()
+	{
+		Host.Reset();
+		var go = new GameObject("Background");
+		var controller = go.AddComponent<ColorKeyFrameController>();
+		controller.targetColor = go.AddComponent<Image>();
+		controller.keyFrames = new[] { Color.red, Color.green, Color.blue };
+		controller.paginationController = new GameObject("Pager").AddComponent<Peldevio.PaginationController>();
+		controller.paginationController.activePosition = 2f;
+		Host.Frame();
+		Assert.Equal(Color.blue, controller.targetColor.color);
+	}
+
+	[Fact]
+	public void IndexDiagramKeepsTheLabelsOfOneAxisWhileTheOtherIsEmpty()
+	{
+		Host.Reset();
+		var diagram = new GameObject("Diagram", typeof(RectTransform), typeof(UnityEngine.UI.Extensions.UILineRenderer));
+		diagram.GetComponent<RectTransform>().sizeDelta = new Vector2(600f, 400f);
+		var instantiator = diagram.AddComponent<DiagramInstantiator>();
+		var x = new GameObject("x").transform;
+		var y = new GameObject("y").transform;
+		SetField(instantiator, "_xParent", x);
+		SetField(instantiator, "_yParent", y);
+		instantiator.m_stringPrefab = new GameObject("Label").AddComponent<Text>();
+		var mark = new GameObject("Mark", typeof(RectTransform), typeof(Image));
+		new GameObject("Count").AddComponent<Text>().transform.SetParent(mark.transform);
+		mark.AddComponent<DataPoint>();
+		instantiator.m_markPrefab = mark;
+		instantiator.MarkPositioningStyle = PositioningStyle.index;
+		instantiator.GraphEnabled = true;
+
+		instantiator.SetLabels(new List<string> { "Mon", "Tue", "Wed" });
+		instantiator.CreateMark(new Vector3(2f, 1f, 20f), Color.white);
+		Assert.Equal(3, x.childCount);
+		Assert.Equal("Mon", x.GetChild(0).GetComponent<Text>().text);
+		Assert.Equal(1, y.childCount);
+		instantiator.SetLabels(new List<string>(), false);
+		Assert.Equal(1, y.childCount);
+		Assert.Equal(new Vector3(400f, 400f, 0f), diagram.GetComponentInChildren<DataPoint>().transform.localPosition);
+	}
+
+	[Fact]
+	public void KeyboardStartingOnDBuildsItsKeysOnceWithBothEdgeBlackKeys()
+	{
+		Host.Reset();
+		GameObject Key<T>(string name) where T : KeyboardButton
+		{
+			var key = new GameObject(name, typeof(RectTransform));
+			key.AddComponent<T>().label = key.AddComponent<Text>();
+			return key;
+		}
+		var go = new GameObject("Keyboard", typeof(RectTransform));
+		go.SetActive(false);
+		var keyboard = go.AddComponent<Keyboard>();
+		var container = go.GetComponent<RectTransform>();
+		container.sizeDelta = new Vector2(800f, 200f);
+		SetField(keyboard, "container", container);
+		SetField(keyboard, "ebonyPrefab", Key<EbonyKeyboardButton>("Ebony"));
+		SetField(keyboard, "ivoryPrefabs", new[] { Key<IvoryKeyboardButton>("Ivory") });
+		keyboard.onTriggerNote = new UnityEngine.Events.UnityEventWithInt();
+		keyboard.onReleaseNote = new UnityEngine.Events.UnityEventWithInt();
+		go.SetActive(true);
+
+		// D4 to D5: 8 white keys, 5 black ones, and the C# and D# at the edges.
+		keyboard.SetPitchRange(62, 74);
+		Assert.Equal(15, container.childCount);
+		keyboard.SetPitchRange(62, 74);
+		Assert.Equal(15, container.childCount);
 	}
 }

@@ -35,6 +35,8 @@ namespace Peldevio.Persistence
 					}
 					#elif UNITY_IOS
 					hasPermission = new Holder<bool>(true);
+					#else
+					hasPermission = new Holder<bool>(true);
 					#endif
 				}
 				return hasPermission.value;
@@ -156,8 +158,12 @@ namespace Peldevio.Persistence
 			get
 			{
 				#if UNITY_ANDROID
-				var environmentClass = new AndroidJavaClass("android.os.Environment");
-				var directoryPath = environmentClass.CallStatic<AndroidJavaObject>("getExternalStorageDirectory").Call<string>("getAbsolutePath");
+				string directoryPath;
+				using (var environmentClass = new AndroidJavaClass("android.os.Environment"))
+				using (var storageDirectory = environmentClass.CallStatic<AndroidJavaObject>("getExternalStorageDirectory"))
+				{
+					directoryPath = storageDirectory.Call<string>("getAbsolutePath");
+				}
 				var path         = Path.Combine(directoryPath, Application.identifier + ".persistent");
 				Directory.CreateDirectory(path);
 				return path;

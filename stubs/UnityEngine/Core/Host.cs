@@ -4,6 +4,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using UnityEngine.SceneManagement;
 
 namespace UnityEngine
@@ -15,12 +16,24 @@ namespace UnityEngine
 		static readonly List<Coroutine> coroutines = new List<Coroutine>();
 		static readonly List<(MonoBehaviour mb, string method, double due, float rate)> invokes = new List<(MonoBehaviour, string, double, float)>();
 		static readonly List<(Object obj, double due)> doomed = new List<(Object, double)>();
+		static readonly List<Action> posted = new List<Action>();
 
 		static float fixedDue;
 
 		public static bool QuitRequested { get; internal set; }
 
+		// Scripts run under the main thread's SynchronizationContext, which posts work to the next frame.
+		static readonly SynchronizationContext mainThread = new UnitySynchronizationContext();
+
 		public static void Frame()
+		{
+			var outer = SynchronizationContext.Current;
+			SynchronizationContext.SetSynchronizationContext(mainThread);
+			try { RunFrame(); }
+			finally { SynchronizationContext.SetSynchronizationContext(outer); }
+		}
+
+		static void RunFrame()
 		{
 			Time.Advance(FrameTime);
 			foreach (var mb in Live()) Begin(mb);
@@ -28,6 +41,7 @@ namespace UnityEngine
 				foreach (var mb in Live()) if (mb.started && mb.isActiveAndEnabled) Messages.Send(mb, "FixedUpdate");
 			foreach (var mb in Live()) { Begin(mb); if (mb.isActiveAndEnabled) Messages.Send(mb, "Update"); }
 			RunInvokes();
+			RunPosted();
 			ResumeCoroutines(false);
 			foreach (var mb in Live()) if (mb.started && mb.isActiveAndEnabled) Messages.Send(mb, "LateUpdate");
 			ResumeCoroutines(true);
@@ -55,6 +69,7 @@ namespace UnityEngine
 			lock (coroutines) coroutines.Clear();
 			lock (invokes) invokes.Clear();
 			lock (doomed) doomed.Clear();
+			lock (posted) posted.Clear();
 			PlayerPrefs.DeleteAll();
 			Time.Reset();
 			SceneManager.Reset();
@@ -223,6 +238,15 @@ namespace UnityEngine
 			}
 		}
 
+		// Work handed to the main thread from other threads runs in the next frame, in the order it came.
+		internal static void Post(Action action) { lock (posted) posted.Add(action); }
+		static void RunPosted()
+		{
+			List<Action> run;
+			lock (posted) { run = posted.ToList(); posted.Clear(); }
+			foreach (var action in run) action();
+		}
+
 		internal static void AddInvoke(MonoBehaviour mb, string method, float time, float rate) { lock (invokes) invokes.Add((mb, method, Time.timeAsDouble + time, rate)); }
 		internal static void CancelInvokes(MonoBehaviour mb, string method) { lock (invokes) invokes.RemoveAll(i => i.mb == (object)mb && (method == null || i.method == method)); }
 		internal static bool IsInvoking(MonoBehaviour mb, string method) { lock (invokes) return invokes.Any(i => i.mb == (object)mb && (method == null || i.method == method)); }
@@ -243,6 +267,11 @@ namespace UnityEngine
 				if (inv.mb) Messages.Send(inv.mb, inv.method);
 			}
 		}
+	}
+
+	sealed class UnitySynchronizationContext : SynchronizationContext
+	{
+		public override void Post(SendOrPostCallback d, object state) => Host.Post(() => d(state));
 	}
 
 	static class Messages
