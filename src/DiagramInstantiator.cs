@@ -262,12 +262,6 @@ public class DiagramInstantiator : MonoBehaviour
 			SetupDiagram(x, _yParent);
 	}
 
-	void ClearLabels()
-	{
-		DestroyChildren(_xParent);
-		DestroyChildren(_yParent);
-	}
-
 	void DestroyChildren(Transform transformParent)
 	{
 		// DestroyImmediate lowers childCount at once; a deferred Destroy would keep old labels
