@@ -164,6 +164,18 @@ public class DiaryTests : IDisposable
         return server;
     }
 
+    // Runs frames for up to ten seconds of real time until the sync has asked for the daily progresses.
+    static void WaitForSync(List<string> urls)
+    {
+        var watch = System.Diagnostics.Stopwatch.StartNew();
+        while (watch.Elapsed.TotalSeconds < 10)
+        {
+            lock (urls) if (urls.Exists(u => u.Contains("/dailyProgresses?"))) break;
+            Host.Frame();
+            Thread.Sleep(5);
+        }
+    }
+
     [Fact]
     public void TheBackendIsSyncedTenMinutesAfterTheStart()
     {
@@ -178,13 +190,7 @@ public class DiaryTests : IDisposable
             Host.RunUntil(() => false, 599f);
             Thread.Sleep(100);
             lock (urls) Assert.Empty(urls);
-            var watch = System.Diagnostics.Stopwatch.StartNew();
-            while (watch.Elapsed.TotalSeconds < 10)
-            {
-                lock (urls) if (urls.Exists(u => u.Contains("/dailyProgresses?"))) break;
-                Host.Frame();
-                Thread.Sleep(5);
-            }
+            WaitForSync(urls);
             lock (urls) Assert.Contains(urls, u => u.Contains("/dailyProgresses?") && u.EndsWith("access_token=token-9"));
         }
         finally
@@ -208,13 +214,7 @@ public class DiaryTests : IDisposable
             sync.enabled = false;
             sync.enabled = true;
             Host.RunUntil(() => false, 601f);
-            var watch = System.Diagnostics.Stopwatch.StartNew();
-            while (watch.Elapsed.TotalSeconds < 10)
-            {
-                lock (urls) if (urls.Exists(u => u.Contains("/dailyProgresses?"))) break;
-                Host.Frame();
-                Thread.Sleep(5);
-            }
+            WaitForSync(urls);
             lock (urls) Assert.Contains(urls, u => u.Contains("/dailyProgresses?"));
         }
         finally
