@@ -76,6 +76,8 @@ public class OnlineTests : IDisposable
         tab.Logout();
         Assert.True(Wait(() => tab.LogInOrCreateStateUI.activeSelf), "not logged out: " + tab.errorMessageLoggedIn.text);
         Assert.False(diary.IsLoggedInWithEmail());
+        // The logout starts a new anonymous session; a login that ends before it would be overwritten.
+        Assert.True(Wait(() => UserManager.IsLoggedIn), "no anonymous login after the logout");
 
         tab.TransitionToLogInStateUI();
         tab.emailInputLogin.text = "player@example.com";
