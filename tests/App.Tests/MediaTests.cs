@@ -16,7 +16,7 @@ using Xunit;
 public class MediaTests
 {
     // Runs frames until done, giving real time to requests in flight.
-    static bool RunUntil(Func<bool> done, double seconds = 10)
+    internal static bool RunUntil(Func<bool> done, double seconds = 10)
     {
         var clock = Stopwatch.StartNew();
         while (!done() && clock.Elapsed.TotalSeconds < seconds)

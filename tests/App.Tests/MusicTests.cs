@@ -236,7 +236,7 @@ public class MusicTests
 		MediaTests.ChordMediaScene();
 		bool skinned = false;
 		SkinManager.Instance.onSkinWasChanged += () => skinned = true;
-		Assert.True(UnityEngine.Host.RunUntil(() => skinned, 10f));
+		Assert.True(MediaTests.RunUntil(() => skinned));
 		UnityEngine.GameObject Holder() => new UnityEngine.GameObject();
 		var exercise = Holder().AddComponent<PlayerExerciseController>();
 		exercise.pages = new[] { Holder(), Holder(), Holder(), Holder() };
