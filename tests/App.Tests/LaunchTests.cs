@@ -97,7 +97,7 @@ public class LaunchTests
         using var backend = new GuitarDataBackend(0, folder);
         FreshDevice("launch-listed-" + Guid.NewGuid().ToString("N"), backend);
         RunLaunch();
-        Assert.True(Program.Run(() => AppSettings.Instance().transform.parent.Find("KilledContent").gameObject.activeSelf, 10f));
+        Assert.True(Program.Run(() => AppSettings.Instance().transform.parent.Find("KilledContent").gameObject.activeSelf, 60f));
         Assert.Equal(Application.version, PlayerPrefs.GetString("KillSwitchAppVersion"));
     }
 

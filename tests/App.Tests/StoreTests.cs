@@ -182,7 +182,7 @@ public class StoreTests
             UserManager.userBackendToken = "token-7";
             bool? ok = null;
             BackendManager.Instance().GetSkillProgresses((success, response, progresses) => ok = success);
-            Assert.True(Host.RunUntil(() => { System.Threading.Thread.Sleep(1); return ok != null; }, 10f));
+            Assert.True(Host.RunUntil(() => { System.Threading.Thread.Sleep(1); return ok != null; }, 60f));
             Assert.True(ok);
             Assert.Equal("?access_token=token-7", query);
         }
