@@ -35,7 +35,7 @@ public class TipTicker : MonoBehaviour {
         _textPart = m_toolTipText;
         _canvasPart = m_tickerText.GetComponent<CanvasGroup>();
         _originalPos = m_tickerText.GetComponent<RectTransform>().localPosition;
-        _tipIndex = Random.Range(0, m_tips.Count - 1);
+        _tipIndex = Random.Range(0, m_tips.Count);
         _textPart.text = m_tips[_tipIndex];
         _tipTimer = m_displayTime;
     }
