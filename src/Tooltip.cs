@@ -19,6 +19,8 @@ public class Tooltip : MonoBehaviour {
 	private GameObject duplicateObj; //duplicated object, for visualizing what partion is highlighted, a deprecated feature
 	private GameObject targetObject; //Store prefab of targeted object
 	private Vector2 screenSize;
+	private Button targetButton; //button that received the dismiss listener
+	private UnityAction targetDismissAction; //listener added to targetButton
 
 	private TooltipViewer.OnTooltipDismiss dismissCallback;
 
@@ -58,13 +60,17 @@ public class Tooltip : MonoBehaviour {
                 highlightRect.transform.position = toPointObj.transform.position;
 
                 highlightButton.onClick.RemoveAllListeners();
+                if (targetButton != null) targetButton.onClick.RemoveListener(targetDismissAction);
+                targetButton = null;
                 Button buttonComp = toPointObj.GetComponent<Button>();
                 if (buttonComp != null)
                 {
-                    buttonComp.onClick.AddListener(() =>
+                    targetButton = buttonComp;
+                    targetDismissAction = () =>
                     {
                         tooltipViewer.DismissToolTip();
-                    });
+                    };
+                    buttonComp.onClick.AddListener(targetDismissAction);
 
                     highlightButton.onClick.AddListener(() =>
                     {
@@ -125,6 +131,8 @@ public class Tooltip : MonoBehaviour {
 
 	public void DismissTooltip(float fadeDuration, bool callDismissCb){
 		isOn = false;
+		if (targetButton != null) targetButton.onClick.RemoveListener(targetDismissAction);
+		targetButton = null;
 		StartCoroutine(FadeInOrOut(false, fadeDuration, callDismissCb));
 	}
 
@@ -188,7 +196,7 @@ public class Tooltip : MonoBehaviour {
                     Vector3 scale = new Vector3();
 
                     //x placement
-                    if (corners[1].x < Screen.width / 2)
+                    if (corners[1].x < screenSize.x / 2)
                     {
                         //object is on left of Tooltip
                         pivot.x = 0;
@@ -201,7 +209,7 @@ public class Tooltip : MonoBehaviour {
                     }
 
                     //y placement
-                    if (corners[0].y < (Screen.height - corners[1].y))
+                    if (corners[1].y < screenSize.y / 2)
                     {
                         //object is on bottom
                         pivot.y = 0;

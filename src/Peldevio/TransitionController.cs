@@ -134,6 +134,7 @@ namespace Peldevio
 			if (animation.dismissal != null)
 			{
 				animation.dismissal.Apply (1f);
+				animation.dismissal.View.Visible = false;
 				animation.dismissal.View.DidDisappear ();
 				animation.dismissal.Finish ();
 			}
@@ -141,6 +142,7 @@ namespace Peldevio
 			if (animation.presenter != null)
 			{
 				animation.presenter.Apply (1f);
+				animation.presenter.View.Visible = true;
 				animation.presenter.View.DidAppear ();
 				animation.presenter.Finish ();
 			}
