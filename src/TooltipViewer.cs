@@ -49,6 +49,7 @@ public class TooltipViewer : MonoBehaviour {
         tooltip.gameObject.SetActive(true);
         StartCoroutine(FadeInOrOut(true));
         tooltip.ShowToolTip(toPointObj, tooltipText, tooltipFadeInDuration, screenSize, dismissCallback, shouldUseDuplication);
+        CancelInvoke("AutoDismiss");
 
         if (dismissTimeInSeconds > 0)
         {
@@ -103,7 +104,7 @@ public class TooltipViewer : MonoBehaviour {
             yield return null;
 		}
 		//Make set sure firm fade in
-		if(fadeIn){c.a = 0.5f;}
+		if(fadeIn){c.a = 0.6f;}
 		else{c.a = 0f;}
 		fadeBg.color = c;
 
