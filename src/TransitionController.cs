@@ -161,6 +161,7 @@ public class TransitionController : BasicBehaviour
         if (animation.dismissal != null)
         {
             animation.dismissal.Apply(1);
+            animation.dismissal.View.Visible = false;
             animation.dismissal.View.DidDisappear();
             animation.dismissal.Finish();
         }
@@ -168,6 +169,7 @@ public class TransitionController : BasicBehaviour
         if (animation.presenter != null)
         {
             animation.presenter.Apply(1);
+            animation.presenter.View.Visible = true;
             animation.presenter.View.DidAppear();
             animation.presenter.Finish();
         }
