@@ -232,6 +232,9 @@ public class AudioChordRecognizer : MonoBehaviour {
 			analyzeCoroutine = null;
 		}
 	}
+	private void OnDestroy() {
+		ChordService.onChordDefinitionChanged -= UpdateChordToPitches;
+	}
 
 	#endregion
 

@@ -104,6 +104,8 @@ public class FCAudioSession : MonoBehaviour, IParameterObserver
 
 	private bool needsAudioConfigurationUpdate;
 
+	private Action chordDefinitionChanged;
+
 	public Engine Engine
 	{
 		get
@@ -210,6 +212,11 @@ public class FCAudioSession : MonoBehaviour, IParameterObserver
 		}
 	}
 
+	private void OnDestroy()
+	{
+		ChordService.onChordDefinitionChanged -= chordDefinitionChanged;
+	}
+
 	private void OnApplicationQuit()
 	{
 		if (Engine!=null)
@@ -246,7 +253,7 @@ public class FCAudioSession : MonoBehaviour, IParameterObserver
 
 		AudioRouting.Instance.OnRoutingChanged.AddListener(OnRoutingChanged);
 
-		ChordService.onChordDefinitionChanged += () =>
+		chordDefinitionChanged = () =>
 		{
 			if (currentSong != null)
 			{
@@ -261,6 +268,7 @@ public class FCAudioSession : MonoBehaviour, IParameterObserver
 				}
 			}
 		};
+		ChordService.onChordDefinitionChanged += chordDefinitionChanged;
 
 		IsInitialized = true;
         dynamics.SampleRate = systemSamplingRate;

@@ -205,6 +205,11 @@ public class TunerController : StateBehaviour, IObservableTabView
 		ChordService.onChordDefinitionChanged += UpdateTuning;
 	}
 
+	private void OnDestroy()
+	{
+		ChordService.onChordDefinitionChanged -= UpdateTuning;
+	}
+
 	public override void Enter()
 	{
 		hasGeneratedSkillEvent = false;

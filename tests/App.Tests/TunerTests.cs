@@ -253,4 +253,45 @@ public class TunerTests
         var needle = (UnityEngine.UI.Image)typeof(ChromaticTunerDisplay).GetField("needle", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(display);
         Assert.Equal(4.5f, needle.transform.eulerAngles.z, 3);
     }
+
+    [Fact]
+    public void TunerLabelsFollowTheInstrumentsTuningAndALeftTunerIgnoresTheNextChange()
+    {
+        Host.Reset();
+        var go = new GameObject("Tuner");
+        go.SetActive(false);
+        var tuner = go.AddComponent<TunerController>();
+        tuner.logic = go.AddComponent<TunerLogic>();
+        tuner.player = new GameObject("Player").AddComponent<TunerPlayer>();
+        tuner.modeButtons = new NaviButton[0];
+        tuner.onTunerModeChanged = new UnityEventWithInt();
+        tuner.handles = new UnityEngine.UI.Toggle[6];
+        for (int i = 0; i < 6; i++)
+        {
+            tuner.handles[i] = new GameObject("String " + i).AddComponent<UnityEngine.UI.Toggle>();
+            tuner.handles[i].transform.SetParent(go.transform, false);
+            var label = new GameObject("Label").AddComponent<UnityEngine.UI.Text>();
+            label.transform.SetParent(tuner.handles[i].transform, false);
+        }
+        go.SetActive(true);
+        Host.Frame();
+        string Labels() => string.Concat(Array.ConvertAll(tuner.handles, h => h.transform.Find("Label").GetComponent<UnityEngine.UI.Text>().text));
+        try
+        {
+            // A ukulele: G4 C4 E4 A4, the highest string last.
+            ChordService.ChordDefinition = "tuning 67 60 64 69\n";
+            Assert.StartsWith("GCEA", Labels());
+
+            // The tuner is left (its scene unloads), then the guitar is chosen again.
+            UnityEngine.Object.Destroy(go);
+            Host.Frame();
+            ChordService.ChordDefinition = null;
+            Assert.Equal(6, ChordService.StringCount);
+        }
+        finally
+        {
+            ChordService.onChordDefinitionChanged -= tuner.UpdateTuning;
+            ChordService.ChordDefinition = null;
+        }
+    }
 }
