@@ -304,8 +304,10 @@ public class TunerEngine {
     var output = resampler.ResampleOut(buffer, 0, input, buffer.Length, 1);
     // copy resampled
     for (int i = 0; i < output; i++) {
+      var next = head + 1 == inputBuffer.Length ? 0 : head + 1;
+      if (next == tail) break; // ring full: drop the rest of this block
       inputBuffer[head] = buffer[i];
-      if (++head == inputBuffer.Length) head = 0;
+      head = next;
     }
   }
 
