@@ -85,7 +85,7 @@ public class TunerGuide : MonoBehaviour {
                 int selected = (int) State;
                 bool showInTune = State != TuneState.InTune && Mathf.Abs(offset) <= OFFSET_THRESHOLD;
                 for (int i = 0; i < displays.Length; i++) {
-                    displays[i].SetActive(i == selected && !showInTune);
+                    displays[i].SetActive(showInTune ? i == (int) TuneState.InTune : i == selected);
                 }
             }
             toggleElement(instruction, false);
