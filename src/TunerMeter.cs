@@ -115,7 +115,7 @@ public class TunerMeter : MonoBehaviour {
         int lastRampIndex = RampToIndex(currentRamp);
         int targetIndex = ClampIndex(ValueToIndex(targetValue));
 
-        if (Mathf.Abs(targetIndex - currentRamp) < Mathf.Abs(updateDelta)) {
+        if (Mathf.Abs(targetIndex - currentRamp) < Mathf.Abs(updateDelta * Time.deltaTime)) {
             currentRamp = targetIndex;
             updateDelta = 0;
         }
@@ -147,7 +147,9 @@ public class TunerMeter : MonoBehaviour {
         currentRamp = ValueToIndex(targetValue);
         updateDelta = 0;
         needsUpdate = false;
-        allLightsOff();
+        if (lights != null) {
+            allLightsOff();
+        }
     }
 
     private void allLightsOff() {
