@@ -312,7 +312,7 @@ public class TutorialManager : MonoBehaviour
         for (int i = 0; i < m_tutorialPoints.Count; i++)
         {
             TutorialPoint point = m_tutorialPoints[i];
-            if (point.TutorialLevel > 5 && point.TimesShown < point.timeToShow && point.NeedPrecondition == point.AllowedToRun)
+            if (point.TutorialLevel > 5 && point.targetGameObject != null && point.TimesShown < point.timeToShow && point.NeedPrecondition == point.AllowedToRun)
             {
                 if (ShouldRun(point) && point.WasHidden)
                 {
@@ -336,7 +336,7 @@ public class TutorialManager : MonoBehaviour
             if (!point.HasBeenShown && activeInHeriarchy && point.TimesShown == point.timeToShow && _currentSequence == point.sequenceNumber)
             {
                 StartCoroutine(ActivatePoint(point));
-                PlayerPrefs.SetInt(point.TutorialID, point.TimesShown); // mark as shown
+                PlayerPrefs.SetInt(point.TutorialID, point.TimesShown + 1); // mark as shown
             }
 
             if (point.WasHidden && activeInHeriarchy && _currentSequence == point.sequenceNumber)

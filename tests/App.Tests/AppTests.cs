@@ -67,6 +67,36 @@ public class AppTests
     }
 
     [Fact]
+    public void TutorialPointShownOnceStaysShownAfterARestartBesideAPointWithoutATarget()
+    {
+        Host.Reset();
+        var target = new GameObject("Songs tab");
+        int shown = 0;
+        void Launch()
+        {
+            var go = new GameObject("Tutorials");
+            go.SetActive(false);
+            var manager = go.AddComponent<TutorialManager>();
+            manager.m_initialOnBoardPrompt = go.AddComponent<CloseDialog>();
+            manager.m_initialOnBoardPrompt.m_objectsToDeactivate = new List<GameObject>();
+            // A custom step (level above 5) waits for its target; the songs step shows the second time its tab appears.
+            var custom = new TutorialManager.TutorialPoint { TutorialLevel = 6, TutorialID = "tutorial_custom_showTrial", timeToShow = 1, preStepAction = new UnityEngine.Events.UnityEvent(), postStepAction = new UnityEngine.Events.UnityEvent() };
+            var songs = new TutorialManager.TutorialPoint { TutorialID = "tutorial_songs", stepType = TutorialManager.StepType.Hidden, timeToShow = 1, targetGameObject = target, preStepAction = new UnityEngine.Events.UnityEvent(), postStepAction = new UnityEngine.Events.UnityEvent() };
+            songs.preStepAction.AddListener(() => shown++);
+            manager.m_tutorialPoints = new List<TutorialManager.TutorialPoint> { custom, songs };
+            go.SetActive(true);
+            Host.RunUntil(() => false, 2f);
+            UnityEngine.Object.Destroy(go);
+            Host.Frame();
+        }
+
+        Launch();
+        Assert.Equal(1, shown);
+        Launch();
+        Assert.Equal(1, shown);
+    }
+
+    [Fact]
     public void AESPlayerPrefsKeepsValuesEncrypted()
     {
         AESPlayerPrefs.SetString("test_token", "secret-token");
