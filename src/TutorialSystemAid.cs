@@ -49,7 +49,8 @@ public class TutorialSystemAid : MonoBehaviour
                     GameObject scroll = scrollScripts[i].gameObject;
                     //inject in tutorial
                     TutorialManager.TutorialPoint tp = GetTutorialById(tutorialID);
-                    tp.targetGameObject = scroll;
+                    if (tp != null)
+                        tp.targetGameObject = scroll;
                 }
             }
         }
