@@ -97,16 +97,16 @@ public class UISongRow : MonoBehaviour
     public void ToggleLyrics(bool enabled) {
         hideLyrics = !enabled;
         if (lyricLabel != null) {
-            lyricLabel.gameObject.SetActive(enabled);
+            lyricLabel.gameObject.SetActive(enabled && !useAlternateLabels);
         }
         if (lyricTopLabel != null) {
-            lyricTopLabel.gameObject.SetActive(enabled);
+            lyricTopLabel.gameObject.SetActive(enabled && !useAlternateLabels);
         }
         if (lyricLabelAlt != null) {
-            lyricLabelAlt.gameObject.SetActive(enabled);
+            lyricLabelAlt.gameObject.SetActive(enabled && useAlternateLabels);
         }
         if (lyricTopLabelAlt != null) {
-            lyricTopLabelAlt.gameObject.SetActive(enabled);
+            lyricTopLabelAlt.gameObject.SetActive(enabled && useAlternateLabels);
         }
     }
 
@@ -156,10 +156,8 @@ public class UISongRow : MonoBehaviour
     public void SetRow(SongRow row, bool useLimitedLyrics) {
 
         if (row != null) {
-            if ((row.lyricsString != null && IsExotic(row.lyricsString)) ||
-                (useLimitedLyrics == true && row.lyricsStringLimited != null && IsExotic(row.lyricsStringLimited))) {
-                useAlternateLabels = true;
-            }
+            useAlternateLabels = (row.lyricsString != null && IsExotic(row.lyricsString)) ||
+                (useLimitedLyrics == true && row.lyricsStringLimited != null && IsExotic(row.lyricsStringLimited));
         }
 
         hideLyrics = PlayerProfile.GetProperty("lyrics_enabled", 1) != 1;
@@ -171,7 +169,7 @@ public class UISongRow : MonoBehaviour
 
         chordTimes.Clear();
 
-        if (hideLyrics || useAlternateLabels) {   //turn off either way as we'll re-enable below if we want to use alternate
+        if (hideLyrics || useAlternateLabels || lyricLabelAlt != null || lyricTopLabelAlt != null) {   //turn off either way as we'll re-enable below if we want to use alternate
             if (lyricLabel != null) {
                 lyricLabel.gameObject.SetActive(false);
             }
