@@ -1,6 +1,6 @@
 /// <summary>
-/// Shows the banner only while a song catalog update is available and gives that same flag when a
-/// SongListContainerScaler asks whether to scale the list; each change calls
+/// Shows the banner only while a song catalog update is available and the banner is allowed, and gives
+/// that same condition when a SongListContainerScaler asks whether to scale the list; each change calls
 /// onScalingRequirementChanged so the layout is checked again. Setting AllowBanner to false hides
 /// the banner right away.
 /// </summary>
@@ -22,11 +22,11 @@ public class UpdateSongListBanner : SongListContainerScalerDelegate {
 
   public void SongCatalogUpdateAvailableChanged(bool isAvailable) {
     isUpdateAvailable = isAvailable;
-    gameObject.SetActive(isAvailable);
+    gameObject.SetActive(isAvailable && allowBanner);
     onScalingRequirementChanged.Invoke();
   }
 
   public override bool ShouldScaleSongListContainer(SongListContainerScaler scaler) {
-    return isUpdateAvailable;
+    return isUpdateAvailable && allowBanner;
   }
 }
