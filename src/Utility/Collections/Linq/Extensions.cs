@@ -16,7 +16,7 @@ namespace Utility.Collections.Linq
         public static bool Contains<T>(this IEnumerable<T> items, T item)
         {
             foreach (var i in items) {
-                if (item.Equals(i))
+                if (item == null ? i == null : item.Equals(i))
                     return true;
             }
             return false;
