@@ -13,7 +13,7 @@ namespace Utility
 
         public static Color Multiply(this Color color, float value)
         {
-            return new Color(value * color.r, value * color.g, value * color.b);
+            return new Color(value * color.r, value * color.g, value * color.b, color.a);
     	}
 	}
 }
