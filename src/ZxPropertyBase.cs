@@ -131,15 +131,23 @@ public class ZxPropertyBase : MonoBehaviour
     {
         Initialize(DeviceManager.Instance.CurrentDevice);
 
+        DeviceManager.Instance.onDeviceSelected -= Initialize;
         DeviceManager.Instance.onDeviceSelected += Initialize;
     }
 
     protected virtual void OnEnable()
     {
         Initialize(DeviceManager.Instance.CurrentDevice);
+
+        DeviceManager.Instance.onDeviceSelected -= Initialize;
+        DeviceManager.Instance.onDeviceSelected += Initialize;
     }
 
     protected virtual void OnDisable()
     {
+        DeviceManager.Instance.onDeviceSelected -= Initialize;
+
+        if (HasDevice)
+            Device.onDeviceUpdate -= OnPropertyUpdate;
     }
 }
