@@ -9,8 +9,8 @@ public class FretboardController : MonoBehaviour
 	
 	void Start()
 	{
-		fretboardContainer.SetActive((bool)PlayerProfile.GetBool("fretboard_enabled", true));
-		fretboardEnabled = (bool)PlayerProfile.GetBool("fretboard_enabled", true);
+		fretboardContainer.SetActive(PlayerProfile.GetBool("fretboard_enabled", true));
+		fretboardEnabled = PlayerProfile.GetBool("fretboard_enabled", true);
 		PlayerProfile.nameToUpdateEvent["fretboard_enabled"] += OnFretboardEnabledChanged;
 	}
 
