@@ -13,7 +13,7 @@ public class InitializeScaler : MonoBehaviour
 			scaler = GameObject.Find("UI Canvas").GetComponent<CanvasScaler>();
 		}
 
-		if (Mathf.Abs((float)Screen.width / (float)Screen.height - 1.3333334f) < 0.1f)
+		if (Mathf.Abs((float)Screen.width / Screen.height - 1.3333334f) < 0.1f)
 		{
 			scaler.referenceResolution = new Vector2(1200, 675);
 		}
