@@ -115,10 +115,10 @@ public class LevelProgressionBar : MonoBehaviour {
                 } else {
                     // Check if there's a previous tier
                     if (previousTier != null) {
-                        fillValue += fillStep * (((float) (currentLevel - previousTier.requiredLevelToAchieve)) / (((float) (playerLevelManager.playerTiers[i].requiredLevelToAchieve - previousTier.requiredLevelToAchieve))));
+                        fillValue += fillStep * (((float) (currentLevel - previousTier.requiredLevelToAchieve)) / ((playerLevelManager.playerTiers[i].requiredLevelToAchieve - previousTier.requiredLevelToAchieve)));
                         reachedTier = true;
                     } else {
-                        fillValue += fillStep * (((float) currentLevel) / ((float) (playerLevelManager.playerTiers[i].requiredLevelToAchieve)));
+                        fillValue += fillStep * (((float) currentLevel) / (playerLevelManager.playerTiers[i].requiredLevelToAchieve));
                         reachedTier = true;
                     }
                 }
