@@ -379,8 +379,8 @@ namespace Melnovel
             this.lessonScrollList.onValueChanged.AddListener((value) =>
             {
                 var oldPosition = this.stageScrollList.SelectedPosition;
-                var lessonPosition2 = (Mathf.FloorToInt(this.lessonScrollList.ScrollPosition + LessonAutoStageOffset)).Clamp(0, lessonSteps.Count - 1);
-                var newStagePosition = lessonToStagePosition[lessonSteps[lessonPosition2].Scheme.Uid];
+                var scrolledLessonPosition = (Mathf.FloorToInt(this.lessonScrollList.ScrollPosition + LessonAutoStageOffset)).Clamp(0, lessonSteps.Count - 1);
+                var newStagePosition = lessonToStagePosition[lessonSteps[scrolledLessonPosition].Scheme.Uid];
 
                 if (newStagePosition != oldPosition)
                 {
@@ -589,7 +589,7 @@ namespace Melnovel
 						this.CompleteStep(step);
 					}
 
-					ProgressPopup.SetProgress((float)this.ProgressManager.Steps.IndexOf(step) / (float)this.ProgressManager.Steps.IndexOf(unlockStep));
+					ProgressPopup.SetProgress((float)this.ProgressManager.Steps.IndexOf(step) / this.ProgressManager.Steps.IndexOf(unlockStep));
 
 					if (step == unlockStep)
 					{
@@ -903,11 +903,11 @@ namespace Melnovel
 
             public override void RenderItem(IScrollListItem item, int position)
             {
-                var item2 = (item as BasicScrollListItem);
-                item2.Position = position;
-                item2.Type = this.TypeForPosition(position);
-                item2.Height = this.HeightForPosition(position);
-                item2.Transform.gameObject.name = string.Format("Item {0}", position);
+                var basicItem = (item as BasicScrollListItem);
+                basicItem.Position = position;
+                basicItem.Type = this.TypeForPosition(position);
+                basicItem.Height = this.HeightForPosition(position);
+                basicItem.Transform.gameObject.name = string.Format("Item {0}", position);
 
                 this.RenderItem(item, this.Data[position]);
             }
@@ -961,24 +961,24 @@ namespace Melnovel
             {
                 if (item is LessonScrollListItem)
                 {
-                    var item2 = (item as LessonScrollListItem);
-                    item2.RenderStep(step);
-                    item2.Color = ColorForStep(step);
+                    var lessonItem = (item as LessonScrollListItem);
+                    lessonItem.RenderStep(step);
+                    lessonItem.Color = ColorForStep(step);
                 }
                 else if (item is GroupScrollListItem)
                 {
-                    var item2 = (item as GroupScrollListItem);
-                    item2.RenderStep(step);
+                    var groupItem = (item as GroupScrollListItem);
+                    groupItem.RenderStep(step);
                 }
                 else if (item is PurchaseScrollListItem)
                 {
-                    var item2 = (item as PurchaseScrollListItem);
-                    item2.RenderStep(step);
+                    var purchaseItem = (item as PurchaseScrollListItem);
+                    purchaseItem.RenderStep(step);
                 }
                 else if (item is FinishScrollListItem)
                 {
-                    var item2 = (item as FinishScrollListItem);
-                    item2.RenderStep(step);
+                    var finishItem = (item as FinishScrollListItem);
+                    finishItem.RenderStep(step);
                 }
             }
 
