@@ -22,11 +22,11 @@ public class GameObjectDependency : MonoBehaviour
 		}
 		if (!this.m_targetGameObject.activeInHierarchy)
 		{
-			this.Hide();
+			this.UpdateVisibility();
 		}
 	}
 
-	private void Hide()
+	private void UpdateVisibility()
 	{
 		this.m_hidableElement = base.GetComponent<Graphic>();
 		if (this.m_hidableElement != null)
@@ -39,7 +39,7 @@ public class GameObjectDependency : MonoBehaviour
 	{
 		if (this.m_targetGameObject != null)
 		{
-			this.Hide();
+			this.UpdateVisibility();
 		}
 	}
 }
