@@ -192,8 +192,8 @@ public class MelnovelLessonManager : MonoBehaviour {
             LessonListElement element;
             if (lessonElements.Count > i) {
                 element = lessonElements[i];
-                lessonElements[i].UpdateLessonElement(lessons[i], GetLessonIconForLesson(lessons[i]), GetBackgroundColorForStage(lessons[i].stage), delegate(Lesson arg0) {
-                    LessonClicked(arg0);
+                lessonElements[i].UpdateLessonElement(lessons[i], GetLessonIconForLesson(lessons[i]), GetBackgroundColorForStage(lessons[i].stage), delegate(Lesson clickedLesson) {
+                    LessonClicked(clickedLesson);
                 });
             } else {
                 if (lessonElements.Count > 0) {
@@ -203,8 +203,8 @@ public class MelnovelLessonManager : MonoBehaviour {
                 GameObject go = Instantiate(lessonListElementPrefab);
                 go.transform.SetParent(contentRoot, false);
                 element = go.GetComponent<LessonListElement>();
-                element.UpdateLessonElement(lessons[i], GetLessonIconForLesson(lessons[i]), GetBackgroundColorForStage(lessons[i].stage), delegate(Lesson arg0) {
-                    LessonClicked(arg0);
+                element.UpdateLessonElement(lessons[i], GetLessonIconForLesson(lessons[i]), GetBackgroundColorForStage(lessons[i].stage), delegate(Lesson clickedLesson) {
+                    LessonClicked(clickedLesson);
                 });
                 lessonElements.Add(element);
             }
@@ -247,8 +247,8 @@ public class MelnovelLessonManager : MonoBehaviour {
                 opts.timeToShow = 1f;
                 Highlighter.ShowHighlight(lessonElements[index].GetComponent<RectTransform>(), opts);
             }
-            lessonElements[index].UpdateLessonElement(lessons[index], GetLessonIconForLesson(lessons[index]), GetBackgroundColorForStage(lessons[index].stage), delegate(Lesson arg0) {
-                LessonClicked(arg0);
+            lessonElements[index].UpdateLessonElement(lessons[index], GetLessonIconForLesson(lessons[index]), GetBackgroundColorForStage(lessons[index].stage), delegate(Lesson clickedLesson) {
+                LessonClicked(clickedLesson);
             });
         }
     }
