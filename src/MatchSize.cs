@@ -27,14 +27,14 @@ public class MatchSize : MonoBehaviour
 
         for (int i = 0; i < dynTags.Length; i++)
         {
-            var items = m_matchableItems.Find(p => (!p.MatchFound && p.ReferenceObjectTag == dynTags[i].Tag()));
+            var sizeItem = m_matchableItems.Find(p => (!p.MatchFound && p.ReferenceObjectTag == dynTags[i].Tag()));
 
-            if (items == null)
+            if (sizeItem == null)
             {
                 continue;
             }
 
-            var currTrans = items.ObjectToMatch.GetComponent<RectTransform>();
+            var currTrans = sizeItem.ObjectToMatch.GetComponent<RectTransform>();
             var othTrans = dynTags[i].GetComponent<RectTransform>();
 
             if (othTrans.rect.width == 0 && othTrans.rect.height == 0)
@@ -45,17 +45,17 @@ public class MatchSize : MonoBehaviour
             Debug.Log("Before " + currTrans.sizeDelta);
 
             var size = new Vector2(
-                items.MatchWidth ? othTrans.sizeDelta.x : currTrans.rect.width, 
-                items.MatchHeight ? othTrans.sizeDelta.y : currTrans.rect.height);
+                sizeItem.MatchWidth ? othTrans.sizeDelta.x : currTrans.rect.width, 
+                sizeItem.MatchHeight ? othTrans.sizeDelta.y : currTrans.rect.height);
 
             Debug.Log("curr: " + currTrans.rect + " oth: " + othTrans.name + " size: " + othTrans.rect);
 			currTrans.sizeDelta = size;
 			currTrans.position = new Vector2(
-				items.MatchX ? othTrans.position.x : currTrans.position.x,
-				items.MatchY ? othTrans.position.y : currTrans.position.y);
+				sizeItem.MatchX ? othTrans.position.x : currTrans.position.x,
+				sizeItem.MatchY ? othTrans.position.y : currTrans.position.y);
 
             Debug.Log("After " + currTrans.sizeDelta);
-            items.MatchFound = true;
+            sizeItem.MatchFound = true;
         }
     }
 
