@@ -225,20 +225,20 @@ public class SongListController : StateBehaviour
     {
         get
         {
-            int num = 0;
-            HashSet<string> hashSet = new HashSet<string>();
-            foreach (SongCategory current in this.categories)
+            int count = 0;
+            HashSet<string> songIds = new HashSet<string>();
+            foreach (SongCategory songCategory in this.categories)
             {
-                foreach (Song current2 in current.GetSongs())
+                foreach (Song song in songCategory.GetSongs())
                 {
-                    if (!hashSet.Contains(current2.songIdInList))
+                    if (!songIds.Contains(song.songIdInList))
                     {
-                        hashSet.Add(current2.songIdInList);
-                        num++;
+                        songIds.Add(song.songIdInList);
+                        count++;
                     }
                 }
             }
-            return num;
+            return count;
         }
     }
 
@@ -449,8 +449,7 @@ public class SongListController : StateBehaviour
 
     public void OnGroupingChanged(float value)
     {
-        bool flag = value == 1f;
-        this.grouping = (flag ? GroupingPolicy.GroupByArtist : GroupingPolicy.GroupByCategory);
+        this.grouping = (value == 1f ? GroupingPolicy.GroupByArtist : GroupingPolicy.GroupByCategory);
         this.policy.UpdateListCollections(this);
     }
 
@@ -559,7 +558,7 @@ public class SongListController : StateBehaviour
         bool loadFailed = false;
         try
         {
-            bool hasAudioSession = (bool)this.AudioSession;
+            bool hasAudioSession = this.AudioSession;
             if (hasAudioSession)
             {
                 this.AudioSession.createSong(CurrentSong.song);
