@@ -83,9 +83,9 @@ public abstract class SongListPolicy : MonoBehaviour
         if (controller.filterPopup != null)
         {
             controller.filterPopup.ResetChordFilter();
-            foreach (string current in this.excludedChords)
+            foreach (string chord in this.excludedChords)
             {
-                controller.filterPopup.SetChordFilter(current, false);
+                controller.filterPopup.SetChordFilter(chord, false);
             }
         }
 
@@ -177,24 +177,24 @@ public abstract class SongListPolicy : MonoBehaviour
 
     protected static List<SongCategory> AlphabetCategories(IEnumerable<Song> songs)
     {
-        Dictionary<string, SongCategory> dictionary = new Dictionary<string, SongCategory>();
+        Dictionary<string, SongCategory> categoriesByInitial = new Dictionary<string, SongCategory>();
         List<SongCategory> list = new List<SongCategory>();
-        foreach (Song current in songs)
+        foreach (Song song in songs)
         {
-            string text = current.artist.SortableTitle();
-            string text2 = char.IsLetter(text, 0) ? text.Substring(0, 1).ToUpper() : "#";
-            if (!dictionary.ContainsKey(text2))
+            string artist = song.artist.SortableTitle();
+            string initial = char.IsLetter(artist, 0) ? artist.Substring(0, 1).ToUpper() : "#";
+            if (!categoriesByInitial.ContainsKey(initial))
             {
                 SongCategory songCategory = new SongCategory();
-                songCategory.SetName(text2);
+                songCategory.SetName(initial);
                 songCategory.SetDownloaded(false);
                 songCategory.isFreeCategory = false;
-                dictionary.Add(text2, songCategory);
+                categoriesByInitial.Add(initial, songCategory);
             }
-            dictionary[text2].AddSong(current);
+            categoriesByInitial[initial].AddSong(song);
         }
-        List<string> list2 = new List<string>(dictionary.Keys);
-        list2.Sort(delegate (string lhs, string rhs)
+        List<string> initials = new List<string>(categoriesByInitial.Keys);
+        initials.Sort(delegate (string lhs, string rhs)
         {
             if (lhs == "#")
             {
@@ -206,11 +206,11 @@ public abstract class SongListPolicy : MonoBehaviour
             }
             return lhs.CompareTo(rhs);
         });
-        foreach (string current2 in list2)
+        foreach (string initial in initials)
         {
-            SongCategory songCategory2 = dictionary[current2];
-            songCategory2.OrderCategoryByArtist();
-            list.Add(songCategory2);
+            SongCategory initialCategory = categoriesByInitial[initial];
+            initialCategory.OrderCategoryByArtist();
+            list.Add(initialCategory);
         }
         return list;
     }
@@ -221,9 +221,9 @@ public abstract class SongListPolicy : MonoBehaviour
         songCategory.SetName("Search results");
         songCategory.SetDownloaded(false);
         songCategory.isFreeCategory = false;
-        foreach (Song current in songs)
+        foreach (Song song in songs)
         {
-            songCategory.AddSong(current);
+            songCategory.AddSong(song);
         }
         List<SongCategory> list = new List<SongCategory>();
         list.Add(songCategory);
