@@ -309,7 +309,7 @@ public static class SongCatalogParserExtensions
             LyricWord word = results[i];
             word.start = start;
 
-            float len = (float)word.relativeLength / (float)totalLength;
+            float len = (float)word.relativeLength / totalLength;
             word.length = len;
 
             start += len;
@@ -459,8 +459,8 @@ public static class SongCatalogParserExtensions
                 List<MelodyNote> line = new List<MelodyNote>();
 
                 string[] melody = melodyLine.Split(new string[] { " " }, System.StringSplitOptions.None );
-                var num = melody.Length;
-                if (num == 0)
+                var noteCount = melody.Length;
+                if (noteCount == 0)
                 {
                     previous = null;
                     notes.Add(line);
@@ -468,7 +468,7 @@ public static class SongCatalogParserExtensions
                     continue;
                 }
 
-                float len = 1.0f / (num);
+                float len = 1.0f / (noteCount);
                 foreach (var r in melody)
                 {
                     if (r.StartsWith("z"))
