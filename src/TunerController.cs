@@ -107,11 +107,11 @@ public class TunerController : StateBehaviour, IObservableTabView
 		{
 			switch (TunerMode)
 			{
-				case 0:
+				case TunerModeManual:
 					return "tuner_manual";
-				case 1:
+				case TunerModeAutomatic:
 					return "tuner_automatic";
-				case 2:
+				case TunerModeReference:
 					return "tuner_reference";
 				default:
 					return "tuner";
@@ -131,7 +131,7 @@ public class TunerController : StateBehaviour, IObservableTabView
 		autoSelectionState.OnStringSelected = delegate(int stringIndex)
 		{
 			Log.Message("Auto string " + stringIndex);
-			UpdateStringSelectionModeIndex(0);
+			UpdateStringSelectionModeIndex(TunerModeManual);
 			fsm.CurrentState = manualSelectionState;
 		};
 		tuningHintState.Enter = delegate
@@ -141,14 +141,14 @@ public class TunerController : StateBehaviour, IObservableTabView
 			logic.enabled = false;
 			if (isProcessing)
 			{
-				SetAudioConfiguration(2);
+				SetAudioConfiguration(TunerModeReference);
 			}
 			player.gameObject.SetActive(true);
 			player.PlayAudio(currentStringIndex);
 		};
 		tuningHintState.Update = delegate
 		{
-			if (Time.realtimeSinceStartup > tuningReferencePlaybackBeginTime + 1f)
+			if (Time.realtimeSinceStartup > tuningReferencePlaybackBeginTime + TuningReferencePlaybackDuration)
 			{
 				fsm.CurrentState = manualSelectionState;
 			}
@@ -165,7 +165,7 @@ public class TunerController : StateBehaviour, IObservableTabView
 			player.gameObject.SetActive(false);
 			if (isProcessing)
 			{
-				SetAudioConfiguration(0);
+				SetAudioConfiguration(TunerModeManual);
 			}
 		};
 		manualSelectionState.Enter = delegate
@@ -192,13 +192,13 @@ public class TunerController : StateBehaviour, IObservableTabView
 		};
 		switch (defaultTuningModeIndex)
 		{
-			case 0:
+			case TunerModeManual:
 				fsm.CurrentState = manualSelectionState;
 				break;
-			case 1:
+			case TunerModeAutomatic:
 				fsm.CurrentState = autoSelectionState;
 				break;
-			case 2:
+			case TunerModeReference:
 				fsm.CurrentState = tuningReferenceState;
 				break;
 		}
@@ -276,8 +276,7 @@ public class TunerController : StateBehaviour, IObservableTabView
 
 	public void SetStringButtonsInteractable(bool isInteractable)
 	{
-		Toggle[] array = handles;
-		foreach (Toggle toggle in array)
+		foreach (Toggle toggle in handles)
 		{
 			toggle.interactable = isInteractable;
 		}
@@ -317,13 +316,13 @@ public class TunerController : StateBehaviour, IObservableTabView
 		UpdateStringSelectionModeIndex(modeIndex);
 		switch (modeIndex)
 		{
-			case 1:
+			case TunerModeAutomatic:
 				fsm.CurrentState = autoSelectionState;
 				break;
-			case 0:
+			case TunerModeManual:
 				fsm.CurrentState = manualSelectionState;
 				break;
-			case 2:
+			case TunerModeReference:
 				fsm.CurrentState = tuningReferenceState;
 				break;
 		}
@@ -340,9 +339,9 @@ public class TunerController : StateBehaviour, IObservableTabView
 		{
 			messageDisplay.text = modeMessages[modeIndex];
 		}
-		logic.StringSelectionMode = ((modeIndex != 1) ? TunerLogic.StringSelection.Manual : TunerLogic.StringSelection.Automatic);
-		player.gameObject.SetActive(modeIndex == 2);
-		logic.enabled = modeIndex != 2;
+		logic.StringSelectionMode = ((modeIndex != TunerModeAutomatic) ? TunerLogic.StringSelection.Manual : TunerLogic.StringSelection.Automatic);
+		player.gameObject.SetActive(modeIndex == TunerModeReference);
+		logic.enabled = modeIndex != TunerModeReference;
 		if (isProcessing)
 		{
 			SetAudioConfiguration(modeIndex);
@@ -353,14 +352,14 @@ public class TunerController : StateBehaviour, IObservableTabView
 	{
 		for (int i = 0; i < StringCount; i++)
 		{
-			Text component = handles[i].transform.Find("Label").gameObject.GetComponent<Text>();
-			component.text = ChordService.NoteNameForString(StringCount - 1 - i);
+			Text label = handles[i].transform.Find("Label").gameObject.GetComponent<Text>();
+			label.text = ChordService.NoteNameForString(StringCount - 1 - i);
 		}
 	}
 
 	private void SetAudioConfiguration(int modeIndex)
 	{
-		if (modeIndex != 2)
+		if (modeIndex != TunerModeReference)
 		{
 			microphone.gameObject.SetActive(true);
 		}
