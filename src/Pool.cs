@@ -38,9 +38,9 @@ public class Pool<K, V> {
 			return keyToActive[key];
 		}
 
-		V v2 = Create(key);
-		keyToActive[key] = v2;
-		Activate(key, v2);
+		V created = Create(key);
+		keyToActive[key] = created;
+		Activate(key, created);
 		return keyToActive[key];
 	}
 
@@ -55,16 +55,16 @@ public class Pool<K, V> {
 	}
 
 	public void Clear() {
-	    foreach (var v in keyToActive.Keys) {
-            V v2 = keyToActive[v];
-            Deactivate(v, v2);
+	    foreach (var key in keyToActive.Keys) {
+            V value = keyToActive[key];
+            Deactivate(key, value);
         }
 	
 	    List<V> list = new List<V>(keyToActive.Values);
 	    keyToActive.Clear();
 	
-	    foreach (var v3 in list) {
-	        inactivePool.Push(v3);
+	    foreach (var value in list) {
+	        inactivePool.Push(value);
 	    }
 	}
 
