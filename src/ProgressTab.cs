@@ -433,13 +433,13 @@ public class ProgressTab : MonoBehaviour
 
 		if (playsBySong.Count > 0)
 		{
-			foreach (var kvp in playsBySong.Keys)
+			foreach (var songId in playsBySong.Keys)
 			{
 				bool inserted = false;
 
 				if (topPlays.Count == 0)
 				{
-					topPlays.Add(playsBySong[kvp]);
+					topPlays.Add(playsBySong[songId]);
 					continue;
 				}
 
@@ -447,9 +447,9 @@ public class ProgressTab : MonoBehaviour
 				{
 					// Insertion sort by count, highest first; a song tied with an earlier one is
 					// placed after it.
-					if (playsBySong[kvp].Value > topPlays[i].Value)
+					if (playsBySong[songId].Value > topPlays[i].Value)
 					{
-						topPlays.Insert(i, playsBySong[kvp]);
+						topPlays.Insert(i, playsBySong[songId]);
 						inserted = true;
 						break;
 					}
@@ -457,7 +457,7 @@ public class ProgressTab : MonoBehaviour
 
 				if (!inserted)
 				{
-					topPlays.Add(playsBySong[kvp]);
+					topPlays.Add(playsBySong[songId]);
 				}
 			}
 
@@ -506,7 +506,7 @@ public class ProgressTab : MonoBehaviour
 			scoreSum += songPlays[i].GetRScore() <= 0.5f ? 0 : songPlays[i].GetRScore() <= 0.9f ? 0.5f : 1;
 		}
 
-		return scoreSum / (float)songPlays.Count;
+		return scoreSum / songPlays.Count;
 	}
 
 
