@@ -63,7 +63,7 @@ public class TunerMeter : MonoBehaviour {
                 backgroundGO.GetComponent<RectTransform>().SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, 3 * lightContainerTransform.parent.GetComponent<RectTransform>().rect.height / (lightCount + 2) - lightGap);
                 backgroundGO.GetComponent<Image>().color = targetColor;                
             }
-            backgroundGO.transform.localPosition = new Vector3(0, ((float)currentIndex + 0.5f) * lightHeight - 0.5f * containerHeight + getOffsetY(i), 0);
+            backgroundGO.transform.localPosition = new Vector3(0, (currentIndex + 0.5f) * lightHeight - 0.5f * containerHeight + getOffsetY(i), 0);
             backgroundGO.name = "Background " + (currentIndex);
         }
 
@@ -89,7 +89,7 @@ public class TunerMeter : MonoBehaviour {
                 lightGO.GetComponent<RectTransform>().SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, 3 * lightContainerTransform.parent.GetComponent<RectTransform>().rect.height / (lightCount + 2) - lightGap);
                 lightGO.GetComponent<Image>().color = inTuneColor;
             }
-            lightGO.transform.localPosition = new Vector3(0, ((float)currentIndex + 0.5f) * lightHeight - 0.5f * containerHeight + getOffsetY(i), 0);
+            lightGO.transform.localPosition = new Vector3(0, (currentIndex + 0.5f) * lightHeight - 0.5f * containerHeight + getOffsetY(i), 0);
             lightGO.name = "Light " + (currentIndex);
             lights[i] = lightGO;
         }
@@ -182,7 +182,7 @@ public class TunerMeter : MonoBehaviour {
         return index;
     }
     private float IndexToValue(int index) {
-        float normalized = (float)(index) / (float)(lightCount - 1);
+        float normalized = (float)(index) / (lightCount - 1);
         float value = normalized * (ValueMax - ValueMin) + ValueMin;
         return value;
     }
