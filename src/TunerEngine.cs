@@ -392,7 +392,7 @@ public class TunerEngine {
             lastDetectionTime = Time.realtimeSinceStartup;
         }
         // Put the pitch pair back into MidiCents form for the filter process.
-        var p = (float) pitchRecord.MidiNote + 0.01f * pitchRecord.MidiCents;
+        var p = pitchRecord.MidiNote + 0.01f * pitchRecord.MidiCents;
         observedPitch = p;
         fsm.CurrentState.Observe(p);
     }
