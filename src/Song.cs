@@ -580,7 +580,7 @@ public class Song {
       int lastWordLength = lengths.Last();
       int allWordLength = totalLength - lastWordLength;
 
-      float wordAreaWidth = (float)allWordLength / (float)totalLength;
+      float wordAreaWidth = (float)allWordLength / totalLength;
       float notesPerBeat = words.Last().start / wordAreaWidth;
 
       int charsToDisplay = Math.Max(20, Mathf.RoundToInt(notesPerBeat * allWordLength)); // Rows always get at least 20 chars
@@ -1322,7 +1322,7 @@ public class Song {
         row.startBeat = rstart;
         float rend = 0f;
         if (lyricLineBreaks.Count > (i + 1)) {
-          rend = (float)lyricLineBreaks[i + 1];
+          rend = lyricLineBreaks[i + 1];
         }
 
         row.lengthInBeats = rend - rstart;
@@ -1333,7 +1333,7 @@ public class Song {
         for (int j = (int)System.Math.Floor((double)rstart); j < chords.Count; j++) {
           List<Chord> chordMeasure = chords[j];
           for (int k = 0; k < chordMeasure.Count; k++) {
-            float clength = (float)chordMeasure[k].length;
+            float clength = chordMeasure[k].length;
             string cid = chordMeasure[k].id;
             if ((cstart >= rstart) && (cstart <= rend) && (cid != "_")) {
               Chord newTChord = new Chord(cid, cstart, clength, Chord.StrumDirection.Down);
