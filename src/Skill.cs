@@ -88,7 +88,7 @@ public class Skill
     {
         // Float division: with maxValue 10, progression 5 gives 0.5, and an overshoot to 12 gives
         // 1.2.
-        return ((float)skillProgression.progression) / ((float)maxValue);
+        return ((float)skillProgression.progression) / maxValue;
     }
 
     public SkillProgress GetSkillProgress()
