@@ -14,7 +14,7 @@ public class ResolutionSlider : MonoBehaviour {
     {
         foreach(Resolution res in Screen.resolutions)
         {
-            if(res.width > 700 && res.height > 500 && ((float)res.width / (float)res.height > 1.4f))
+            if(res.width > 700 && res.height > 500 && ((float)res.width / res.height > 1.4f))
             {
                 availableResolutions.Add(res);
             }
