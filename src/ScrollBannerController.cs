@@ -69,7 +69,7 @@ public class ScrollBannerController : MonoBehaviour
             GameObject songtext = new GameObject("Test");
             songtext.transform.SetParent(transform);
             songtext.AddComponent<BannerMember>();
-            songtext.GetComponent<BannerMember>().Setup(songNameStrings[i], (float)i / (float)n, 0, 0,
+            songtext.GetComponent<BannerMember>().Setup(songNameStrings[i], (float)i / n, 0, 0,
                 parentWidth * (n / textsPerScreen), parentWidth / textsPerScreen, font, fontSize, fontColor);
 
             songNames.Add(songtext.GetComponent<BannerMember>());
