@@ -21,7 +21,7 @@ public class SongCatalogParser
         JSONNode artist;
         foreach (JSONNode artistNode in data["artists"].AsArray)
         {
-            artist = (JSONNode)artistNode;
+            artist = artistNode;
             artistToName[artist["uid"]] = artist["name"].Value;
         }
 
@@ -83,13 +83,13 @@ public class SongCatalogParser
         JSONNode category;
         foreach (JSONNode categoryNode in data["categories"].AsArray)
         {
-            category = (JSONNode)categoryNode;
+            category = categoryNode;
             SongCategory cat = new SongCategory();
             cat.SetName(category["name"]);
             categories.Add(cat);
             foreach (JSONNode songIdNode in category["songs"].AsArray)
             {
-                song = (JSONNode)songIdNode;
+                song = songIdNode;
                 Song s = idToSong[song];
                 s.originalCategory = cat.GetName();
                 s.SetGenreWithCategory(s.originalCategory);
