@@ -13,8 +13,7 @@ public class SoundSheetVoiceFactory : IPolySynthVoiceFactory
     }
 
     public IPolySynthVoice create(TimeEventNote evt) {
-        SoundSheetVoice s = new SoundSheetVoice(_sheet);
-        return s;
+        return new SoundSheetVoice(_sheet);
     }
 
     public IPolySynthVoice recycle(IPolySynthVoice obj, TimeEventNote evt) {
