@@ -213,12 +213,12 @@ public class TunerEngine {
 
     pitchTracker.PitchDetected += OnPitchDetected;
     pitchTracker.DetectLevelThreshold = 0.0001f;
-    pitchTracker.SampleRate = 20000.0;
+    pitchTracker.SampleRate = AnalysisSampleRate;
 
     hpf.Type = BiquadFilter.BiquadType.HPF;
-    hpf.SampleRate = 20000f;
+    hpf.SampleRate = AnalysisSampleRate;
     lpf.Type = BiquadFilter.BiquadType.LPF;
-    lpf.SampleRate = 20000f;
+    lpf.SampleRate = AnalysisSampleRate;
 
     transient.SampleRate = 4.884005f;
     transient.env1.Value = PeakThreshold;
@@ -228,10 +228,10 @@ public class TunerEngine {
     resampler.SetMode(true, 0, false, 64, 32);
     resampler.SetFilterParms(0.693f, 0.707f);
     resampler.SetFeedMode(true);
-    resampler.SetRates(SampleRate, 20000.0);
+    resampler.SetRates(SampleRate, AnalysisSampleRate);
 
     for (var i = 0; i < frequencies.Length; i++) {
-      frequencies[i] = Analysis.BinToFrequency(i, 20000f, 4096);
+      frequencies[i] = Analysis.BinToFrequency(i, AnalysisSampleRate, Size);
     }
 
     bodyState.Enter = () => StartDetection();
@@ -243,7 +243,7 @@ public class TunerEngine {
     idleState.Enter = () => StopDetection();
     idleState.Update = () => {};
     idleState.Observe = pitch => {
-      if (pitch > 0.0f && transient.Value > 2f) {
+      if (pitch > 0.0f && transient.Value > TransientThreshold) {
         fsm.CurrentState = bodyState;
       }
     };
@@ -258,7 +258,7 @@ public class TunerEngine {
     set {
       inputSampleRate = value;
       if (resampler != null) {
-        resampler.SetRates(inputSampleRate, 20000.0);
+        resampler.SetRates(inputSampleRate, AnalysisSampleRate);
       }
     }
   }
