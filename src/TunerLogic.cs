@@ -162,7 +162,7 @@ public class TunerLogic : StateBehaviour {
             return;
         }
 
-        int prevTargetString = TargetString;
+        int nearestString = TargetString;
         float tuneOffset = float.MaxValue;
 
         switch (StringSelectionMode) {
@@ -174,7 +174,7 @@ public class TunerLogic : StateBehaviour {
                     float offset = pitch - PitchForStringIndex(i);
                     if (Mathf.Abs(offset) < Mathf.Abs(tuneOffset)) {
                         tuneOffset = offset;
-                        prevTargetString = i;
+                        nearestString = i;
                     }
                 }
                 break;
@@ -183,8 +183,8 @@ public class TunerLogic : StateBehaviour {
         bool isTuneOffsetChanged = tuneOffset != TuneOffset;
         TuneOffset = tuneOffset;
 
-        if (TargetString != prevTargetString) {
-            TargetString = prevTargetString;
+        if (TargetString != nearestString) {
+            TargetString = nearestString;
             onTargetStringChanged.Invoke(TargetString);
         }
 
