@@ -96,10 +96,10 @@ public class TunerMeter : MonoBehaviour {
     }
 
     private float getOffsetY(int lightIndex) {
-        int en = (lightCount - 1) / 2;
-        if(lightIndex < en) {
+        int middleIndex = (lightCount - 1) / 2;
+        if(lightIndex < middleIndex) {
             return -middleLightPadding;
-        } else if(lightIndex > en) {
+        } else if(lightIndex > middleIndex) {
             return middleLightPadding;
         } else {
             return 0;
