@@ -10,8 +10,8 @@ public class TunerModeToggleGroup : MonoBehaviour {
     /// Set the toggle ON for the mode loaded from profile.
     /// </summary>
     private void Start() {
-        int prop = PlayerProfile.GetProperty("tuner_mode", 0);
-        toggles[prop].Set(true, false);
-        toggles[prop].GetComponent<ToggleDispatcher>().onToggleChangedOn.Invoke();
+        int modeIndex = PlayerProfile.GetProperty("tuner_mode", 0);
+        toggles[modeIndex].Set(true, false);
+        toggles[modeIndex].GetComponent<ToggleDispatcher>().onToggleChangedOn.Invoke();
     }
 }
