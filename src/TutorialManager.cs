@@ -331,21 +331,21 @@ public class TutorialManager : MonoBehaviour
                 continue;
             }
 
-            bool activeInHeriarchy = ShouldRun(point);
+            bool shouldRun = ShouldRun(point);
 
-            if (!point.HasBeenShown && activeInHeriarchy && point.TimesShown == point.timeToShow && _currentSequence == point.sequenceNumber)
+            if (!point.HasBeenShown && shouldRun && point.TimesShown == point.timeToShow && _currentSequence == point.sequenceNumber)
             {
                 StartCoroutine(ActivatePoint(point));
                 PlayerPrefs.SetInt(point.TutorialID, point.TimesShown + 1); // mark as shown
             }
 
-            if (point.WasHidden && activeInHeriarchy && _currentSequence == point.sequenceNumber)
+            if (point.WasHidden && shouldRun && _currentSequence == point.sequenceNumber)
             {
                 point.TimesShown++;
                 point.WasHidden = false;
                 PlayerPrefs.SetInt(point.TutorialID, point.TimesShown);
             }
-            else if (!point.WasHidden && !activeInHeriarchy)
+            else if (!point.WasHidden && !shouldRun)
             {
                 point.WasHidden = true;
             }
