@@ -50,9 +50,9 @@ public class TutorialVoiceOver : MonoBehaviour
             {
                 if (!talkedInLastFrame) iconToAnimateWhileVoiceOverSpeaks.gameObject.SetActive(true);
                 talkedInLastFrame = true;
-                float dt = Time.realtimeSinceStartup;
+                float now = Time.realtimeSinceStartup;
 
-                float alpha = Mathf.Sin(dt * 8) * Mathf.Sin(dt * 5.7f) * Mathf.Sin(dt * 15.3f);
+                float alpha = Mathf.Sin(now * 8) * Mathf.Sin(now * 5.7f) * Mathf.Sin(now * 15.3f);
                 iconToAnimateWhileVoiceOverSpeaks.color = new Color(1,1,1,Mathf.Abs(alpha));
 
                 if (Time.realtimeSinceStartup > nextSpriteChangeTime)
