@@ -65,7 +65,7 @@ public class MidiMetaEvent : MidiEvent {
 			case 0x20:
 				stream.BaseStream.Position += dataLength;
 				break;
-			case 0x51: //set tempo
+			case SET_TEMPO: //set tempo
 				byte[] data = stream.ReadBytes(dataLength);
 				_tempo = (data[0] << 16) | (data[1] << 8) | (data[2]);
 				Debug.Log("Set Tempo: " + tempo);

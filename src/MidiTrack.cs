@@ -59,7 +59,7 @@ public class MidiTrack {
                 if ((entry as MidiMetaEvent).type == MidiMetaEvent.SET_TEMPO) {
                     _tempo = (entry as MidiMetaEvent).tempo;
                 }
-                if ((entry as MidiMetaEvent).type == 0x2f) break;
+                if ((entry as MidiMetaEvent).type == MidiMetaEvent.END_OF_TRACK) break;
             }
         }
     }
