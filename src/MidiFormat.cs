@@ -203,12 +203,11 @@ public class MidiFormat {
         if (startPosition > endPosition) {
             throw new IndexOutOfRangeException();
         }
-        TimeEventNote event0 = new TimeEventNote();
-        var rnd = random;
-        event0.barPosition = startPosition + (float)rnd.NextDouble() * humanize;
-        event0.barDuration = endPosition - startPosition;
-        event0.note = note;
-        event0.velocity = velocity;
-        return event0;
+        TimeEventNote noteEvent = new TimeEventNote();
+        noteEvent.barPosition = startPosition + (float)random.NextDouble() * humanize;
+        noteEvent.barDuration = endPosition - startPosition;
+        noteEvent.note = note;
+        noteEvent.velocity = velocity;
+        return noteEvent;
     }
 }
