@@ -212,8 +212,7 @@ public class MelnovelSongListPolicy : SongListPolicy {
 
     private string ComposePlaygroundSongChordsLockedMessage(Song song) {
         List<string> missingChords = new List<string>();
-        foreach (string c in song.chordNames) {
-            string chord = c;
+        foreach (string chord in song.chordNames) {
             if (!availableChords.Contains(chord)) {
                 missingChords.Add(chord);
             }
