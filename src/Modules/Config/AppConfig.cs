@@ -349,8 +349,7 @@ namespace Modules.Config {
 
       LoadConfiguration();
 
-      var tempConfig = RemotingManager.Config;
-      tempConfig.OnConfigChanged += LoadConfiguration;
+      RemotingManager.Config.OnConfigChanged += LoadConfiguration;
 
       Log.Message("Default callToActionButton option: " + defaultMonetizationOption.Representation.ToJson());
       Log.Message("Default launch option: " + defaultLaunchOption.Representation.ToJson());
