@@ -25,16 +25,16 @@ public abstract class MusicalFeatureEvaluator : Peldevio.BasicBehaviour
 
             // Don't count repeated chords/chord integrations
             if (src_name != trg_name) {
-                float src_weight = chordChangeStats.fastWeight;
-                float trg_weight = chordChangeStats.slowWeight;
+                float fast_weight = chordChangeStats.fastWeight;
+                float slow_weight = chordChangeStats.slowWeight;
                 float max_weight = chordChangeStats.maxWeight;
 
-                float src_score = 2 * chordCost(trg_name) + ChordChangeCost(src_name, trg_name); //x2 chordCost because both the source and target chords make the chord integration cost
+                float change_score = 2 * chordCost(trg_name) + ChordChangeCost(src_name, trg_name); //x2 chordCost because both the source and target chords make the chord integration cost
 
-                cost_fast += src_weight * src_score;
-                cost_slow += trg_weight * src_score;
-                if ((src_score * max_weight) > cost_max)
-                    cost_max = src_score * max_weight;
+                cost_fast += fast_weight * change_score;
+                cost_slow += slow_weight * change_score;
+                if ((change_score * max_weight) > cost_max)
+                    cost_max = change_score * max_weight;
             }
         }
         cost_fast /= song.chordNames.Count;
