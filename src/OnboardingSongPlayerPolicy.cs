@@ -163,8 +163,8 @@ public class OnboardingSongPlayerPolicy : SongPlayerPolicy
         Onboard.skippedTutorial = true;
         Onboard.MarkBoardingComplete();
 
-        string[] splitArray = new string[]{"from:ChordPreview"};
-        MellevelAnalytics.Instance().FlurryLogEvent("OnBoarding - Skipped", splitArray);
+        string[] paramArray = new string[]{"from:ChordPreview"};
+        MellevelAnalytics.Instance().FlurryLogEvent("OnBoarding - Skipped", paramArray);
         MellevelAnalytics.Instance().MixpanelLogEvent("OnBoarding - Skipped",
                                                       new Dictionary<string, object> {
             {"From", ("Chord phase " + Onboard.chordsToPlayPhase)}
@@ -173,8 +173,7 @@ public class OnboardingSongPlayerPolicy : SongPlayerPolicy
 
     public override bool IsEnabledChord(string chord)
     {
-        var enabled = chordsToPractice.Contains(chord);
-        return enabled;
+        return chordsToPractice.Contains(chord);
     }
 
     private void UpdateChordsToPractice()
