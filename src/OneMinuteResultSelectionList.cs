@@ -14,7 +14,7 @@ public class OneMinuteResultSelectionList : MonoBehaviour {
 
 	void BuildSelections() {
 		for (int i=0; i < maxSwitches+1; i++) {
-			GameObject selection = GameObject.Instantiate(oneMinuteResultPrefab) as GameObject;
+			GameObject selection = GameObject.Instantiate(oneMinuteResultPrefab);
 			selection.transform.SetParent(contentRoot,false);
 			selection.GetComponent<Text>().text = i.ToString();
 			selection.GetComponent<OneMinuteChoice>().value = i;
