@@ -72,7 +72,7 @@ namespace Peldevio.Activity
 			history.OnChanged += (h) =>
 			{
 				if(OnHistoryChanged != null) {
-					OnHistoryChanged((IActivityResultHistory)history);
+					OnHistoryChanged(history);
 				}
 			};
 			return history;
