@@ -83,7 +83,7 @@ public class PaginationController : MonoBehaviour
         // Update position
         paginationRect.anchoredPosition = new Vector2(-paginationRect.rect.width*positionScaler*activePosition, 0);
         if(parallaxController != null){
-            parallaxController.SetPosition(activePosition /  (float)Mathf.Max(1, pages.Length-1) );
+            parallaxController.SetPosition(activePosition /  Mathf.Max(1, pages.Length-1) );
         }
 
         // Update pageindicators
