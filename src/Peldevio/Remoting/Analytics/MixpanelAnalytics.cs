@@ -231,9 +231,9 @@ namespace Peldevio.Remoting.Analytics
         {
             var result = new Dictionary<string, object>();
 
-            foreach (var key in values)
+            foreach (var pair in values)
             {
-                result[MixpanelCase(key.Key)] = key.Value;
+                result[MixpanelCase(pair.Key)] = pair.Value;
             }
 
             return result;
