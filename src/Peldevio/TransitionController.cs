@@ -73,8 +73,8 @@ namespace Peldevio
 				if (presenter != null)
 					presenter.Prepare ();
 
-				var view = new Animation (dismissal, presenter, complete);
-				view.coroutine = StartCoroutine (Animate (view, duration, () =>
+				var animation = new Animation (dismissal, presenter, complete);
+				animation.coroutine = StartCoroutine (Animate (animation, duration, () =>
 				{
 					if (src != null)
 					{
@@ -90,10 +90,10 @@ namespace Peldevio
 					if (complete != null)
 						complete ();
 
-					if (view.presenter != null)
-						view.presenter.Finish ();
-					if (view.dismissal != null)
-						view.dismissal.Finish ();
+					if (animation.presenter != null)
+						animation.presenter.Finish ();
+					if (animation.dismissal != null)
+						animation.dismissal.Finish ();
 				}));
 			}
 			else
