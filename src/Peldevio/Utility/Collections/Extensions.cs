@@ -74,7 +74,7 @@ namespace Peldevio.Utility.Collections
 
 			// Rounds half the last index up: 5 items give 2.0+0.5, so index 2, the true middle; 4
 			// items give 1.5+0.5, so index 2, the upper middle. Empty input throws at the indexer.
-			int i = (int)((float)(list.Count - 1) / 2.0f + 0.5f);
+			int i = (int)((list.Count - 1) / 2.0f + 0.5f);
 
 			return list[i];
 		}
