@@ -145,8 +145,8 @@ namespace Peldevio.Validation
 		
 		public void ValidateStepUnlockingConsistency(ProgressManager manager, IActivityPool activityPool)
 		{
-			var timestamp = JsonUtility.ToJson(Random.state);
-			Utility.Log.Message("Validating unlocking with seed: " + timestamp + "...");
+			var seed = JsonUtility.ToJson(Random.state);
+			Utility.Log.Message("Validating unlocking with seed: " + seed + "...");
 
 			var unlockedSteps = new List<ProgressManager.IStep>();
 			var lockedSteps = new List<ProgressManager.IStep>();
