@@ -339,7 +339,7 @@ public class PianokeOnboardingManager : MonoBehaviour
         });
         playbackController.onPlayingPaused.AddListener(() =>
         {
-            if (!HasSeenLevelTip && CurrentLevel != GuitarDiaryManager.PianokeLevelBeginner && chordDetectionState.TotalChordCount > MinimumTotalChordsToSuggestLevelDown && (float)chordDetectionState.CorrectChordCount / (float)chordDetectionState.TotalChordCount < 0.2f)
+            if (!HasSeenLevelTip && CurrentLevel != GuitarDiaryManager.PianokeLevelBeginner && chordDetectionState.TotalChordCount > MinimumTotalChordsToSuggestLevelDown && (float)chordDetectionState.CorrectChordCount / chordDetectionState.TotalChordCount < 0.2f)
             {
                 profileTabSwitcher.SwitchToTab(profileTabLevelTab);
                 tooltip.SetTutorialID(string.Empty);
