@@ -28,8 +28,7 @@ public class PlayLogic : MonoBehaviour
         if (audioSession.IsPaused())
             return;
 
-        float currentSongPosition = audioSession.GetSongPosInBeats();
-        UpdateWithSongPosition(currentSongPosition);
+        UpdateWithSongPosition(audioSession.GetSongPosInBeats());
     }
 
     public void Reset()
