@@ -138,7 +138,7 @@ public class PlayerLevelManager : MonoBehaviour
 
     private void Start()
     {
-        GuitarDiaryManager.Instance().onPlayerLevelChanged += (obj) =>
+        GuitarDiaryManager.Instance().onPlayerLevelChanged += (level) =>
         {
             // Clearing the cache makes the next read of currentTier search again using the new
             // level.
@@ -158,15 +158,13 @@ public class PlayerLevelManager : MonoBehaviour
     {
         // Level 0 needs 1000, and level 1 needs about 1000 × 2^1.05 ≈ 2071, so the requirement
         // grows slightly faster than linearly.
-        var exp = 1000 * Mathf.Pow(curLevel + 1, 1.05f);
-        return exp;
+        return 1000 * Mathf.Pow(curLevel + 1, 1.05f);
     }
 
     private double PlayTimeToExp(float playTimeInSeconds)
     {
         // Gives 500 points per minute, rounded down: 90 s gives 750.
-        var exp = Mathf.Floor(((playTimeInSeconds / 60f) * 500));
-        return exp;
+        return Mathf.Floor(((playTimeInSeconds / 60f) * 500));
     }
 
     private void RewardXpPointsForPlaytimeInSeconds(float timeInSeconds, float xpFactor)
