@@ -24,8 +24,7 @@ public class PianokeUserData : IUserData
 
     public static PianokeUserData CreateFromJson(string json)
     {
-        PianokeUserData profile = JsonUtility.FromJson<PianokeUserData>(json);
-        return profile;
+        return JsonUtility.FromJson<PianokeUserData>(json);
     }
         
     public string GetInstrumentMake()
