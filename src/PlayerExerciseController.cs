@@ -153,35 +153,35 @@ public class PlayerExerciseController : MonoBehaviour
         xml = xml.Replace(string.Format("<step>{0}</step>", TemplateChords[1]), string.Format("<step>{0}</step>", ChordService.BaseNoteForChord(chords[1])));
         System.Text.StringBuilder sb = new System.Text.StringBuilder(1024 * 1024 * 2);
         Tuple<string, int, int> measureComponents = TemplateMeasureForPart("P1", xml);
-        string templateMeasure1 = measureComponents.Item1;
+        string templateMeasure = measureComponents.Item1;
         int measuresStart = measureComponents.Item2;
         int measuresEnd = measureComponents.Item3;
         sb.Append(xml.Substring(0, measuresStart));
         for (int m = 2 ; m <= measures ; m++)
         {
-            string measure = templateMeasure1.Replace("<measure number=\"2\"", string.Format("<measure number=\"{0}\"", m));
+            string measure = templateMeasure.Replace("<measure number=\"2\"", string.Format("<measure number=\"{0}\"", m));
             measure = measure.Replace(string.Format("<root-step>{0}</root-step>", TemplateChords[2]), string.Format("<root-step>{0}</root-step>", chords[m % 2 == 1 ? 0 : 2]));
             sb.Append(measure);
         }
         measureComponents = TemplateMeasureForPart("P2", xml);
-        templateMeasure1 = measureComponents.Item1;
+        templateMeasure = measureComponents.Item1;
         measuresStart = measureComponents.Item2;
         sb.Append(xml.Substring(measuresEnd, measuresStart - measuresEnd));
         measuresEnd = measureComponents.Item3;
         for (int m = 2 ; m <= measures ; m++)
         {
-            string measure = templateMeasure1.Replace("<measure number=\"2\"", string.Format("<measure number=\"{0}\"", m));
+            string measure = templateMeasure.Replace("<measure number=\"2\"", string.Format("<measure number=\"{0}\"", m));
             measure = measure.Replace(string.Format("<step>{0}</step>", TemplateChords[2]), string.Format("<step>{0}</step>", ChordService.BaseNoteForChord(chords[m % 2 == 1 ? 0 : 2])));
             sb.Append(measure);
         }
         measureComponents = TemplateMeasureForPart("P3", xml);
-        templateMeasure1 = measureComponents.Item1;
+        templateMeasure = measureComponents.Item1;
         measuresStart = measureComponents.Item2;
         sb.Append(xml.Substring(measuresEnd, measuresStart - measuresEnd));
         measuresEnd = measureComponents.Item3;
         for (int m = 2 ; m <= measures ; m++)
         {
-            string measure = templateMeasure1.Replace("<measure number=\"2\"", string.Format("<measure number=\"{0}\"", m));
+            string measure = templateMeasure.Replace("<measure number=\"2\"", string.Format("<measure number=\"{0}\"", m));
             sb.Append(measure);
         }
         sb.Append(xml.Substring(measuresEnd));
