@@ -81,18 +81,18 @@ public class BeatScheduler : MonoBehaviour
             case PercussionConfiguration.Claps:
                 if (this.currentBar < CurrentSong.song.claps.Count)
                 {
-                    List<string> list = CurrentSong.song.claps[this.currentBar];
-                    float num = playbackPosition - (float)this.currentBar;
-                    for (int i = 0; i < list.Count; i++)
+                    List<string> barClaps = CurrentSong.song.claps[this.currentBar];
+                    float posInBar = playbackPosition - this.currentBar;
+                    for (int i = 0; i < barClaps.Count; i++)
                     {
-                        if (list[i] == "1")
+                        if (barClaps[i] == "1")
                         {
-                            float num2 = (float)i / (float)list.Count;
-                            if (num >= num2)
+                            float clapPos = (float)i / barClaps.Count;
+                            if (posInBar >= clapPos)
                             {
-                                if (num2 > this.lastBeat || !this.firstBeat)
+                                if (clapPos > this.lastBeat || !this.firstBeat)
                                 {
-                                    this.lastBeat = num2;
+                                    this.lastBeat = clapPos;
                                     this.onClap.Invoke();
                                     this.firstBeat = true;
                                     break;
@@ -105,17 +105,17 @@ public class BeatScheduler : MonoBehaviour
             case PercussionConfiguration.Drums:
                 if (this.currentBar < CurrentSong.song.snares.Count)
                 {
-                    List<string> list2 = CurrentSong.song.snares[this.currentBar];
-                    for (int j = 0; j < list2.Count; j++)
+                    List<string> barSnares = CurrentSong.song.snares[this.currentBar];
+                    for (int j = 0; j < barSnares.Count; j++)
                     {
-                        if (list2[j] == "1")
+                        if (barSnares[j] == "1")
                         {
-                            float num3 = (float)j / (float)list2.Count + (float)this.currentBar;
-                            if (playbackPosition >= num3)
+                            float snarePos = (float)j / barSnares.Count + this.currentBar;
+                            if (playbackPosition >= snarePos)
                             {
-                                if (num3 > this.lastBeat)
+                                if (snarePos > this.lastBeat)
                                 {
-                                    this.lastBeat = num3;
+                                    this.lastBeat = snarePos;
                                     this.onClap.Invoke();
                                     this.firstBeat = true;
                                     break;
@@ -128,14 +128,14 @@ public class BeatScheduler : MonoBehaviour
             case PercussionConfiguration.Metronome:
                 if (this.currentBar < CurrentSong.song.metronome.Count)
                 {
-                    List<string> list3 = CurrentSong.song.metronome[this.currentBar];
-                    float num4 = playbackPosition - (float)this.currentBar;
-                    for (int k = 0; k < list3.Count; k++)
+                    List<string> barTicks = CurrentSong.song.metronome[this.currentBar];
+                    float posInBar = playbackPosition - this.currentBar;
+                    for (int k = 0; k < barTicks.Count; k++)
                     {
-                        float num5 = (float)k / (float)list3.Count;
-                        if ((num4 >= num5 && num5 > this.lastBeat) || !this.firstBeat)
+                        float tickPos = (float)k / barTicks.Count;
+                        if ((posInBar >= tickPos && tickPos > this.lastBeat) || !this.firstBeat)
                         {
-                            this.lastBeat = num5;
+                            this.lastBeat = tickPos;
                             this.onClap.Invoke();
                             this.firstBeat = true;
                             break;
