@@ -45,16 +45,16 @@ public class FadeableUIWidget : MonoBehaviour, IAnimatedUIComponent
 	private void SnapToAnimationEnd()
 	{
 		base.StopAllCoroutines();
-		float num = this.visibleAlpha;
-		float num2 = -this.visibleAlpha;
+		float initialAlpha = this.visibleAlpha;
+		float alphaDiff = -this.visibleAlpha;
 		if (!this.hidden)
 		{
-			num2 = this.visibleAlpha;
-			num = 0f;
+			alphaDiff = this.visibleAlpha;
+			initialAlpha = 0f;
 		}
 		// Resolves to 0 when hidden and to visibleAlpha when shown, the same end values that
 		// Animate reaches.
-		this.cGroup.alpha = num + num2;
+		this.cGroup.alpha = initialAlpha + alphaDiff;
 		this.animationPlaying = false;
 		if (this.hidden && this.disableGameObjectWhenHidden)
 		{
