@@ -49,15 +49,15 @@ public class FlashBeatAnimator : MonoBehaviour
 	{
 		// Seconds until the offset target position. t adds the fade-in length to that, floored at
 		// zero, and the rise rate is set so inValue is reached after t seconds.
-		float num = this.BarsToSeconds(position + this.positionOffset - AudioSession.GetSongPosInBeats());
-		float t = Mathf.Max(0f, num + this.BeatsToSeconds(this.fadeInBeats));
-		float num2 = Mathf.Max(0f, num + this.BeatsToSeconds(this.fadeInBeats) + this.BeatsToSeconds(this.fadeOutBeats));
+		float secondsToTarget = this.BarsToSeconds(position + this.positionOffset - AudioSession.GetSongPosInBeats());
+		float t = Mathf.Max(0f, secondsToTarget + this.BeatsToSeconds(this.fadeInBeats));
+		float fallEnd = Mathf.Max(0f, secondsToTarget + this.BeatsToSeconds(this.fadeInBeats) + this.BeatsToSeconds(this.fadeOutBeats));
 		if (t > 0f)
 		{
 			this.state = FlashBeatAnimator.State.Rise;
 			this.valueDeltaPerSecond = (this.inValue - this.Value) / t;
 		}
-		else if (num2 > 0f)
+		else if (fallEnd > 0f)
 		{
 			this.state = FlashBeatAnimator.State.Rise;
 			// No rise time remains but the fall window has not passed, so the rise is compressed
@@ -76,10 +76,10 @@ public class FlashBeatAnimator : MonoBehaviour
 	{
 		if (this.state == FlashBeatAnimator.State.Rise)
 		{
-			float num = this.Value + this.valueDeltaPerSecond * Time.deltaTime;
-			if (num < this.inValue)
+			float nextValue = this.Value + this.valueDeltaPerSecond * Time.deltaTime;
+			if (nextValue < this.inValue)
 			{
-				this.Value = num;
+				this.Value = nextValue;
 			}
 			else
 			{
@@ -91,10 +91,10 @@ public class FlashBeatAnimator : MonoBehaviour
 		}
 		else if (this.state == FlashBeatAnimator.State.Fall)
 		{
-			float num2 = this.Value + this.valueDeltaPerSecond * Time.deltaTime;
-			if (num2 > this.outValue)
+			float nextValue = this.Value + this.valueDeltaPerSecond * Time.deltaTime;
+			if (nextValue > this.outValue)
 			{
-				this.Value = num2;
+				this.Value = nextValue;
 			}
 			else
 			{
@@ -130,7 +130,7 @@ public class FlashBeatAnimator : MonoBehaviour
 	private float BeatsToSeconds(float beats)
 	{
 		// Beats are divided by the song's beats per measure to give bars before BarsToSeconds.
-		float bars = (float)(beats / CurrentSong.song.timeSignature.BeatsPerMeasure);
+		float bars = beats / CurrentSong.song.timeSignature.BeatsPerMeasure;
 		return this.BarsToSeconds(bars);
 	}
 
