@@ -144,7 +144,7 @@ using System.Collections.Generic;
             carouselElements.Add(tmp.AddComponent<CarouselElement>());
             //the 'setup' method is then run with the correct initial phase for the object
             //and the desired size
-            carouselElements[i].Setup((float)i / (float)membersCount * 2 * Mathf.PI, memberSizeInPx);
+            carouselElements[i].Setup((float)i / membersCount * 2 * Mathf.PI, memberSizeInPx);
 
 
         }
