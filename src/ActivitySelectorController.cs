@@ -175,7 +175,7 @@ public class ActivitySelectorController : Peldevio.BasicControllerBehaviour
         int numberOfFrames = Mathf.RoundToInt(rotateStepDuration * Application.targetFrameRate);
 
         float originalPosition = carouselView.actualPosition;
-        float stepSize = ((float)currentActivityIndex - originalPosition) / numberOfFrames;
+        float stepSize = (currentActivityIndex - originalPosition) / numberOfFrames;
 
         for (int i = 0; i < numberOfFrames; i++)
         {
