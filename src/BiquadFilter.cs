@@ -76,7 +76,7 @@ public class BiquadFilter : Filter
 
     public override float Process(float input)
     {
-        double val = (double)input;
+        double val = input;
         // Direct form I: the feedback terms are subtracted because UpdateCoeffs keeps the
         // denominator signs unchanged.
         double res = a0 * val + a1 * x1 + a2 * x2 - a3 * y1 - a4 * y2;
