@@ -232,7 +232,7 @@ public class ChordMediaManager : MonoBehaviour {
         String baseNote = ChordService.BaseNoteForChord(chord);
         String type = ChordService.TypeForChord(chord);
         Sprite background = baseNoteToBackground[baseNote.Substring(0,1)];
-        Texture2D tex = new Texture2D((int)background.texture.width, (int)background.texture.height,
+        Texture2D tex = new Texture2D(background.texture.width, background.texture.height,
                                       TextureFormat.ARGB32, true, true);
         tex.DrawTexture(spriteDimensions, background.texture, spriteDimensions);
         /* Combine the base note with the "m" if it is a minor chord */
