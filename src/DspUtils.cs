@@ -346,7 +346,7 @@ public class SynthProcessor
         {
             this.Pitch = pitch;
 
-            int keyIndex = sheet.getNearestKeyIndexByNote((int)Mathf.RoundToInt(pitch));
+            int keyIndex = sheet.getNearestKeyIndexByNote(Mathf.RoundToInt(pitch));
             float keyFreq = sheet.getFrequencyByKeyIndex(keyIndex);
             float freq = ConversionUtils.noteToFrequency(Mathf.RoundToInt(pitch));
 
@@ -356,7 +356,7 @@ public class SynthProcessor
             end = sheet.getEndPositionFromKeyIndex(keyIndex);
 
             this.velocity = velocity;
-            envelopePointer = (int)Mathf.RoundToInt(duration * sampleRate);
+            envelopePointer = Mathf.RoundToInt(duration * sampleRate);
             isFinished = false;
             isReleased = false;
         }
@@ -497,8 +497,8 @@ public class TransientDetector : MonoBehaviour
             env1.SampleRate = sampleRate / HopSize;
             env2.SampleRate = sampleRate / HopSize;
             env3.SampleRate = sampleRate / HopSize;
-            binBegin = Mathf.FloorToInt((float)Analysis.FrequencyToBin(MinFrequency, sampleRate, DftSize));
-            binEnd = Mathf.CeilToInt((float)Analysis.FrequencyToBin(MaxFrequency, sampleRate, DftSize));
+            binBegin = Mathf.FloorToInt(Analysis.FrequencyToBin(MinFrequency, sampleRate, DftSize));
+            binEnd = Mathf.CeilToInt(Analysis.FrequencyToBin(MaxFrequency, sampleRate, DftSize));
             magnitudes = new float[binEnd];
         }
     }
