@@ -172,7 +172,7 @@ public class FingerPickingTab : StateBehaviour
 			UpdatePlayIndicator();
 
 			// The note we want to stylize (?)
-			currentNote = (int)(barPosition * (float)barRepresentation.Length);
+			currentNote = (int)(barPosition * barRepresentation.Length);
 			// resize each string by highlight
 			for (int i=0; i<6; i++)
 			{
@@ -391,7 +391,7 @@ public class FingerPickingTab : StateBehaviour
                 beat += (int)(2 * note[2] / parser.GetDivisions());
             }
 
-            AudioSession.createStrummingLoop(SongFormatter.fingerpickingToTimeEventContainer(noteSequence, (float)noteTypes[0] / (float)noteTypes[1] * 4.0f * parser.GetDivisions(), 0), 60f, 4.0f * noteTypes[0] / noteTypes[1]);
+            AudioSession.createStrummingLoop(SongFormatter.fingerpickingToTimeEventContainer(noteSequence, (float)noteTypes[0] / noteTypes[1] * 4.0f * parser.GetDivisions(), 0), 60f, 4.0f * noteTypes[0] / noteTypes[1]);
 
             // setup tempo and displayed text.
             SetBPM(bpm);
