@@ -69,11 +69,11 @@ public class ActivitySelectorCardUpdater : Peldevio.BasicBehaviour
 
 
     int getPseudoRandom(string seed, int range){
-        int num = 0;
+        int sum = 0;
         foreach (char c in seed)
         {
-            num += c;
+            sum += c;
         }
-        return num % range;
+        return sum % range;
     }
 }
