@@ -117,10 +117,10 @@ public class FlashBeatAnimator : MonoBehaviour
 			// is absent.
 			if (this.audioSession == null)
 			{
-				GameObject gameObject = GameObject.Find("Main Camera");
-				if (gameObject != null)
+				GameObject mainCamera = GameObject.Find("Main Camera");
+				if (mainCamera != null)
 				{
-					this.audioSession = gameObject.GetComponent<FourChordsAudioSession>();
+					this.audioSession = mainCamera.GetComponent<FourChordsAudioSession>();
 				}
 			}
 			return this.audioSession;
