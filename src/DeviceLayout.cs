@@ -14,16 +14,16 @@ public class DeviceLayout : MonoBehaviour
 
     private void Awake()
     {
-        RectTransform rectTransform = (!DevicePolicy.IsIpad) ? this.phoneTransform : this.tabletTransform;
-        foreach (RectTransform rectTransform2 in this.targetTransforms)
+        RectTransform deviceTransform = (!DevicePolicy.IsIpad) ? this.phoneTransform : this.tabletTransform;
+        foreach (RectTransform target in this.targetTransforms)
         {
-            rectTransform2.anchorMin = rectTransform.anchorMin;
-            rectTransform2.anchorMax = rectTransform.anchorMax;
-            rectTransform2.anchoredPosition = rectTransform.anchoredPosition;
-            rectTransform2.sizeDelta = rectTransform.sizeDelta;
-            rectTransform2.pivot = rectTransform.pivot;
-            rectTransform2.localRotation = rectTransform.localRotation;
-            rectTransform2.localScale = rectTransform.localScale;
+            target.anchorMin = deviceTransform.anchorMin;
+            target.anchorMax = deviceTransform.anchorMax;
+            target.anchoredPosition = deviceTransform.anchoredPosition;
+            target.sizeDelta = deviceTransform.sizeDelta;
+            target.pivot = deviceTransform.pivot;
+            target.localRotation = deviceTransform.localRotation;
+            target.localScale = deviceTransform.localScale;
         }
     }
 }
