@@ -16,12 +16,12 @@ public class Delay
     private float time;
     private float sampleRate = 44100;
 
-    private float[] rep;
+    private float[] buffer;
 
     public Delay(int capacity = DefaultCapacity, int channels = 2)
     {
         Channels = channels;
-        rep = new float[channels * capacity];
+        buffer = new float[channels * capacity];
     }
 
     public float Time
@@ -49,21 +49,21 @@ public class Delay
     {
         for (int i = 0; i < Channels * frames; ++i)
         {
-            rep[head] = input[i];
+            buffer[head] = input[i];
             // The write happens before the read, so with zero delay head equals tail and the
             // output equals the input.
-            input[i] = rep[tail];
+            input[i] = buffer[tail];
 
             head++;
-            if (head >= rep.Length)
+            if (head >= buffer.Length)
             {
-                head -= rep.Length;
+                head -= buffer.Length;
             }
 
             tail++;
-            if (tail >= rep.Length)
+            if (tail >= buffer.Length)
             {
-                tail -= rep.Length;
+                tail -= buffer.Length;
             }
         }
     }
@@ -75,10 +75,10 @@ public class Delay
         int newTail = head - samples;
         if (newTail < 0)
         {
-            newTail += rep.Length;
+            newTail += buffer.Length;
         }
         // If the delay exceeds the buffer, newTail stays negative and the previous tail is kept.
-        if (newTail >= 0 && newTail < rep.Length)
+        if (newTail >= 0 && newTail < buffer.Length)
         {
             tail = newTail;
         }
