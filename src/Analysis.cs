@@ -180,19 +180,19 @@ public static class Analysis {
 	/// As above for peaks; where peaks round to one frequency the strongest magnitude is kept.
 	/// </summary>
 	public static Tuple<List<float>, List<float>> RoundFrequencies(List<float> frequencies, List<float> magnitudes, float resolution) {
-		var rfs = new List<float>();
-		var rms = new List<float>();
+		var roundedFrequencies = new List<float>();
+		var roundedMagnitudes = new List<float>();
 		for (int i = 0; i < frequencies.Count; i++) {
 			float r = (float)Math.Round(frequencies[i] / resolution) * resolution;
-			int last = rfs.Count - 1;
-			if (last >= 0 && rfs[last] == r) {
-				rms[last] = Math.Max(rms[last], magnitudes[i]);
+			int last = roundedFrequencies.Count - 1;
+			if (last >= 0 && roundedFrequencies[last] == r) {
+				roundedMagnitudes[last] = Math.Max(roundedMagnitudes[last], magnitudes[i]);
 			} else {
-				rfs.Add(r);
-				rms.Add(magnitudes[i]);
+				roundedFrequencies.Add(r);
+				roundedMagnitudes.Add(magnitudes[i]);
 			}
 		}
-		return Tuple.Create(rfs, rms);
+		return Tuple.Create(roundedFrequencies, roundedMagnitudes);
 	}
 
 	public static float DecibelToLinear(float decibel) {
