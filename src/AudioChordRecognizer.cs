@@ -71,7 +71,7 @@ public class AudioChordRecognizer : MonoBehaviour {
 			return (int)inputSampleRate;
 		} set {
 			Debug.Log("Analysis input sample rate " + value + "Hz\n");
-			inputSampleRate = (float)value;
+			inputSampleRate = value;
 			if (resampler != null) {
 				resampler.SetRates(inputSampleRate, AnalysisSampleRate);
 			}
