@@ -242,10 +242,10 @@ public class BackendController {
             return;
         }
 
-        string json = AppSettings.Instance().guitarDataBackendUrl + "/FCUsers/me/fCUserData?access_token=" + UserManager.userBackendToken;
+        string uri = AppSettings.Instance().guitarDataBackendUrl + "/FCUsers/me/fCUserData?access_token=" + UserManager.userBackendToken;
         FCUserData userDataFC = (FCUserData)userData;
 
-        BackendWebRequest.Instance().POST(json, null, JsonUtility.ToJson(userDataFC),
+        BackendWebRequest.Instance().POST(uri, null, JsonUtility.ToJson(userDataFC),
             ( UnityWebRequest webReq ) =>
             {
                 ServerResponse response = GetResponseCode(webReq);
@@ -272,10 +272,10 @@ public class BackendController {
             return;
         }
 
-        string json = AppSettings.Instance().guitarDataBackendUrl + "/FCUsers/me/fCUserData?access_token=" + UserManager.userBackendToken;
+        string uri = AppSettings.Instance().guitarDataBackendUrl + "/FCUsers/me/fCUserData?access_token=" + UserManager.userBackendToken;
         FCUserData userDataFC = (FCUserData)userData;
 
-        BackendWebRequest.Instance().PUT(json, null, JsonUtility.ToJson(userDataFC),
+        BackendWebRequest.Instance().PUT(uri, null, JsonUtility.ToJson(userDataFC),
             ( UnityWebRequest webReq ) =>
             {
                 ServerResponse response = GetResponseCode(webReq);
