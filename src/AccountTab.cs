@@ -403,7 +403,7 @@ public class AccountTab : MonoBehaviour {
                 }
                 else
                 {
-                    if(statusCode == 422)
+                    if(statusCode == (int)BackendController.ServerResponse.UNPROCESSABLE_ENTITY)
                     {
                         errorMessage.text = LocalizationFromScriptUtil.TryGetLocalizationForTerm("Account_ACCOUNTALREADYEXISTS", "ACCOUNT ALREADY EXISTS? CHECK EMAIL ADDRESS");
                     }
