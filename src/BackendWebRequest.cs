@@ -97,9 +97,9 @@ public class BackendWebRequest : MonoBehaviour
 
     private UnityWebRequest CreateRawByteWebRequest(string url, string method, string jsonBody, Dictionary<string, string> headers)
     {
-        byte[] rawTaskBody = Encoding.UTF8.GetBytes(jsonBody);
+        byte[] rawBody = Encoding.UTF8.GetBytes(jsonBody);
         UnityWebRequest webReq = new UnityWebRequest(url, method);
-        webReq.uploadHandler = new UploadHandlerRaw(rawTaskBody);
+        webReq.uploadHandler = new UploadHandlerRaw(rawBody);
         webReq.downloadHandler = new DownloadHandlerBuffer();
         webReq.SetRequestHeader(contentTypeHeaderName, contentType);
 
