@@ -152,16 +152,16 @@ public class BadgeViewer : MonoBehaviour {
             }
         }
 
-        var b = skillAchieved.GetSkillBadge();
-        if (b != null)
+        var badgeSprite = skillAchieved.GetSkillBadge();
+        if (badgeSprite != null)
         {
 	        var dynamicTag = item.GetComponentInChildren<DynamicTag>();
 	        if (dynamicTag.Tag() == "SkillImage")
 	        {
 		        var image = dynamicTag.GetComponent<Image>();
-		        image.sprite = b;
-		        var b0 = b.bounds;
-		        if (b0.size.x / b0.size.y > 1.05f)
+		        image.sprite = badgeSprite;
+		        var badgeBounds = badgeSprite.bounds;
+		        if (badgeBounds.size.x / badgeBounds.size.y > 1.05f)
 		        {
 		            image.rectTransform.sizeDelta = new Vector2(95f, 75f);
 		            image.rectTransform.anchoredPosition = new Vector2(image.rectTransform.anchoredPosition.x, image.rectTransform.anchoredPosition.y - 9f);
