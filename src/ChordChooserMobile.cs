@@ -29,7 +29,7 @@ public class ChordChooserMobile : AbstractChordChooser
         foreach (Image image in chordButtons)
         {
             image.rectTransform.sizeDelta = new Vector2(70f, 70f);
-            image.color = new Color(0.5f, 0.5f, 0.5f);
+            image.color = new Color(InactiveImageIntensity, InactiveImageIntensity, InactiveImageIntensity);
         }
         chordButtons[index].rectTransform.sizeDelta = new Vector2(84f, 84f);
         chordButtons[index].color = Color.white;
