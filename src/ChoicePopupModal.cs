@@ -72,7 +72,7 @@ public class ChoicePopupModal : MonoBehaviour {
 					}
 					else
 					{
-						go = Instantiate(choicePrefab) as GameObject;
+						go = Instantiate(choicePrefab);
 						go.transform.SetParent(contentRoot.transform, false);
 					}
 
