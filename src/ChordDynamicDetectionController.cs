@@ -95,7 +95,7 @@ public class ChordDynamicDetectionController : StateBehaviour {
 				}
 			}
 
-            float originalTempo = (float) (CurrentSong.song.tempo.bpm - FCAudioSession.TEMPO_MIN) / 
+            float originalTempo = (CurrentSong.song.tempo.bpm - FCAudioSession.TEMPO_MIN) / 
                 (FCAudioSession.TEMPO_MAX - FCAudioSession.TEMPO_MIN);
 
 			if (correctChordStreakCount >= 1) {
@@ -127,7 +127,7 @@ public class ChordDynamicDetectionController : StateBehaviour {
 
         shouldApplySmartTempo = isSmartTempoEnabled && ChordDetectionMethodController.CurrentMethod == ChordDetectionMethodController.Method.Symbolic;
         if (shouldApplySmartTempo) {
-            float originalTempo = (float) (CurrentSong.song.tempo.bpm - FCAudioSession.TEMPO_MIN) / 
+            float originalTempo = (CurrentSong.song.tempo.bpm - FCAudioSession.TEMPO_MIN) / 
                 (FCAudioSession.TEMPO_MAX - FCAudioSession.TEMPO_MIN);
             AudioSession.ChangeTempo(originalTempo);
         }
