@@ -104,19 +104,19 @@ public class ChordMatrix : MonoBehaviour
                 cell.transform.SetParent(column.transform, false);
                 cell.GetComponent<LayoutElement>().preferredWidth = columnSize;
                 // create actual element and save in dict
-                string cellColumn = GetId(vertical, horizontal);
-                cell.GetComponent<MatrixCellInfo>().SetIdentifier(cellColumn, facade.OnCellSelected);
-                m_matrixCells.Add(cellColumn, cell);
+                string cellId = GetId(vertical, horizontal);
+                cell.GetComponent<MatrixCellInfo>().SetIdentifier(cellId, facade.OnCellSelected);
+                m_matrixCells.Add(cellId, cell);
             
                 MatrixDataValue value = null;
-                if (!m_matrixValues.TryGetValue(cellColumn, out value))
+                if (!m_matrixValues.TryGetValue(cellId, out value))
                 {
                     cell.GetComponent<MatrixCellInfo>().SetColors(m_notDoneColor, m_badTextColor);
-                    m_matrixValues.Add(cellColumn, CreateDataElement(facade.MatrixDataType, 0, vertical, horizontal));
+                    m_matrixValues.Add(cellId, CreateDataElement(facade.MatrixDataType, 0, vertical, horizontal));
                 }
                 else
                 {
-                    SetCellColor(value.m_result, cellColumn);
+                    SetCellColor(value.m_result, cellId);
                 }
 
             }
