@@ -121,7 +121,7 @@ public class ChordMediaManager : MonoBehaviour {
 
     /* Dictionary used to map chords to their background+label composite sprites. */
     private static Dictionary<String, Sprite> chordToSprite = new Dictionary<String, Sprite>();
-    private static Dictionary<String, Sprite> dict = null;
+    private static Dictionary<String, Sprite> chordSymbolDict = null;
 
     private static Dictionary<String, Sprite> chordMapDict = null;
 
@@ -211,10 +211,10 @@ public class ChordMediaManager : MonoBehaviour {
 
         // Create a dictionary of chord names to chord symbols,
         // keyed by the part of the sprite name before the '@'
-        dict = new Dictionary<String, Sprite>();
+        chordSymbolDict = new Dictionary<String, Sprite>();
         foreach (Sprite sprite in chordSymbolSprites) {
             string name = sprite.name.Split('@')[0];
-            dict.Add(name, sprite);
+            chordSymbolDict.Add(name, sprite);
         }
 
         // Chord map dict
