@@ -85,15 +85,15 @@ public class ChromaticTunerDisplay : MonoBehaviour
 	[UsedImplicitly]
 	public void OnTuneOffsetChanged(float offset)
 	{
-		var localEulerAngles = needle.transform.eulerAngles;
+		var eulerAngles = needle.transform.eulerAngles;
 		if (offset < -0.5)
 		{
-			needle.transform.eulerAngles = new Vector3(localEulerAngles.x, localEulerAngles.y, 75.0f);
+			needle.transform.eulerAngles = new Vector3(eulerAngles.x, eulerAngles.y, 75.0f);
 			needle.color = new Color(1.0f, 1.0f, 1.0f, 0.5f);
 		}
 		else if (offset > 0.5)
 		{
-			needle.transform.eulerAngles = new Vector3(localEulerAngles.x, localEulerAngles.y, -75.0f);
+			needle.transform.eulerAngles = new Vector3(eulerAngles.x, eulerAngles.y, -75.0f);
 			needle.color = new Color(1.0f, 1.0f, 1.0f, 0.5f);
 		}
 		else
@@ -102,7 +102,7 @@ public class ChromaticTunerDisplay : MonoBehaviour
 			// (10 + 1.5) / 3 = 3.83, floored to 3, then ×3 = 9, then ×1.5 = 13.5, so z = −13.5.
 			// Sharp notes turn the needle negatively. Offsets beyond ±0.5, float.MaxValue
 			// included, pin it at ±75° and dim it.
-			needle.transform.eulerAngles = new Vector3(localEulerAngles.x, localEulerAngles.y, -(Mathf.FloorToInt((offset * 100 + 1.5f) / 3) * 3)*1.5f);
+			needle.transform.eulerAngles = new Vector3(eulerAngles.x, eulerAngles.y, -(Mathf.FloorToInt((offset * 100 + 1.5f) / 3) * 3)*1.5f);
 			needle.color = Color.white;
 		}
 
