@@ -63,18 +63,18 @@ public class DynamicChordChooser : MonoBehaviour
 
 	private void SetupChooserItems()
 	{
-		string temp = CurrentChord;
+		string previousChord = CurrentChord;
 		CurrentChord = null;
 
 		chordToImage = new Dictionary<string, Image> ();
 
-		List<GameObject> channels = new List<GameObject> ();
+		List<GameObject> oldChildren = new List<GameObject> ();
 		foreach (Transform child in container.transform) {
-			channels.Add (child.gameObject);
+			oldChildren.Add (child.gameObject);
 		}
 		container.transform.DetachChildren ();
-		foreach (GameObject channel in channels) {
-			DestroyImmediate (channel);
+		foreach (GameObject oldChild in oldChildren) {
+			DestroyImmediate (oldChild);
 		}
 
 		for (var i = 0; i < this.chords.Count; i++)
@@ -105,8 +105,8 @@ public class DynamicChordChooser : MonoBehaviour
 			cellRect.SetAsLastSibling ();
 		}
 
-		if (temp != null && chords.Contains (temp)) {
-			CurrentChord = temp;
+		if (previousChord != null && chords.Contains (previousChord)) {
+			CurrentChord = previousChord;
 		} else if (chords.Count != 0) {
 			CurrentChord = chords[0];
 			onChordChanged.Invoke (CurrentChord);
