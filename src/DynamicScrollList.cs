@@ -399,8 +399,8 @@ public class DynamicScrollList : ScrollRect
         }
 
         //update the current scroll offset based on the elements available around the current position
-        var s = containerHeight - rectTransform.rect.height;
-        float offsetDiff = s > 0 ? scrollOffset / s : 0f;
+        var scrollHeight = containerHeight - rectTransform.rect.height;
+        float offsetDiff = scrollHeight > 0 ? scrollOffset / scrollHeight : 0f;
         normalizedPosition = new Vector2(0, 1f - offsetDiff);
 
         isRebuilding = false;
