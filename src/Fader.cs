@@ -96,8 +96,8 @@ public class Fader : SignalProcessor {
 	}
 
 	private void UpdateStepValue () {
-		float calculationMilliseconds = 0.001f * time;
-		float totalStepCount = calculationMilliseconds * Constants.samplingRate;
+		float calculationSeconds = 0.001f * time;
+		float totalStepCount = calculationSeconds * Constants.samplingRate;
 		step = (target - level) / totalStepCount;
 	}
 
