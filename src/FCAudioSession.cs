@@ -338,12 +338,12 @@ public class FCAudioSession : MonoBehaviour, IParameterObserver
 			/*
             * 3. Resample to system rate
 			*/
-			int proceed = resampler.ResampleOut(data, 0, framesUsed, framesInRequested, channels);
+			int producedFrames = resampler.ResampleOut(data, 0, framesUsed, framesInRequested, channels);
 
 
-            if (proceed != framesInRequested)
+            if (producedFrames != framesInRequested)
 			{
-				Debug.LogError("The number of produced output frames " + proceed + " doesn't match consumed " + framesInRequested + "\n");
+				Debug.LogError("The number of produced output frames " + producedFrames + " doesn't match consumed " + framesInRequested + "\n");
 			}
 
 			// 4. Store into recording buffer
