@@ -226,9 +226,9 @@ public class FourchordsSystemSettings : MonoBehaviour {
         get {
             // Cache in case we use it while pausing.
             if (audioSession == null) {
-                GameObject gameplay = GameObject.Find("Main Camera");
-                if (gameplay != null) {
-                    audioSession = gameplay.GetComponent<FCAudioSession>();
+                GameObject mainCamera = GameObject.Find("Main Camera");
+                if (mainCamera != null) {
+                    audioSession = mainCamera.GetComponent<FCAudioSession>();
                 }
             }
             return audioSession;
