@@ -172,8 +172,8 @@ public class DailyTargetView : MonoBehaviour {
 
 	private void CheckForOverDrives(int day) {
 
-		var daysBack = DateTime.Now.Subtract(TimeSpan.FromDays(day));
-		int songsPlayed = GetSongsPlayed(daysBack);
+		var currentDay = DateTime.Now.Subtract(TimeSpan.FromDays(day));
+		int songsPlayed = GetSongsPlayed(currentDay);
 		if (songsPlayed > m_maxDailyTargets) {
 			// There's Buffs
 			var lastTarget = m_dailyTargetFields[day, 0].transform.parent.GetChild(0);
