@@ -121,7 +121,7 @@ public class ChordMediaManager : MonoBehaviour {
 
     /* Dictionary used to map chords to their background+label composite sprites. */
     private static Dictionary<String, Sprite> chordToSprite = new Dictionary<String, Sprite>();
-    private static Dictionary<String, Sprite> dict = null;
+    private static Dictionary<String, Sprite> chordSymbolDict = null;
 
     private static Dictionary<String, Sprite> chordMapDict = null;
 
@@ -211,10 +211,10 @@ public class ChordMediaManager : MonoBehaviour {
 
         // Create a dictionary of chord names to chord symbols,
         // keyed by the part of the sprite name before the '@'
-        dict = new Dictionary<String, Sprite>();
+        chordSymbolDict = new Dictionary<String, Sprite>();
         foreach (Sprite sprite in chordSymbolSprites) {
             string name = sprite.name.Split('@')[0];
-            dict.Add(name, sprite);
+            chordSymbolDict.Add(name, sprite);
         }
 
         // Chord map dict
@@ -232,7 +232,7 @@ public class ChordMediaManager : MonoBehaviour {
         String baseNote = ChordService.BaseNoteForChord(chord);
         String type = ChordService.TypeForChord(chord);
         Sprite background = baseNoteToBackground[baseNote.Substring(0,1)];
-        Texture2D tex = new Texture2D((int)background.texture.width, (int)background.texture.height,
+        Texture2D tex = new Texture2D(background.texture.width, background.texture.height,
                                       TextureFormat.ARGB32, true, true);
         tex.DrawTexture(spriteDimensions, background.texture, spriteDimensions);
         /* Combine the base note with the "m" if it is a minor chord */

@@ -63,7 +63,7 @@ public class TunerMeter : MonoBehaviour {
                 backgroundGO.GetComponent<RectTransform>().SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, 3 * lightContainerTransform.parent.GetComponent<RectTransform>().rect.height / (lightCount + 2) - lightGap);
                 backgroundGO.GetComponent<Image>().color = targetColor;                
             }
-            backgroundGO.transform.localPosition = new Vector3(0, ((float)currentIndex + 0.5f) * lightHeight - 0.5f * containerHeight + getOffsetY(i), 0);
+            backgroundGO.transform.localPosition = new Vector3(0, (currentIndex + 0.5f) * lightHeight - 0.5f * containerHeight + getOffsetY(i), 0);
             backgroundGO.name = "Background " + (currentIndex);
         }
 
@@ -89,17 +89,17 @@ public class TunerMeter : MonoBehaviour {
                 lightGO.GetComponent<RectTransform>().SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, 3 * lightContainerTransform.parent.GetComponent<RectTransform>().rect.height / (lightCount + 2) - lightGap);
                 lightGO.GetComponent<Image>().color = inTuneColor;
             }
-            lightGO.transform.localPosition = new Vector3(0, ((float)currentIndex + 0.5f) * lightHeight - 0.5f * containerHeight + getOffsetY(i), 0);
+            lightGO.transform.localPosition = new Vector3(0, (currentIndex + 0.5f) * lightHeight - 0.5f * containerHeight + getOffsetY(i), 0);
             lightGO.name = "Light " + (currentIndex);
             lights[i] = lightGO;
         }
     }
 
     private float getOffsetY(int lightIndex) {
-        int en = (lightCount - 1) / 2;
-        if(lightIndex < en) {
+        int middleIndex = (lightCount - 1) / 2;
+        if(lightIndex < middleIndex) {
             return -middleLightPadding;
-        } else if(lightIndex > en) {
+        } else if(lightIndex > middleIndex) {
             return middleLightPadding;
         } else {
             return 0;
@@ -182,7 +182,7 @@ public class TunerMeter : MonoBehaviour {
         return index;
     }
     private float IndexToValue(int index) {
-        float normalized = (float)(index) / (float)(lightCount - 1);
+        float normalized = (float)(index) / (lightCount - 1);
         float value = normalized * (ValueMax - ValueMin) + ValueMin;
         return value;
     }
