@@ -234,7 +234,7 @@ public class DeviceManager : MonoBehaviour
             }
         }
 
-        m_AudioPerformance = (AudioPerformance)SolnetorBinding.InitializeAudio(lAudioProfilesToLoad.ToArray());
+        m_AudioPerformance = (AudioPerformance)(int)SolnetorBinding.InitializeAudio(lAudioProfilesToLoad.ToArray());
 
         SolnetorBinding.Initialize(786434);
 
