@@ -188,19 +188,22 @@ public class PeldevioTests
 	}
 
 	[Fact]
-	public void ConnectorInitializerDoesNotBeginDependantsOfAFailedConnector()
+	public void ConnectorInitializerFailsTheDependantsOfAFailedConnectorAndCompletes()
 	{
 		var log = new List<string>();
 		var connectors = Connectors(log);
 		connectors[2].Fails = true;
-		IConnector failed = null;
-		ConnectorInitializer.Initialize(connectors, () => throw new Exception("complete"), x => { }, (x, e) => failed = x);
+		var failed = new List<IConnector>();
+		var completed = 0;
+		ConnectorInitializer.Initialize(connectors, () => completed++, x => { }, (x, e) => failed.Add(x));
 
 		connectors[3].Pending();
-		connectors[2].Pending();
 		connectors[1].Pending();
-		Assert.Same(connectors[2], failed);
+		Assert.Equal(0, completed);
+		connectors[2].Pending();
+		Assert.Equal(new IConnector[] { connectors[2], connectors[0] }, failed);
 		Assert.DoesNotContain("d", log);
+		Assert.Equal(1, completed);
 	}
 
 	[Fact]

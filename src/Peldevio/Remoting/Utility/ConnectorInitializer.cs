@@ -64,7 +64,15 @@ namespace Peldevio.Remoting.Utility
 					{
 						onComplete();
 					}
-				}, onFailure);
+				}, (failedConnector, exception) =>
+				{
+					if (onFailure != null) onFailure(failedConnector, exception);
+
+					if (instance.IsComplete && onComplete != null)
+					{
+						onComplete();
+					}
+				});
 			}
 		}
 
@@ -89,11 +97,28 @@ namespace Peldevio.Remoting.Utility
 					}
 				}, exception =>
 				{
-					// Failed.
+					// Failed, and so are the connectors that depend on it.
 					connectorToState[connector] = State.Failed;
 
 					onFailure(connector, exception);
+
+					FailDependants(connector, exception, onFailure);
 				});
+			}
+		}
+
+		private void FailDependants(IConnector connector, AggregateException exception, Action<IConnector, AggregateException> onFailure)
+		{
+			foreach (var dependant in connectorToDependants[connector])
+			{
+				if (connectorToState[dependant] == State.Uninitialized)
+				{
+					connectorToState[dependant] = State.Failed;
+
+					onFailure(dependant, exception);
+
+					FailDependants(dependant, exception, onFailure);
+				}
 			}
 		}
 
