@@ -18,9 +18,9 @@ public class ChordsButton : MonoBehaviour {
         naviButton = GetComponent<NaviButton>();
 
         if (practiceOverlay.gameObject.activeInHierarchy) {
-            naviButton.SetPressed(false);
-        } else {
             naviButton.SetPressed(true);
+        } else {
+            naviButton.SetPressed(false);
         }
     }
 
