@@ -58,7 +58,7 @@ public static class SongCatalogParserExtensions
                                     break;
                                 }
                             case "timesignatures": {
-                                    int ts = 0;
+                                    int ts = 4;
                                     int beats = 0;
                                     using (XmlReader tsReader = reader.ReadSubtree()) {
                                         tsReader.ReadToFollowing("timesignature");
@@ -79,7 +79,7 @@ public static class SongCatalogParserExtensions
                                             }
                                         }
                                     }
-                                    song.timeSignature = new TimeSignature(4, 4);
+                                    song.timeSignature = new TimeSignature(ts, 4);
                                     song.length = beats;
                                     break;
                                 }
