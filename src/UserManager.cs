@@ -140,7 +140,7 @@ public class UserManager
         }
         else if (DateTime.Now > TimeUtils.UnixTimeStampToDateTime(expiration))
         {
-            if (IsLoggedInWithEmail())
+            if (!isAnonymous)
             {
             }
             else
