@@ -125,6 +125,10 @@ public class MixingUnit : SignalProcessor {
 			}
 		}
 		
+		if (isFirst) {
+			signalOutput.zero (numSignals);
+		}
+		
 		if (_fadeFrames > 0) {
 			_gain += System.Math.Min (numSignals, _fadeFrames) * _gainStep;
 			_fadeFrames -= numSignals;
