@@ -25,6 +25,7 @@ namespace Modules.VideoPlayer
         private string lastAbsolutePathOrUrl;
         private VideoPlayerState _state = VideoPlayerState.Closed;
         private bool isTouchDown =false;
+        private bool isPausedByUser = false;
         public MediaPlayer mediaPlayer;
         public DisplayUGUI displayUGUI;
         public GameObject loadingOverlay;
@@ -81,6 +82,7 @@ namespace Modules.VideoPlayer
 
             displayUGUI.enabled = false;
             lastAbsolutePathOrUrl = absolutePathOrUrl;
+            isPausedByUser = false;
             State = VideoPlayerState.Loading;
             mediaPlayer.OpenVideoFromFile (MediaPlayer.FileLocation.AbsolutePathOrURL, absolutePathOrUrl, true);
 
@@ -88,10 +90,12 @@ namespace Modules.VideoPlayer
 
         //Change (video) player state based on command:
         protected void Pause(){
+            isPausedByUser = true;
             State = VideoPlayerState.Paused;
             mediaPlayer.Pause();
         }
         protected void ResumePlaying(){
+            isPausedByUser = false;
             State = VideoPlayerState.Playing;
             mediaPlayer.Play();
         }
@@ -379,19 +383,19 @@ namespace Modules.VideoPlayer
                 State = VideoPlayerState.Stalled;
             }
             else if (eventType == MediaPlayerEvent.EventType.Unstalled) {
-                ResumePlaying();
+                if (isPausedByUser) Pause(); else ResumePlaying();
             }
             else if (eventType == MediaPlayerEvent.EventType.StartedBuffering) {
                 State = VideoPlayerState.Buffering;
             }
             else if (eventType == MediaPlayerEvent.EventType.FinishedBuffering) {
-                ResumePlaying();
+                if (isPausedByUser) Pause(); else ResumePlaying();
             }
             else if (eventType == MediaPlayerEvent.EventType.StartedSeeking) {
                 State = VideoPlayerState.Seeking;
             }
             else if (eventType == MediaPlayerEvent.EventType.FinishedSeeking) {
-                ResumePlaying();
+                if (isPausedByUser) Pause(); else ResumePlaying();
             }
         }
 
