@@ -122,15 +122,16 @@ public class NormalSongListPolicy : SongListPolicy {
 
         SetCategories(controller, newCategories, prevCategory);
 
-        if (EnableSongbook && !hasInitializedCategoryListSelection
+        if (!hasInitializedCategoryListSelection
                 && controller.catalog.Categories.Count > 0) {
             //preselect a category when the catalog is new
-            if (controller.catalog.MySongbookCategory.NumSongs() == 0) {
+            if (!EnableSongbook || controller.catalog.MySongbookCategory == null
+                    || controller.catalog.MySongbookCategory.NumSongs() == 0) {
                 int idx = defaultCategoryIndex;
-                if (EnableSongbook) {
+                if (EnableSongbook && controller.catalog.MySongbookCategory != null) {
                     ++idx;
                 }
-                if (EnablePlaylist) {
+                if (EnablePlaylist && controller.catalog.MyPlaylistCategory != null) {
                     ++idx;
                 }
                 if (controller.catalog.Categories.Count >= idx) {
