@@ -211,9 +211,9 @@ public static class PlayerProfile
 
     public static void ClearCache()
     {
-        PlayerPrefs.DeleteKey(CachedSongIdsKey);
-        // only clear the legacy list from PlayerPrefs
-        PlayerPrefs.DeleteKey(DownloadedSongIdsKey);
+        // An empty list, not a deleted key, so that the legacy list is not copied in again. The
+        // legacy key is also the default songbook's, so it stays.
+        SetList(CachedSongIdsKey, new string[0]);
     }
 
     public static void ClearAll()
