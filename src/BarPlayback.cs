@@ -48,11 +48,17 @@ public class BarPlayback : ScrollingPlayback<ScrollingPlaybackBar> {
 
     base.Start();
 
-    PlayerProfile.AddObserver("lyrics_enabled", (key, value) => {
-      foreach (ScrollingPlaybackBar item in scroller.Items) {
-        item.lyrics.gameObject.SetActive(PlayerProfile.GetBool("lyrics_enabled", false));
-      }
-    });
+    PlayerProfile.AddObserver("lyrics_enabled", OnLyricsEnabledChanged);
+  }
+
+  private void OnLyricsEnabledChanged(string key, int value) {
+    foreach (ScrollingPlaybackBar item in scroller.Items) {
+      item.lyrics.gameObject.SetActive(PlayerProfile.GetBool("lyrics_enabled", false));
+    }
+  }
+
+  private void OnDestroy() {
+    PlayerProfile.RemoveObserver("lyrics_enabled", OnLyricsEnabledChanged);
   }
 
   protected override void Update() {

@@ -30,13 +30,20 @@ public class LyricsPlayback : ScrollingPlayback<ScrollingPlaybackLyrics>
 
     base.Start();
 
-    PlayerProfile.AddObserver("lyrics_enabled", (string key, int value) =>
+    PlayerProfile.AddObserver("lyrics_enabled", OnLyricsEnabledChanged);
+  }
+
+  private void OnLyricsEnabledChanged(string key, int value)
+  {
+    foreach(ScrollingPlaybackLyrics lyrics in scroller.Items)
     {
-      foreach(ScrollingPlaybackLyrics lyrics in scroller.Items)
-      {
-        lyrics.lyrics.gameObject.SetActive(PlayerProfile.GetBool("lyrics_enabled", false));
-      }
-    });
+      lyrics.lyrics.gameObject.SetActive(PlayerProfile.GetBool("lyrics_enabled", false));
+    }
+  }
+
+  private void OnDestroy()
+  {
+    PlayerProfile.RemoveObserver("lyrics_enabled", OnLyricsEnabledChanged);
   }
 
   protected override void Update()
