@@ -68,6 +68,7 @@ public class ChordDynamicDetectionController : StateBehaviour {
         }
         feedbackAvailable.SetActive(false);
         feedbackUnavailable.SetActive(false);
+        CurrentSong.OnSongChanged -= OnSongChanged;
         CurrentSong.OnSongChanged += OnSongChanged;
         isInitialized = true;
     }
