@@ -64,9 +64,17 @@ public class DynamicTextureUpdater : MonoBehaviour
         string cacheDirectory = Path.Combine(Application.persistentDataPath, "textureCache");
         string directoryFile = Path.Combine(url, file);
 
+        if (type == WaitingBehaviour.useCurrent)
+        {
+            Debug.Log("Defaulting to current waiting behaviour.");
+        }
+        else
+        {
+            shouldWait = type;
+        }
+
         // The cache is keyed only by file name, so equal names from different URLs share one
-        // entry. A hit also returns before shouldWait is changed, so the earlier setting decides
-        // what is shown.
+        // entry.
         if (File.Exists(Path.Combine(cacheDirectory, file)))
         {
             Debug.Log("Loading from cache: " + cacheDirectory);
@@ -78,14 +86,6 @@ public class DynamicTextureUpdater : MonoBehaviour
             return;
         }
 
-        if (type == WaitingBehaviour.useCurrent)
-        {
-            Debug.Log("Defaulting to current waiting behaviour.");
-        }
-        else
-        {
-            shouldWait = type;
-        }
         downloadURL = directoryFile;
 
         StartCoroutine(Download(directoryFile, file, DownloadFinished));
