@@ -302,7 +302,11 @@ public class GridList : ScrollRect
         if (elements.Count > 0 && viewport != null)
         {
             int elementsToFill = (int)Mathf.Ceil(viewport.rect.height / elements[0].GetHeight());
-            this.oneElementNormalizedHeight = elements[0].GetHeight() / (containerHeight - (elements[0].GetHeight() * elementsToFill)); 
+            float scrollHeight = containerHeight - (elements[0].GetHeight() * elementsToFill);
+            if (scrollHeight > 0)
+            {
+                this.oneElementNormalizedHeight = elements[0].GetHeight() / scrollHeight;
+            }
         }
 
     }
@@ -437,7 +441,7 @@ public class GridList : ScrollRect
 
     private void FindSelectable()
     {
-        if (lastValidSelectedElement == null)
+        if (lastValidSelectedElement == null && elements.Count > 0)
         {
             lastValidSelectedElement = elements.Head.gameObject;
         }
