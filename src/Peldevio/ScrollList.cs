@@ -32,7 +32,7 @@ namespace Peldevio {
 		[SerializeField] private int paddingBottom;
 
 		/// <summary>
-		/// When true, OnEndDrag starts ScrollSnap.
+		/// When true, OnEndDrag starts ScrollSnap toward the selected row, if one is selected.
 		/// </summary>
 		[Header("Scrollable")]
 		[SerializeField] private bool isScrolling;
@@ -494,7 +494,7 @@ namespace Peldevio {
 		}
 
 		public override void OnEndDrag (PointerEventData eventData) {
-			if (isScrolling) {
+			if (isScrolling && selectedPosition >= 0) {
 				// Restarting by name ensures that only one snap runs at a time.
 				StopCoroutine ("ScrollSnap");
 				StartCoroutine ("ScrollSnap");
