@@ -30,13 +30,21 @@ public class GuitarMusicalFeatureEvaluator : MusicalFeatureEvaluator
         { "Em", new Dictionary<string, float>() { { "C", 70 }, { "Am", 210 }, { "E", 70 }, { "Bm", 30 }, { "A", 100 }, { "F", 250 }, { "Dm", 240 }, { "G", 210 }, { "D", 220 }, { "Em", 0 }  } }
     };
 
+    // A chord or change that the tables do not rate costs as much as the costliest one that they rate.
     public override float ChordCost(string chord)
     {
-        return chordToCost[chord];
+        float cost;
+        return chordToCost.TryGetValue(chord, out cost) ? cost : System.Linq.Enumerable.Max(chordToCost.Values);
     }
 
     public override float ChordChangeCost(string src, string trg)
     {
-        return chordChangeToCost[src][trg];
+        Dictionary<string, float> trgToCost;
+        float cost;
+        if (chordChangeToCost.TryGetValue(src, out trgToCost) && trgToCost.TryGetValue(trg, out cost))
+        {
+            return cost;
+        }
+        return System.Linq.Enumerable.Max(System.Linq.Enumerable.SelectMany(chordChangeToCost.Values, row => row.Values));
     }
 }

@@ -228,11 +228,18 @@ public partial class UkuleleMusicalFeatureEvaluator : MusicalFeatureEvaluator {
 						{ "B7", 0.7f }
 					} }
 		};
+	// A chord or change that the tables do not rate costs as much as the costliest one that they rate.
 	override public float ChordCost(string chord) {
-		return UkuleleMusicalFeatureEvaluator.chordToCost[chord];
+		float cost;
+		return UkuleleMusicalFeatureEvaluator.chordToCost.TryGetValue(chord, out cost) ? cost : System.Linq.Enumerable.Max(UkuleleMusicalFeatureEvaluator.chordToCost.Values);
 	}
 
 	override public float ChordChangeCost(string src, string trg) {
-		return UkuleleMusicalFeatureEvaluator.chordChangeToCost[src][trg];
+		System.Collections.Generic.Dictionary<string, float> trgToCost;
+		float cost;
+		if (UkuleleMusicalFeatureEvaluator.chordChangeToCost.TryGetValue(src, out trgToCost) && trgToCost.TryGetValue(trg, out cost)) {
+			return cost;
+		}
+		return System.Linq.Enumerable.Max(System.Linq.Enumerable.SelectMany(UkuleleMusicalFeatureEvaluator.chordChangeToCost.Values, row => row.Values));
 	}
 }
