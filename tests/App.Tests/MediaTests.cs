@@ -443,6 +443,12 @@ public class MediaTests
         controller.TransposeUp();
         row = player.transform.Find("container/Bar 0");
         Assert.Equal(new[] { ".##", "#..", "#.#", "#.#", ".##" }, Label(row.GetComponentInChildren<PlayerChords>().Chords[0].chordImage.sprite));
+
+        // Leaving the scene takes the bars' watch on the lyrics setting with them.
+        UnityEngine.Object.Destroy(player);
+        Host.Frame();
+        PlayerProfile.SetBool(PlayerProfile.LYRICS_ENABLED, false);
+        Assert.DoesNotContain(PlayerProfile.nameToUpdateEvent[PlayerProfile.LYRICS_ENABLED]?.GetInvocationList() ?? new Delegate[0], d => d.Target == (object)bars);
     }
 
     [Fact]
