@@ -134,10 +134,9 @@ public class SdkTests
 		return go;
 	}
 
-	[Fact]
-	public void VideoPlayerShowsTheErrorOverlayWhenTheVideoCannotBeLoaded()
+	// The video player with its overlays and buttons, as the scene wires it.
+	static Modules.VideoPlayer.VideoPlayer VideoPlayerScene()
 	{
-		Host.Reset();
 		var root = new GameObject("Video");
 		root.SetActive(false);
 		var player = root.AddComponent<Modules.VideoPlayer.VideoPlayer>();
@@ -151,6 +150,14 @@ public class SdkTests
 		player.errorOverlay.SetActive(false);
 		player.errorText = new GameObject("ErrorText").AddComponent<UnityEngine.UI.Text>();
 		root.SetActive(true);
+		return player;
+	}
+
+	[Fact]
+	public void VideoPlayerShowsTheErrorOverlayWhenTheVideoCannotBeLoaded()
+	{
+		Host.Reset();
+		var player = VideoPlayerScene();
 
 		player.Open("/no/such/video.mp4");
 		Assert.Equal(Modules.VideoPlayer.VideoPlayer.VideoPlayerState.Loading, player.State);
@@ -160,6 +167,24 @@ public class SdkTests
 		Assert.True(player.errorOverlay.activeSelf);
 		Assert.StartsWith("Oops, failed to load the video", player.errorText.text);
 		Assert.False(player.displayUGUI.enabled);
+		Host.Reset();
+	}
+
+	[Fact]
+	public void VideoPlayerPausedByTheUserStaysPausedAfterASeek()
+	{
+		Host.Reset();
+		var player = VideoPlayerScene();
+		player.Open("/videos/lesson.mp4");
+		player.mediaPlayer.Events.Invoke(player.mediaPlayer, MediaPlayerEvent.EventType.Started, ErrorCode.None);
+		player.OnPlayOrPauseClicked();
+
+		player.mediaPlayer.Events.Invoke(player.mediaPlayer, MediaPlayerEvent.EventType.StartedSeeking, ErrorCode.None);
+		player.mediaPlayer.Events.Invoke(player.mediaPlayer, MediaPlayerEvent.EventType.FinishedSeeking, ErrorCode.None);
+
+		Assert.Equal(Modules.VideoPlayer.VideoPlayer.VideoPlayerState.Paused, player.State);
+		Assert.True(player.playButton.gameObject.activeSelf);
+		Assert.False(player.pauseButton.gameObject.activeSelf);
 		Host.Reset();
 	}
 }
