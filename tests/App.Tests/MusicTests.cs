@@ -144,6 +144,19 @@ public class MusicTests
 	}
 
 	[Fact]
+	public void SongXmlInThreeFourPlaysThreeBeatsABar()
+	{
+		var song = new Song();
+		song.AssignMellevelXml(@"<song><metadata><artist>Ann</artist><title>Waltz</title><id>w1</id></metadata>
+<tempos><tempo><bpm>60</bpm><beats>2</beats></tempo></tempos>
+<timesignatures><timesignature><ts>3</ts><beats>2</beats></timesignature></timesignatures>
+<chords>G,C,</chords><melody>60 62 64,65 _ z,</melody><claps>0 1 1,0 1 1,</claps></song>");
+		Assert.Equal(3f, song.timeSignature.BeatsPerMeasure);
+		// Two bars of three beats at 60 bpm last 6 s.
+		Assert.Equal(6f, song.songLength, 3);
+	}
+
+	[Fact]
 	public void SongTransposesChordsMelodyAndRowsAndBack()
 	{
 		var song = new Song();
