@@ -272,6 +272,8 @@ public class SongsTests
 
 			Assert.Equal(new[] { "Playlist", "Rock", "Pop" }, controller.categoryListCollection.Categories.Select(c => c.GetName()));
 			Assert.Equal("4", filter.foundSongsAmountText.text);
+			// With the songbook disabled, the first catalog category is preselected.
+			Assert.Equal("Rock", controller.Category?.GetName());
 
 			controller.OnGroupingChanged(true);
 			var groups = controller.categoryListCollection.Categories;
@@ -280,6 +282,12 @@ public class SongsTests
 
 			controller.OnGroupingChanged(false);
 			Assert.Equal(new[] { "Playlist", "Rock", "Pop" }, controller.categoryListCollection.Categories.Select(c => c.GetName()));
+
+			// A list with the songbook enabled, over a catalog that has none, also preselects the first catalog category.
+			var withSongbook = NewSongList(catalog);
+			SetSerialized<SongListPolicy>(withSongbook.policy, "enableSongbook", true);
+			Host.Frame();
+			Assert.Equal("Rock", withSongbook.Category?.GetName());
 		}
 		finally
 		{
