@@ -458,6 +458,9 @@ public class MusicTests
 		catalog.RemoveSongFromMyPlaylist(song);
 		Assert.Equal(0, catalog.MyPlaylistCategory.NumSongs());
 		PlayerProfile.AddSongbookSongId("", "s1");
+		// Clearing the song cache keeps the songbook and does not count its songs as cached.
+		PlayerProfile.ClearCache();
+		Assert.Empty(PlayerProfile.CachedSongIds);
 		catalog.UpdateMySongbook();
 		Assert.Equal(1, catalog.MySongbookCategory.NumSongs());
 		catalog.RemoveSongFromMySongbook(song);
