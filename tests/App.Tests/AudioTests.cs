@@ -262,6 +262,28 @@ public class AudioTests
         Assert.True(Rms(output, Rate + 2, output.Length) < 1e-5f); // below -100 dB
     }
 
+    [Fact]
+    public void MixingUnitWithItsInputDisconnectedFallsSilent()
+    {
+        var engine = ResetEngine();
+        var source = new Constant();
+        var mixer = new MixingUnit(1);
+        mixer.connectAt(source.output, 0);
+        engine.processors.Add(source);
+        engine.processors.Add(mixer);
+        engine.input = mixer.signalOutput;
+
+        var output = new float[2 * Constants.blockSize * 2];
+        engine.render(output, 2);
+        Assert.Equal(0.495f, output[output.Length - 2], 3);
+
+        mixer.disconnectAt(0);
+        output = new float[output.Length];
+        engine.render(output, 2);
+        engine.running = false;
+        Assert.Equal(0f, Rms(output, 0, output.Length));
+    }
+
     static List<int> Onsets(float[] output)
     {
         var onsets = new List<int>();
