@@ -134,6 +134,29 @@ public class OnlineTests : IDisposable
         Assert.Contains("Open Road", tab.m_detailsPane.m_description.text);
     }
 
+    [Fact]
+    public void AnEmailUserWhoseTokenHasExpiredIsNotLoggedInAsTheAnonymousAccountAtTheNextLaunch()
+    {
+        var diary = FreshDevice();
+        bool? registered = null;
+        diary.RegisterUser("fan@example.com", "secret1", "18-24", "n/a", (success, code) => registered = success);
+        Assert.True(Wait(() => registered != null) && registered.Value);
+        // On another device, which has its own anonymous account, the user logs in with e-mail.
+        diary = FreshDevice();
+        bool? loggedIn = null;
+        diary.LoginUserWithEmail("fan@example.com", "secret1", (success, code) => loggedIn = success);
+        Assert.True(Wait(() => loggedIn != null) && loggedIn.Value);
+        string token = UserManager.userBackendToken;
+
+        // The app is launched again after the stored login has run out.
+        PlayerPrefs.SetInt("access_token_expires", (int)TimeUtils.DateTimeToUnixTimeStamp(DateTime.Now.AddDays(-1)));
+        Static(typeof(GuitarDiaryManager), "_manager", null);
+        GuitarDiaryManager.Instance();
+        Program.Run(() => UserManager.userBackendToken != token, 10f);
+        Assert.Equal(token, UserManager.userBackendToken);
+        Assert.Equal(1, PlayerPrefs.GetInt("Logged_in_with_email", 0));
+    }
+
     // The progress tab with the diagram it draws on: the axes, the line, a mark prefab and the grade sprites.
     static ProgressTab ProgressTab()
     {
