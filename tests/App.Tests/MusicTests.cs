@@ -157,6 +157,23 @@ public class MusicTests
 	}
 
 	[Fact]
+	public void SongCostRatesChordsAndChangesThatTheTablesLeaveOutAsTheCostliestRatedOnes()
+	{
+		var song = new Song { chordNames = new List<string> { "Am", "Dm" } };
+		song.chordChangeToStatistics = new Dictionary<Song.ChordChange, Song.ChordChangeStatistics> {
+			{ new Song.ChordChange("Am", "Dm"), new Song.ChordChangeStatistics { fastWeight = 1, slowWeight = 1, maxWeight = 1, count = 1 } }
+		};
+		var ukulele = new UnityEngine.GameObject("Ukulele").AddComponent<UkuleleMusicalFeatureEvaluator>();
+		Assert.Equal(4.9f, ukulele.ChordCost("Cmaj7"));
+		Assert.Equal(0.9f, ukulele.ChordChangeCost("Am", "Dm"));
+		Assert.Equal(ukulele.SongCost(song, ChordLevel.Easy, c => 4.7f), ukulele.SongCost(song, ChordLevel.Easy, ukulele.ChordCost));
+
+		var guitar = new UnityEngine.GameObject("Guitar").AddComponent<GuitarMusicalFeatureEvaluator>();
+		Assert.Equal(160f, guitar.ChordCost("B7"));
+		Assert.Equal(390f, guitar.ChordChangeCost("B", "C"));
+	}
+
+	[Fact]
 	public void SongTransposesChordsMelodyAndRowsAndBack()
 	{
 		var song = new Song();
