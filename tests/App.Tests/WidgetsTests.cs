@@ -546,4 +546,24 @@ public class WidgetsTests
 		keyboard.SetPitchRange(62, 74);
 		Assert.Equal(15, container.childCount);
 	}
+
+	[Fact]
+	public void ChordsButtonStartsPressedWhenThePracticeOverlayStartsOpen()
+	{
+		Host.Reset();
+		var overlay = new GameObject("Practice").AddComponent<PracticeController>();
+		overlay.OnPracticeOverlayOpened = new UnityEngine.Events.UnityEvent();
+		overlay.OnPracticeOverlayClosed = new UnityEngine.Events.UnityEvent();
+		var go = new GameObject("ChordsButton");
+		var image = go.AddComponent<Image>();
+		var navi = go.AddComponent<NaviButton>();
+		var button = go.AddComponent<ChordsButton>();
+		button.practiceOverlay = overlay;
+
+		Host.Frame();
+		Assert.Equal(navi.colors.pressedColor, image.color);
+		button.ToggleChordsOverlay();
+		Assert.False(overlay.gameObject.activeSelf);
+		Assert.Equal(navi.colors.normalColor, image.color);
+	}
 }
