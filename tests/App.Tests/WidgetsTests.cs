@@ -566,4 +566,50 @@ public class WidgetsTests
 		Assert.False(overlay.gameObject.activeSelf);
 		Assert.Equal(navi.colors.normalColor, image.color);
 	}
+
+	[Fact]
+	public void GridListUnderTheDpadWaitsForItsRowsThenSelectsTheFirst()
+	{
+		Host.Reset();
+		var managers = new GameObject("Managers");
+		new GameObject("SkinManager").AddComponent<SkinManager>().transform.SetParent(managers.transform);
+		new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
+		var prefab = new GameObject("Category", typeof(RectTransform));
+		prefab.SetActive(false);
+		prefab.GetComponent<RectTransform>().sizeDelta = new Vector2(300f, 400f);
+		var row = prefab.AddComponent<ListElement>();
+		row.rectTransform = prefab.GetComponent<RectTransform>();
+		row.title = Child(prefab, "Title").AddComponent<Text>();
+		row.actionButton = prefab.AddComponent<Button>();
+		var categories = new GameObject("Categories").AddComponent<SongCategoryListCollection>();
+		categories.elementPrefab = prefab;
+		var go = new GameObject("Grid", typeof(RectTransform));
+		go.GetComponent<RectTransform>().sizeDelta = new Vector2(300f, 350f);
+		var grid = go.AddComponent<GridList>();
+		grid.viewport = go.GetComponent<RectTransform>();
+		grid.SetListCollection(categories);
+		var log = new System.IO.StringWriter();
+		var console = Console.Out;
+		Console.SetOut(log);
+		Input.SetAxis("Vertical", -1f);
+		try
+		{
+			// The categories have not come yet: the list has no rows while the d-pad is held.
+			Host.Frame();
+			Assert.DoesNotContain("Exception", log.ToString());
+
+			var category = new SongCategory();
+			category.SetName("Rock");
+			categories.Categories = new[] { category };
+			grid.RebuildListFromPosition(0);
+			Host.Frame();
+			Host.Frame();
+			Assert.Equal("ROCK", UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject.GetComponent<ListElement>().title.text);
+		}
+		finally
+		{
+			Input.SetAxis("Vertical", 0f);
+			Console.SetOut(console);
+		}
+	}
 }

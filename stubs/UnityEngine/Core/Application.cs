@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine: the application, screen, input and device.
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -145,7 +146,10 @@ namespace UnityEngine
 		public static bool GetMouseButtonUp(int button) => false;
 		public static bool GetButton(string buttonName) => false;
 		public static bool GetButtonDown(string buttonName) => false;
-		public static float GetAxis(string axisName) => 0f;
+		static readonly Dictionary<string, float> axes = new Dictionary<string, float>();
+		// A stick or d-pad axis held at a value (0 when let go), as the player moves it.
+		public static void SetAxis(string axisName, float value) => axes[axisName] = value;
+		public static float GetAxis(string axisName) => axes.TryGetValue(axisName, out float value) ? value : 0f;
 		public static bool anyKey => false;
 		public static bool anyKeyDown => false;
 		public static Vector3 mousePosition => Vector3.zero;
