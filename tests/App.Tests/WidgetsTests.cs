@@ -568,7 +568,7 @@ public class WidgetsTests
 	}
 
 	[Fact]
-	public void GridListUnderTheDpadWaitsForItsRowsThenSelectsTheFirst()
+	public void GridListUnderTheDpadWaitsForItsRowsThenSelectsTheFirstAndScrollsItIntoView()
 	{
 		Host.Reset();
 		var managers = new GameObject("Managers");
@@ -604,7 +604,12 @@ public class WidgetsTests
 			grid.RebuildListFromPosition(0);
 			Host.Frame();
 			Host.Frame();
-			Assert.Equal("ROCK", UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject.GetComponent<ListElement>().title.text);
+			var selected = UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject;
+			Assert.Equal("ROCK", selected.GetComponent<ListElement>().title.text);
+
+			// The one row is a little taller than the view: keeping it on screen scrolls down by a finite step.
+			grid.EnsureSelectedElementIsOnScreen(selected);
+			Assert.InRange(grid.verticalNormalizedPosition, 0f, 0.999f);
 		}
 		finally
 		{
