@@ -425,4 +425,30 @@ public class PeldevioTests
 		Peldevio.Usage.UsageEventDispatcher.TriggerUsageEvent(name);
 		Assert.Single(heard);
 	}
+
+	class Rows : UniformScrollListCollection<string> { }
+
+	[Fact]
+	public void SnappingScrollListStaysWhereADragLeftItWhileNoRowIsSelected()
+	{
+		Host.Reset();
+		var go = new GameObject("list", typeof(RectTransform));
+		go.GetComponent<RectTransform>().sizeDelta = new Vector2(200f, 300f);
+		var list = go.AddComponent<ScrollList>();
+		typeof(ScrollList).GetField("isScrolling", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(list, true);
+		var row = new GameObject("row", typeof(RectTransform));
+		row.AddComponent<UniformScrollListItem>();
+		list.Collection = new Rows { Data = Enumerable.Range(0, 20).Select(i => "row " + i).ToList(), ItemHeight = 100f, ItemPrefab = row };
+		Host.Frame();
+
+		// The finger pulls the rows up by four and a half rows and lets go.
+		var drag = new UnityEngine.EventSystems.PointerEventData(null);
+		list.OnBeginDrag(drag);
+		drag.position = new Vector2(0f, 450f);
+		list.OnDrag(drag);
+		list.OnEndDrag(drag);
+		for (int i = 0; i < 15; i++)
+			Host.Frame();
+		Assert.Equal(4.5f, list.ScrollPosition, 3);
+	}
 }
