@@ -294,4 +294,44 @@ public class TunerTests
             ChordService.ChordDefinition = null;
         }
     }
+
+    [Fact]
+    public void ChordDetectionEnteredTwiceDuringTheTransitionResetsItsCountsOncePerSongChange()
+    {
+        Host.Reset();
+        new GameObject("AppSettings").AddComponent<AppSettings>().transform.SetParent(new GameObject("Managers").transform);
+        new GameObject("AudioRouting").AddComponent<AudioRouting>().OnRoutingChanged = new AudioRouting.UnityEventWithRouting();
+        new GameObject("Main Camera").AddComponent<FourChordsAudioSession>();
+        var state = new GameObject("State").AddComponent<ChordDynamicDetectionState>();
+        state.onCorrectChordCountChanged = new UnityEventWithInt();
+        state.onIncorrectChordCountChanged = new UnityEventWithInt();
+        state.onTotalChordCountChanged = new UnityEventWithInt();
+        var totals = new List<int>();
+        state.onTotalChordCountChanged.AddListener(totals.Add);
+        var go = new GameObject("Detection");
+        go.SetActive(false);
+        var controller = go.AddComponent<ChordDynamicDetectionController>();
+        var started = new GameObject("Strummer");
+        started.SetActive(false);
+        controller.startAfterTransition = new[] { started };
+        controller.feedbackAvailable = new GameObject("Feedback");
+        controller.feedbackUnavailable = new GameObject("Help");
+        controller.state = state;
+        go.SetActive(true);
+        try
+        {
+            // The screen enters, and enters again while its transition is still running.
+            Host.Frame();
+            controller.Enter();
+            Assert.True(Host.RunUntil(() => started.activeSelf, 2f));
+
+            CurrentSong.song = new Song();
+            Assert.Equal(new List<int> { 0 }, totals);
+        }
+        finally
+        {
+            UnityEngine.Object.DestroyImmediate(go);
+            CurrentSong.song = null;
+        }
+    }
 }
