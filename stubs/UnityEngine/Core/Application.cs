@@ -148,7 +148,7 @@ namespace UnityEngine
 		public static bool GetButtonDown(string buttonName) => false;
 		static readonly Dictionary<string, float> axes = new Dictionary<string, float>();
 		// A stick or d-pad axis held at a value (0 when let go), as the player moves it.
-		public static void SetAxis(string axisName, float value) => axes[axisName] = value;
+		internal static void SetAxis(string axisName, float value) => axes[axisName] = value;
 		public static float GetAxis(string axisName) => axes.TryGetValue(axisName, out float value) ? value : 0f;
 		public static bool anyKey => false;
 		public static bool anyKeyDown => false;
