@@ -144,6 +144,36 @@ public class MusicTests
 	}
 
 	[Fact]
+	public void SongXmlInThreeFourPlaysThreeBeatsABar()
+	{
+		var song = new Song();
+		song.AssignMellevelXml(@"<song><metadata><artist>Ann</artist><title>Waltz</title><id>w1</id></metadata>
+<tempos><tempo><bpm>60</bpm><beats>2</beats></tempo></tempos>
+<timesignatures><timesignature><ts>3</ts><beats>2</beats></timesignature></timesignatures>
+<chords>G,C,</chords><melody>60 62 64,65 _ z,</melody><claps>0 1 1,0 1 1,</claps></song>");
+		Assert.Equal(3f, song.timeSignature.BeatsPerMeasure);
+		// Two bars of three beats at 60 bpm last 6 s.
+		Assert.Equal(6f, song.songLength, 3);
+	}
+
+	[Fact]
+	public void SongCostRatesChordsAndChangesThatTheTablesLeaveOutAsTheCostliestRatedOnes()
+	{
+		var song = new Song { chordNames = new List<string> { "Am", "Dm" } };
+		song.chordChangeToStatistics = new Dictionary<Song.ChordChange, Song.ChordChangeStatistics> {
+			{ new Song.ChordChange("Am", "Dm"), new Song.ChordChangeStatistics { fastWeight = 1, slowWeight = 1, maxWeight = 1, count = 1 } }
+		};
+		var ukulele = new UnityEngine.GameObject("Ukulele").AddComponent<UkuleleMusicalFeatureEvaluator>();
+		Assert.Equal(4.9f, ukulele.ChordCost("Cmaj7"));
+		Assert.Equal(0.9f, ukulele.ChordChangeCost("Am", "Dm"));
+		Assert.Equal(ukulele.SongCost(song, ChordLevel.Easy, c => 4.7f), ukulele.SongCost(song, ChordLevel.Easy, ukulele.ChordCost));
+
+		var guitar = new UnityEngine.GameObject("Guitar").AddComponent<GuitarMusicalFeatureEvaluator>();
+		Assert.Equal(160f, guitar.ChordCost("B7"));
+		Assert.Equal(390f, guitar.ChordChangeCost("B", "C"));
+	}
+
+	[Fact]
 	public void SongTransposesChordsMelodyAndRowsAndBack()
 	{
 		var song = new Song();
@@ -445,6 +475,9 @@ public class MusicTests
 		catalog.RemoveSongFromMyPlaylist(song);
 		Assert.Equal(0, catalog.MyPlaylistCategory.NumSongs());
 		PlayerProfile.AddSongbookSongId("", "s1");
+		// Clearing the song cache keeps the songbook and does not count its songs as cached.
+		PlayerProfile.ClearCache();
+		Assert.Empty(PlayerProfile.CachedSongIds);
 		catalog.UpdateMySongbook();
 		Assert.Equal(1, catalog.MySongbookCategory.NumSongs());
 		catalog.RemoveSongFromMySongbook(song);

@@ -546,4 +546,75 @@ public class WidgetsTests
 		keyboard.SetPitchRange(62, 74);
 		Assert.Equal(15, container.childCount);
 	}
+
+	[Fact]
+	public void ChordsButtonStartsPressedWhenThePracticeOverlayStartsOpen()
+	{
+		Host.Reset();
+		var overlay = new GameObject("Practice").AddComponent<PracticeController>();
+		overlay.OnPracticeOverlayOpened = new UnityEngine.Events.UnityEvent();
+		overlay.OnPracticeOverlayClosed = new UnityEngine.Events.UnityEvent();
+		var go = new GameObject("ChordsButton");
+		var image = go.AddComponent<Image>();
+		var navi = go.AddComponent<NaviButton>();
+		var button = go.AddComponent<ChordsButton>();
+		button.practiceOverlay = overlay;
+
+		Host.Frame();
+		Assert.Equal(navi.colors.pressedColor, image.color);
+		button.ToggleChordsOverlay();
+		Assert.False(overlay.gameObject.activeSelf);
+		Assert.Equal(navi.colors.normalColor, image.color);
+	}
+
+	[Fact]
+	public void GridListUnderTheDpadWaitsForItsRowsThenSelectsTheFirstAndScrollsItIntoView()
+	{
+		Host.Reset();
+		var managers = new GameObject("Managers");
+		new GameObject("SkinManager").AddComponent<SkinManager>().transform.SetParent(managers.transform);
+		new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
+		var prefab = new GameObject("Category", typeof(RectTransform));
+		prefab.SetActive(false);
+		prefab.GetComponent<RectTransform>().sizeDelta = new Vector2(300f, 400f);
+		var row = prefab.AddComponent<ListElement>();
+		row.rectTransform = prefab.GetComponent<RectTransform>();
+		row.title = Child(prefab, "Title").AddComponent<Text>();
+		row.actionButton = prefab.AddComponent<Button>();
+		var categories = new GameObject("Categories").AddComponent<SongCategoryListCollection>();
+		categories.elementPrefab = prefab;
+		var go = new GameObject("Grid", typeof(RectTransform));
+		go.GetComponent<RectTransform>().sizeDelta = new Vector2(300f, 350f);
+		var grid = go.AddComponent<GridList>();
+		grid.viewport = go.GetComponent<RectTransform>();
+		grid.SetListCollection(categories);
+		var log = new System.IO.StringWriter();
+		var console = Console.Out;
+		Console.SetOut(log);
+		Input.SetAxis("Vertical", -1f);
+		try
+		{
+			// The categories have not come yet: the list has no rows while the d-pad is held.
+			Host.Frame();
+			Assert.DoesNotContain("Exception", log.ToString());
+
+			var category = new SongCategory();
+			category.SetName("Rock");
+			categories.Categories = new[] { category };
+			grid.RebuildListFromPosition(0);
+			Host.Frame();
+			Host.Frame();
+			var selected = UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject;
+			Assert.Equal("ROCK", selected.GetComponent<ListElement>().title.text);
+
+			// The one row is a little taller than the view: keeping it on screen scrolls down by a finite step.
+			grid.EnsureSelectedElementIsOnScreen(selected);
+			Assert.InRange(grid.verticalNormalizedPosition, 0f, 0.999f);
+		}
+		finally
+		{
+			Input.SetAxis("Vertical", 0f);
+			Console.SetOut(console);
+		}
+	}
 }
