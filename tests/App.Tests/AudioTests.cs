@@ -239,7 +239,7 @@ public class AudioTests
     }
 
     [Fact]
-    public void MixingUnitFadeOutEndsInSilence()
+    public void MixingUnitFadeOutAndADisconnectedInputEndInSilence()
     {
         var engine = ResetEngine();
         var source = new Constant();
@@ -260,23 +260,12 @@ public class AudioTests
         Assert.Equal(0.495f, output[0], 3);
         Assert.InRange(output[2 * (Rate / 4)], 0.24f, 0.26f);
         Assert.True(Rms(output, Rate + 2, output.Length) < 1e-5f); // below -100 dB
-    }
 
-    [Fact]
-    public void MixingUnitWithItsInputDisconnectedFallsSilent()
-    {
-        var engine = ResetEngine();
-        var source = new Constant();
-        var mixer = new MixingUnit(1);
-        mixer.connectAt(source.output, 0);
-        engine.processors.Add(source);
-        engine.processors.Add(mixer);
-        engine.input = mixer.signalOutput;
-
-        var output = new float[2 * Constants.blockSize * 2];
+        // Back at full gain the input is heard; once it is disconnected the mixer falls silent.
+        mixer.setGain(1f);
+        engine.running = true;
         engine.render(output, 2);
         Assert.Equal(0.495f, output[output.Length - 2], 3);
-
         mixer.disconnectAt(0);
         output = new float[output.Length];
         engine.render(output, 2);

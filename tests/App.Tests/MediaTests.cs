@@ -233,6 +233,8 @@ public class MediaTests
         string file = "media-test-" + Guid.NewGuid().ToString("N") + ".png";
         string cached = Path.Combine(Application.persistentDataPath, "textureCache", file);
         var updater = new GameObject("Banner").AddComponent<DynamicTextureUpdater>();
+        var fallback = new Texture2D(1, 1);
+        Set(updater, "defaultTexture", fallback);
         var image = new GameObject("Image").AddComponent<UnityEngine.UI.Image>();
         image.sprite = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), new Vector2(0.5f, 0.5f));
         updater.targetGraphics = new[] { image };
@@ -251,38 +253,11 @@ public class MediaTests
             updater.DownloadImage("http://127.0.0.1:9/gone", file);
 
             Assert.Equal(new[] { Color.red, Color.blue }, image.sprite.texture.GetPixels());
-        }
-        finally
-        {
-            File.Delete(cached);
-        }
-    }
 
-    [Fact]
-    public void DynamicTextureUpdaterShowsTheCachedImageWhenAskedAfterAFetchThatKeptTheDefault()
-    {
-        Host.Reset();
-        var drawn = new Texture2D(2, 1);
-        drawn.SetPixels(new[] { Color.red, Color.blue });
-        string file = "media-test-" + Guid.NewGuid().ToString("N") + ".png";
-        string cached = Path.Combine(Application.persistentDataPath, "textureCache", file);
-        var updater = new GameObject("Banner").AddComponent<DynamicTextureUpdater>();
-        var fallback = new Texture2D(1, 1);
-        Set(updater, "defaultTexture", fallback);
-        var image = new GameObject("Image").AddComponent<UnityEngine.UI.Image>();
-        image.sprite = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), new Vector2(0.5f, 0.5f));
-        updater.targetGraphics = new[] { image };
-        try
-        {
-            using (var server = new LocalServer(200, drawn.EncodeToPNG(), null))
-            {
-                updater.DownloadImage(server.Url + "banners", file, DynamicTextureUpdater.WaitingBehaviour.forceDontUpdate);
-                Assert.True(RunUntil(() => image.sprite.texture == fallback));
-            }
-            Assert.True(File.Exists(cached));
-
+            // Asked for with the default kept, and then again with updating, the cached image follows each wish.
+            updater.DownloadImage("http://127.0.0.1:9/gone", file, DynamicTextureUpdater.WaitingBehaviour.forceDontUpdate);
+            Assert.Same(fallback, image.sprite.texture);
             updater.DownloadImage("http://127.0.0.1:9/gone", file, DynamicTextureUpdater.WaitingBehaviour.forceUpdate);
-
             Assert.Equal(new[] { Color.red, Color.blue }, image.sprite.texture.GetPixels());
         }
         finally
