@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 
 public class GuitarMusicalFeatureEvaluator : MusicalFeatureEvaluator
 {
@@ -34,7 +35,7 @@ public class GuitarMusicalFeatureEvaluator : MusicalFeatureEvaluator
     public override float ChordCost(string chord)
     {
         float cost;
-        return chordToCost.TryGetValue(chord, out cost) ? cost : System.Linq.Enumerable.Max(chordToCost.Values);
+        return chordToCost.TryGetValue(chord, out cost) ? cost : chordToCost.Values.Max();
     }
 
     public override float ChordChangeCost(string src, string trg)
@@ -45,6 +46,6 @@ public class GuitarMusicalFeatureEvaluator : MusicalFeatureEvaluator
         {
             return cost;
         }
-        return System.Linq.Enumerable.Max(System.Linq.Enumerable.SelectMany(chordChangeToCost.Values, row => row.Values));
+        return chordChangeToCost.Values.SelectMany(row => row.Values).Max();
     }
 }
