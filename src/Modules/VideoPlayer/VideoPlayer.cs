@@ -383,19 +383,19 @@ namespace Modules.VideoPlayer
                 State = VideoPlayerState.Stalled;
             }
             else if (eventType == MediaPlayerEvent.EventType.Unstalled) {
-                if (isPausedByUser) Pause(); else ResumePlaying();
+                if (isPausedByUser) { Pause(); } else { ResumePlaying(); }
             }
             else if (eventType == MediaPlayerEvent.EventType.StartedBuffering) {
                 State = VideoPlayerState.Buffering;
             }
             else if (eventType == MediaPlayerEvent.EventType.FinishedBuffering) {
-                if (isPausedByUser) Pause(); else ResumePlaying();
+                if (isPausedByUser) { Pause(); } else { ResumePlaying(); }
             }
             else if (eventType == MediaPlayerEvent.EventType.StartedSeeking) {
                 State = VideoPlayerState.Seeking;
             }
             else if (eventType == MediaPlayerEvent.EventType.FinishedSeeking) {
-                if (isPausedByUser) Pause(); else ResumePlaying();
+                if (isPausedByUser) { Pause(); } else { ResumePlaying(); }
             }
         }
 
